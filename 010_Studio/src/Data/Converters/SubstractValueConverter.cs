@@ -1,0 +1,36 @@
+using Avalonia;
+using Avalonia.Data.Converters;
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace Studio.Data.Converters;
+
+public sealed class SubstractValueConverter : IMultiValueConverter
+{
+    /// <summary>
+    /// Returns the first value minus the second when both are doubles. For example, 300 and 40 give
+    /// 260. Anything else gives UnsetValue. The second value is read only after the first proved to
+    /// be a double.
+    /// </summary>
+    public object? Convert(IList<object?> values, Type targetType, object? parameter, CultureInfo culture)
+    {
+        var firstValue = values[0];
+
+        if (firstValue is double doubleValue)
+        {
+            var secondValue = values[1];
+            if(secondValue is double secondDoubleValue)
+            {
+                return doubleValue - secondDoubleValue;
+            }
+        }
+
+        return AvaloniaProperty.UnsetValue;
+    }
+
+    public object?[] ConvertBack(object? value, Type[] targetTypes, object? parameter, CultureInfo culture)
+    {
+        throw new NotSupportedException();
+    }
+}

@@ -1,0 +1,91 @@
+using System;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using Avalonia.Controls;
+using Avalonia.ReactiveUI;
+using ReactiveUI;
+using Studio.ViewModels.ProjectScreen.Panels;
+
+namespace Studio.Views.ProjectScreen.Panels;
+
+[ViewContract("DefaultStepPropertyView")]
+public partial class DefaultStepPropertyView : ReactiveUserControl<StepPropertyValueEditorViewModel>
+{
+
+    public DefaultStepPropertyView()
+    {
+        InitializeComponent();
+        // The theme is read once, when the view is constructed, so a later theme change does not
+        // reach an editor that already exists.
+        this.PropertyValueEditor.AppTheme = Studio.Settings.ApplicationSettings.Default.AppTheme;
+
+            this.WhenActivated((d) =>
+            {
+                // Two-way binding between the editor text and the value. The 700 ms interval and
+                // the main-thread scheduler govern when typed text is pushed back to the view
+                // model.
+                this.Bind(
+                        this.ViewModel,
+                        x => x.StepPropertyValue.ValueRepresentation,
+                        x => x.PropertyValueEditor.Document.Text,
+                        TimeSpan.FromMilliseconds(700),
+                        RxApp.MainThreadScheduler)
+                    .DisposeWith(d);
+                this.OneWayBind(this.ViewModel, x => x.ScriptContext, x => x.PropertyValueEditor.ScriptContext)
+                    .DisposeWith(d);
+                this.OneWayBind(this.ViewModel, x => x.ScriptDocument, x => x.PropertyValueEditor.ScriptDocument)
+                    .DisposeWith(d);
+                this.OneWayBind(this.ViewModel, x => x.StepPropertyValue, x => x.PropertyValueEditor.StepPropertyValue)
+                    .DisposeWith(d);
+                // Marshalled to the UI thread because Avalonia controls may only be changed there.
+                this.WhenAnyValue(x => x.ViewModel.StepPropertyValue.HaveErrors)
+                    .ObserveOn(RxApp.MainThreadScheduler)
+                    .BindTo(this, x => x.PropertyErrorIcon.IsVisible)
+                    .DisposeWith(d);
+                this.WhenAnyValue(x => x.ViewModel.StepPropertyValue.ErrorString)
+                    .ObserveOn(RxApp.MainThreadScheduler)
+                    .Subscribe(error => { ToolTip.SetTip(this.PropertyErrorIcon, error); })
+                    .DisposeWith(d);
+                this.BindCommand(
+                        this.ViewModel,
+                        x => x.EditProperty,
+                        x => x.EditPropertyButton)
+                    .DisposeWith(d);
+                // Visibility follows CanExecute, so an action that is unavailable is hidden rather
+                // than shown disabled.
+                this.WhenAnyObservable(x => x.ViewModel.EditProperty.CanExecute)
+                    .BindTo(this, x => x.EditPropertyButton.IsVisible)
+                    .DisposeWith(d);
+                // Handlers are registered only while the view is active. A command that raises an
+                // interaction with no handler gets an UnhandledInteractionException.
+                this.BindShowEditorDialogInteraction()
+                    .DisposeWith(d);
+                this.BindCommand(
+                        this.ViewModel,
+                        x => x.SelectUiOrWebElement,
+                        x => x.SelectUiOrWebElementButton)
+                    .DisposeWith(d);
+                this.WhenAnyObservable(x => x.ViewModel.SelectUiOrWebElement.CanExecute)
+                    .BindTo(this, x => x.SelectUiOrWebElementButton.IsVisible)
+                    .DisposeWith(d);
+                this.BindShowElementSelectorInteraction()
+                    .DisposeWith(d);
+                this.BindShowElementSelectorErrorInteraction()
+                    .DisposeWith(d);
+                this.BindHideWindowInteraction()
+                    .DisposeWith(d);
+                this.BindCommand(
+                        this.ViewModel,
+                        x => x.SelectImage,
+                        x => x.selectScreenRegionButton)
+                    .DisposeWith(d);
+                this.WhenAnyObservable(x => x.ViewModel.SelectImage.CanExecute)
+                    .BindTo(this, x => x.selectScreenRegionButton.IsVisible)
+                    .DisposeWith(d);
+                this.BindShowScreenRegionSelectorInteraction()
+                    .DisposeWith(d);
+
+            });
+
+    }
+}

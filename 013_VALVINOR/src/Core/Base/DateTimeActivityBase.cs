@@ -1,0 +1,17 @@
+using VALVINOR.Core.Attributes;
+using VALVINOR.Core.Base;
+using VALVINOR.Enums;
+using BR.Properties;
+
+namespace VALVINOR.Core.Base
+{
+    /// <summary>
+    /// Base class for date time activities.
+    /// </summary>
+    [LocalizablePath(nameof(LocalizedStrings.Activities_DateTime_Path))]
+    [Image(typeof(DateTimeActivityBase), "BR.BaseActivities.Icons.dateTime.svg")]
+    [PlatformCompatibility(PlatformCompatibilityTypes.Windows, PlatformCompatibilityTypes.Linux)]
+    public abstract class DateTimeActivityBase : VALVINOR.Core.Base.Activity
+    {
+    }
+}

@@ -1,0 +1,26 @@
+using VALVINOR.Core.Attributes;
+using VALVINOR.Enums;
+using BR.Properties;
+
+namespace VALVINOR.Core.Base
+{
+    /// <summary>
+    /// Finally block class
+    /// </summary>
+    [CanHasChilds]
+    [NotForUser]
+    [LocalizableScreenName("Activities_Finally_ScreenName")]
+    [Image(typeof(Try), "BR.BaseActivities.Icons.finally.svg")]
+    [PlatformCompatibility(PlatformCompatibilityTypes.Windows, PlatformCompatibilityTypes.Linux)]
+    public class Finally : Base.Activity
+    {
+        /// <summary>
+        /// Execute is empty. The block's effect lies in its child activities, and it is hidden from
+        /// users.
+        /// </summary>
+        public override void Execute(int? optionID)
+        {
+
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace VALVINOR.Engine.Exceptions
+{
+    /// <summary>
+    /// Internal marker with no members; only this assembly can throw it.
+    /// </summary>
+    internal class RobotCanceledException : Exception
+    {
+    }
+}
