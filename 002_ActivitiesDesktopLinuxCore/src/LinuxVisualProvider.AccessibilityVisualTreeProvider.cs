@@ -9,7 +9,7 @@ using Activities.Desktop.Core;
 using Activities.Desktop.Linux.Core.Exceptions;
 using VALVINOR.Enums;
 using VALVINOR.Extensions;
-using BR.XPath;
+using VALVINOR.XPath;
 using Desktop.Core.Input;
 using Images.Core;
 using Microsoft.Extensions.Logging;

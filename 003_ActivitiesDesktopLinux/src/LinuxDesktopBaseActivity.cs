@@ -8,7 +8,7 @@ using Activities.Desktop.Core;
 using Activities.Desktop.Linux.Core;
 using Activities.Desktop.Linux.Core.Exceptions;
 using Activities.Desktop.Linux.Properties;
-using BR;
+using VALVINOR;
 using VALVINOR.Core;
 using VALVINOR.Core.Attributes;
 using VALVINOR.Enums;

@@ -81,7 +81,7 @@ public class UnZipFiles : FilesActivityBase
         Encoding inputEncoding;
         if (string.IsNullOrEmpty(EncodingType))
         {
-            inputEncoding = BR.CodePageEncodings.CP866;
+            inputEncoding = VALVINOR.CodePageEncodings.CP866;
         }
         else
         {

@@ -45,7 +45,7 @@ public class ZipFiles : FilesActivityBase
         Encoding inputEncoding;
         if (string.IsNullOrEmpty(EncodingType))
         {
-            inputEncoding = BR.CodePageEncodings.CP866;
+            inputEncoding = VALVINOR.CodePageEncodings.CP866;
         }
         else
         {

@@ -13,7 +13,7 @@ using System.Numerics;
 using Avalonia.Controls;
 using Avalonia.Controls.Metadata;
 using Avalonia.Controls.Primitives;
-using BR.BaseActivities;
+using VALVINOR.BaseActivities;
 using VALVINOR.Core.Base;
 using VALVINOR.Logic;
 using Studio.ViewModels.Flowcharts;

@@ -12,7 +12,7 @@ using Avalonia.Input;
 using Avalonia.Media;
 using Avalonia.Xaml.Interactivity;
 using AvaloniaEdit.Utils;
-using BR.BaseActivities;
+using VALVINOR.BaseActivities;
 using VALVINOR.Core.Base;
 using VALVINOR.Logic;
 using ReactiveUI;

@@ -1,6 +1,6 @@
 using Avalonia.Data;
 using Avalonia.Data.Converters;
-using BR;
+using VALVINOR;
 using System;
 using System.Globalization;
 

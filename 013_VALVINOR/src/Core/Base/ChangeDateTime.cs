@@ -1,6 +1,6 @@
 using VALVINOR.Core.Attributes;
 using VALVINOR.Enums;
-using BR.Properties;
+using VALVINOR.Properties;
 using System;
 
 namespace VALVINOR.Core.Base

@@ -1,6 +1,6 @@
 using VALVINOR.Core.Attributes;
 using VALVINOR.Enums;
-using BR.Properties;
+using VALVINOR.Properties;
 
 namespace VALVINOR.Core.Base
 {
@@ -10,7 +10,7 @@ namespace VALVINOR.Core.Base
     [LocalizableScreenName(nameof(LocalizedStrings.Activities_CheckStopSignal_ScreenName)), LocalizableDescription(nameof(LocalizedStrings.Activities_CheckStopSignal_Description)), LocalizableRepresentation(nameof(LocalizedStrings.Activities_CheckStopSignal_Representation))]
     [Attributes.LocalizablePath("Activities_Base", typeof(Properties.LocalizedStrings))]
     [Attributes.PlatformCompatibility(PlatformCompatibilityTypes.Windows, PlatformCompatibilityTypes.Linux)]
-    [Image(typeof(ExecuteScriptsInParallelActivity), "BR.BaseActivities.Icons.check_stop_signal.svg")]
+    [Image(typeof(ExecuteScriptsInParallelActivity), "VALVINOR.BaseActivities.Icons.check_stop_signal.svg")]
     public class CheckStopSignal : VALVINOR.Core.Base.Activity
     {
         /// <summary>

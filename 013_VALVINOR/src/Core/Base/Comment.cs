@@ -1,6 +1,6 @@
 using VALVINOR.Core.Attributes;
 using VALVINOR.Enums;
-using BR.Properties;
+using VALVINOR.Properties;
 
 namespace VALVINOR.Core.Base
 {
@@ -10,7 +10,7 @@ namespace VALVINOR.Core.Base
     [LocalizableScreenName(nameof(LocalizedStrings.Activities_Comment_ScreenName))]
     [LocalizableDescription(nameof(LocalizedStrings.Activities_Comment_Description))]
     [LocalizablePath(nameof(LocalizedStrings.Activities_ExecuteScript_Path))]
-    [Image(typeof(Comment), "BR.BaseActivities.Icons.comment.svg")]
+    [Image(typeof(Comment), "VALVINOR.BaseActivities.Icons.comment.svg")]
     [PlatformCompatibility(PlatformCompatibilityTypes.Windows, PlatformCompatibilityTypes.Linux)]
     [PathIndex(10, 200)]
     public class Comment : Activity

@@ -1,6 +1,6 @@
 using VALVINOR.Core.Attributes;
 using VALVINOR.Enums;
-using BR.Properties;
+using VALVINOR.Properties;
 
 namespace VALVINOR.Core.Base
 {
@@ -10,7 +10,7 @@ namespace VALVINOR.Core.Base
     [LocalizableScreenName(nameof(LocalizedStrings.Activities_Container_ScreenName))]
     [LocalizableDescription(nameof(LocalizedStrings.Activities_Container_Description))]
     [LocalizablePath(nameof(LocalizedStrings.Activities_Container_Path))]
-    [Image(typeof(Container), "BR.BaseActivities.Icons.container.svg")]
+    [Image(typeof(Container), "VALVINOR.BaseActivities.Icons.container.svg")]
     [CanHasChilds]
     [PlatformCompatibility(PlatformCompatibilityTypes.Windows, PlatformCompatibilityTypes.Linux)]
     [PathIndex(10, 90)]

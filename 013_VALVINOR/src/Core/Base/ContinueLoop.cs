@@ -1,6 +1,6 @@
 using VALVINOR.Core.Attributes;
 using VALVINOR.Enums;
-using BR.Properties;
+using VALVINOR.Properties;
 
 namespace VALVINOR.Core.Base
 {
@@ -8,7 +8,7 @@ namespace VALVINOR.Core.Base
     /// Continue loop class
     /// </summary>
     [LocalizableScreenName(nameof(LocalizedStrings.Activities_ContinueLoop_ScreenName)), LocalizablePath(nameof(LocalizedStrings.Activities_ContinueLoop_Path)), LocalizableRepresentation(nameof(LocalizedStrings.Activities_ContinueLoop_Representation)), LocalizableDescription(nameof(LocalizedStrings.Activities_ContinueLoop_Description))]
-    [Image(typeof(ContinueLoop), "BR.BaseActivities.Icons.loop_continue.svg")]
+    [Image(typeof(ContinueLoop), "VALVINOR.BaseActivities.Icons.loop_continue.svg")]
     [DisallowExceptionHandling]
     [PlatformCompatibility(PlatformCompatibilityTypes.Windows, PlatformCompatibilityTypes.Linux)]
     [PathIndex(10, 50, 50)]

@@ -1,7 +1,7 @@
 using VALVINOR.Core.Attributes;
 using VALVINOR.Core.Base;
 using VALVINOR.Enums;
-using BR.Properties;
+using VALVINOR.Properties;
 
 namespace VALVINOR.Core.Base
 {
@@ -9,7 +9,7 @@ namespace VALVINOR.Core.Base
     /// Base class for date time activities.
     /// </summary>
     [LocalizablePath(nameof(LocalizedStrings.Activities_DateTime_Path))]
-    [Image(typeof(DateTimeActivityBase), "BR.BaseActivities.Icons.dateTime.svg")]
+    [Image(typeof(DateTimeActivityBase), "VALVINOR.BaseActivities.Icons.dateTime.svg")]
     [PlatformCompatibility(PlatformCompatibilityTypes.Windows, PlatformCompatibilityTypes.Linux)]
     public abstract class DateTimeActivityBase : VALVINOR.Core.Base.Activity
     {

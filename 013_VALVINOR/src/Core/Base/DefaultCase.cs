@@ -1,6 +1,6 @@
 using VALVINOR.Core.Attributes;
 using VALVINOR.Enums;
-using BR.Properties;
+using VALVINOR.Properties;
 using System.Diagnostics;
 
 namespace VALVINOR.Core.Base
@@ -12,7 +12,7 @@ namespace VALVINOR.Core.Base
     [LocalizableRepresentation("Activities_DefaultCase_Representation", type: typeof(LocalizedStrings))]
     [LocalizableDescription("Activities_DefaultCase_Description", type: typeof(LocalizedStrings))]
     [Attributes.LocalizablePath("Activities_DefaultCase_Path", type: typeof(LocalizedStrings))]
-    [Image(typeof(DefaultCase), "BR.BaseActivities.Icons.default_case.svg")]
+    [Image(typeof(DefaultCase), "VALVINOR.BaseActivities.Icons.default_case.svg")]
     [CanHasChilds]
     [OnlyForParents(typeof(Switch))]
     [NotForUser]

@@ -1,7 +1,7 @@
 using VALVINOR.Core.Attributes;
 using VALVINOR.Engine.ControlActions;
 using VALVINOR.Enums;
-using BR.Properties;
+using VALVINOR.Properties;
 
 namespace VALVINOR.Core.Base
 {
@@ -12,7 +12,7 @@ namespace VALVINOR.Core.Base
     [LocalizableRepresentation(nameof(LocalizedStrings.Activities_ElseIf_Representation))]
     [LocalizableDescription(nameof(LocalizedStrings.Activities_ElseIf_Description))]
     [Attributes.LocalizablePath(nameof(LocalizedStrings.Activities_If_Path))]
-    [Image(typeof(If), "BR.BaseActivities.Icons.else_if.svg")]
+    [Image(typeof(If), "VALVINOR.BaseActivities.Icons.else_if.svg")]
     [CanHasChilds]
     [AllowedPrecedingSiblings(typeof(IfTrue), typeof(ElseIf))]
     [AllowedSubsequentSiblings(typeof(ElseIf), typeof(IfFalse))]

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using VALVINOR.Core.Attributes;
 using VALVINOR.Enums;
-using BR.Properties;
+using VALVINOR.Properties;
 using System.Text.RegularExpressions;
 using VALVINOR.Engine;
 using System.Threading.Tasks;
@@ -17,7 +17,7 @@ namespace VALVINOR.Core.Base
     [LocalizableRepresentation(nameof(LocalizedStrings.Activities_ExecuteCSCode_Representation), typeof(LocalizedStrings))]
     [LocalizableDescription(nameof(LocalizedStrings.Activities_ExecuteCSCode_Description), typeof(LocalizedStrings))]
     [Attributes.LocalizablePath(nameof(LocalizedStrings.Activities_ExecuteScript_Path), type: typeof(LocalizedStrings))]
-    [Image(typeof(ExecuteCSCode), "BR.BaseActivities.Icons.execute_cs_code.svg")]
+    [Image(typeof(ExecuteCSCode), "VALVINOR.BaseActivities.Icons.execute_cs_code.svg")]
     [PlatformCompatibility(PlatformCompatibilityTypes.Windows, PlatformCompatibilityTypes.Linux)]
     [PathIndex(10, 150)]
     public class ExecuteCSCode : Activity

@@ -1,7 +1,7 @@
 using System.IO;
 using VALVINOR.Core.Attributes;
 using VALVINOR.Enums;
-using BR.Properties;
+using VALVINOR.Properties;
 
 namespace VALVINOR.Core.Base
 {
@@ -12,7 +12,7 @@ namespace VALVINOR.Core.Base
     [LocalizableRepresentation(nameof(LocalizedStrings.Activities_ExecuteScript_Representation), typeof(LocalizedStrings))]
     [LocalizableDescription(nameof(LocalizedStrings.Activities_ExecuteScript_Description), typeof(LocalizedStrings))]
     [Attributes.LocalizablePath(nameof(LocalizedStrings.Activities_ExecuteScript_Path), type: typeof(LocalizedStrings))]
-    [Image(typeof(ExecuteScript), "BR.BaseActivities.Icons.execute_script.svg")]
+    [Image(typeof(ExecuteScript), "VALVINOR.BaseActivities.Icons.execute_script.svg")]
     [DisallowExceptionHandling]
     [PlatformCompatibility(PlatformCompatibilityTypes.Windows, PlatformCompatibilityTypes.Linux)]
     [PathIndex(10, 100)]

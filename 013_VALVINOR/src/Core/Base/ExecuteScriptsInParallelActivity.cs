@@ -1,6 +1,6 @@
-using BR.Collections;
+using VALVINOR.Collections;
 using VALVINOR.Core.Attributes;
-using BR.Properties;
+using VALVINOR.Properties;
 
 namespace VALVINOR.Core.Base
 {

@@ -1,13 +1,13 @@
 using VALVINOR.Core.Attributes;
 using VALVINOR.Engine.ControlActions;
-using BR.Properties;
+using VALVINOR.Properties;
 
 namespace VALVINOR.Core.Base
 {
     /// <summary>
     /// Execute scripts class
     /// </summary>
-    [Image(typeof(ExecuteScriptsInParallelActivity), "BR.BaseActivities.Icons.execute_script.svg")]
+    [Image(typeof(ExecuteScriptsInParallelActivity), "VALVINOR.BaseActivities.Icons.execute_script.svg")]
     [LocalizablePath(nameof(LocalizedStrings.Activities_Base), typeof(LocalizedStrings))]
     [CanHasChilds(typeof(ExecuteScript))]
     [DisplayAsTree]

@@ -1,5 +1,5 @@
 using VALVINOR.Core.Attributes;
-using BR.Properties;
+using VALVINOR.Properties;
 
 namespace VALVINOR.Core.Base
 {

@@ -1,6 +1,6 @@
 using VALVINOR.Core.Attributes;
 using VALVINOR.Enums;
-using BR.Properties;
+using VALVINOR.Properties;
 
 namespace VALVINOR.Core.Base
 {
@@ -10,7 +10,7 @@ namespace VALVINOR.Core.Base
     [CanHasChilds]
     [NotForUser]
     [LocalizableScreenName("Activities_Finally_ScreenName")]
-    [Image(typeof(Try), "BR.BaseActivities.Icons.finally.svg")]
+    [Image(typeof(Try), "VALVINOR.BaseActivities.Icons.finally.svg")]
     [PlatformCompatibility(PlatformCompatibilityTypes.Windows, PlatformCompatibilityTypes.Linux)]
     public class Finally : Base.Activity
     {

@@ -1,5 +1,5 @@
-using BR.Properties;
-using BR.XPath;
+using VALVINOR.Properties;
+using VALVINOR.XPath;
 using System;
 using System.Runtime.Serialization;
 

@@ -1,7 +1,7 @@
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.ReactiveUI;
-using BR;
+using VALVINOR;
 using CodeContractor.Exceptions;
 using ReactiveUI;
 using Studio.Controls.Editors;

@@ -14,7 +14,7 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.VisualTree;
-using BR.BaseActivities;
+using VALVINOR.BaseActivities;
 using VALVINOR.Core;
 using VALVINOR.Core.Base;
 using VALVINOR.Enums;

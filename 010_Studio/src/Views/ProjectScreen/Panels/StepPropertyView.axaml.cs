@@ -11,7 +11,7 @@ using Activities.BaseCollections.DataTable.Logic;
 using Activities.ML.Models;
 using Activities.Strings.Classification;
 using Avalonia.Controls;
-using BR.Collections;
+using VALVINOR.Collections;
 using VALVINOR.Core;
 using BR.Master.FormModels;
 using ObsaNex.Extensions;

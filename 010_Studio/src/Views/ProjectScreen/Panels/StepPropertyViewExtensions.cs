@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Layout;
 using Avalonia.Platform.Storage;
-using BR.Collections;
+using VALVINOR.Collections;
 using VALVINOR.Core;
 using VALVINOR.Engine;
 using VALVINOR.Logic;

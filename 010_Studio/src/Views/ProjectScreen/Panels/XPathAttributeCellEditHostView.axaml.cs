@@ -2,7 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
 using Avalonia.ReactiveUI;
-using BR.XPath;
+using VALVINOR.XPath;
 using ReactiveUI;
 using System.Reactive.Disposables;
 

@@ -5,7 +5,7 @@ using System.Reactive.Linq;
 using Avalonia.ReactiveUI;
 using Avalonia.VisualTree;
 using ReactiveUI;
-using BR.XPath;
+using VALVINOR.XPath;
 using UI.Controls;
 
 namespace Studio.Views.ProjectScreen.Panels;

@@ -6,7 +6,7 @@ using System.Reactive.Linq;
 using Avalonia.ReactiveUI;
 using Avalonia.VisualTree;
 using ReactiveUI;
-using BR.XPath;
+using VALVINOR.XPath;
 using Studio.Localization;
 using UI.Controls;
 

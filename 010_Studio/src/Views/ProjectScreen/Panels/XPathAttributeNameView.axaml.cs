@@ -1,6 +1,6 @@
 using System.Reactive.Disposables;
 using Avalonia.ReactiveUI;
-using BR.XPath;
+using VALVINOR.XPath;
 using ReactiveUI;
 
 namespace Studio.Views.ProjectScreen.Panels;

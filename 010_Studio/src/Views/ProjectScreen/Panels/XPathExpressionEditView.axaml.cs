@@ -5,7 +5,7 @@ using System.Reactive.Linq;
 using Avalonia.Controls;
 using Avalonia.ReactiveUI;
 using Avalonia.VisualTree;
-using BR.XPath;
+using VALVINOR.XPath;
 using ReactiveUI;
 
 namespace Studio.Views.ProjectScreen.Panels;

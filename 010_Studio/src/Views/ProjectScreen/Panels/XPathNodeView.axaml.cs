@@ -11,7 +11,7 @@ using UI.Controls;
 namespace Studio.Views.ProjectScreen.Panels;
 
 [ViewContract("XPathNodeView")]
-public partial class XPathNodeView : ReactiveUserControl<BR.XPath.XPathNode>
+public partial class XPathNodeView : ReactiveUserControl<VALVINOR.XPath.XPathNode>
 {
 	public XPathNodeView()
 	{

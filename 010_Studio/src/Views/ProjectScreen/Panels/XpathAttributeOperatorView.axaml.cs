@@ -1,8 +1,8 @@
 using System;
 using System.Reactive.Disposables;
 using Avalonia.ReactiveUI;
-using BR.XPath;
-using BR.XPath.Enums;
+using VALVINOR.XPath;
+using VALVINOR.XPath.Enums;
 using ReactiveUI;
 
 namespace Studio.Views.ProjectScreen.Panels;

@@ -1,4 +1,4 @@
-using BR.Recorder;
+using VALVINOR.Recorder;
 using FluentAssertions;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

@@ -1,4 +1,4 @@
-using BR.XPath;
+using VALVINOR.XPath;
 
 namespace EVVIVIO.Recorder.Picker;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BR.Recorder;
+using VALVINOR.Recorder;
 
 namespace EVVIVIO.Recorder.Picker;
 

@@ -1,4 +1,4 @@
-using BR.Recorder;
+using VALVINOR.Recorder;
 
 namespace EVVIVIO.Recorder.Picker;
 

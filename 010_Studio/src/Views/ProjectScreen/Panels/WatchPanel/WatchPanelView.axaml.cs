@@ -11,7 +11,7 @@ using Studio.ViewModels.ProjectScreen.Tools;
 using Studio.Helpers;
 using Avalonia;
 using Studio.Controls;
-using BR;
+using VALVINOR;
 
 namespace Studio.Views.ProjectScreen.Panels.WatchPanel;
 

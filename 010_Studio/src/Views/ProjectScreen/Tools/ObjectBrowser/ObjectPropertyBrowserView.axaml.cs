@@ -9,7 +9,7 @@ using Avalonia.LogicalTree;
 using Avalonia.Markup.Xaml;
 using Avalonia.Platform.Storage;
 using Avalonia.ReactiveUI;
-using BR;
+using VALVINOR;
 using Studio;
 using Studio.Data.Converters;
 using Studio.Data.Templates;

@@ -4,7 +4,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.ReactiveUI;
-using BR;
+using VALVINOR;
 using ReactiveUI;
 using Studio.Helpers;
 using Studio.ViewModels.ProjectScreen.Tools;

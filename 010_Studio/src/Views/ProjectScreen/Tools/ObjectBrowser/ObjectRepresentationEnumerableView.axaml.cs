@@ -10,7 +10,7 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using ReactiveUI;
 using Studio.ViewModels.ProjectScreen.Tools;
-using BR;
+using VALVINOR;
 using Studio.Localization;
 using Studio.Helpers;
 using System;

@@ -1,5 +1,5 @@
 using BR.Json;
-using BR.XPath;
+using VALVINOR.XPath;
 
 using System.Text.Json.Serialization;
 
