@@ -328,12 +328,12 @@ namespace ObsaNex.Helpers.Pipes.Managers
         }
 
         /// <summary>
-        /// NumberOfTries of 0 retries without limit, since i only grows when it is non-zero. With
-        /// 3, at most three attempts run, each failure followed by RetryEvery.
+        /// NumberOfTries of 0 retries without limit. With 3, at most three attempts run, each
+        /// failure followed by RetryEvery.
         /// </summary>
         private async Task ReconnectAsync(CancellationToken token = default!)
         {
-            for (int i = 1; i <= ReconnectPolicy.NumberOfTries;)
+            for (int i = 1; ReconnectPolicy.NumberOfTries == PipeReconnectOptions.InfinityNumberOfTries || i <= ReconnectPolicy.NumberOfTries;)
             {
                 try
                 {

@@ -245,6 +245,8 @@ public class WebHostMessageService : IWebHostMessageService
 			await ConnectToWebHostAsync();
 			var webHostMessage = new WebHostMessage("change:" + oldInstance + ":" + _instanceId);
 			await _pipeManager.SendAsync(webHostMessage);
+			// The retry must not find this call still busy.
+			_isBusy = false;
 			return await SendMessageAndWaitAsync(message, cancellationToken, false);
 		}
 		finally

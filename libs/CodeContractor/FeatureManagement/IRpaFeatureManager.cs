@@ -1,0 +1,7 @@
+using EVVIVIO.FeatureFlags;
+
+namespace CodeContractor.FeatureManagement;
+
+public interface IRpaFeatureManager : IFeatureManager<Features>
+{
+}

@@ -1,0 +1,68 @@
+using System.Collections.Concurrent;
+using System.Reflection;
+using Microsoft.CodeAnalysis;
+
+namespace CodeContractor;
+
+/// <summary>
+/// The references user code compiles against: every assembly loaded in the process (the engine,
+/// the activity packs and what they use) and the trusted-platform assemblies of the runtime.
+/// </summary>
+internal static class MetadataReferences
+{
+    private static readonly ConcurrentDictionary<string, MetadataReference> _byPath = new(StringComparer.Ordinal);
+
+    public static IReadOnlyList<MetadataReference> Get()
+    {
+        var paths = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        // Loaded assemblies come first: where the runtime list holds another file of the same
+        // name, the loaded one is what runs.
+        foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+        {
+            if (assembly.IsDynamic || string.IsNullOrEmpty(assembly.Location) || assembly.GetName().Name is not { } name)
+            {
+                continue;
+            }
+
+            paths.TryAdd(name, assembly.Location);
+        }
+
+        var trusted = AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES") as string ?? string.Empty;
+        foreach (var path in trusted.Split(Path.PathSeparator, StringSplitOptions.RemoveEmptyEntries))
+        {
+            paths.TryAdd(Path.GetFileNameWithoutExtension(path), path);
+        }
+
+        var references = new List<MetadataReference>(paths.Count);
+        foreach (var path in paths.Values)
+        {
+            if (!File.Exists(path) || !IsManaged(path))
+            {
+                continue;
+            }
+
+            references.Add(_byPath.GetOrAdd(path, p => MetadataReference.CreateFromFile(p)));
+        }
+
+        return references;
+    }
+
+    private static readonly ConcurrentDictionary<string, bool> _managed = new(StringComparer.Ordinal);
+
+    private static bool IsManaged(string path)
+    {
+        return _managed.GetOrAdd(path, p =>
+        {
+            try
+            {
+                AssemblyName.GetAssemblyName(p);
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        });
+    }
+}
