@@ -2,6 +2,7 @@ using VALVINOR.Core;
 using CodeContractor;
 using CodeContractor.Completion;
 using CodeContractor.Exceptions;
+using CodeContractor.Helpers;
 using System.Collections.ObjectModel;
 using System.Data;
 using System.Reflection;

@@ -19,7 +19,7 @@ public static class MutableResolverExtensions
     /// </summary>
     public static IMutableDependencyResolver RegisterFingerprint(this IMutableDependencyResolver resolver)
     {
-        return resolver.RegisterLazySingleton<ISystemFingerprint>(() =>
+        resolver.RegisterLazySingleton<ISystemFingerprint>(() =>
         {
             if (OperatingSystem.IsWindows())
             {
@@ -34,14 +34,18 @@ public static class MutableResolverExtensions
                 throw new PlatformNotSupportedException();
             }
         });
+
+        return resolver;
     }
 
     public static IMutableDependencyResolver RegisterFileSystem(this IMutableDependencyResolver resolver)
     {
-        return resolver.RegisterLazySingleton<IFileSystem>(() =>
+        resolver.RegisterLazySingleton<IFileSystem>(() =>
         {
             return new FileSystem();
         });
+
+        return resolver;
     }
 
     public static IMutableDependencyResolver
@@ -52,10 +56,12 @@ public static class MutableResolverExtensions
         // used.
         var isFeatureOn = Locator.Current.GetRequiredService<IRpaFeatureManager>().IsEnabled(feature);
 
-        return resolver.RegisterLazySingleton<T>(() =>
+        resolver.RegisterLazySingleton<T>(() =>
         {
             return isFeatureOn ? factoryFeatureOn() : factoryFeatureOff();
         });
+
+        return resolver;
     }
 
     public static IMutableDependencyResolver
@@ -65,10 +71,12 @@ public static class MutableResolverExtensions
 
         // Same flag rule as above, but Register calls the chosen factory on every resolve instead
         // of once.
-        return resolver.Register<T>(() =>
+        resolver.Register<T>(() =>
         {
             return isFeatureOn ? factoryFeatureOn() : factoryFeatureOff();
         });
+
+        return resolver;
     }
 
     public static IMutableDependencyResolver
@@ -80,10 +88,12 @@ public static class MutableResolverExtensions
         // be registered under its own type, not only as T.
         var isFeatureOn = Locator.Current.GetRequiredService<IRpaFeatureManager>().IsEnabled(feature);
 
-        return resolver.RegisterLazySingleton<T>(() =>
+        resolver.RegisterLazySingleton<T>(() =>
         {
             return isFeatureOn ? Locator.Current.GetRequiredService<TFeatureOn>() : Locator.Current.GetRequiredService<TFeatureOff>();
         });
+
+        return resolver;
     }
 
     public static IMutableDependencyResolver
@@ -93,10 +103,12 @@ public static class MutableResolverExtensions
     {
         var isFeatureOn = Locator.Current.GetRequiredService<IRpaFeatureManager>().IsEnabled(feature);
 
-        return resolver.Register<T>(() =>
+        resolver.Register<T>(() =>
         {
             return isFeatureOn ? Locator.Current.GetRequiredService<TFeatureOn>() : Locator.Current.GetRequiredService<TFeatureOff>();
         });
+
+        return resolver;
     }
 
     /// <summary>

@@ -10,6 +10,7 @@ using VALVINOR.BaseActivities;
 using VALVINOR.Core;
 using VALVINOR.Core.Base;
 using VALVINOR.Enums;
+using VALVINOR.Properties;
 
 namespace VALVINOR.Logic
 {

@@ -39,7 +39,7 @@ namespace ObsaNex.MasterConnection.Helpers
 
         public void InvokeAndForget(string name, params object[] parameters)
         {
-            _connection.InvokeAsync(name, parameters).ContinueWith(t =>
+            _connection.InvokeCoreAsync(name, parameters).ContinueWith(t =>
             {
                 if (t.Exception != null)
                 {
@@ -64,7 +64,7 @@ namespace ObsaNex.MasterConnection.Helpers
                     if (!InvokeQueue.TryPeek(out var params1))
                         return false;
 
-                    await _connection.InvokeAsync(params1.Name, params1.Parameters);
+                    await _connection.InvokeCoreAsync(params1.Name, params1.Parameters);
                     InvokeQueue.TryDequeue(out _);
                 }
 
@@ -81,7 +81,7 @@ namespace ObsaNex.MasterConnection.Helpers
         {
             try
             {
-                await _connection.InvokeAsync(name, parameters, token);
+                await _connection.InvokeCoreAsync(name, parameters, token);
             }
             catch (HubException ex) when (IsMethodMissingException(ex))
             {
@@ -108,7 +108,7 @@ namespace ObsaNex.MasterConnection.Helpers
 
                 try
                 {
-                    await _connection.InvokeAsync(invokeParameters.Name, invokeParameters.Parameters, token);
+                    await _connection.InvokeCoreAsync(invokeParameters.Name, invokeParameters.Parameters, token);
                     success = true;
                 }
                 catch (Exception exception)
@@ -123,7 +123,7 @@ namespace ObsaNex.MasterConnection.Helpers
         {
             try
             {
-                return await _connection.InvokeAsync<T>(name, parameters, token);
+                return await _connection.InvokeCoreAsync<T>(name, parameters, token);
             }
             catch (HubException ex) when (IsMethodMissingException(ex))
             {
@@ -150,7 +150,7 @@ namespace ObsaNex.MasterConnection.Helpers
 
                 try
                 {
-                    return await _connection.InvokeAsync<T>(invokeParameters.Name, invokeParameters.Parameters, token);
+                    return await _connection.InvokeCoreAsync<T>(invokeParameters.Name, invokeParameters.Parameters, token);
                 }
                 catch (Exception exception)
                 {
@@ -167,7 +167,7 @@ namespace ObsaNex.MasterConnection.Helpers
         {
             try
             {
-                return await _connection.InvokeAsync<T>(name, parameters, token);
+                return await _connection.InvokeCoreAsync<T>(name, parameters, token);
                                                                                         
             }
             catch (HubException ex) when (IsMethodMissingException(ex))

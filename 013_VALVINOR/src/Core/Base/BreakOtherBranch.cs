@@ -1,14 +1,15 @@
 using VALVINOR.Core.Attributes;
+using VALVINOR.Properties;
 
 namespace VALVINOR.Core.Base
 {
     /// <summary>
     /// Прервать работу остальных веток активности.
     /// </summary>
-    [LocalizableRepresentation(nameof(Properties.LocalizedStrings.Activities_BreakOtherBranch_Representation), typeof(Properties.LocalizedStrings))]
-    [LocalizableDescription(nameof(Properties.LocalizedStrings.Activities_BreakOtherBranch_Description), typeof(Properties.LocalizedStrings))]
-    [LocalizableScreenName(nameof(Properties.LocalizedStrings.Activities_BreakOtherBranch_ScreenName), typeof(Properties.LocalizedStrings))]
-    [LocalizablePath(nameof(Properties.LocalizedStrings.Activities_Base), typeof(Properties.LocalizedStrings))]
+    [LocalizableRepresentation(nameof(LocalizedStrings.Activities_BreakOtherBranch_Representation), typeof(Properties.LocalizedStrings))]
+    [LocalizableDescription(nameof(LocalizedStrings.Activities_BreakOtherBranch_Description), typeof(Properties.LocalizedStrings))]
+    [LocalizableScreenName(nameof(LocalizedStrings.Activities_BreakOtherBranch_ScreenName), typeof(Properties.LocalizedStrings))]
+    [LocalizablePath(nameof(LocalizedStrings.Activities_Base), typeof(Properties.LocalizedStrings))]
     [Image(typeof(ExecuteScriptsInParallelActivity), "VALVINOR.BaseActivities.Icons.break_other_branch.svg")]
     public class BreakOtherBranch : Activity
     {

@@ -11,7 +11,7 @@ namespace VALVINOR.Core.Base
     [Attributes.LocalizablePath("Activities_Base", typeof(Properties.LocalizedStrings))]
     [Attributes.PlatformCompatibility(PlatformCompatibilityTypes.Windows, PlatformCompatibilityTypes.Linux)]
     [Image(typeof(ExecuteScriptsInParallelActivity), "VALVINOR.BaseActivities.Icons.check_stop_signal.svg")]
-    public class CheckStopSignal : VALVINOR.Core.Base.Activity
+    public class CheckStopSignal : Activity
     {
         /// <summary>
         /// Execute never assigns NeedStop, so after it runs the value is whatever was last set

@@ -12,7 +12,7 @@ namespace VALVINOR.Core.Base
     [DisallowExceptionHandling]
     [PlatformCompatibility(PlatformCompatibilityTypes.Windows, PlatformCompatibilityTypes.Linux)]
     [PathIndex(10, 50, 50)]
-    public class ContinueLoop : Base.Activity
+    public class ContinueLoop : Activity
     {
         public override void Execute(int? optionID)
         {

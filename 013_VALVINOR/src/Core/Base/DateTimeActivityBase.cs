@@ -11,7 +11,7 @@ namespace VALVINOR.Core.Base
     [LocalizablePath(nameof(LocalizedStrings.Activities_DateTime_Path))]
     [Image(typeof(DateTimeActivityBase), "VALVINOR.BaseActivities.Icons.dateTime.svg")]
     [PlatformCompatibility(PlatformCompatibilityTypes.Windows, PlatformCompatibilityTypes.Linux)]
-    public abstract class DateTimeActivityBase : VALVINOR.Core.Base.Activity
+    public abstract class DateTimeActivityBase : Activity
     {
     }
 }

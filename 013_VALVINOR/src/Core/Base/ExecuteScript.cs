@@ -17,7 +17,7 @@ namespace VALVINOR.Core.Base
     [PlatformCompatibility(PlatformCompatibilityTypes.Windows, PlatformCompatibilityTypes.Linux)]
     [PathIndex(10, 100)]
     [SuggestedForFileTypes("FilePath", new[] { ".evvivio" }, Priority = 100)]
-    public class ExecuteScript : VALVINOR.Core.Base.Activity
+    public class ExecuteScript : Activity
     {
         /// <summary>
         /// Gets or sets string of script path that has to be executed.

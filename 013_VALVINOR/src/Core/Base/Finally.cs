@@ -12,7 +12,7 @@ namespace VALVINOR.Core.Base
     [LocalizableScreenName("Activities_Finally_ScreenName")]
     [Image(typeof(Try), "VALVINOR.BaseActivities.Icons.finally.svg")]
     [PlatformCompatibility(PlatformCompatibilityTypes.Windows, PlatformCompatibilityTypes.Linux)]
-    public class Finally : Base.Activity
+    public class Finally : Activity
     {
         /// <summary>
         /// Execute is empty. The block's effect lies in its child activities, and it is hidden from

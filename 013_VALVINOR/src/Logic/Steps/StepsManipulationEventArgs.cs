@@ -128,9 +128,9 @@ namespace VALVINOR.Logic.Steps
         /// <summary>
         /// Either position may be null.
         /// </summary>
-        public FlowchartStepPositionChangedEventArgs(AbstractStep involvedStep, Vector2? oldPosition, Vector2? newPosition)
+        public FlowchartStepPositionChangedEventArgs(AbstractStep changedStep, Vector2? oldPosition, Vector2? newPosition)
         {
-            _involvedStep = involvedStep;
+            _involvedStep = changedStep;
             OldPosition = oldPosition;
             NewPosition = newPosition;
         }
@@ -146,9 +146,9 @@ namespace VALVINOR.Logic.Steps
     {
         private readonly AbstractStep _involvedStep;
 
-        public FlowchartStepSizeChangedEventArgs(AbstractStep involvedStep, float? oldWidth, float? oldHeight, float? newWidth, float? newHeight)
+        public FlowchartStepSizeChangedEventArgs(AbstractStep changedStep, float? oldWidth, float? oldHeight, float? newWidth, float? newHeight)
         {
-            _involvedStep = involvedStep;
+            _involvedStep = changedStep;
             OldWidth = oldWidth;
             OldHeight = oldHeight;
             NewWidth = newWidth;

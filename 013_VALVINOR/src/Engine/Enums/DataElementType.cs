@@ -1,0 +1,10 @@
+namespace VALVINOR.Engine.Enums;
+
+/// <summary>
+/// Kind of a context variable.
+/// </summary>
+public enum DataElementType
+{
+    Variable,
+    Parameter
+}

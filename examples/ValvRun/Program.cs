@@ -1,0 +1,72 @@
+// ValvRun: the engine's README example.
+//   ValvRun --list                         prints the activity catalogue
+//   ValvRun <script.evvivio> ['{"n":5}']   runs a script file with parameter values given as JSON,
+//                                          prints its log lines and its final variables and
+//                                          parameters; exits 1 when the script fails.
+using Newtonsoft.Json.Linq;
+using ObsaNex.Assemblies;
+using Splat;
+using VALVINOR.Core;
+using VALVINOR.Engine;
+using VALVINOR.Logic.Savers;
+
+if (args.Length == 0)
+{
+    Console.Error.WriteLine("usage: ValvRun --list | ValvRun <script.evvivio> [json-parameters]");
+    return 2;
+}
+
+// The activity catalogue loads the activity packs through this service.
+Locator.CurrentMutable.RegisterConstant<IAssemblyLoadContextService>(new AssemblyLoadContextService());
+ActivityManager.Reload();
+
+if (args[0] == "--list")
+{
+    foreach (var activity in ActivityManager.List)
+    {
+        Console.WriteLine($"{activity.FullName}\t{activity.ScreenName}");
+    }
+
+    return 0;
+}
+
+var path = Path.GetFullPath(args[0]);
+var script = new FileSaver(path).ReadScript(out var readError);
+if (script is null)
+{
+    Console.Error.WriteLine($"can't read {path}: {readError?.Message}");
+    return 2;
+}
+
+if (args.Length > 1)
+{
+    foreach (var (name, token) in JObject.Parse(args[1]))
+    {
+        var parameter = script.Params.FirstOrDefault(p => p.Name == name)
+                        ?? throw new ArgumentException($"the script has no parameter '{name}'");
+        parameter.Value = token!.ToObject(parameter.Type ?? typeof(object));
+    }
+}
+
+var failed = false;
+var manager = new ExecutionManager { Directory = Path.GetDirectoryName(path) };
+manager.OnLog += (_, e) => Console.WriteLine($"[{e.Level}] {e.FormattedMessage}");
+manager.OnScriptException += info =>
+{
+    failed = true;
+    Console.Error.WriteLine($"script error at {info}: {info.Exception.Message}");
+};
+manager.OnRuntimeException += info =>
+{
+    failed = true;
+    Console.Error.WriteLine($"runtime error: {info.Exception.Message}");
+};
+
+await manager.StartAsync(script, null, null, false);
+
+foreach (var variable in manager.Context)
+{
+    Console.WriteLine($"{variable.Name}={variable.Value}");
+}
+
+return failed ? 1 : 0;
