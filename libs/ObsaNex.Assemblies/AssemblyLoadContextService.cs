@@ -5,21 +5,16 @@ using System.Runtime.Loader;
 namespace ObsaNex.Assemblies;
 
 /// <summary>
-/// IAssemblyLoadContextService over one AssemblyLoadContext (the default one unless another is given),
+/// IAssemblyLoadContextService over the default AssemblyLoadContext,
 /// so that types of the loaded assemblies are the same types the host sees.
 /// </summary>
 public class AssemblyLoadContextService : IAssemblyLoadContextService
 {
-    private readonly AssemblyLoadContext _context;
+    private readonly AssemblyLoadContext _context = AssemblyLoadContext.Default;
     private readonly ConcurrentDictionary<string, byte> _directories = new(StringComparer.Ordinal);
 
-    public AssemblyLoadContextService() : this(AssemblyLoadContext.Default)
+    public AssemblyLoadContextService()
     {
-    }
-
-    public AssemblyLoadContextService(AssemblyLoadContext context)
-    {
-        _context = context;
         _context.Resolving += (context, name) => FindInDirectories(context, name);
     }
 

@@ -5,7 +5,7 @@ namespace QLicense;
 public static class Validate
 {
     /// <summary>Licence file looked for when no path is given.</summary>
-    public const string DefaultLicenseFileName = "license.lic";
+    private const string DefaultLicenseFileName = "license.lic";
 
     /// <summary>
     /// A missing or empty licence file gives EmptyFiles. Any other file gives Invalid, since the

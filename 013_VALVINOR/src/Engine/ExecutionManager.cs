@@ -54,17 +54,12 @@ public class ExecutionManager
     /// </summary>
     public string? Directory { get; set; }
 
-    public bool IsRunning { get; private set; }
+    private bool IsRunning { get; set; }
 
     public bool IsPaused => _pause.IsPauseRequested;
 
     /// <summary>True when a local licence file validates.</summary>
     public bool HaveLocalLicense => Validate.ValidateLicenseByPath(null).Status == LicenseStatus.Verified;
-
-    /// <summary>
-    /// The licence the Master lent for the next runs (JSON), kept as given.
-    /// </summary>
-    public string? CompetitiveLicense => _competitiveLicense;
 
     public void SetCompetitiveLicense(string licString)
     {

@@ -21,8 +21,6 @@ public class ScriptExceptionInfo
     /// </summary>
     public AbstractStep? Step { get; }
 
-    public string? StepId => Step?.Id;
-
     public string? ScriptPath { get; }
 
     /// <summary>

@@ -14,7 +14,7 @@ public class RpaFeatureManager : IRpaFeatureManager
 
     private readonly HashSet<Features> _enabled;
 
-    public RpaFeatureManager(IEnumerable<Features> enabledFeatures)
+    private RpaFeatureManager(IEnumerable<Features> enabledFeatures)
     {
         _enabled = new HashSet<Features>(enabledFeatures);
     }
@@ -26,7 +26,7 @@ public class RpaFeatureManager : IRpaFeatureManager
     bool EVVIVIO.FeatureFlags.IFeatureManager<Features>.IsEnabled(Features feature) => _enabled.Contains(feature);
 
     /// <summary>Unknown names are ignored.</summary>
-    public static IEnumerable<Features> Parse(string? names)
+    private static IEnumerable<Features> Parse(string? names)
     {
         if (string.IsNullOrWhiteSpace(names))
         {
