@@ -94,9 +94,9 @@ namespace Activities.FTP
                     // With the path "/a/b", each listed name becomes "/a/" + name; for the root
                     // "/" the prefix is "/".
                     int lastIndexOfFolder = path.LastIndexOf('/');
-                    // Splits on each character of Environment.NewLine and drops empty entries, so
-                    // an empty listing gives an empty list.
-                    return result.Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries).Select(name => path.Remove(lastIndexOfFolder) + '/' + name).ToList();
+                    // FTP ends each line with CRLF: splits on both characters and drops empty
+                    // entries, so an empty listing gives an empty list.
+                    return result.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(name => path.Remove(lastIndexOfFolder) + '/' + name).ToList();
                 }
             }
 

@@ -151,9 +151,9 @@ public class CopyFileCatalog : FilesActivityBase
 
         foreach (var directory in Directory.GetDirectories(FromDir))
         {
-            // ToDir was created at the top of this method, so subfolders are copied here only when
+            // A subfolder is copied when its target does not exist yet, or over it when
             // WithDeleteTo is set.
-            if (!Directory.Exists(ToDir) || WithDeleteTo)
+            if (!Directory.Exists(Path.Combine(ToDir, Path.GetFileName(directory))) || WithDeleteTo)
             {
                 if (!isFirst || !(Path.GetDirectoryName(ToDir) == FromDir.Trim()))
                 {

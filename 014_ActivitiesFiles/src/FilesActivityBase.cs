@@ -9,5 +9,12 @@ namespace Activities.Files;
 [PlatformCompatibility(PlatformCompatibilityTypes.Windows, PlatformCompatibilityTypes.Linux)]
 public abstract class FilesActivityBase : Activity
 {
+    static FilesActivityBase()
+    {
+        // ReadFile, WriteFile and the zip steps take code page names (windows-1251, cp866) that
+        // .NET serves only through the code pages provider.
+        System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+    }
+
     protected FilesActivityBase() { }
 }
