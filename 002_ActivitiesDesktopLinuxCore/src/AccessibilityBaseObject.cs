@@ -485,7 +485,7 @@ internal class AccessibilityBaseObject
         writer.WriteObjectPath(value.Item2);
     }
 
-    protected static void WriteType_raiiaessiaiiasibz(ref MessageWriter writer, (int[], int, Dictionary<string, string>, int, int[], int, string[], int, bool) value)
+    protected static void WriteType_raiiaessiaiiasibz(ref MessageWriter writer, (int[], int, Dictionary<string, string>, int, int[], int, string[], (int, bool)) value)
     {
         writer.WriteStructureStart();
         writer.WriteArray(value.Item1);
@@ -495,10 +495,9 @@ internal class AccessibilityBaseObject
         writer.WriteArray(value.Item5);
         writer.WriteInt32(value.Item6);
         writer.WriteArray(value.Item7);
-        // A nine-element tuple keeps its eighth and ninth elements in Rest, so Rest.Item1 is the
-        // eighth field and Rest.Item2 the ninth.
-        writer.WriteInt32(value.Rest.Item1);
-        writer.WriteBool(value.Rest.Item2);
+        // The eighth element is the nested pair that ends the struct: its int, then its bool.
+        writer.WriteInt32(value.Item8.Item1);
+        writer.WriteBool(value.Item8.Item2);
     }
 
     protected static void WriteType_aess(ref MessageWriter writer, Dictionary<string, string> value)

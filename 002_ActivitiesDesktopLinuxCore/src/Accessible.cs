@@ -22,6 +22,14 @@ internal class Accessible : AccessibilityBaseObject, IAccessible
 		public Accessible(AccessibilityBusConnection service, ObjectPath path) : base(service, path)
 		{}
 		/// <summary>
+		/// Two proxies are the same accessible when they address the same object path at the same
+		/// bus name, so the XPath navigator knows its root again after walking back up to it.
+		/// </summary>
+		public override bool Equals(object? obj)
+			=> obj is Accessible other && other.Service.Destination == Service.Destination && (string)other.Path == (string)Path;
+		public override int GetHashCode()
+			=> HashCode.Combine(Service.Destination, (string)Path);
+		/// <summary>
 		/// The reply is a (so) pair of bus name and object path, not a proxy; wrap it in a new
 		/// instance to query the child.
 		/// </summary>

@@ -63,7 +63,7 @@ internal class Component : AccessibilityBaseObject, IComponent
     /// /obtains an object's bounding box, in the canonical int type Rect, using (optionally) SPI_COORD_TYPE_SCREEN (0) or SPI_COORD_TYPE_WINDOW (1) coordinates.
     /// </summary>
     /// <param name="coordType">SPI_COORD_TYPE_SCREEN (0) or SPI_COORD_TYPE_WINDOW (1) determines whether the extents are screen-relative or parent window-relative.</param>
-    public Task<(int x, int y, int width, int height)> GetExtentsAsync(uint coordType)
+    public Task<(int x, int y, int w, int h)> GetExtentsAsync(uint coordType)
         => Connection.CallMethodAsync(CreateMessage_u(coordType),
                                       (m, s) => ReadMessage_riiiiz(m, (AccessibilityBaseObject)s), this);
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Immutable;
 using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.XPath;
@@ -23,6 +24,13 @@ namespace Activities.Desktop.Linux.Core
         private readonly IAccessible _rootElement;
 
         private IAccessible _currentElement;
+        /// <summary>
+        /// The parents walked down from the root, each with the index of the child taken. Siblings
+        /// and parents are found through these, because an application's own reports can differ
+        /// from its child lists (GTK gives some children another parent or index, or -1), and
+        /// following those reports makes a search go round for ever.
+        /// </summary>
+        private ImmutableStack<(IAccessible Parent, int Index)> _path = ImmutableStack<(IAccessible Parent, int Index)>.Empty;
         /// <summary>
         /// -1 means the navigator is on the element itself. 0 to 2 select one of that element's
         /// attributes.
@@ -108,6 +116,7 @@ namespace Activities.Desktop.Linux.Core
             {
                 _currentElement = _currentElement,
                 _attributeIndex = _attributeIndex,
+                _path = _path,
             };
         }
 
@@ -141,6 +150,7 @@ namespace Activities.Desktop.Linux.Core
 
             _currentElement = myNavigator._currentElement;
             _attributeIndex = myNavigator._attributeIndex;
+            _path = myNavigator._path;
             return true;
         }
 
@@ -224,6 +234,7 @@ namespace Activities.Desktop.Linux.Core
             }
 
             // A child at this position exist, move to it.
+            _path = _path.Push((_currentElement, 0));
             _currentElement = _currentElement.Service.CreateAccessible(firstChildPath.Item2);
             return true;
         }
@@ -235,21 +246,19 @@ namespace Activities.Desktop.Linux.Core
 
         public override bool MoveToPrevious()
         {
-            if (IsInAttribute)
+            if (IsInAttribute || _path.IsEmpty)
             {
                 return false;
             }
 
-            var currentElementIndex = _currentElement.GetIndexInParentAsync().GetAwaiter().GetResult();
+            var (parent, currentElementIndex) = _path.Peek();
             if (currentElementIndex == 0)
             {
                 // Make sure to not loop back to the last child satisfying the last node in nodeset.
                 return false;
             }
 
-            // Siblings are reached through the parent by index, which costs several bus round
-            // trips per move.
-            var parent = GetParent();
+            // Siblings are reached through the parent by index.
             var previousSiblingPath = parent.GetChildAtIndexAsync(currentElementIndex - 1).GetAwaiter().GetResult();
             if (previousSiblingPath.Item2 == NullObjectPath)
             {
@@ -258,18 +267,18 @@ namespace Activities.Desktop.Linux.Core
 
             var previousElementAccessible = _currentElement.Service.CreateAccessible(previousSiblingPath.Item2);
             _currentElement = previousElementAccessible;
+            _path = _path.Pop().Push((parent, currentElementIndex - 1));
             return true;
         }
 
         public override bool MoveToNext()
         {
-            if (IsInAttribute)
+            if (IsInAttribute || _path.IsEmpty)
             {
                 return false;
             }
 
-            var currentElementIndex = _currentElement.GetIndexInParentAsync().GetAwaiter().GetResult();
-            var parent = GetParent();
+            var (parent, currentElementIndex) = _path.Peek();
 
             // The end of the sibling list is detected only by the null object path coming back for
             // index + 1.
@@ -281,6 +290,7 @@ namespace Activities.Desktop.Linux.Core
 
             var nextElementAccessible = _currentElement.Service.CreateAccessible(nextSiblingPath.Item2);
             _currentElement = nextElementAccessible;
+            _path = _path.Pop().Push((parent, currentElementIndex + 1));
             return true;
         }
 
@@ -312,6 +322,7 @@ namespace Activities.Desktop.Linux.Core
             // Attribute state is cleared as well, so the root is always in element state.
             _attributeIndex = NoAttributeValue;
             _currentElement = _rootElement;
+            _path = ImmutableStack<(IAccessible Parent, int Index)>.Empty;
         }
 
         public override bool MoveToParent()
@@ -324,20 +335,14 @@ namespace Activities.Desktop.Linux.Core
             }
 
             // Already at the root element.
-            if (_currentElement.Equals(_rootElement))
+            if (_currentElement.Equals(_rootElement) || _path.IsEmpty)
             {
                 return false;
             }
 
-            var path = _currentElement.GetParentAsync().GetAwaiter().GetResult();
-            _currentElement = _currentElement.Service.CreateAccessible(path.Item2);
+            _currentElement = _path.Peek().Parent;
+            _path = _path.Pop();
             return true;
-        }
-
-        private IAccessible GetParent()
-        {
-            var parentPath = _currentElement.GetParentAsync().GetAwaiter().GetResult();
-            return _currentElement.Service.CreateAccessible(parentPath.Item2);
         }
 
         private string GetAttributeName()

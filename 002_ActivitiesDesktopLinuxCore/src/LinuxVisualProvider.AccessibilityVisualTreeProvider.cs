@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.IO;
 using System.Runtime.Versioning;
+using System.Text.RegularExpressions;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
@@ -19,6 +20,7 @@ using Splat;
 using Tmds.DBus.Protocol;
 using VisualProvider;
 using XdoLib;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 
 namespace Activities.Desktop.Linux.Core;
 
@@ -192,6 +194,18 @@ public class LinuxVisualProvider : IVisualProviderXPath
         if (extensionsPaths == NullObjectPath)
             return null;
 
+        // Some toolkits (GTK) give only the direct child at the point, others (Qt) the innermost
+        // element. Asking again, level by level, until no child is there gives the innermost for both.
+        while (true)
+        {
+            var (childName, childPath) = await new AccessibilityBusConnection(connection, extensionsNamess).CreateComponent(extensionsPaths)
+                .GetAccessibleAtPointAsync(atPoint.X, atPoint.Y, 0).ConfigureAwait(false);
+            if (childPath == NullObjectPath || childPath == extensionsPaths)
+                break;
+
+            (extensionsNamess, extensionsPaths) = (childName, childPath);
+        }
+
         var linuxElement = new LinuxUIElement(extensionsNamess, extensionsPaths, connection);
         // Each step moves to the parent and stops early at the top. With the default of 0 the
         // element under the point is used.
@@ -295,12 +309,12 @@ public class LinuxVisualProvider : IVisualProviderXPath
             {
                 var result = new int[4];
                 var attributes = default(XWindowAttributes);
-                XLib.XGetWindowAttributes(display, o, ref attributes);
+                XLib.XGetWindowAttributes(display, o, out attributes);
                 int x = 0, y = 0;
                 var child = default(Window);
                 // Converts each window's origin to root coordinates so it can be compared with the
                 // extents the accessibility bus reports.
-                XLib.XTranslateCoordinates(display, o, root, 0, 0, ref x, ref y, ref child);
+                XLib.XTranslateCoordinates(display, o, root, 0, 0, out x, out y, out child);
                 result[0] = x;
                 result[1] = y;
                 result[2] = attributes.width;
@@ -354,13 +368,14 @@ public class LinuxVisualProvider : IVisualProviderXPath
 
     private static (string xpathWithoutApp, string appName) GetAppName(string xpath)
     {
-        // Expects one leading character, then an app node holding "Name = '...'", then '/'. For
+        // Expects one leading character, then an app node holding "Name = '...'" (spaces around '='
+        // optional, as AccessibleXpathBuilder writes none), then '/'. For
         // "/App[@Name = 'gedit']/Button" this gives appName "gedit" and xpathWithoutApp "/Button".
         var pathWithoutApp = xpath[1..];
         var nextNodeSlash = pathWithoutApp.IndexOf('/');
         var node = pathWithoutApp[..nextNodeSlash];
         var xpathWithoutApp = pathWithoutApp[nextNodeSlash..];
-        var nodeText = node.Split("Name = '")[1];
+        var nodeText = Regex.Split(node, @"Name\s*=\s*'")[1];
         var nextQuote = nodeText.IndexOf('\'');
         var appName = nodeText[..nextQuote];
         return (xpathWithoutApp, appName);
@@ -372,14 +387,14 @@ public class LinuxVisualProvider : IVisualProviderXPath
         Window root = default, parent = default;
         var children = Array.Empty<Window>();
         uint count = 0;
-        XLib.XQueryTree(display, window, ref root, ref parent, ref children, ref count);
+        XLib.XQueryTree(display, window, out root, out parent, out children, out count);
         var ignoredRoot = default(Window);
         // Climbs parents until the parent is the root window. The result is the top-level window
         // holding the given one, or the window itself if it is already a direct child of root.
         while (root != parent)
         {
             result = parent;
-            XLib.XQueryTree(display, parent, ref ignoredRoot, ref parent, ref children, ref count);
+            XLib.XQueryTree(display, parent, out ignoredRoot, out parent, out children, out count);
         }
 
         return result;

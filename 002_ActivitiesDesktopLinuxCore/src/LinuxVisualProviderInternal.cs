@@ -10,32 +10,6 @@ namespace Activities.Desktop.Linux.Core;
 #pragma warning disable CA1031 // Do not catch general exception types
 #pragma warning disable 8618 // Non-nullable field must contain a non-null value when exiting constructor. Consider declaring as nullable.
 
-internal interface IAccessibilityBusConnection
-{
-    Connection Connection { get; }
-    string Destination { get; }
-    IAccessible CreateAccessible(string path);
-    IAction CreateAction(string path);
-    Application CreateApplication(string path);
-    Cache CreateCache(string path);
-    Collection CreateCollection(string path);
-    IComponent CreateComponent(string path);
-    IEditableText CreateEditableText(string path);
-    DeviceEventController CreateDeviceEventController(string path);
-    DeviceEventListener CreateDeviceEventListener(string path);
-    Document CreateDocument(string path);
-    Hyperlink CreateHyperlink(string path);
-    Hypertext CreateHypertext(string path);
-    Image CreateImage(string path);
-    Registry CreateRegistry(string path);
-    Selection CreateSelection(string path);
-    Socket CreateSocket(string path);
-    Table CreateTable(string path);
-    TableCell CreateTableCell(string path);
-    IText CreateText(string path);
-    Value CreateValue(string path);
-}
-
 internal interface IAccessible
 {
     Task<(string Bus, ObjectPath Path)> GetChildAtIndexAsync(int index);
@@ -108,7 +82,7 @@ internal class Status : BusObject
             writer.WriteMethodCallHeader(destination: Service.Destination,
                                          path: Path,
                                          @interface: "org.freedesktop.DBus.Properties",
-                                         method: "Set",
+                                         member: "Set",
                                          signature: "ssv");
             writer.WriteString(Interface);
             writer.WriteString("IsEnabled");
@@ -130,7 +104,7 @@ internal class Status : BusObject
             writer.WriteMethodCallHeader(destination: Service.Destination,
                                          path: Path,
                                          @interface: "org.freedesktop.DBus.Properties",
-                                         method: "Set",
+                                         member: "Set",
                                          signature: "ssv");
             writer.WriteString(Interface);
             writer.WriteString("ScreenReaderEnabled");
@@ -267,7 +241,7 @@ internal class Bus : BusObject
             writer.WriteMethodCallHeader(destination: Service.Destination,
                                          path: Path,
                                          @interface: Interface,
-                                         method: "GetAddress");
+                                         member: "GetAddress");
             return writer.CreateMessage();
         }
     }
@@ -325,7 +299,7 @@ internal class BusObject
         writer.WriteMethodCallHeader(destination: Service.Destination,
                                      path: Path,
                                      @interface: "org.freedesktop.DBus.Properties",
-                                     method: "Get",
+                                     member: "Get",
                                      signature: "ss");
         writer.WriteString(@interface);
         writer.WriteString(property);
@@ -341,7 +315,7 @@ internal class BusObject
         writer.WriteMethodCallHeader(destination: Service.Destination,
                                      path: Path,
                                      @interface: "org.freedesktop.DBus.Properties",
-                                     method: "GetAll",
+                                     member: "GetAll",
                                      signature: "s");
         writer.WriteString(@interface);
         return writer.CreateMessage();

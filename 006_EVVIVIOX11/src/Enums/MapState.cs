@@ -1,0 +1,11 @@
+namespace EVVIVIO.X11.Enums;
+
+/// <summary>
+/// The map_state of a window (X.h).
+/// </summary>
+public enum MapState
+{
+    IsUnmapped = 0,
+    IsUnviewable = 1,
+    IsViewable = 2,
+}
