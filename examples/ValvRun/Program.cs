@@ -3,11 +3,14 @@
 //   ValvRun <script.evvivio> ['{"n":5}']   runs a script file with parameter values given as JSON,
 //                                          prints its log lines and its final variables and
 //                                          parameters; exits 1 when the script fails.
+using Desktop.Core.Extensions;
+using Images.Core.Extensions;
 using Newtonsoft.Json.Linq;
 using ObsaNex.Assemblies;
 using Splat;
 using VALVINOR.Core;
 using VALVINOR.Engine;
+using VALVINOR.Extensions;
 using VALVINOR.Logic.Savers;
 
 if (args.Length == 0)
@@ -18,6 +21,11 @@ if (args.Length == 0)
 
 // The activity catalogue loads the activity packs through this service.
 Locator.CurrentMutable.RegisterConstant<IAssemblyLoadContextService>(new AssemblyLoadContextService());
+// The services the desktop activities resolve when they are created, as the Studio and the Agent
+// register them; with no X display the desktop pack stays out of the catalogue.
+Locator.CurrentMutable.RegisterFileSystem();
+if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
+    Locator.CurrentMutable.RegisterXdo().BuildsDesktopSplatRegistrations().RegisterMouseEmulator().RegisterVirtualScreen();
 ActivityManager.Reload();
 
 if (args[0] == "--list")

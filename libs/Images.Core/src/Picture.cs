@@ -1,10 +1,14 @@
+using System.Runtime.Serialization;
+
 namespace Images.Core;
 
 /// <summary>
-/// A picture held as PNG data.
+/// A picture held as PNG data. A data contract, as the engine's script files know every property type of the activities.
 /// </summary>
+[DataContract]
 public sealed class Picture
 {
+    [DataMember(Name = "Png")]
     private readonly byte[] _png;
 
     public Picture(byte[] png)
