@@ -4,15 +4,11 @@ using System.Runtime.InteropServices;
 using EVVIVIO.X11.Enums;
 
 /// <summary>
-/// An X window id (XID, C unsigned long). <see cref="None"/> is the null window.
+/// An X window id (XID, C unsigned long).
 /// </summary>
 [StructLayout(LayoutKind.Sequential)]
 public readonly record struct Window(nuint Value)
 {
-    public static Window None => default;
-
-    public static explicit operator long(Window window) => (long)window.Value;
-
     public override string ToString() => $"0x{Value:x}";
 }
 
@@ -43,7 +39,6 @@ public enum XStatus
 [Flags]
 public enum EventMask : long
 {
-    NoEventMask = 0,
     SubstructureNotifyMask = 1L << 19,
     SubstructureRedirectMask = 1L << 20,
 }
@@ -53,8 +48,6 @@ public enum EventMask : long
 /// </summary>
 public enum ImageFormat
 {
-    XYBitmap = 0,
-    XYPixmap = 1,
     ZPixmap = 2,
 }
 
@@ -63,11 +56,6 @@ public enum ImageFormat
 /// </summary>
 public enum XOpenDisplayResult
 {
-    Success = 0,
-    BadLibraryVersion = 1,
-    ConnectionRefused = 2,
-    NonXkbServer = 3,
-    BadServerVersion = 4,
 }
 
 /// <summary>

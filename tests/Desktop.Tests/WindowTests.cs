@@ -12,7 +12,7 @@ public class WindowTests
 
         var found = window.Bounds.FindXWindow();
 
-        Assert.Equal(window.Id, (ulong)(long)found!.Value);
+        Assert.Equal(window.Id, (ulong)found!.Value.Value);
         using var display = XLib.XOpenDisplay(null);
         XLib.XMoveWindow(display, found.Value, 200, 150);
         XLib.XSync(display, false);

@@ -107,7 +107,7 @@ public class ActivityTests
     [Fact]
     public void MoveWindowMovesByTheOffset()
     {
-        var window = (ulong)(long)Find(Button).GetXWindowAsync().GetAwaiter().GetResult()!.Value;
+        var window = (ulong)Find(Button).GetXWindowAsync().GetAwaiter().GetResult()!.Value.Value;
         var before = XHost.WindowPosition(window);
 
         RunOk(Script(Step<MoveWindowActivity>(("XPath", Button), ("X", 40), ("Y", 30)).Option(0)));

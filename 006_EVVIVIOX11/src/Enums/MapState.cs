@@ -5,7 +5,4 @@ namespace EVVIVIO.X11.Enums;
 /// </summary>
 public enum MapState
 {
-    IsUnmapped = 0,
-    IsUnviewable = 1,
-    IsViewable = 2,
 }

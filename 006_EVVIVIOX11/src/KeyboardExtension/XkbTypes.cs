@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 /// </summary>
 public enum XkbKeyboardSpec : uint
 {
-    XkbUseCoreKbd = 0x0100,
 }
 
 /// <summary>
@@ -15,11 +14,6 @@ public enum XkbKeyboardSpec : uint
 /// </summary>
 public enum XkbEventType : uint
 {
-    XkbNewKeyboardNotify = 0,
-    XkbMapNotify = 1,
-    XkbStateNotify = 2,
-    XkbControlsNotify = 3,
-    XkbNamesNotify = 6,
 }
 
 /// <summary>
@@ -28,12 +22,6 @@ public enum XkbEventType : uint
 [Flags]
 public enum XkbStateMask : ulong
 {
-    XkbModifierStateMask = 1 << 0,
-    XkbGroupStateMask = 1 << 4,
-    XkbGroupBaseMask = 1 << 5,
-    XkbGroupLatchMask = 1 << 6,
-    XkbGroupLockMask = 1 << 7,
-    XkbAllStateComponentsMask = 0x3fff,
 }
 
 /// <summary>
@@ -42,8 +30,6 @@ public enum XkbStateMask : ulong
 [Flags]
 public enum XkbControlsDetailMask : ulong
 {
-    XkbGroupsWrapMask = 1 << 27,
-    XkbAllControlsMask = 0xF8001FFF,
 }
 
 /// <summary>
@@ -52,9 +38,6 @@ public enum XkbControlsDetailMask : ulong
 [Flags]
 public enum XkbNamesComponentMask : uint
 {
-    XkbSymbolsNameMask = 1 << 2,
-    XkbGroupNamesMask = 1 << 12,
-    XkbAllNamesMask = 0x3fff,
 }
 
 /// <summary>

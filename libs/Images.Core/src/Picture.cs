@@ -18,8 +18,6 @@ public sealed class Picture
 
     public static Picture Empty { get; } = new([]);
 
-    public bool IsEmpty => _png.Length == 0;
-
     /// <summary>
     /// Writes the PNG data to the stream at its current position and leaves the stream after it.
     /// </summary>

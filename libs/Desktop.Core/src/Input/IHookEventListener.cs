@@ -8,7 +8,6 @@ public enum EventCode
 {
     KeyEscape = 1,
     KeyLeftControl = 29,
-    KeyRightControl = 97,
 }
 
 /// <summary>
