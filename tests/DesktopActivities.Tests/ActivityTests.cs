@@ -1,3 +1,4 @@
+using DesktopLinux.Tests;
 using System.Drawing;
 using Activities.Desktop.Core;
 using Activities.Desktop.Linux;

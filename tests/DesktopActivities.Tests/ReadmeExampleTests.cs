@@ -1,3 +1,4 @@
+using DesktopLinux.Tests;
 using VALVINOR.Logic.Savers;
 using Xunit;
 using static Engine.Tests.RunHelpers;

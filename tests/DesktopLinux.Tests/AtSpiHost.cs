@@ -13,13 +13,12 @@ namespace DesktopLinux.Tests;
 /// <summary>
 /// The accessibility host of the tests, on the X display the test script starts (DISPLAY): a
 /// private D-Bus session (its activation starts the AT-SPI bus launcher and registry, which end with
-/// it), the variables the provider checks, the desktop services the Studio registers, and
-/// gtk3-widget-factory on that accessibility bus. The processes started here are stopped by id.
+/// it), the variables the provider checks, the desktop services the Studio registers, and the
+/// test project's GTK app (its StartApp) on that accessibility bus. The processes started here are
+/// stopped by id.
 /// </summary>
-public sealed class AtSpiHost : IDisposable
+public sealed partial class AtSpiHost : IDisposable
 {
-    public const string AppName = "gtk3-widget-factory";
-
     private readonly Process _bus;
     private readonly Process _app;
     private readonly string _runtimeDir = Directory.CreateTempSubdirectory("atspi-").FullName;
@@ -40,7 +39,7 @@ public sealed class AtSpiHost : IDisposable
 
         // Asking for the address activates the accessibility bus; the app is pointed at it.
         var a11yAddress = new SessionDbus(Connection.Session, "org.a11y.Bus").CreateBus("/org/a11y/bus").GetAddressAsync().GetAwaiter().GetResult();
-        _app = Start(AppName, "", a11yAddress: a11yAddress);
+        _app = StartApp(a11yAddress);
 
         Provider = new LinuxVisualProvider();
         App = WaitFor(() => Provider.GetElementByXPathAsync($"/application[@Name = '{AppName}']/frame"));
