@@ -40,12 +40,11 @@ public class LocalizableDescriptionAttribute : Description
 }
 
 /// <summary>
-/// Text that shows what a step of the activity does.
+/// A class-level text given by a resource key.
 /// </summary>
-[AttributeUsage(AttributeTargets.Class)]
-public class LocalizableRepresentationAttribute : Attribute
+public abstract class LocalizableTextAttribute : Attribute
 {
-    public LocalizableRepresentationAttribute(string key, Type type = null)
+    protected LocalizableTextAttribute(string key, Type type)
     {
         Key = key;
         Type = type ?? typeof(LocalizedStrings);
@@ -56,32 +55,55 @@ public class LocalizableRepresentationAttribute : Attribute
     public Type Type { get; }
 
     public string Value => LocalizedText.Get(Type, Key);
+}
+
+/// <summary>
+/// Text that shows what a step of the activity does.
+/// </summary>
+[AttributeUsage(AttributeTargets.Class)]
+public class LocalizableRepresentationAttribute : LocalizableTextAttribute
+{
+    public LocalizableRepresentationAttribute(string key, Type type = null)
+        : base(key, type)
+    {
+    }
 }
 
 /// <summary>
 /// Folder of the activity in the activity panel; levels are separated by '/'.
 /// </summary>
 [AttributeUsage(AttributeTargets.Class)]
-public class LocalizablePathAttribute : Attribute
+public class LocalizablePathAttribute : LocalizableTextAttribute
 {
     public LocalizablePathAttribute(string key, Type type = null)
+        : base(key, type)
     {
-        Key = key;
+    }
+}
+
+/// <summary>
+/// Class-level texts given by resource keys, one per option, in option index order.
+/// </summary>
+public abstract class LocalizableTextListAttribute : Attribute
+{
+    protected LocalizableTextListAttribute(Type type, string[] keys)
+    {
         Type = type ?? typeof(LocalizedStrings);
+        Keys = keys ?? Array.Empty<string>();
     }
 
-    public string Key { get; }
+    public string[] Keys { get; }
 
     public Type Type { get; }
 
-    public string Value => LocalizedText.Get(Type, Key);
+    public string[] Value => LocalizedText.Get(Type, Keys);
 }
 
 /// <summary>
 /// Names of the activity's options, in option index order.
 /// </summary>
 [AttributeUsage(AttributeTargets.Class)]
-public class LocalizableOptionListAttribute : Attribute
+public class LocalizableOptionListAttribute : LocalizableTextListAttribute
 {
     public LocalizableOptionListAttribute(params string[] keys)
         : this(typeof(LocalizedStrings), keys)
@@ -89,23 +111,16 @@ public class LocalizableOptionListAttribute : Attribute
     }
 
     public LocalizableOptionListAttribute(Type type, params string[] keys)
+        : base(type, keys)
     {
-        Type = type ?? typeof(LocalizedStrings);
-        Keys = keys ?? Array.Empty<string>();
     }
-
-    public string[] Keys { get; }
-
-    public Type Type { get; }
-
-    public string[] Value => LocalizedText.Get(Type, Keys);
 }
 
 /// <summary>
 /// Descriptions of the activity's options, in option index order.
 /// </summary>
 [AttributeUsage(AttributeTargets.Class)]
-public class LocalizableOptionsDescriptionsAttribute : Attribute
+public class LocalizableOptionsDescriptionsAttribute : LocalizableTextListAttribute
 {
     public LocalizableOptionsDescriptionsAttribute(params string[] keys)
         : this(typeof(LocalizedStrings), keys)
@@ -113,14 +128,7 @@ public class LocalizableOptionsDescriptionsAttribute : Attribute
     }
 
     public LocalizableOptionsDescriptionsAttribute(Type type, params string[] keys)
+        : base(type, keys)
     {
-        Type = type ?? typeof(LocalizedStrings);
-        Keys = keys ?? Array.Empty<string>();
     }
-
-    public string[] Keys { get; }
-
-    public Type Type { get; }
-
-    public string[] Value => LocalizedText.Get(Type, Keys);
 }
