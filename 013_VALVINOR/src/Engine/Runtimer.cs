@@ -462,6 +462,14 @@ internal class Runtimer
         var tryCatch = (TryCatch)step.Activity;
         Flow flow = Flow.Normal;
         ExceptionDispatchInfo? pending = null;
+        Flow InvokeTryCatch()
+        {
+            var action = InvokeAndNext(step);
+            return action.ControlActionType == ControlActionType.Branch
+                ? RunBranch(step, action.BranchTypes, action.BranchData, -1)
+                : ToFlow(action);
+        }
+
         try
         {
             tryCatch.CurrentException = null;
@@ -471,10 +479,7 @@ internal class Runtimer
             }
             else
             {
-                var action = InvokeAndNext(step);
-                flow = action.ControlActionType == ControlActionType.Branch
-                    ? RunBranch(step, action.BranchTypes, action.BranchData, -1)
-                    : ToFlow(action);
+                flow = InvokeTryCatch();
             }
         }
         catch (StepFailedException failed)
@@ -483,10 +488,7 @@ internal class Runtimer
             tryCatch.CurrentException = failed.Info;
             try
             {
-                var action = InvokeAndNext(step);
-                flow = action.ControlActionType == ControlActionType.Branch
-                    ? RunBranch(step, action.BranchTypes, action.BranchData, -1)
-                    : ToFlow(action);
+                flow = InvokeTryCatch();
             }
             catch (StepFailedException ex)
             {
