@@ -1,4 +1,3 @@
-using BR.Json;
 using VALVINOR.XPath;
 
 using System.Text.Json.Serialization;
