@@ -6,12 +6,11 @@ using System.Text;
 using Color = SixLabors.ImageSharp.Color;
 using Image = SixLabors.ImageSharp.Image;
 using Size = SixLabors.ImageSharp.Size;
-using SixLabors.Fonts;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.Advanced;
-using SixLabors.ImageSharp.Drawing.Processing;
 using SixLabors.ImageSharp.Formats.Png;
 using SixLabors.ImageSharp.Processing;
+using SkiaSharp;
 
 namespace Runner.Core.Contacts.Visual
 {
@@ -237,32 +236,34 @@ namespace Runner.Core.Contacts.Visual
 
         private static byte[] DrawIcon(Color backgroundColor, string iconCharacters)
         {
-            var image = new Image<SixLabors.ImageSharp.PixelFormats.Rgba32>(DefaultIconSide, DefaultIconSide, (SixLabors.ImageSharp.PixelFormats.Rgba32)backgroundColor);
+            var background = (SixLabors.ImageSharp.PixelFormats.Rgba32)backgroundColor;
+            using var image = new SKBitmap(DefaultIconSide, DefaultIconSide);
+            image.Erase(new SKColor(background.R, background.G, background.B, background.A));
 
             try
             {
-                FontCollection collection = new FontCollection();
-
                 // Windows reads Verdana.ttf straight from the system fonts folder. If that file is
-                // absent, Add throws and the whole call fails.
+                // absent, the whole call fails.
                 if (OperatingSystem.IsWindows())
                 {
                     string directory = string.Empty;
                     string fileName = string.Empty;
                     directory = Environment.GetFolderPath(Environment.SpecialFolder.Fonts);
                     fileName = "Verdana.ttf";
-                    collection.Add(Path.Combine(directory, fileName));
-                    MutateFont(iconCharacters, image, collection.Families.FirstOrDefault());
+                    using var typeface = SKTypeface.FromFile(Path.Combine(directory, fileName))
+                        ?? throw new FileNotFoundException(fileName);
+                    MutateFont(iconCharacters, image, typeface);
                 }
                 else
                 {
-                    collection.AddSystemFonts();
+                    var collection = SKFontManager.Default;
 
                     // On Linux and macOS a missing font family is not an error: the icon is
                     // returned with its background only and no letters.
                     if (OperatingSystem.IsLinux())
                     {
-                        if (collection.TryGet("Arimo", System.Globalization.CultureInfo.InvariantCulture, out var fontCl))//Default Linux Font
+                        using var fontCl = collection.MatchFamily("Arimo");//Default Linux Font
+                        if (fontCl != null)
                         {
                             MutateFont(iconCharacters, image, fontCl);
                         }
@@ -270,7 +271,8 @@ namespace Runner.Core.Contacts.Visual
                     else
                     if (OperatingSystem.IsMacOS())
                     {
-                        if (collection.TryGet("Verdana", System.Globalization.CultureInfo.InvariantCulture, out var font))
+                        using var font = collection.MatchFamily("Verdana");
+                        if (font != null)
                         {
                             MutateFont(iconCharacters, image, font);
                         }
@@ -290,8 +292,7 @@ namespace Runner.Core.Contacts.Visual
 
             try
             {
-                var pngEncoder = image.GetConfiguration().ImageFormatsManager.FindEncoder(PngFormat.Instance);
-                image.Save(result, pngEncoder);
+                image.Encode(result, SKEncodedImageFormat.Png, 100);
 
                 // ToArray copies the buffer, so the stream can be disposed in finally.
                 return result.ToArray();
@@ -303,23 +304,30 @@ namespace Runner.Core.Contacts.Visual
         }
 
         /// <summary>
-        /// Centres the text using its measured size. With a 192 side and text measuring 100 by 80,
-        /// drawing starts at 46, 56.
+        /// Centres the text using its measured bounds: the middle of the letters' box lands on the
+        /// middle of the icon.
         /// </summary>
         private static void MutateFont(string iconCharacters,
-            Image<SixLabors.ImageSharp.PixelFormats.Rgba32> image,
-            FontFamily fontFamily)
+            SKBitmap image,
+            SKTypeface fontFamily)
         {
-            var font = new Font(fontFamily, DefaultDisplayNameFontSize);
+            using var font = new SKPaint
+            {
+                Typeface = fontFamily,
+                TextSize = DefaultDisplayNameFontSize,
+                Color = SKColors.White,
+                IsAntialias = true
+            };
             float offsetX = image.Width / 2f;
             float offsetY = image.Height / 2f;
 
-            var textSize = TextMeasurer.Measure(iconCharacters, new TextOptions(font));
-            float textX = offsetX - textSize.Width / 2f;
-            float textY = offsetY - textSize.Height / 2f;
+            var textSize = new SKRect();
+            font.MeasureText(iconCharacters, ref textSize);
+            float textX = offsetX - textSize.MidX;
+            float textY = offsetY - textSize.MidY;
 
-            image.Mutate(x => x.DrawText(iconCharacters, font, Color.White,
-                new PointF(textX, textY)));
+            using var canvas = new SKCanvas(image);
+            canvas.DrawText(iconCharacters, textX, textY, font);
         }
     }
 }

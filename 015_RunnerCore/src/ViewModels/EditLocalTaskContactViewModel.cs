@@ -5,7 +5,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Runner.Core.Arguments;
 using Runner.Core.Contacts.Paths;
 using Runner.Core.Contacts.Tasks;
@@ -16,7 +16,7 @@ using SixLabors.ImageSharp;
 
 namespace Runner.Core.ViewModels
 {
-    public class EditLocalTaskContactViewModel : ViewModelBase
+    public partial class EditLocalTaskContactViewModel : ViewModelBase
     {
         private readonly LocalTaskContact _model;
         private readonly List<string> _contactNames;
@@ -113,17 +113,17 @@ namespace Runner.Core.ViewModels
         public string IconPath { get; private set; }
         public string ProjectPath { get; private set; }
 
-        [Reactive] public byte[] TaskIcon { get; set; }
-        [Reactive] public string DisplayName { get; set; }
-        [Reactive] public string DisplayProjectPath { get; set; }
-        [Reactive] public string DisplayIconPath { get; set; }
-        [Reactive] public string DisplayIconLetters { get; set; }
-        [Reactive] public int DisplayIconBackgroundIndex { get; set; }
-        [Reactive] public bool WriteRobotStepsToHistory { get; set; }
-        [Reactive] public string ErrorText { get; set; }
-        [Reactive] public string Description { get; set; }
-        [Reactive] public DateTime? LastRunDateTime { get; set; }
-        [Reactive] public DateTime? NextRunDateTime { get; set; }
+        [Reactive] public partial byte[] TaskIcon { get; set; }
+        [Reactive] public partial string DisplayName { get; set; }
+        [Reactive] public partial string DisplayProjectPath { get; set; }
+        [Reactive] public partial string DisplayIconPath { get; set; }
+        [Reactive] public partial string DisplayIconLetters { get; set; }
+        [Reactive] public partial int DisplayIconBackgroundIndex { get; set; }
+        [Reactive] public partial bool WriteRobotStepsToHistory { get; set; }
+        [Reactive] public partial string ErrorText { get; set; }
+        [Reactive] public partial string Description { get; set; }
+        [Reactive] public partial DateTime? LastRunDateTime { get; set; }
+        [Reactive] public partial DateTime? NextRunDateTime { get; set; }
         public ReactiveCommand<Unit, Unit> ApplyChangesCommand { get; }
         public ReactiveCommand<Unit, Unit> CancelChangesCommand { get; }
         public ReactiveCommand<Unit, Unit> ChangeIconPathCommand { get; }

@@ -1,5 +1,5 @@
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,7 +19,7 @@ namespace Runner.Core.ViewModels;
 /// Dialog state for one server connection. Edits stay in the visible properties and reach the model
 /// only on apply; cancel reloads them from the model.
 /// </summary>
-public class EditMasterConnectionViewModel : ViewModelBase
+public partial class EditMasterConnectionViewModel : ViewModelBase
 {
     public string DisplayNameOld;
     public string LoginOld;
@@ -44,25 +44,25 @@ public class EditMasterConnectionViewModel : ViewModelBase
     #region Visual properties
 
     [Reactive]
-    public string DisplayName { get; set; }
+    public partial string DisplayName { get; set; }
     [Reactive]
-    public string Address { get; set; }
+    public partial string Address { get; set; }
     [Reactive]
-    public string Login { get; set; }
+    public partial string Login { get; set; }
     [Reactive]
-    public string Password { get; set; }
+    public partial string Password { get; set; }
     [Reactive]
-    public string? MasterVersionText { get; set; }
+    public partial string? MasterVersionText { get; set; }
     [Reactive]
-    public string ConnectionTestText { get; set; }
+    public partial string ConnectionTestText { get; set; }
     [Reactive]
-    public bool IsSuccessfulConnection { get; set; }
+    public partial bool IsSuccessfulConnection { get; set; }
     [Reactive]
-    public bool IsMasterVersionOk { get; set; }
+    public partial bool IsMasterVersionOk { get; set; }
     [Reactive]
-    public bool AutoConnect { get; set; }
+    public partial bool AutoConnect { get; set; }
     [Reactive]
-    public bool ConnectionTestSuccess { get; set; } = false;
+    public partial bool ConnectionTestSuccess { get; set; } = false;
     
     #endregion
     

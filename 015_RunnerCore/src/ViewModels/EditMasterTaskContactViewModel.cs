@@ -2,7 +2,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Text;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using SixLabors.ImageSharp;
 using Splat;
 using Runner.Core.Arguments;
@@ -15,7 +15,7 @@ using Runner.Core.Util;
 
 namespace Runner.Core.ViewModels;
 
-public class EditMasterTaskContactViewModel : ViewModelBase
+public partial class EditMasterTaskContactViewModel : ViewModelBase
 {
     private readonly MasterTaskContact _model;
     private readonly List<string> _contactNames;
@@ -143,24 +143,24 @@ public class EditMasterTaskContactViewModel : ViewModelBase
     public ITaskContact Contact => _model;
     public string IconPath { get; private set; }
     public string ProjectPath { get; private set; }
-    [Reactive] public byte[] TaskIcon { get; set; }
-    [Reactive] public string DisplayName { get; set; }
-    [Reactive] public string Version { get; set; }
-    [Reactive] public string StoredMasterConnectionName { get; set; }
-    [Reactive] public string StoredMasterProjectId { get; set; }
-    [Reactive] public string StoredMasterProjectName { get; set; }
-    [Reactive] public DateTime DownloadDateTime { get; set; }
-    [Reactive] public string DisplayIconPath { get; set; }
-    [Reactive] public string DisplayIconLetters { get; set; }
-    [Reactive] public int DisplayIconBackgroundIndex { get; set; }
-    [Reactive] public bool WriteRobotStepsToHistory { get; set; }
-    [Reactive] public string ErrorText { get; set; }
-    [Reactive] public string Description { get; set; }
-    [Reactive] public DateTime? LastRunDateTime { get; set; }
-    [Reactive] public DateTime? NextRunDateTime { get; set; }
-    [Reactive] public bool HasRollback { get; set; }
-    [Reactive] public string RollbackVersion { get; set; }
-    [Reactive] public bool IsActiveContact { get; set; }
+    [Reactive] public partial byte[] TaskIcon { get; set; }
+    [Reactive] public partial string DisplayName { get; set; }
+    [Reactive] public partial string Version { get; set; }
+    [Reactive] public partial string StoredMasterConnectionName { get; set; }
+    [Reactive] public partial string StoredMasterProjectId { get; set; }
+    [Reactive] public partial string StoredMasterProjectName { get; set; }
+    [Reactive] public partial DateTime DownloadDateTime { get; set; }
+    [Reactive] public partial string DisplayIconPath { get; set; }
+    [Reactive] public partial string DisplayIconLetters { get; set; }
+    [Reactive] public partial int DisplayIconBackgroundIndex { get; set; }
+    [Reactive] public partial bool WriteRobotStepsToHistory { get; set; }
+    [Reactive] public partial string ErrorText { get; set; }
+    [Reactive] public partial string Description { get; set; }
+    [Reactive] public partial DateTime? LastRunDateTime { get; set; }
+    [Reactive] public partial DateTime? NextRunDateTime { get; set; }
+    [Reactive] public partial bool HasRollback { get; set; }
+    [Reactive] public partial string RollbackVersion { get; set; }
+    [Reactive] public partial bool IsActiveContact { get; set; }
 
     public ReactiveCommand<Unit, Unit> ApplyChangesCommand { get; }
     public ReactiveCommand<Unit, Unit> CancelChangesCommand { get; }
@@ -246,11 +246,12 @@ public class EditMasterTaskContactViewModel : ViewModelBase
     /// <summary>
     /// Rebuilds the path after swapping the folder that sits just before a "Project" segment for
     /// DisplayName. For example, "C:\Tasks\Old\Project\main.proj" with DisplayName "New" gives
-    /// "C:\Tasks\New\Project\main.proj". A path with no "Project" segment comes back unchanged.
+    /// "C:\Tasks\New\Project\main.proj" (on Linux, "/tasks/Old/Project/main.proj" gives "/tasks/New/Project/main.proj":
+    /// the path is split on the system's separator). A path with no "Project" segment comes back unchanged.
     /// </summary>
     private string ChangeProjectPath()
     {
-        string[] folders = ProjectPath.Split('\\');
+        string[] folders = ProjectPath.Split(Path.DirectorySeparatorChar);
         StringBuilder sb = new StringBuilder();
         for (int i = 0; i < folders.Length; i++)
         {
@@ -263,7 +264,7 @@ public class EditMasterTaskContactViewModel : ViewModelBase
             // after step i has had its chance to rename it.
             if (i > 0)
             {
-                sb.Append(folders[i - 1]).Append('\\');
+                sb.Append(folders[i - 1]).Append(Path.DirectorySeparatorChar);
             }
         }
 

@@ -6,7 +6,7 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 
 using Runner.Core.Arguments;
 using Runner.Core.Contacts;
@@ -22,7 +22,7 @@ using SixLabors.ImageSharp;
 
 namespace Runner.Core.ViewModels;
 #pragma warning disable CA1822
-public sealed class EditMasterTaskImpactContactViewModel : ViewModelBase
+public sealed partial class EditMasterTaskImpactContactViewModel : ViewModelBase
 {
     private readonly List<string> _contactNames;
     /// <summary>
@@ -108,7 +108,7 @@ public sealed class EditMasterTaskImpactContactViewModel : ViewModelBase
 
     #region Параметры, настраиваемые в окне
     [Reactive]
-    public string? DisplayName { get; set; }
+    public partial string? DisplayName { get; set; }
 
     /// <summary>
     /// Имя, которое было в контакте до открытия окна изменения настроек контакта. На против, <see cref="DisplayName"/> постоянно обновляется, поэтому сравнения невозможны
@@ -119,26 +119,26 @@ public sealed class EditMasterTaskImpactContactViewModel : ViewModelBase
     /// Индекс в списке, представленном в окошке UI 
     /// </summary>
     [Reactive]
-    public int DisplayIconBackgroundIndex { get; set; }
+    public partial int DisplayIconBackgroundIndex { get; set; }
 
     [Reactive]
-    public string? DisplayIconLetters { get; set; }
+    public partial string? DisplayIconLetters { get; set; }
 
     /// <summary>
     /// Свойство не влияет на обновление иконки. Создано для хранения пути к файлу в случае установки иконки через файл пользователем. Игнорируется при обработке контакта в плагине
     /// </summary>
     public string? IconPath { get; private set; }
     [Reactive]
-    public string? Description { get; set; }
+    public partial string? Description { get; set; }
 
     [Reactive]
-    public string? ErrorText { get; set; }
+    public partial string? ErrorText { get; set; }
 
     /// <summary>
     /// Отображается в окошке и в будущим это значение не важно. Значение может быть изменено в любой момент
     /// </summary>
     [Reactive]
-    public byte[]? TaskIcon { get; set; }
+    public partial byte[]? TaskIcon { get; set; }
     #endregion
 
     public Interaction<Unit, Unit> CloseWindow { get; }
