@@ -1,17 +1,10 @@
-using System;
-
 namespace Runner.Core.RobotLaunch
 {
     /// <summary>
-    /// One launch of a task's robot.
+    /// One launch of a task's robot (<see cref="Contacts.Tasks.ITaskContact.Launches"/>). The Runner's launcher,
+    /// which starts the robot, is not in this repository, and nothing reads a launch yet.
     /// </summary>
     public interface IRobotLaunch
     {
-        DateTime StartDateTime { get; }
-
-        /// <summary>
-        /// The task's status when the launch ended: Complete, Failed or Canceled; Running while it runs.
-        /// </summary>
-        Statuses.TaskStatus Status { get; }
     }
 }
