@@ -3,6 +3,7 @@
 //   ValvRun <script.evvivio> ['{"n":5}']   runs a script file with parameter values given as JSON,
 //                                          prints its log lines and its final variables and
 //                                          parameters; exits 1 when the script fails.
+using Activities.Interactive;
 using Desktop.Core.Extensions;
 using Images.Core.Extensions;
 using Newtonsoft.Json.Linq;
@@ -22,10 +23,12 @@ if (args.Length == 0)
 // The activity catalogue loads the activity packs through this service.
 Locator.CurrentMutable.RegisterConstant<IAssemblyLoadContextService>(new AssemblyLoadContextService());
 // The services the desktop activities resolve when they are created, as the Studio and the Agent
-// register them; with no X display the desktop pack stays out of the catalogue.
+// register them, and the script dialogs; with no X display the desktop pack stays out of the catalogue.
 Locator.CurrentMutable.RegisterFileSystem();
 if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
-    Locator.CurrentMutable.RegisterXdo().BuildsDesktopSplatRegistrations().RegisterMouseEmulator().RegisterVirtualScreen();
+    Locator.CurrentMutable.RegisterXdo().BuildsDesktopSplatRegistrations().RegisterMouseEmulator().RegisterVirtualScreen()
+        .RegisterLazySingletonAnd<IMessage<MessageBox>>(() => new Interactive.Avalonia.MessageBox())
+        .RegisterLazySingletonAnd<IMessage<InputBox>>(() => new Interactive.Avalonia.InputBox());
 ActivityManager.Reload();
 
 if (args[0] == "--list")
