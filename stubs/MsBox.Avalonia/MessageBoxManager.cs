@@ -69,9 +69,7 @@ namespace MsBox.Avalonia
                 Title = _title,
                 CanResize = false,
                 SizeToContent = SizeToContent.WidthAndHeight,
-                WindowStartupLocation = owner is null ? WindowStartupLocation.CenterScreen : _location,
-                MinWidth = 300,
-                MaxWidth = 600
+                WindowStartupLocation = owner is null ? WindowStartupLocation.CenterScreen : _location
             };
 
             var buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Spacing = 8 };
@@ -86,7 +84,7 @@ namespace MsBox.Avalonia
                 return button;
             }));
 
-            var body = new DockPanel { Margin = new Thickness(16) };
+            var body = new DockPanel { Margin = new Thickness(16), MinWidth = 260, MaxWidth = 560 };
             DockPanel.SetDock(buttons, Dock.Bottom);
             body.Children.Add(buttons);
             if (_icon != Icon.None)
