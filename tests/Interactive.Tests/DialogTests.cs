@@ -91,6 +91,19 @@ public class DialogTests
         Assert.Null(result["text"]);
     }
 
+    [Fact]
+    public void StoppingTheScriptClosesTheOpenDialog()
+    {
+        var result = Prepare();
+        var run = Task.Run(() => result.Manager.StartAsync(Script(Step<MessageBox>(("Message", "Waiting"))), null, null, false));
+        var window = NextWindow();
+
+        result.Manager.Stop();
+
+        Assert.True(run.Wait(TimeSpan.FromSeconds(10)), "the run goes on");
+        Assert.False(OnUi(() => window.IsVisible));
+    }
+
     private static Task<RunResult> Start(Script script) => Task.Run(() => Run(script));
 
     private static Window NextWindow()
