@@ -1,4 +1,4 @@
-using BR.IO.Compression;
+using VALVINOR.IO.Compression;
 using System;
 using System.IO;
 using System.IO.Compression;

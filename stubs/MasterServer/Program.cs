@@ -1,18 +1,23 @@
 // Stand-in for the Master orchestration server (the server that commands other machines), which is not
 // rebuilt here. It serves only what ObsaNex.MasterConnection calls: the token endpoints, the version, the
-// runner hub (its GetLicense always refuses), the queue-confirm route and the three Idp routes.
+// runner hub (its GetLicense always refuses), the queue-confirm route and the three Idp routes; and for the Agent
+// (017): the agent hub (AgentHub.cs) and the /api/Agents routes that ask a connected Agent to start a robot, stop it
+// or disconnect, and give back what the Agent reported.
 // Settings (command line, e.g. --urls http://127.0.0.1:5000 --Login admin --Password admin):
 //   urls (default http://127.0.0.1:5000), Login and Password (default admin/admin), Version (default 1.0.0),
 //   TokenLifetimeSeconds (default 3600).
 using System.Collections.Concurrent;
 using System.Security.Claims;
 using System.Text;
+using System.Text.Json;
 using MasterServer;
+using Microsoft.AspNetCore.SignalR;
 
 var builder = WebApplication.CreateBuilder(args);
 if (string.IsNullOrEmpty(builder.Configuration["urls"]))
     builder.WebHost.UseUrls("http://127.0.0.1:5000");
 builder.Services.AddSignalR();
+builder.Services.AddSingleton<Agents>();
 
 string login = builder.Configuration["Login"] ?? "admin";
 string password = builder.Configuration["Password"] ?? "admin";
@@ -68,6 +73,53 @@ app.MapPost("/api/Token/User", (UserCredentials credentials) => Login(credential
 app.MapGet("/api/Version", () => Results.Text(version));
 
 app.MapHub<RunnerHub>("/runnerHub");
+app.MapHub<AgentHub>("/agentHub");
+
+// Requests to a connected Agent (its UID is the machine key it signed in with).
+IResult NotConnected(string uid) => Results.Text($"Agent {uid} is not connected.", statusCode: StatusCodes.Status404NotFound);
+// Multipart form: file (the script zip), entryPoint (the script inside it), parameters (JSON of the script's
+// parameter values, optional), inputParams (JSON of the run's settings such as AgentLogin, optional).
+app.MapPost("/api/Agents/{uid}/StartRobot", async (string uid, HttpRequest request, Agents agents, IHubContext<AgentHub> hub) =>
+{
+    if (!agents.IsConnected(uid))
+        return NotConnected(uid);
+    IFormCollection form = await request.ReadFormAsync();
+    IFormFile? file = form.Files["file"];
+    string? entryPoint = form["entryPoint"];
+    if (file is null || string.IsNullOrWhiteSpace(entryPoint))
+        return Results.Text("A script zip (file) and its entry script (entryPoint) are required.", statusCode: StatusCodes.Status400BadRequest);
+    using var bytes = new MemoryStream();
+    await file.CopyToAsync(bytes);
+    string inputParams = form["inputParams"].ToString() is { Length: > 0 } text ? text : "{}";
+    JsonElement input;
+    try
+    {
+        input = JsonDocument.Parse(inputParams).RootElement;
+    }
+    catch (JsonException ex)
+    {
+        return Results.Text("inputParams is not JSON: " + ex.Message, statusCode: StatusCodes.Status400BadRequest);
+    }
+    await hub.Clients.User(uid).SendAsync("StartRobot", new StartRobotRequest(bytes.ToArray(), null, entryPoint, form["parameters"].ToString(), input));
+    return Results.Text($"Start request sent to agent {uid}.");
+});
+app.MapPost("/api/Agents/{uid}/StopRobot", async (string uid, Agents agents, IHubContext<AgentHub> hub) =>
+{
+    if (!agents.IsConnected(uid))
+        return NotConnected(uid);
+    await hub.Clients.User(uid).SendAsync("StopRobot");
+    return Results.Text($"Stop request sent to agent {uid}.");
+});
+app.MapPost("/api/Agents/{uid}/Disconnect", async (string uid, Agents agents, IHubContext<AgentHub> hub) =>
+{
+    if (!agents.IsConnected(uid))
+        return NotConnected(uid);
+    await hub.Clients.User(uid).SendAsync("Disconnect");
+    return Results.Text($"Disconnect request sent to agent {uid}.");
+});
+// What the Agent reported, in order: Connected/Disconnected, Log (level, message), GetLicense, NoVacantLicense,
+// RobotException, RobotStopped, RobotFinished (message: the result JSON).
+app.MapGet("/api/Agents/{uid}/Events", (string uid, Agents agents) => Results.Json(agents.Events(uid)));
 
 app.MapPost("/api/Queues/ConfirmQueueItemProcessFinishExt", (QueueItemConfirm item) =>
 {

@@ -119,7 +119,7 @@ namespace Agent.Core.RDP
         /// <summary>
         /// Drops the client so a later Open or Close starts from no session.
         /// </summary>
-        private void OnRdpClientLost(object s, EventArgs e)
+        private void OnRdpClientLost(object s, System.EventArgs e)
         {
             AgentLogger.Warning("FreeRDP process exited.");
             SubscribeToRdpProcessEvents(subscribe: false);
