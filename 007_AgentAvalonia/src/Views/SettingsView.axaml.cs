@@ -236,7 +236,7 @@ public class SettingsView : ReactiveWindow<SettingsViewModel>
 	/// "C:\logs", the name "agent.log" and the extension ".log". The output is the chosen local
 	/// path, or an empty string if there is no top level or the dialog is cancelled.
 	/// </summary>
-	private async Task<IObservable<Unit>> ShowSaveFileDialog(InteractionContext<string, string> interaction)
+	private async Task<IObservable<Unit>> ShowSaveFileDialog(IInteractionContext<string, string> interaction)
 	{
 		var path = interaction.Input;
 		var topLevel = TopLevel.GetTopLevel(this);
