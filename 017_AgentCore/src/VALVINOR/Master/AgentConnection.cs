@@ -93,9 +93,10 @@ namespace VALVINOR.Master
         public void SendLog(DateTime dateTime, string level, string message) => _invoker?.InvokeAndForget("SendLog", dateTime, level, message);
 
         /// <summary>
-        /// Asks the Master for a competitive licence; an empty string means none is vacant.
+        /// Asks the Master for a competitive licence; an empty string means none is vacant, or the
+        /// Master could not be asked.
         /// </summary>
-        public Task<string> RequestLicense() => _invoker.PersistInvokeAsync<string>("GetLicense", _cancellation.Token);
+        public Task<string> RequestLicense() => _invoker.InvokeOrDefault("GetLicense", string.Empty, _cancellation.Token);
 
         public void SendOnNoVacantLicense() => _invoker?.InvokeAndForget("NoVacantLicense");
 
