@@ -35,7 +35,7 @@ public class TransporterTests
 
     static TransporterTests()
     {
-        // The robot loads the activity catalogue through this service, which the Agent program registers.
+        // The robot loads the activity catalogue through this service, which the program hosting the Agent registers.
         Locator.CurrentMutable.RegisterConstant<IAssemblyLoadContextService>(new AssemblyLoadContextService());
     }
 
