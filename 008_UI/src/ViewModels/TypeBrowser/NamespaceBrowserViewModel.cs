@@ -3,17 +3,17 @@ using System.Reactive.Linq;
 using DynamicData;
 using DynamicData.Binding;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 
 namespace UI.ViewModels.TypeBrowser;
 
-public class NamespaceBrowserViewModel : ReactiveObject
+public partial class NamespaceBrowserViewModel : ReactiveObject
 {
     private readonly IEnumerable<string> _namespaces;
     private readonly System.Collections.ObjectModel.ReadOnlyObservableCollection<string> _filteredNamespaces;
 
     [Reactive]
-    public string SearchQuery { get; set; }
+    public partial string SearchQuery { get; set; }
 
     public Interaction<Unit, Unit> GetSelectedInteraction { get; set; } = new();
 

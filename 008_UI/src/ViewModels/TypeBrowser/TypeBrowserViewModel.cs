@@ -4,21 +4,24 @@ using System.Reactive.Linq;
 using DynamicData;
 using DynamicData.Aggregation;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 
 namespace UI.ViewModels.TypeBrowser;
 
-public class TypeBrowserViewModel : ReactiveObject
+public partial class TypeBrowserViewModel : ReactiveObject
 {
     private readonly IEnumerable<Type> _types;
     private readonly ReadOnlyObservableCollection<Type> _filteredTypes;
+    private readonly ObservableAsPropertyHelper<IEnumerable<TypeBrowserViewModel>> _genericTypes;
+    private readonly ObservableAsPropertyHelper<Type> _createdType;
+    private readonly ObservableAsPropertyHelper<bool> _isGenericTypeDefinition;
 
     public TypeBrowserViewModel(IEnumerable<Type> types) : this(types, null)
     {
     }
 
     [Reactive]
-    public string SearchQuery { get; set; }
+    public partial string SearchQuery { get; set; }
     public string GenericParameterName { get; }
 
     public Interaction<TypeBrowserViewModel, Unit> ShowGenericTypeBrowser { get; } = new();
@@ -66,7 +69,7 @@ public class TypeBrowserViewModel : ReactiveObject
 
         this.WhenAnyValue(x => x.SelectedType)
             .Select(type => type?.IsGenericTypeDefinition ?? false)
-            .ToPropertyEx(this, x => x.IsGenericTypeDefinition);
+            .ToProperty(this, nameof(IsGenericTypeDefinition), out _isGenericTypeDefinition);
 
         this.WhenAnyValue(x => x.SelectedType)
             .Select(type =>
@@ -91,7 +94,7 @@ public class TypeBrowserViewModel : ReactiveObject
                     return null;
                 }
             })
-            .ToPropertyEx(this, x => x.GenericTypes);
+            .ToProperty(this, nameof(GenericTypes), out _genericTypes);
 
         // Switch drops the children of an earlier selection. Running a child's SelectGenericType
         // raises ShowGenericTypeBrowser with that child.
@@ -105,7 +108,7 @@ public class TypeBrowserViewModel : ReactiveObject
             .Subscribe();
 
         SelectGenericType = ReactiveCommand.Create(() => { }, this.WhenAnyValue(x => x.GenericParameterName,
-            name => name != null));
+            (string name) => name != null));
 
         // A null GenericTypes emits 0 so that a non-generic type can be created. Otherwise the
         // count is the number of children still lacking a CreatedType.
@@ -129,7 +132,7 @@ public class TypeBrowserViewModel : ReactiveObject
                 (selectedType, count) => selectedType != null && count == 0));
 
         // A parent's AutoRefresh watches this property on each child.
-        CreateType.ToPropertyEx(this, x => x.CreatedType);
+        CreateType.ToProperty(this, nameof(CreatedType), out _createdType);
     }
 
     private Type CreateTypeImpl()
@@ -153,12 +156,12 @@ public class TypeBrowserViewModel : ReactiveObject
 
     #region Type Properties
 
-    public IEnumerable<TypeBrowserViewModel> GenericTypes { [ObservableAsProperty] get; }
+    public IEnumerable<TypeBrowserViewModel> GenericTypes => _genericTypes.Value;
 
-    public Type CreatedType { [ObservableAsProperty] get; }
-    public bool IsGenericTypeDefinition { [ObservableAsProperty] get; }
+    public Type CreatedType => _createdType.Value;
+    public bool IsGenericTypeDefinition => _isGenericTypeDefinition.Value;
 
-    [Reactive] public Type SelectedType { get; set; }
+    [Reactive] public partial Type SelectedType { get; set; }
 
     private static bool ContainsSearchText(Type type, string text)
     {
