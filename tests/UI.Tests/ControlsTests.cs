@@ -206,4 +206,27 @@ public class ControlsTests
         var drag = Assert.Single(drags);
         Assert.Equal(new Point(100, 100), drag.GetPosition(window));
     }
+
+    [AvaloniaFact]
+    public void An_extension_panel_runs_its_install_command_and_can_show_the_long_version_text()
+    {
+        var installs = 0;
+        var panel = new ExtensionPanel
+        {
+            Title = "Chromium", ShortVersionDesc = "1.0", LongVersionDesc = "1.0 (needs 2.0)", IconPath = "avares://UI/Icons/",
+            Command = ReactiveCommand.Create(() => { installs++; }),
+        };
+        var window = Show(new StackPanel { Children = { panel } });
+        Assert.True(Part<TextBlock>(panel, "PART_ShortVersionDesc").IsVisible);
+        Assert.False(Part<TextBlock>(panel, "PART_LongVersionDesc").IsVisible);
+        Assert.Null(Part<Image>(panel, "PART_Icon").Source);
+
+        Click(window, panel);
+        Assert.Equal(1, installs);
+
+        panel.ForceShowLongVersionDesc = true;
+        Dispatcher.UIThread.RunJobs();
+        Assert.False(Part<TextBlock>(panel, "PART_ShortVersionDesc").IsVisible);
+        Assert.True(Part<TextBlock>(panel, "PART_LongVersionDesc").IsVisible);
+    }
 }
