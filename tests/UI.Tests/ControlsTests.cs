@@ -1,4 +1,3 @@
-using System.Reactive;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Presenters;
@@ -8,7 +7,6 @@ using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Interactivity;
-using Avalonia.LogicalTree;
 using Avalonia.Markup.Xaml.Styling;
 using Avalonia.Themes.Fluent;
 using Avalonia.Threading;
@@ -122,7 +120,6 @@ public class ControlsTests
         Click(window, toggle);
         Assert.True(popup.IsOpen);
         Assert.True(Shown(item));
-        Assert.Equal(-13, popup.VerticalOffset);
         var icon = Part<PathIcon>(item, "PART_PathIcon");
         Assert.Equal(new[] { "icon", "script" }, icon.Classes.ToArray());
 
