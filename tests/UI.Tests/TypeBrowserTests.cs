@@ -1,6 +1,8 @@
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using ReactiveUI;
+using Avalonia.Headless.XUnit;
+using UI.Assistive;
 using UI.ViewModels.TypeBrowser;
 using Xunit;
 
@@ -93,5 +95,18 @@ public class TypeBrowserTests
         });
         await vm.OkCommand.Execute();
         Assert.Equal(new[] { "System.Collections.Generic", "System.Linq" }, vm.SelectedNamespaces);
+    }
+
+    [AvaloniaFact]
+    public void A_type_made_in_the_browser_joins_the_pickers_list_before_the_browse_entry()
+    {
+        var created = typeof(Dictionary<string, int>);
+        Assert.Null(TypesManager.FindType(created));
+
+        var item = TypesManager.AddUserType(created);
+        Assert.Same(item, TypesManager.FindType(created));
+        Assert.Equal("Dictionary<string, int>", item.Representation);
+        Assert.Same(item, TypesManager.AvailableTypes[^2]);
+        Assert.Same(TypesManager.Placeholders.NewItem, TypesManager.AvailableTypes[^1]);
     }
 }
