@@ -5,6 +5,7 @@ using VALVINOR.Core;
 using VALVINOR.Engine;
 using VALVINOR.Logic;
 using VALVINOR.Logic.Params;
+using Xunit;
 
 namespace Engine.Tests;
 
@@ -104,7 +105,8 @@ internal static class RunHelpers
     public static RunResult Run(Script script, bool detailLog = false)
     {
         var result = Prepare();
-        result.Manager.StartAsync(script, null, null, detailLog).Wait(TimeSpan.FromSeconds(60));
+        // A loaded machine compiles slowly: the first run of a test process has taken up to a minute.
+        Assert.True(result.Manager.StartAsync(script, null, null, detailLog).Wait(TimeSpan.FromMinutes(5)), "the run did not end");
         return result;
     }
 }
