@@ -1,3 +1,4 @@
+using VALVINOR.BaseActivities;
 using VALVINOR.Core.Base;
 using VALVINOR.Logic;
 using Xunit;
@@ -82,5 +83,25 @@ public class RunTests
         Assert.Empty(result.Errors);
         Assert.Equal(42, script.Params.Single(p => p.Name == "result").Value);
         Assert.Equal(42, result["result"]);
+    }
+
+    [Fact]
+    public void ConditionalGoTo_jumps_back_while_its_condition_holds_and_a_missing_target_is_an_error()
+    {
+        var count = Step<Assign>(("Value", "=c + 1"), ("To", "=c"));
+        var result = Run(Script(count,
+            Step<ConditionalGoTo>(("Condition", "=c < 5"), ("Target", count.Id)),
+            Step<WriteLog>(("Text", "=\"count \" + c"))).Var("c", 0));
+
+        Assert.Empty(result.Errors);
+        Assert.Equal(new[] { "count 5" }, result.Log);
+
+        var jump = Step<ConditionalGoTo>(("Condition", "=true"), ("Target", "no-such-step"));
+        result = Run(Script(jump, Step<WriteLog>(("Text", "after"))));
+
+        var error = Assert.Single(result.Errors);
+        Assert.Same(jump, error.Step);
+        Assert.Contains("no-such-step", error.Exception.Message);
+        Assert.Empty(result.Log);
     }
 }

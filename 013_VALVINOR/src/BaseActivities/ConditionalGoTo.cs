@@ -1,4 +1,5 @@
 using VALVINOR.Core.Attributes;
+using VALVINOR.Engine.ControlActions;
 
 namespace VALVINOR.BaseActivities;
 
@@ -14,4 +15,7 @@ public class ConditionalGoTo : GoToBase
     [Description("Whether to go to the target step")]
     [IsRequired]
     public bool Condition { get; set; }
+
+    /// <inheritdoc/>
+    public override ControlAction Next() => Condition ? ControlAction.StepByID(Target, null) : ControlAction.Default;
 }

@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Text.RegularExpressions;
 using NLog;
+using VALVINOR.BaseActivities;
 using VALVINOR.Collections;
 using VALVINOR.Core;
 using VALVINOR.Core.Base;
@@ -38,7 +39,8 @@ internal class Runtimer
         Return,
         ReturnFromContainer,
         Parent,
-        SmoothStop
+        SmoothStop,
+        GoTo
     }
 
     /// <summary>
@@ -82,6 +84,9 @@ internal class Runtimer
     private readonly BranchSignal? _branch;
     private readonly IReadOnlyList<string> _namespaces;
     private readonly Dictionary<AbstractStep, string> _childScopes = new();
+
+    /// <summary>The step the last jump taken goes to.</summary>
+    private AbstractStep? _goToStep;
 
     internal Runtimer(Script script, Context context, string? scriptPath, string? directory,
         CancellationToken token, PauseTokenSource pause, BranchSignal? branch = null)
@@ -280,6 +285,16 @@ internal class Runtimer
         for (var i = start; i < childs.Count; i++)
         {
             var flow = RunStep(childs[i], i == start ? resume : null);
+            if (flow == Flow.GoTo && parent.IsAncestorOf(_goToStep!))
+            {
+                // A jump to a step in this block (or below it) goes on at that step.
+                var path = PathFrom(parent, _goToStep!);
+                start = path[0].Index;
+                resume = path.Skip(1).ToList();
+                i = start - 1;
+                continue;
+            }
+
             if (flow != Flow.Normal)
             {
                 return flow;
@@ -441,14 +456,15 @@ internal class Runtimer
                 return Flow.Parent;
             case ControlActionType.SmoothStop:
                 return Flow.SmoothStop;
+            case ControlActionType.StepByID:
+                return Flow.GoTo;
             case ControlActionType.BreakOtherBranch:
                 _branch?.BreakOthers?.Invoke();
                 return Flow.Normal;
             case ControlActionType.Exception:
                 throw new InvalidOperationException("The step asked to raise an exception.");
             default:
-                // Next, NextBranch outside a branch and StepByID outside a TryFix go on with the
-                // following step.
+                // Next and NextBranch outside a branch go on with the following step.
                 return Flow.Normal;
         }
     }
@@ -589,6 +605,11 @@ internal class Runtimer
             : RunBranch(tryFixStep, new[] { ((ExecutableStep)path[0]).Activity.GetType() }, null, -1, path);
     }
 
+    private static AbstractStep? FindStep(AbstractStep parent, string id)
+    {
+        return parent.Childs.Select(child => child.Id == id ? child : FindStep(child, id)).FirstOrDefault(step => step is not null);
+    }
+
     /// <summary>
     /// The steps from the child of <paramref name="ancestor"/> down to <paramref name="step"/>.
     /// </summary>
@@ -629,7 +650,14 @@ internal class Runtimer
             {
                 Invoke(step);
                 // A nested script that ended through SmoothStop stops this one too.
-                return SmoothStopped ? ControlAction.SmoothStop : step.Activity.Next();
+                var action = SmoothStopped ? ControlAction.SmoothStop : step.Activity.Next();
+                if (action.ControlActionType == ControlActionType.StepByID && step.Activity is GoToBase)
+                {
+                    _goToStep = FindStep(_script.RootStep, action.StepID) ?? throw new InvalidOperationException(
+                        $"The step '{step.Title}' goes to the step '{action.StepID}', which is not in the script.");
+                }
+
+                return action;
             }
             catch (Exception ex) when (!IsCancellation(ex) && ex is not StepFailedException)
             {
