@@ -43,12 +43,12 @@ public class DirectoryInformation
         Extension = directoryInfo.Extension;
         Fullname = directoryInfo.FullName;
         Parent = new DirectoryInformation(directoryInfo.Parent);
-        CreationTime = directoryInfo.CreationTimeUtc;
+        CreationTime = directoryInfo.CreationTime;
         CreationTimeUtc = directoryInfo.CreationTimeUtc;
         Exists = directoryInfo.Exists;
-        LastAccessTime = directoryInfo.LastAccessTimeUtc;
+        LastAccessTime = directoryInfo.LastAccessTime;
         LastAccessTimeUtc = directoryInfo.LastAccessTimeUtc;
-        LastWriteTime = directoryInfo.LastWriteTimeUtc;
+        LastWriteTime = directoryInfo.LastWriteTime;
         LastWriteTimeUtc = directoryInfo.LastWriteTimeUtc;
         // Root is built only when the parent exists. For a root folder, Parent is an empty
         // instance and Root stays null.

@@ -2,7 +2,8 @@
 //   ValvRun --list                         prints the activity catalogue
 //   ValvRun <script.evvivio> ['{"n":5}']   runs a script file with parameter values given as JSON,
 //                                          prints its log lines and its final variables and
-//                                          parameters; exits 1 when the script fails.
+//                                          parameters; exits 1 when the script fails, 2 when the
+//                                          file or the parameters are wrong.
 using Desktop.Core.Extensions;
 using Images.Core.Extensions;
 using Newtonsoft.Json.Linq;
@@ -46,14 +47,19 @@ if (script is null)
     return 2;
 }
 
-if (args.Length > 1)
+try
 {
-    foreach (var (name, token) in JObject.Parse(args[1]))
+    foreach (var (name, token) in args.Length > 1 ? JObject.Parse(args[1]) : new JObject())
     {
         var parameter = script.Params.FirstOrDefault(p => p.Name == name)
                         ?? throw new ArgumentException($"the script has no parameter '{name}'");
         parameter.Value = token!.ToObject(parameter.Type ?? typeof(object));
     }
+}
+catch (Exception ex)
+{
+    Console.Error.WriteLine($"bad parameters {args[1]}: {ex.Message}");
+    return 2;
 }
 
 var failed = false;

@@ -99,6 +99,8 @@ public sealed class FilesTests : IDisposable
         var dir = (DirectoryInformation)vars["dirInfo"]!;
         Assert.Equal(("sub", P("sub"), true), (dir.Name, dir.Fullname, dir.Exists));
         Assert.Equal(_dir, dir.Parent.Fullname);
+        // The folder's local time, as FileInFormation gives a file's.
+        Assert.Equal((Directory.GetLastWriteTime(P("sub")), DateTimeKind.Local), (dir.LastWriteTime, dir.LastWriteTime.Kind));
     }
 
     [Fact]
