@@ -1,4 +1,3 @@
-using ReactiveUI.Fody.Helpers;
 using ReactiveUI;
 using System.Numerics;
 using System.Reactive.Disposables;
@@ -21,7 +20,7 @@ namespace UI.Flowchart.ViewModels;
 /// An arrow from a source node connector to an optional end node. Its path is rebuilt when an
 /// attached node resizes or moves, or when a detached connector moves.
 /// </summary>
-public sealed class ArrowViewModel : FlowchartItemViewModel
+public sealed partial class ArrowViewModel : FlowchartItemViewModel
 {
     private const bool DisplayPathGraph = false;
 
@@ -31,6 +30,7 @@ public sealed class ArrowViewModel : FlowchartItemViewModel
     private NodeConnectorViewModel _sourceNodeConnector;
     private NodeViewModel? _previousStartNode;
     private NodeViewModel? _previousEndNode;
+    private ObservableAsPropertyHelper<bool>? _isAttachedNodesHasSameParent;
 
     public ArrowViewModel(NodeConnectorViewModel sourceNodeConnector, NodeViewModel? endNode, FlowchartViewModel flowchart, bool isEndBeingDragged) : base(flowchart)
     {
@@ -87,7 +87,7 @@ public sealed class ArrowViewModel : FlowchartItemViewModel
                     ContainerNodeViewModel? endParent = x.endNode.ParentContainerNode;
 
                     return sourceParent == endParent;
-                }).ToPropertyEx(this, x => x.IsAttachedNodesHasSameParent)
+                }).ToProperty(this, nameof(IsAttachedNodesHasSameParent), out _isAttachedNodesHasSameParent)
                 .DisposeWith(d);
 
             // Skip(1) drops the value WhenAnyValue emits on subscribe, so only real drag start and
@@ -121,7 +121,7 @@ public sealed class ArrowViewModel : FlowchartItemViewModel
     public ArrowConnectorViewModel EndArrowConnector { get; private set; }
     public ReadOnlyCollection<Vector2> Path => _arrowPathBuilder.Path;
     public NodeConnectorViewModel SourceNodeConnector => _sourceNodeConnector;
-    [ObservableAsProperty] internal bool IsAttachedNodesHasSameParent { get; }
+    internal bool IsAttachedNodesHasSameParent => _isAttachedNodesHasSameParent?.Value ?? false;
     private ReactiveCommand<bool, Unit> InvokeConnectionChangedCommand { get; set; }
 
     internal override void AddToPosition(float xChange, float yChange)

@@ -1,11 +1,11 @@
-using ReactiveUI.Fody.Helpers;
 using ReactiveUI;
+using ReactiveUI.SourceGenerators;
 using System.Reactive;
 using UI.Flowchart.Models;
 
 namespace UI.Flowchart.ViewModels;
 
-public abstract class FlowchartItemViewModel : ReactiveObject, IActivatableViewModel
+public abstract partial class FlowchartItemViewModel : ReactiveObject, IActivatableViewModel
 {
     protected readonly FlowchartViewModel _flowchart;
 
@@ -22,9 +22,9 @@ public abstract class FlowchartItemViewModel : ReactiveObject, IActivatableViewM
     }
 
     public ViewModelActivator Activator { get; }
-    [Reactive] public bool IsVisible { get; set; }
-    [Reactive] public bool IsSelected { get; private set; }
-    [Reactive] public int ZIndex { get; internal set; }
+    [Reactive] public partial bool IsVisible { get; set; }
+    [Reactive] public partial bool IsSelected { get; private set; }
+    [Reactive] public partial int ZIndex { get; internal set; }
     public bool IsDisplayed { get; set; }
     public ReactiveCommand<bool, Unit> SelectCommand { get; set; }
     internal virtual bool Display => true;

@@ -1,0 +1,7 @@
+namespace UI.Flowchart.Enums;
+
+public enum ConnectionAction
+{
+    Connected,
+    Disconnected
+}

@@ -1,0 +1,9 @@
+namespace UI.Flowchart.Enums;
+
+public enum NodeSide
+{
+    Top,
+    Right,
+    Bottom,
+    Left
+}
