@@ -46,8 +46,8 @@ public sealed partial class FlowchartViewModel : ReactiveObject, IActivatableVie
     public Func<IEnumerable<FlowchartItemViewModel>> ItemsToDisplayProvider { get; }
 
     [Reactive] public partial Script? Script { get; set; }
-    [Reactive] public partial float Width { get; private set; }
-    [Reactive] public partial float Height { get; private set; }
+    [Reactive] public partial double Width { get; private set; }
+    [Reactive] public partial double Height { get; private set; }
     [Reactive] public partial bool IsDragOver { get; set; }
     public bool IsVisible { get; set; }
 

@@ -86,10 +86,13 @@ public sealed class ArrowPathBuilder
     /// </summary>
     private static List<Vector2>? Route(Vector2 from, Vector2 to, List<RectangleBounds> obstacles, int heading)
     {
+        // The grid spans both ends and every node near the straight way between them, so a
+        // detour around those nodes fits; nodes farther off cannot be in the way.
         float minX = Math.Min(from.X, to.X), minY = Math.Min(from.Y, to.Y);
         float maxX = Math.Max(from.X, to.X), maxY = Math.Max(from.Y, to.Y);
+        RectangleBounds near = new RectangleBounds(minX, minY, maxX - minX, maxY - minY).Inflate(10 * CellSize);
 
-        foreach (RectangleBounds r in obstacles)
+        foreach (RectangleBounds r in obstacles.Where(x => x.Intersects(near)))
         {
             minX = Math.Min(minX, r.Left);
             minY = Math.Min(minY, r.Top);

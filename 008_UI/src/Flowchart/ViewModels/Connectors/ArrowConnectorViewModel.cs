@@ -71,10 +71,13 @@ public sealed partial class ArrowConnectorViewModel : ConnectorViewModel
 
     /// <summary>
     /// The end follows the pointer and attaches to the topmost node under it other than the
-    /// arrow's own source.
+    /// arrow's own source. The start stays on the source.
     /// </summary>
     private void MoveOnDrag(Vector2 position)
     {
+        if (IsStart)
+            return;
+
         _freePosition = position;
 
         NodeViewModel? node = _flowchart.FindNodeAt(position, Arrow.SourceNodeConnector.ParentNode);
