@@ -3,6 +3,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using ObsaNex.Assemblies;
 using Splat;
+using UI.DragDrop;
 using UI.Flowchart.Models;
 using UI.Flowchart.ViewModels;
 using UI.Flowchart.ViewModels.Connectors.NodeConnectors.Conditional;
@@ -199,5 +200,34 @@ public class FlowchartTests
         Assert.Equal(new[] { sleep, writeLog, @if }, script.RootStep.Childs);
         Assert.Contains("Sleep->WriteLog", Arrows(flowchart));
         Assert.Contains("WriteLog->If", Arrows(flowchart));
+    }
+
+    [Fact]
+    public async Task A_step_dragged_from_the_activities_drops_into_a_container_that_may_hold_it()
+    {
+        Script script = NewScript();
+        AbstractStep @if = Add<If>(script.RootStep);
+        AbstractStep writeLog = Add<WriteLog>(@if.Childs[0]);
+        FlowchartViewModel flowchart = await LoadAsync(script);
+        var ifTrue = (ContainerNodeViewModel)Node(flowchart, @if.Childs[0]);
+        NodeViewModel writeLogNode = Node(flowchart, writeLog);
+
+        // As the Flowchart control does on drag over and drop.
+        var @case = new StepDragData(new List<AbstractStep> { StepFactory.Create(typeof(Case)) }, null);
+        await ifTrue.ValidateDragOverCommand.Execute(@case);
+        Assert.False(ifTrue.IsDragOverValid); // a case belongs in a switch
+
+        AbstractStep sleep = StepFactory.Create(typeof(Sleep));
+        var drag = new StepDragData(new List<AbstractStep> { sleep }, null) { DropPositionOnFlowchart = new Vector2(writeLogNode.X, writeLogNode.Y - 5) };
+        await ifTrue.ValidateDragOverCommand.Execute(drag);
+        Assert.True(ifTrue.IsDragOverValid);
+        await ifTrue.DropStepCommand.Execute(drag);
+
+        Assert.Equal(new[] { sleep, writeLog }, @if.Childs[0].Childs);
+        NodeViewModel sleepNode = Node(flowchart, sleep);
+        Assert.Equal(ifTrue, sleepNode.ParentContainerNode);
+        Assert.True(Inside(B(sleepNode), B(ifTrue)));
+        Assert.Contains("Sleep->WriteLog", Arrows(flowchart));
+        Assert.Contains("IfTrue->Sleep", Arrows(flowchart));
     }
 }

@@ -165,7 +165,8 @@ public sealed partial class FlowchartViewModel : ReactiveObject, IActivatableVie
     }
 
     /// <summary>
-    /// A node dropped onto a container moves into it, at the end, if the rules allow.
+    /// A node dropped onto a container moves into it where it was dropped (or else at the end), if
+    /// the rules allow.
     /// </summary>
     internal void DropNode(NodeViewModel node, Vector2 position)
     {
@@ -177,7 +178,7 @@ public sealed partial class FlowchartViewModel : ReactiveObject, IActivatableVie
         if (container is null || container == node.ParentContainerNode)
             return;
 
-        if (MoveNode(node, container, container.Step!.Childs.Count))
+        if (MoveNode(node, container, container.IndexAt(position.Y)) || MoveNode(node, container, container.Step!.Childs.Count))
             RebuildArrows();
     }
 
@@ -187,7 +188,7 @@ public sealed partial class FlowchartViewModel : ReactiveObject, IActivatableVie
     /// </summary>
     internal static bool CanPlace(AbstractStep parent, int index, AbstractStep step)
     {
-        if (!step.IsDragable || step.IsRoot || step == parent || step.IsAncestorOf(parent) || !parent.CanHasChilds)
+        if (!step.IsDragable || step == parent || step.IsAncestorOf(parent) || !parent.CanHasChilds)
             return false;
 
         Type? type = TypeOf(step);
@@ -228,7 +229,7 @@ public sealed partial class FlowchartViewModel : ReactiveObject, IActivatableVie
     /// <summary>
     /// Moves a node's step to an index in a container's step, and the node with it.
     /// </summary>
-    private bool MoveNode(NodeViewModel node, ContainerNodeViewModel container, int index)
+    internal bool MoveNode(NodeViewModel node, ContainerNodeViewModel container, int index)
     {
         AbstractStep step = node.Step!;
         AbstractStep parent = container.Step!;
@@ -248,7 +249,7 @@ public sealed partial class FlowchartViewModel : ReactiveObject, IActivatableVie
         return true;
     }
 
-    private void RebuildArrows()
+    internal void RebuildArrows()
     {
         foreach (ArrowViewModel arrow in Items.OfType<ArrowViewModel>().ToList())
             _ = arrow.RemoveFromFlowchartAsync();

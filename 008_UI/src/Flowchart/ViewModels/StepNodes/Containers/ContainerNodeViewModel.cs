@@ -1,6 +1,8 @@
 using System.Numerics;
+using System.Reactive;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
+using UI.DragDrop;
 using UI.Flowchart.Models;
 using UI.Flowchart.ViewModels.Connectors.NodeConnectors;
 using UI.Flowchart.ViewModels.Connectors.NodeConnectors.Conditional;
@@ -29,6 +31,8 @@ public sealed partial class ContainerNodeViewModel : NodeViewModel
             flowchart.RootNode = this;
 
         IsExpanded = step.IsExpanded;
+        ValidateDragOverCommand = ReactiveCommand.Create<StepDragData>(data => IsDragOverValid = CanTake(data, _childNodes.Count));
+        DropStepCommand = ReactiveCommand.CreateFromTask<StepDragData>(DropStepsAsync);
 
         this.WhenAnyValue(x => x.IsExpanded)
             .Subscribe(isExpanded =>
@@ -49,6 +53,12 @@ public sealed partial class ContainerNodeViewModel : NodeViewModel
     public NodeConnectorViewModel? FirstChildConnector => IsRoot ? StartNode?.OutConnector : HeaderConnector;
 
     public InternalContainerHeaderConnectorViewModel? HeaderConnector { get; private set; }
+
+    /// <summary>Whether the dragged steps may be dropped into this container (IsDragOverValid).</summary>
+    public ReactiveCommand<StepDragData, Unit> ValidateDragOverCommand { get; }
+
+    /// <summary>Puts the dragged steps into this container, where they were dropped.</summary>
+    public ReactiveCommand<StepDragData, Unit> DropStepCommand { get; }
 
     [Reactive] public partial bool IsExpanded { get; set; }
     [Reactive] public partial bool IsDragOver { get; set; }
@@ -241,6 +251,12 @@ public sealed partial class ContainerNodeViewModel : NodeViewModel
             ParentContainerNode?.FitToChildren();
     }
 
+    /// <summary>
+    /// The index among the children at which something dropped at a height goes: after every child
+    /// whose middle lies above it.
+    /// </summary>
+    internal int IndexAt(float y) => _childNodes.Count(x => x.Y + x.Height / 2 < y);
+
     internal void InsertChild(int index, NodeViewModel node)
     {
         _childNodes.Insert(Math.Clamp(index, 0, _childNodes.Count), node);
@@ -252,6 +268,58 @@ public sealed partial class ContainerNodeViewModel : NodeViewModel
     {
         _childNodes.Remove(node);
         FitToChildren();
+    }
+
+    private bool CanTake(StepDragData data, int index) =>
+        IsExpanded && data.Steps.Count > 0 && data.Steps.All(x => FlowchartViewModel.CanPlace(Step!, index, x));
+
+    /// <summary>
+    /// Steps dragged from the flowchart move with their nodes; new steps (from the activity panel)
+    /// are inserted and get nodes. They go where they were dropped, or else at the end.
+    /// </summary>
+    private async Task DropStepsAsync(StepDragData data)
+    {
+        int index = IndexAt(data.DropPositionOnFlowchart.Y);
+
+        if (!CanTake(data, index))
+        {
+            index = _childNodes.Count;
+
+            if (!CanTake(data, index))
+                return;
+        }
+
+        Vector2 position = data.DropPositionOnFlowchart;
+
+        foreach (AbstractStep step in data.Steps)
+        {
+            NodeViewModel? node = _flowchart.FindStepNode(step);
+
+            if (node is not null)
+            {
+                _flowchart.MoveNode(node, this, index);
+            }
+            else
+            {
+                Step!.Insert(index, new[] { step });
+                step.SetFlowchartStepPosition(position);
+                node = CreateNode(step);
+                InsertChild(Step.Childs.IndexOf(step), node);
+                await node.AddToFlowchartAsync();
+
+                if (node is ContainerNodeViewModel container)
+                {
+                    await container.GenerateChildNodesRecursiveAsync();
+                    container.RepositionChildNodesRecursive(false);
+                }
+            }
+
+            node.SetPosition(position.X, position.Y);
+            position.Y = node.Y + node.Height + Spacing;
+            index = Step!.Childs.IndexOf(step) + 1;
+        }
+
+        _flowchart.RebuildArrows();
     }
 
     private NodeViewModel CreateNode(AbstractStep step)
