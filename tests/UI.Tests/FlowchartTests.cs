@@ -133,8 +133,18 @@ public class FlowchartTests
         List<Vector2>? recalculated = null;
         arrow.PathRecalculated += (_, path) => recalculated = path.ToList();
 
-        // The condition now stands between the sleep and the log step.
+        int dragEvents = 0;
+        flowchart.NodePositionChangedOnDrag += (_, _) => dragEvents++;
+        int zIndex = writeLogNode.ZIndex;
+
+        // Dragged as the node control drags: the node draws above all while the condition ends up
+        // between the sleep and the log step.
+        writeLogNode.IsDragging = true;
+        Assert.True(flowchart.Items.OfType<NodeViewModel>().Where(x => x != writeLogNode).All(x => x.ZIndex < writeLogNode.ZIndex));
         writeLogNode.SetPosition(writeLogNode.X, ifNode.Y + ifNode.Height + 100);
+        writeLogNode.IsDragging = false;
+        Assert.Equal(zIndex, writeLogNode.ZIndex);
+        Assert.Equal(1, dragEvents);
 
         Assert.Equal(new Vector2(writeLogNode.X, ifNode.Y + ifNode.Height + 100), writeLog.PositionOnFlowchart);
         Assert.NotNull(recalculated);

@@ -3,6 +3,7 @@ using System.Numerics;
 using System.Reactive;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
+using UI.Flowchart.Enums;
 using UI.Flowchart.Models;
 using UI.Flowchart.ViewModels.Connectors.NodeConnectors;
 using UI.Flowchart.ViewModels.Connectors.NodeConnectors.Conditional;
@@ -130,21 +131,23 @@ public sealed partial class FlowchartViewModel : ReactiveObject, IActivatableVie
     }
 
     /// <summary>
-    /// Applies an arrow whose end was dropped: a go-to's "true" arrow sets (or clears) its target;
-    /// any other arrow makes the step it now leads to follow its source, if the rules allow. The
-    /// arrows are then read again from the script, so a refused connection springs back.
+    /// Applies an arrow whose end was dropped: a go-to's "true" arrow sets its target, or clears
+    /// it when pulled off it; any other arrow makes the step it now leads to follow its source, if
+    /// the rules allow. The arrows are then read again from the script, so a refused connection
+    /// springs back.
     /// </summary>
-    internal void ApplyConnection(ArrowViewModel arrow)
+    internal void ApplyConnection(ConnectionChangedEventArgs args)
     {
+        ArrowViewModel arrow = args.ArrowConnector.Arrow;
         NodeConnectorViewModel source = arrow.SourceNodeConnector;
         NodeViewModel? target = arrow.EndArrowConnector.AttachedNode;
 
         if (source is GoToConditionTrueConnectorViewModel)
         {
-            if (target is null)
-                source.ParentNode.Step!.SetPropertyValue(nameof(GoToBase.Target), null!);
-            else if (target.Step is not null && target != source.ParentNode)
+            if (target?.Step is not null && target != source.ParentNode)
                 source.ParentNode.Step!.SetPropertyValue(nameof(GoToBase.Target), target.Step.Id);
+            else if (target is null && args.Action == ConnectionAction.Disconnected)
+                source.ParentNode.Step!.SetPropertyValue(nameof(GoToBase.Target), null!);
         }
         else if (target?.Step is not null && RootNode is not null)
         {

@@ -69,6 +69,14 @@ public sealed partial class ArrowConnectorViewModel : ConnectorViewModel
         RaisePositionChanged();
     }
 
+    internal override async Task RemoveFromFlowchartAsync()
+    {
+        await base.RemoveFromFlowchartAsync();
+
+        if (AttachedNode is not null)
+            AttachedNode.BoundsChanged -= HandleAttachedNodeBoundsChanged;
+    }
+
     /// <summary>
     /// The end follows the pointer and attaches to the topmost node under it other than the
     /// arrow's own source. The start stays on the source.

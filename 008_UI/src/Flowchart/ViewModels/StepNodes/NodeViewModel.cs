@@ -223,7 +223,7 @@ public abstract partial class NodeViewModel : FlowchartItemViewModel, IStepProvi
 
     private protected void AddConnector(NodeConnectorViewModel connector) => _connectors.Add(connector);
 
-    internal void InvokeConnectionChangedByUser(ConnectionChangedEventArgs args) => _flowchart.ApplyConnection(args.ArrowConnector.Arrow);
+    internal void InvokeConnectionChangedByUser(ConnectionChangedEventArgs args) => _flowchart.ApplyConnection(args);
 
     internal bool IsInSubtree(NodeViewModel? node) => node is not null && node.EnumerateParents(true).Contains(this);
 
