@@ -85,7 +85,7 @@ public class ExtensionView : ReactiveUserControl<ExtensionViewModel>
         return $"avares://PluginInstaller/Icons/{icon}";
     }
 
-    private async Task HandleShowMessageAsync(InteractionContext<InstallableExtension.InstallationResult, Unit> context)
+    private async Task HandleShowMessageAsync(IInteractionContext<InstallableExtension.InstallationResult, Unit> context)
     {
         // A null message or caption becomes empty, so the box always receives strings.
         var message = context.Input.Message ?? string.Empty;

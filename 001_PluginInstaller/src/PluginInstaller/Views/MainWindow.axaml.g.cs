@@ -11,7 +11,6 @@ namespace PluginInstaller.Views {
     using Avalonia.Markup.Xaml;
     using Avalonia.Markup.Xaml.MarkupExtensions;
     using Avalonia.Markup.Xaml.Templates;
-    using AnimatedImage.Avalonia;
     using PluginInstaller.Controls;
     using System.Reactive.Disposables;
     using ReactiveUI;
