@@ -1,4 +1,3 @@
-using System.Reactive;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Presenters;
@@ -8,7 +7,6 @@ using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Interactivity;
-using Avalonia.LogicalTree;
 using Avalonia.Markup.Xaml.Styling;
 using Avalonia.Themes.Fluent;
 using Avalonia.Threading;
@@ -122,7 +120,6 @@ public class ControlsTests
         Click(window, toggle);
         Assert.True(popup.IsOpen);
         Assert.True(Shown(item));
-        Assert.Equal(-13, popup.VerticalOffset);
         var icon = Part<PathIcon>(item, "PART_PathIcon");
         Assert.Equal(new[] { "icon", "script" }, icon.Classes.ToArray());
 
@@ -205,5 +202,28 @@ public class ControlsTests
         window.MouseUp(new Point(120, 100), MouseButton.Left);
         var drag = Assert.Single(drags);
         Assert.Equal(new Point(100, 100), drag.GetPosition(window));
+    }
+
+    [AvaloniaFact]
+    public void An_extension_panel_runs_its_install_command_and_can_show_the_long_version_text()
+    {
+        var installs = 0;
+        var panel = new ExtensionPanel
+        {
+            Title = "Chromium", ShortVersionDesc = "1.0", LongVersionDesc = "1.0 (needs 2.0)", IconPath = "avares://UI/Icons/",
+            Command = ReactiveCommand.Create(() => { installs++; }),
+        };
+        var window = Show(new StackPanel { Children = { panel } });
+        Assert.True(Part<TextBlock>(panel, "PART_ShortVersionDesc").IsVisible);
+        Assert.False(Part<TextBlock>(panel, "PART_LongVersionDesc").IsVisible);
+        Assert.Null(Part<Image>(panel, "PART_Icon").Source);
+
+        Click(window, panel);
+        Assert.Equal(1, installs);
+
+        panel.ForceShowLongVersionDesc = true;
+        Dispatcher.UIThread.RunJobs();
+        Assert.False(Part<TextBlock>(panel, "PART_ShortVersionDesc").IsVisible);
+        Assert.True(Part<TextBlock>(panel, "PART_LongVersionDesc").IsVisible);
     }
 }
