@@ -4,7 +4,6 @@
 // present. The extension itself and its host program are not in the repository: the manifest names them.
 using System;
 using System.IO;
-using System.Text.Json;
 using System.Threading.Tasks;
 
 namespace PluginInstaller.InstallableExtension;
@@ -30,36 +29,6 @@ public class ChromiumExtensionProvider : ExtensionProvider
 
     protected override string[] ProgramNames => _programNames;
 
-    public override Task<InstallationResult> TryInstallExtensionAsync()
-    {
-        if (ProgramPath is null)
-        {
-            return Task.FromResult(NotFound());
-        }
-
-        NativeHost.WriteManifest(ManifestPath, "allowed_origins", $"chrome-extension://{ExtensionId}/");
-        return Task.FromResult(new InstallationResult(true, string.Format(Resources.UIElements.Extension_Registered, ProgramPath, ManifestPath), Type.ToString()));
-    }
-}
-
-/// <summary>
-///     The native-messaging host that the browser extensions start: the web host program beside the installer.
-/// </summary>
-internal static class NativeHost
-{
-    public const string Name = "com.evvivio.webhost";
-
-    public static void WriteManifest(string path, string allowedKey, string allowed)
-    {
-        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-        var manifest = new System.Collections.Generic.Dictionary<string, object>
-        {
-            ["name"] = Name,
-            ["description"] = "EVVIVIO web host",
-            ["path"] = Path.Combine(AppContext.BaseDirectory, "WebHost"),
-            ["type"] = "stdio",
-            [allowedKey] = new[] { allowed },
-        };
-        File.WriteAllText(path, JsonSerializer.Serialize(manifest, new JsonSerializerOptions { WriteIndented = true }));
-    }
+    public override Task<InstallationResult> TryInstallExtensionAsync() =>
+        RegisterWithBrowserAsync(ManifestPath, "allowed_origins", $"chrome-extension://{ExtensionId}/");
 }

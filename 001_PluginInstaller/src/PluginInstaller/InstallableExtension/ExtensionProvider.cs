@@ -1,3 +1,5 @@
+using System;
+using System.ComponentModel;
 using System.IO;
 using System.Threading.Tasks;
 
@@ -58,8 +60,37 @@ public abstract class ExtensionProvider
             return NotFound();
         }
 
-        var (_, output) = await Processes.RunAsync(program, versionArgument).ConfigureAwait(false);
-        var version = new StringReader(output).ReadLine()?.Trim();
-        return new(true, string.Format(Resources.UIElements.Extension_ProgramFound, program, version), Type.ToString());
+        try
+        {
+            var (_, output) = await Processes.RunAsync(program, versionArgument).ConfigureAwait(false);
+            var version = new StringReader(output).ReadLine()?.Trim();
+            return new(true, string.Format(Resources.UIElements.Extension_ProgramFound, program, version), Type.ToString());
+        }
+        catch (Win32Exception ex)
+        {
+            return new(false, ex.Message, Type.ToString());
+        }
+    }
+
+    /// <summary>
+    ///     Registers the extension with the browser found: writes the native-messaging host manifest where it reads it.
+    /// </summary>
+    protected Task<InstallationResult> RegisterWithBrowserAsync(string manifestPath, string allowedKey, string allowed)
+    {
+        if (ProgramPath is not { } browser)
+        {
+            return Task.FromResult(NotFound());
+        }
+
+        try
+        {
+            NativeHost.WriteManifest(manifestPath, allowedKey, allowed);
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            return Task.FromResult(new InstallationResult(false, ex.Message, Type.ToString()));
+        }
+
+        return Task.FromResult(new InstallationResult(true, string.Format(Resources.UIElements.Extension_Registered, browser, manifestPath), Type.ToString()));
     }
 }

@@ -23,14 +23,6 @@ public class FirefoxExtensionProvider : ExtensionProvider
 
     protected override string[] ProgramNames => ["firefox", "firefox-esr"];
 
-    public override Task<InstallationResult> TryInstallExtensionAsync()
-    {
-        if (ProgramPath is null)
-        {
-            return Task.FromResult(NotFound());
-        }
-
-        NativeHost.WriteManifest(ManifestPath, "allowed_extensions", ExtensionId);
-        return Task.FromResult(new InstallationResult(true, string.Format(Resources.UIElements.Extension_Registered, ProgramPath, ManifestPath), Type.ToString()));
-    }
+    public override Task<InstallationResult> TryInstallExtensionAsync() =>
+        RegisterWithBrowserAsync(ManifestPath, "allowed_extensions", ExtensionId);
 }
