@@ -105,7 +105,9 @@ namespace MsBox.Avalonia
             body.Children.Add(new SelectableTextBlock { Text = _text, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 0, 0, 16) });
             window.Content = body;
 
-            var closed = new TaskCompletionSource<ButtonResult>();
+            // Completed after the window has closed, so a caller that shuts the application down on the result
+            // does it once the box is gone.
+            var closed = new TaskCompletionSource<ButtonResult>(TaskCreationOptions.RunContinuationsAsynchronously);
             window.Closed += (_, _) => closed.TrySetResult(result);
             if (owner is null)
                 window.Show();
