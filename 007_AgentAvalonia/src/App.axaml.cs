@@ -77,6 +77,7 @@ namespace Agent.Avalonia
                 ScriptVariantEnvironment scriptVarientEnvirement = new ScriptVariantEnvironment();
                 Locator.CurrentMutable
               .RegisterFingerprint()
+              .RegisterLazySingletonAnd<IAssemblyLoadContextService>(() => new AssemblyLoadContextService())
               .RegisterFileSystem()
               .RegisterXdo()
               .BuildsDesktopSplatRegistrations()

@@ -194,7 +194,7 @@ public class SettingsView : ReactiveWindow<SettingsViewModel>
 			// The handler sits on a shared interaction and is disposed when the window
 			// deactivates. The warning box is modal over this window, and the output is set once
 			// it closes.
-			MessageInteractions.ConnectionError.RegisterHandler(context => Observable.Start(async () =>
+			MessageInteractions.ConnectionError.RegisterHandler(context => Observable.StartAsync(async () =>
 				{
 					var box = MessageBoxManager
 						.GetMessageBoxStandard("Agent", context.Input, MsBox.Avalonia.Enums.ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Warning, WindowStartupLocation.CenterOwner);
