@@ -56,9 +56,9 @@ public class SettingsViewTests
         }
     }
 
-    private static SettingsView Show(string url, string uid, out SettingsViewModel viewModel)
+    private static SettingsView Show(string url, string uid, out SettingsViewModel viewModel, params string[] more)
     {
-        var options = Parser.Default.ParseArguments<ConnectOptions>(["--url", url, "--uid", uid]).Value;
+        var options = Parser.Default.ParseArguments<ConnectOptions>(["--url", url, "--uid", uid, .. more]).Value;
         viewModel = new SettingsViewModel(new Transporter(new EmptyRdpClientFactory(), options), options);
         var window = new SettingsView { ViewModel = viewModel };
         window.Show();
@@ -93,6 +93,18 @@ public class SettingsViewTests
         Press(window);
         await Until(() => Status(window) == "Disconnected", "Disconnected");
         await Until(() => ButtonText(window) == "Connect" && window.FindControl<Button>("ConnectButton")!.Command!.CanExecute(null), "the Connect button");
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task AutoConnectConnectsAtStart()
+    {
+        using var server = new StandIn();
+        var window = Show(server.Address.ToString(), Guid.NewGuid().ToString(), out _, "--autoconnect");
+
+        await Until(() => Status(window) == "Connected", "Connected without a press");
+        Press(window);
+        await Until(() => Status(window) == "Disconnected", "Disconnected");
         window.Close();
     }
 
