@@ -61,7 +61,7 @@ public class App : Application
 {
     public static string Title { get; } = "EVVIVIO Studio";
 
-    private IClipboard _clipboard;
+    private IStudioClipboard _clipboard;
 
     public override void Initialize()
     {
@@ -413,7 +413,7 @@ public class App : Application
         // return null and the contains check returns false.
         _clipboard = OperatingSystem.IsLinux()
             ? ReplacementClipboard.GetReplacementClipboard()
-            : MainWindow?.Clipboard;
+            : MainWindow?.Clipboard is { } clipboard ? new TopLevelClipboard(clipboard) : null;
     }
 
     public override void OnFrameworkInitializationCompleted()

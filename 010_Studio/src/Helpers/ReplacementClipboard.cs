@@ -15,7 +15,7 @@ namespace Studio.Helpers;
 /// Process-wide clipboard. Data lives in a static cache, and copied steps are mirrored to other
 /// instances through SharedMemoryBuffer.
 /// </summary>
-internal sealed class ReplacementClipboard : IClipboard, IDisposable
+internal sealed class ReplacementClipboard : IStudioClipboard, IDisposable
 {
     private static readonly ConcurrentDictionary<string, object> _cache = new();
     /// <summary>

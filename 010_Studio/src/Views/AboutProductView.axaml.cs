@@ -117,7 +117,7 @@ public partial class AboutProductView : ReactiveUserControl<AboutProductViewMode
     /// The input view model is given to a new ActivationWindow. The window is shown modally over
     /// this view's window, and its bool result becomes the interaction output.
     /// </summary>
-    private async Task HandleShowActivationDialog(InteractionContext<ActivationViewModel, bool> context)
+    private async Task HandleShowActivationDialog(IInteractionContext<ActivationViewModel, bool> context)
     {
         var dialog = new ActivationWindow
         {
@@ -127,7 +127,7 @@ public partial class AboutProductView : ReactiveUserControl<AboutProductViewMode
         context.SetOutput(result);
     }
     
-    private async Task HandleConfirmLicenseDeletion(InteractionContext<Unit, bool> context)
+    private async Task HandleConfirmLicenseDeletion(IInteractionContext<Unit, bool> context)
     {
         var result = await MessageBoxes.ShowAsync(this.GetWindow(),
             Messages.MessageBox_AboutWindow_DeleteLicense_Message,
@@ -138,7 +138,7 @@ public partial class AboutProductView : ReactiveUserControl<AboutProductViewMode
         context.SetOutput(result == ButtonResult.Yes);
     }
     
-    private async Task HandleShowDeletionResult(InteractionContext<(bool success, string message), Unit> context)
+    private async Task HandleShowDeletionResult(IInteractionContext<(bool success, string message), Unit> context)
     {
         // On failure, the message from the view model is appended to the localized error text.
         var (success, message) = context.Input;
@@ -163,7 +163,7 @@ public partial class AboutProductView : ReactiveUserControl<AboutProductViewMode
     /// The input is a suggested full path that seeds the picker. For example, C:\Logs\app.zip gives
     /// the folder C:\Logs, the name app.zip and the extension .zip.
     /// </summary>
-    private async Task<IObservable<Unit>> ShowSaveFileDialog(InteractionContext<string, string> interaction)
+    private async Task<IObservable<Unit>> ShowSaveFileDialog(IInteractionContext<string, string> interaction)
     {
         string path = interaction.Input;
         var topLevel = VisualRoot as TopLevel;

@@ -30,7 +30,7 @@ namespace Studio.Views
     /// The attribute marks this view as single-instance for the view locator.
     /// </summary>
     [SingleInstanceView]
-    public class MainWindow : ReactiveWindow<MainViewModel>
+    public partial class MainWindow : ReactiveWindow<MainViewModel>
     {
         #region  Fields
 
@@ -40,20 +40,6 @@ namespace Studio.Views
         /// </summary>
         private static readonly Guid _hotkeyWindowTag = Guid.NewGuid();
 
-        internal HamburgerMenu StudioHamburgerMenu;
-        internal HamburgerMenuItem BackToHomeButton;
-        internal HamburgerMenuItem SaveHamburgerItem;
-        internal HamburgerMenuItem SaveAsHamburgerItem;
-        internal HamburgerMenuItem OpenFileHamburgerItem;
-        internal HamburgerMenuItem CreateNewHamburgerItem;
-        internal HamburgerMenuItem MasterConnectionHamburgerItem;
-        internal HamburgerMenuItem OpenSettingsHamburgerItem;
-        internal HamburgerMenuItem OpenHotkeyInfoHamburgerItem;
-        internal RoutedViewHost RoutedViewHost;
-        internal SlidingPanel SettingsPanel;
-        internal SettingsScreenView SettingsView;
-        internal SlidingPanel AboutProductPanel;
-        internal AboutProductView AboutProductView;
         #endregion
         #region  Constructors and Destructors
         /// <summary>
@@ -383,7 +369,7 @@ namespace Studio.Views
         /// Handles show information about hotkeys
         /// </summary>
         /// <param name="interaction">Interaction context</param>
-        private IObservable<Unit> HandleShowHotkeyInformation(InteractionContext<Unit, Unit> interaction)
+        private IObservable<Unit> HandleShowHotkeyInformation(IInteractionContext<Unit, Unit> interaction)
         {
             // This runs on the main thread scheduler because windows are created and activated
             // here. It must stay on the UI thread even when the interaction is raised from
@@ -418,40 +404,6 @@ namespace Studio.Views
                 
                 interaction.SetOutput(Unit.Default);
             }, RxApp.MainThreadScheduler);
-        }
-        #endregion
-        #region Методы
-
-        /// <summary>
-        /// Загружает файл Xaml (если <paramref name="loadXaml"/> равно <c>true</c>) и находит 
-        /// именованные элементы управления окна.
-        /// </summary>
-        /// <param name="loadXaml">
-        /// Значение true, если нужно загружать Xaml; в противном случае значение — false.
-        /// </param>
-        /// <param name="attachDevTools">
-        /// Не используется.
-        /// </param>
-        public void InitializeComponent(bool loadXaml = true, bool attachDevTools = true)
-        {
-            if (loadXaml)
-            {
-                AvaloniaXamlLoader.Load(this);
-            }
-            this.StudioHamburgerMenu = this.FindControl<HamburgerMenu>("StudioHamburgerMenu");
-            this.BackToHomeButton = this.FindControl<HamburgerMenuItem>("BackToHomeButton");
-            this.SaveHamburgerItem = this.FindControl<HamburgerMenuItem>("SaveHamburgerItem");
-            this.SaveAsHamburgerItem = this.FindControl<HamburgerMenuItem>("SaveAsHamburgerItem");
-            this.OpenFileHamburgerItem = this.FindControl<HamburgerMenuItem>("OpenFileHamburgerItem");
-            this.CreateNewHamburgerItem = this.FindControl<HamburgerMenuItem>("CreateNewHamburgerItem");
-            this.MasterConnectionHamburgerItem = this.FindControl<HamburgerMenuItem>("MasterConnectionHamburgerItem");
-            this.OpenSettingsHamburgerItem = this.FindControl<HamburgerMenuItem>("OpenSettingsHamburgerItem");
-            this.OpenHotkeyInfoHamburgerItem = this.FindControl<HamburgerMenuItem>("OpenHotkeyInfoHamburgerItem");
-            this.RoutedViewHost = this.FindControl<RoutedViewHost>("RoutedViewHost");
-            this.SettingsPanel = this.FindControl<SlidingPanel>("SettingsPanel");
-            this.SettingsView = this.FindControl<SettingsScreenView>("SettingsView");
-            this.AboutProductPanel = this.FindControl<SlidingPanel>("AboutProductPanel");
-            this.AboutProductView = this.FindControl<AboutProductView>("AboutProductView");
         }
         #endregion
     }

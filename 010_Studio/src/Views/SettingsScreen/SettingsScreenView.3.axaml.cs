@@ -45,7 +45,7 @@ public partial class SettingsScreenView : ReactiveUserControl<SettingsScreenView
         }
     }
 
-private async Task HandleSelectDirectoryInteraction(InteractionContext<Unit, string?> context)
+private async Task HandleSelectDirectoryInteraction(IInteractionContext<Unit, string?> context)
 {
     var options = new FolderPickerOpenOptions() { AllowMultiple = false };
 
@@ -60,51 +60,10 @@ private async Task HandleSelectDirectoryInteraction(InteractionContext<Unit, str
 }
     
     /// <summary>
-    /// With no name scope, every lookup leaves its field null rather than throwing.
-    /// </summary>
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-        {
-            AvaloniaXamlLoader.Load(this);
-        }
-        TopCloseButton = this.FindNameScope()?.Find<EvvivioUiKitButton>("TopCloseButton");
-        GoogleExtensionPresenter = this.FindNameScope()?.Find<ContentPresenter>("GoogleExtensionPresenter");
-        MozillaExtensionPresenter = this.FindNameScope()?.Find<ContentPresenter>("MozillaExtensionPresenter");
-        YandexExtensionPresenter = this.FindNameScope()?.Find<ContentPresenter>("YandexExtensionPresenter");
-        SeleniumExtensionPresenter = this.FindNameScope()?.Find<ContentPresenter>("SeleniumExtensionPresenter");
-        LanguageComboBox = this.FindNameScope()?.Find<ComboBox>("LanguageComboBox");
-        AutoSaveOnRadioButton = this.FindNameScope()?.Find<CheckBox>("AutoSaveOnRadioButton");
-        AutoSaveIntegerUpDown = this.FindNameScope()?.Find<NumericUpDown>("AutoSaveIntegerUpDown");
-        AutoProjectAnalysisCheckBox = this.FindNameScope()?.Find<CheckBox>("AutoProjectAnalysisCheckBox");
-        ScriptViewVariantComboBox = this.FindNameScope()?.Find<ComboBox>("ScriptViewVariantComboBox");
-        CommentsDisplayComboBox = this.FindNameScope()?.Find<ComboBox>("CommentsDisplayComboBox");
-        StringsDisplayModeStackPanel = this.FindNameScope()?.Find<StackPanel>("StringsDisplayModeStackPanel");
-        StringsDisplayModeComboBox = this.FindNameScope()?.Find<ComboBox>("StringsDisplayModeComboBox");
-        CommentsHeightIntegerUpDown = this.FindNameScope()?.Find<NumericUpDown>("CommentsHeightIntegerUpDown");
-        LogModeComboBox = this.FindNameScope()?.Find<ComboBox>("LogModeComboBox");
-        LogClearingModeCheckBox = this.FindNameScope()?.Find<CheckBox>("LogClearingModeCheckBox");
-        highileOnDebugStackPanel = this.FindNameScope()?.Find<StackPanel>("highileOnDebugStackPanel");
-        highliteOnDebugCheckBox = this.FindNameScope()?.Find<CheckBox>("highliteOnDebugCheckBox");
-        highlitingMilleconds = this.FindNameScope()?.Find<NumericUpDown>("highlitingMilleconds");
-        CollapseStudioModeComboBox = this.FindNameScope()?.Find<ComboBox>("CollapseStudioModeComboBox");
-        PauseOnScriptExceptionModeComboBox = this.FindNameScope()?.Find<ComboBox>("PauseOnScriptExceptionModeComboBox");
-        PauseOnScriptExceptionHandlingModePanel = this.FindNameScope()?.Find<StackPanel>("PauseOnScriptExceptionHandlingModePanel");
-        PauseOnScriptExceptionHandlingModeComboBox = this.FindNameScope()?.Find<ComboBox>("PauseOnScriptExceptionHandlingModeComboBox");
-        formatMasterUploadArhivePanel = this.FindNameScope()?.Find<StackPanel>("formatMasterUploadArhivePanel");
-        uploadMasterFormatArchiveCombobox = this.FindNameScope()?.Find<ComboBox>("uploadMasterFormatArchiveCombobox");
-        scriptDirectoryPathTextBox = this.FindNameScope()?.Find<TextBox>("scriptDirectoryPathTextBox");
-        selectScriptDirectoryButton = this.FindNameScope()?.Find<Button>("selectScriptDirectoryButton");
-        projectDirectoryPathTextBox = this.FindNameScope()?.Find<TextBox>("projectDirectoryPathTextBox");
-        selectProjectDirectoryButton = this.FindNameScope()?.Find<Button>("selectProjectDirectoryButton");
-        BottomCloseButton = this.FindNameScope()?.Find<EvvivioUiKitButton>("BottomCloseButton");
-    }
-
-    /// <summary>
     /// The output is set only after the message box closes, so whoever raised the interaction waits
     /// until the user confirms.
     /// </summary>
-    private IObservable<Unit> HandleShowLanguageChangedInteraction(InteractionContext<Unit, Unit> context)
+    private IObservable<Unit> HandleShowLanguageChangedInteraction(IInteractionContext<Unit, Unit> context)
     {
         return Observable
             .FromAsync(() => MessageBoxes.ShowAsync(

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
+using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
@@ -152,7 +153,7 @@ public partial class WelcomeScreenView : ReactiveUserControl<WelcomeScreenViewMo
         });
     }
 
-    private async Task ShowSingleFileSelectionDialogHandler(InteractionContext<Unit, string?> interaction)
+    private async Task ShowSingleFileSelectionDialogHandler(IInteractionContext<Unit, string?> interaction)
     {  
         var topLevel = this.GetWindow()!;
         var options = new FilePickerOpenOptions

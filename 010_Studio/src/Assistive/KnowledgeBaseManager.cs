@@ -1,0 +1,20 @@
+using System.Diagnostics;
+using Studio.Resources;
+
+namespace Studio.Assistive;
+
+/// <summary>
+/// Opens knowledge-base pages in the system's browser.
+/// </summary>
+public static class KnowledgeBaseManager
+{
+    public static void OpenMainPage() => OpenInBrowser(KnowledgeBaseLinks.MainPage);
+
+    public static void OpenActivationInstructionsPage() => OpenInBrowser(KnowledgeBaseLinks.ActivationInstructions);
+
+    /// <summary>
+    /// Hands the address to the desktop (xdg-open on Linux).
+    /// </summary>
+    public static void OpenInBrowser(string url) =>
+        Process.Start(new ProcessStartInfo(url) { UseShellExecute = true })?.Dispose();
+}

@@ -1,0 +1,59 @@
+using BR.Master.Enum;
+using ObsaNex.MasterConnection.MasterConnectors;
+using ReactiveUI;
+
+namespace Studio.MasterServer;
+
+/// <summary>
+/// The Studio user's one connection to the Master server, over <see cref="MasterConnector"/>.
+/// </summary>
+public sealed class UserConnection : ReactiveObject
+{
+    private ConnectionStatus _status = ConnectionStatus.Disconnected;
+
+    public static UserConnection Instance { get; } = new();
+
+    private UserConnection()
+    {
+    }
+
+    public ConnectionStatus Status
+    {
+        get => _status;
+        private set => this.RaiseAndSetIfChanged(ref _status, value);
+    }
+
+    /// <summary>The connector while connected, else null.</summary>
+    public MasterConnector Connector { get; private set; }
+
+    /// <summary>
+    /// Connects with the given address and credentials; a failure leaves the status <see cref="ConnectionStatus.Fail"/> and throws.
+    /// </summary>
+    public async Task ConnectAsync(Uri address, string login, string password)
+    {
+        Status = ConnectionStatus.Connecting;
+        try
+        {
+            var connector = new MasterConnector(address, login, password);
+            await connector.ConnectAsync();
+            Connector = connector;
+            Status = ConnectionStatus.Connected;
+        }
+        catch
+        {
+            Status = ConnectionStatus.Fail;
+            throw;
+        }
+    }
+
+    public async Task DisconnectAsync()
+    {
+        if (Connector is { } connector)
+        {
+            Connector = null;
+            await connector.DisconnectAsync();
+        }
+
+        Status = ConnectionStatus.Disconnected;
+    }
+}

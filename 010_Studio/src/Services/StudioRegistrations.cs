@@ -1,0 +1,48 @@
+using Splat;
+using Studio.Helpers;
+using Studio.Notifications;
+using Studio.Notifications.Handlers;
+using Studio.Project;
+using Studio.Project.Helpers;
+using Studio.ViewModels.ProjectScreen.Tools.ProjectVSTemplate;
+using Studio.ViewModels.ProjectScreen.Tools.ProjectVSTemplate.Interfaces;
+
+namespace Studio;
+
+/// <summary>
+/// The Studio's own service registrations, called by App.
+/// </summary>
+internal static class StudioRegistrations
+{
+    public static IMutableDependencyResolver RegisterScriptVisualStateManager(this IMutableDependencyResolver resolver) =>
+        resolver.RegisterLazySingletonAnd<IScriptVisualStateManager>(() => new ScriptVisualStateManager());
+
+    public static IMutableDependencyResolver RegisterStudioPlatformOptions(this IMutableDependencyResolver resolver) =>
+        resolver.RegisterLazySingletonAnd<IStudioPlatformOptions>(() => new StudioPlatformOptions());
+
+    public static IMutableDependencyResolver RegisterNotificationManager(this IMutableDependencyResolver resolver) =>
+        resolver.RegisterLazySingletonAnd<IStudioNotificationManager>(() => new StudioNotificationManager());
+
+    public static IMutableDependencyResolver RegisterNotificationHandlerContainer(this IMutableDependencyResolver resolver) =>
+        resolver.RegisterLazySingletonAnd<IStudioNotificationHandlerContainer>(() => new StudioNotificationHandlerContainer());
+
+    public static IMutableDependencyResolver RegisterSolutionGenerator(this IMutableDependencyResolver resolver) =>
+        resolver.RegisterLazySingletonAnd<ISolutionGenerator>(() => new SolutionGenerator());
+
+    public static IMutableDependencyResolver RegisterLayoutSerializer(this IMutableDependencyResolver resolver) =>
+        resolver.RegisterLazySingletonAnd<ILayoutSerializer>(() => new LayoutSerializer());
+
+    /// <summary>
+    /// On Linux the replacement clipboard tells of its changes through this listener.
+    /// </summary>
+    public static IMutableDependencyResolver RegisterClipboardListener(this IMutableDependencyResolver resolver) =>
+        resolver.RegisterLazySingletonAnd<IClipboardListener>(() => new ReplacementClipboardListener());
+
+    // The source generator of Splat's DI (not served) wrote these from the SplatRegistrations calls of the
+    // view models and services; the areas that hold such calls bring their registrations here.
+    public static IMutableDependencyResolver SplatRegistrationsServices(this IMutableDependencyResolver resolver) => resolver;
+
+    public static IMutableDependencyResolver SplatRegistrationsViewModels(this IMutableDependencyResolver resolver) => resolver;
+
+    public static IMutableDependencyResolver BuildsSplatRegistrations(this IMutableDependencyResolver resolver) => resolver;
+}

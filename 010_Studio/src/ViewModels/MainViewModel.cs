@@ -1,0 +1,138 @@
+using System.Reactive;
+using System.Reactive.Linq;
+using ReactiveUI;
+using Studio.Assistive;
+using Studio.MasterServer;
+using Studio.Notifications;
+using Studio.Notifications.Handlers;
+using Studio.Project;
+using Studio.Settings;
+using Studio.ViewModels.Master;
+using Studio.ViewModels.ProjectScreen.Tools.ProjectVSTemplate.Interfaces;
+using Studio.ViewModels.SettingsScreen;
+using Studio.ViewModels.WelcomeScreen;
+using UI.Interfaces;
+
+namespace Studio.ViewModels;
+
+/// <summary>
+/// The main window: the router (Welcome screen first), the menu commands and the two sliding panels.
+/// </summary>
+public class MainViewModel : ReactiveObject, IScreen
+{
+    private bool _canSave;
+    private bool _canSaveAs;
+
+    public MainViewModel(
+        IStudioPlatformOptions platformOptions,
+        IScriptVisualStateManager scriptVisualStateManager,
+        ScriptTemplateManager scriptTemplateManager,
+        ProjectTemplateManager projectTemplateManager,
+        UserConnection userConnection,
+        IStudioNotificationManager notificationManager,
+        IStudioNotificationHandlerContainer notificationHandlerContainer,
+        IRoslynPadHostProvider roslynPadHostProvider,
+        ISolutionGenerator solutionGenerator,
+        ILayoutSerializer layoutSerializer,
+        IUiSettings uiSettings)
+    {
+        PlatformOptions = platformOptions;
+        ScriptVisualStateManager = scriptVisualStateManager;
+        ScriptTemplateManager = scriptTemplateManager;
+        ProjectTemplateManager = projectTemplateManager;
+        UserConnection = userConnection;
+        NotificationManager = notificationManager;
+        NotificationHandlerContainer = notificationHandlerContainer;
+        RoslynPadHostProvider = roslynPadHostProvider;
+        SolutionGenerator = solutionGenerator;
+        LayoutSerializer = layoutSerializer;
+        UiSettings = uiSettings;
+
+        SettingsScreenViewModel = new SettingsScreenViewModel(ApplicationSettings.Default);
+        AboutProductViewModel = new AboutProductViewModel();
+        WelcomeScreenViewModel = new WelcomeScreenViewModel(this, ApplicationSettings.Default);
+
+        var notOnWelcome = Router.CurrentViewModel.Select(vm => vm is not WelcomeScreen.WelcomeScreenViewModel);
+        NavigateToWelcomeScreen = ReactiveCommand.CreateFromObservable(
+            () => Router.Navigate.Execute(WelcomeScreenViewModel).Select(_ => Unit.Default), notOnWelcome);
+        ReturnToPreviousScreen = ReactiveCommand.Create(ClosePanelOrGoBack);
+        Save = ReactiveCommand.Create(() => { }, this.WhenAnyValue(x => x.CanSave));
+        SaveAs = ReactiveCommand.Create(() => { }, this.WhenAnyValue(x => x.CanSaveAs));
+        OpenFile = ReactiveCommand.CreateFromObservable(() => WelcomeScreenViewModel.OpenFile.Execute());
+        CreateNew = ReactiveCommand.CreateFromObservable(() => WelcomeScreenViewModel.CreateNew.Execute(), WelcomeScreenViewModel.CreateNew.CanExecute);
+        ConnectToMaster = ReactiveCommand.CreateFromObservable(() => ShowMasterConnectionDialog.Handle(new MasterConnectionHostViewModel()));
+        OpenSettingsScreen = ReactiveCommand.Create(() => { SettingsScreenViewModel.IsShowed = true; });
+        OpenAboutWindow = ReactiveCommand.Create(() => { AboutProductViewModel.IsShowed = true; });
+        OpenHotkeyWindow = ReactiveCommand.CreateFromObservable(() => ShowHotckeyInformation.Handle(Unit.Default));
+        OpenKnowledgeBase = ReactiveCommand.Create(KnowledgeBaseManager.OpenMainPage);
+
+        Router.Navigate.Execute(WelcomeScreenViewModel).Subscribe();
+    }
+
+    public RoutingState Router { get; } = new();
+
+    public WelcomeScreenViewModel WelcomeScreenViewModel { get; }
+
+    public SettingsScreenViewModel SettingsScreenViewModel { get; }
+
+    public AboutProductViewModel AboutProductViewModel { get; }
+
+    // The project screen's services, handed to it when a file opens.
+    public IStudioPlatformOptions PlatformOptions { get; }
+    public IScriptVisualStateManager ScriptVisualStateManager { get; }
+    public ScriptTemplateManager ScriptTemplateManager { get; }
+    public ProjectTemplateManager ProjectTemplateManager { get; }
+    public UserConnection UserConnection { get; }
+    public IStudioNotificationManager NotificationManager { get; }
+    public IStudioNotificationHandlerContainer NotificationHandlerContainer { get; }
+    public IRoslynPadHostProvider RoslynPadHostProvider { get; }
+    public ISolutionGenerator SolutionGenerator { get; }
+    public ILayoutSerializer LayoutSerializer { get; }
+    public IUiSettings UiSettings { get; }
+
+    /// <summary>True while the current screen holds a file that can be saved.</summary>
+    public bool CanSave { get => _canSave; set => this.RaiseAndSetIfChanged(ref _canSave, value); }
+
+    public bool CanSaveAs { get => _canSaveAs; set => this.RaiseAndSetIfChanged(ref _canSaveAs, value); }
+
+    public bool CanOpenFile => true;
+
+    public bool CanCreateNew => true;
+
+    public ReactiveCommand<Unit, Unit> NavigateToWelcomeScreen { get; }
+    public ReactiveCommand<Unit, Unit> ReturnToPreviousScreen { get; }
+    public ReactiveCommand<Unit, Unit> Save { get; }
+    public ReactiveCommand<Unit, Unit> SaveAs { get; }
+    public ReactiveCommand<Unit, Unit> OpenFile { get; }
+    public ReactiveCommand<Unit, Unit> CreateNew { get; }
+    public ReactiveCommand<Unit, Unit> ConnectToMaster { get; }
+    public ReactiveCommand<Unit, Unit> OpenSettingsScreen { get; }
+    public ReactiveCommand<Unit, Unit> OpenAboutWindow { get; }
+    public ReactiveCommand<Unit, Unit> OpenHotkeyWindow { get; }
+    public ReactiveCommand<Unit, Unit> OpenKnowledgeBase { get; }
+
+    /// <summary>The main window shows the Master connection dialog and answers when it closes.</summary>
+    public Interaction<MasterConnectionHostViewModel, Unit> ShowMasterConnectionDialog { get; } = new();
+
+    /// <summary>The main window shows the hotkeys window (one at a time).</summary>
+    public Interaction<Unit, Unit> ShowHotckeyInformation { get; } = new();
+
+    /// <summary>
+    /// Esc: closes an open sliding panel, else goes back to the previous screen.
+    /// </summary>
+    private void ClosePanelOrGoBack()
+    {
+        if (AboutProductViewModel.IsShowed)
+        {
+            AboutProductViewModel.IsShowed = false;
+        }
+        else if (SettingsScreenViewModel.IsShowed)
+        {
+            SettingsScreenViewModel.IsShowed = false;
+        }
+        else if (Router.NavigationStack.Count > 1)
+        {
+            Router.NavigateBack.Execute().Subscribe();
+        }
+    }
+}
