@@ -457,6 +457,17 @@ public class App : Application
             AppTheme.Dark => ThemeVariant.Dark,
             _ => throw new ArgumentOutOfRangeException(nameof(value))
         };
+
+        // Avalonia 11 looks a StaticResource up in the Default theme dictionary only, so the views'
+        // static brushes take the chosen variant's from there.
+        var themes = Application.Current.Resources.ThemeDictionaries;
+        var chosen = new ResourceDictionary();
+        foreach (var resource in (ResourceDictionary)themes[Application.Current.RequestedThemeVariant])
+        {
+            chosen[resource.Key] = resource.Value;
+        }
+
+        themes[ThemeVariant.Default] = chosen;
     }
 
     /// <summary>

@@ -42,6 +42,8 @@ public class StartTests
         App.SetAppTheme(loaded.AppTheme);
         Assert.Equal(ThemeVariant.Dark, Avalonia.Application.Current!.ActualThemeVariant);
         var dark = (ISolidColorBrush)Avalonia.Application.Current.GetResource("WelcomeScreen.BackgroundBrush")!;
+        // The views take their brushes as static resources: they get the dark ones too.
+        Assert.Equal(dark.Color, ((ISolidColorBrush)new WelcomeScreenView().Background!).Color);
 
         App.SetAppTheme(AppTheme.Light);
         var light = (ISolidColorBrush)Avalonia.Application.Current.GetResource("WelcomeScreen.BackgroundBrush")!;
