@@ -1,3 +1,4 @@
+using ObsaNex.Assemblies;
 using Splat;
 using Studio.Helpers;
 using Studio.Notifications;
@@ -40,7 +41,12 @@ internal static class StudioRegistrations
 
     // The source generator of Splat's DI (not served) wrote these from the SplatRegistrations calls of the
     // view models and services; the areas that hold such calls bring their registrations here.
-    public static IMutableDependencyResolver SplatRegistrationsServices(this IMutableDependencyResolver resolver) => resolver;
+
+    /// <summary>
+    /// The engine loads activity packs through the assembly-load service (App hooks its resolver).
+    /// </summary>
+    public static IMutableDependencyResolver SplatRegistrationsServices(this IMutableDependencyResolver resolver) =>
+        resolver.RegisterLazySingletonAnd<IAssemblyLoadContextService>(() => new AssemblyLoadContextService());
 
     public static IMutableDependencyResolver SplatRegistrationsViewModels(this IMutableDependencyResolver resolver) => resolver;
 
