@@ -27,7 +27,8 @@ public sealed class UserConnection : ReactiveObject
     public MasterConnector Connector { get; private set; }
 
     /// <summary>
-    /// Connects with the given address and credentials; a failure leaves the status <see cref="ConnectionStatus.Fail"/> and throws.
+    /// Connects with the given address and credentials; a failed attempt goes back to
+    /// <see cref="ConnectionStatus.Disconnected"/> (the address and login can be edited again) and throws.
     /// </summary>
     public async Task ConnectAsync(Uri address, string login, string password)
     {
@@ -41,7 +42,7 @@ public sealed class UserConnection : ReactiveObject
         }
         catch
         {
-            Status = ConnectionStatus.Fail;
+            Status = ConnectionStatus.Disconnected;
             throw;
         }
     }
