@@ -4,7 +4,9 @@ using Avalonia.Media;
 using Avalonia.Styling;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using System.Reactive.Threading.Tasks;
 using ReactiveUI;
+using Studio.Interactions;
 using Studio.Settings;
 using Studio.ViewModels;
 using Studio.ViewModels.WelcomeScreen;
@@ -74,5 +76,33 @@ public class RecentFilesTests
         // The list is kept in the settings file.
         Assert.True(ApplicationSettings.TryLoad(out var saved));
         Assert.Equal("/work/c/beta.proj", saved.RecentFiles[0]);
+    }
+}
+
+public class MessageTests
+{
+    [AvaloniaFact]
+    public void A_background_connection_error_shows_its_message_box()
+    {
+        var opened = new List<Window>();
+        using var _ = Window.WindowOpenedEvent.AddClassHandler<Window>((window, _) => opened.Add(window));
+
+        var handled = MessageInteractions.MasterBackgroundConnectionError.Handle(new IOException("disk")).ToTask();
+        Dispatcher.UIThread.RunJobs();
+
+        // App's handler: a read failure gets the fixed read-error text under the Master connection caption.
+        var box = Assert.Single(opened);
+        Assert.Equal(Localization.Messages.MessageBox_MasterConnection_Title, box.Title);
+        Assert.Contains(box.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == Localization.Messages.MessageBox_MasterConnection_ReadError);
+        Assert.False(handled.IsCompleted);
+
+        box.Close();
+        for (var i = 0; i < 500 && !handled.IsCompleted; i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            Thread.Sleep(10);
+        }
+
+        Assert.True(handled.IsCompletedSuccessfully);
     }
 }
