@@ -5,10 +5,4 @@ namespace Studio.Settings;
 /// </summary>
 public interface IApplicationSettings
 {
-    AppTheme AppTheme { get; set; }
-    Language Language { get; set; }
-    string ScriptDefaultDirectoryPath { get; set; }
-    string ProjectDefaultDirectoryPath { get; set; }
-    List<string> RecentFiles { get; }
-    void Save();
 }
