@@ -36,17 +36,17 @@ public class MainViewModel : ReactiveObject, IScreen
         ILayoutSerializer layoutSerializer,
         IUiSettings uiSettings)
     {
-        PlatformOptions = platformOptions;
-        ScriptVisualStateManager = scriptVisualStateManager;
-        ScriptTemplateManager = scriptTemplateManager;
-        ProjectTemplateManager = projectTemplateManager;
-        UserConnection = userConnection;
-        NotificationManager = notificationManager;
-        NotificationHandlerContainer = notificationHandlerContainer;
-        RoslynPadHostProvider = roslynPadHostProvider;
-        SolutionGenerator = solutionGenerator;
-        LayoutSerializer = layoutSerializer;
-        UiSettings = uiSettings;
+        _platformOptions = platformOptions;
+        _scriptVisualStateManager = scriptVisualStateManager;
+        _scriptTemplateManager = scriptTemplateManager;
+        _projectTemplateManager = projectTemplateManager;
+        _userConnection = userConnection;
+        _notificationManager = notificationManager;
+        _notificationHandlerContainer = notificationHandlerContainer;
+        _roslynPadHostProvider = roslynPadHostProvider;
+        _solutionGenerator = solutionGenerator;
+        _layoutSerializer = layoutSerializer;
+        _uiSettings = uiSettings;
 
         SettingsScreenViewModel = new SettingsScreenViewModel(ApplicationSettings.Default);
         AboutProductViewModel = new AboutProductViewModel();
@@ -77,18 +77,18 @@ public class MainViewModel : ReactiveObject, IScreen
 
     public AboutProductViewModel AboutProductViewModel { get; }
 
-    // The project screen's services, handed to it when a file opens.
-    public IStudioPlatformOptions PlatformOptions { get; }
-    public IScriptVisualStateManager ScriptVisualStateManager { get; }
-    public ScriptTemplateManager ScriptTemplateManager { get; }
-    public ProjectTemplateManager ProjectTemplateManager { get; }
-    public UserConnection UserConnection { get; }
-    public IStudioNotificationManager NotificationManager { get; }
-    public IStudioNotificationHandlerContainer NotificationHandlerContainer { get; }
-    public IRoslynPadHostProvider RoslynPadHostProvider { get; }
-    public ISolutionGenerator SolutionGenerator { get; }
-    public ILayoutSerializer LayoutSerializer { get; }
-    public IUiSettings UiSettings { get; }
+    // The project screen's services: kept for the project screen, which takes them when it joins.
+    private readonly IStudioPlatformOptions _platformOptions;
+    private readonly IScriptVisualStateManager _scriptVisualStateManager;
+    private readonly ScriptTemplateManager _scriptTemplateManager;
+    private readonly ProjectTemplateManager _projectTemplateManager;
+    private readonly UserConnection _userConnection;
+    private readonly IStudioNotificationManager _notificationManager;
+    private readonly IStudioNotificationHandlerContainer _notificationHandlerContainer;
+    private readonly IRoslynPadHostProvider _roslynPadHostProvider;
+    private readonly ISolutionGenerator _solutionGenerator;
+    private readonly ILayoutSerializer _layoutSerializer;
+    private readonly IUiSettings _uiSettings;
 
     /// <summary>True while the current screen holds a file that can be saved.</summary>
     public bool CanSave { get => _canSave; set => this.RaiseAndSetIfChanged(ref _canSave, value); }
