@@ -11,6 +11,9 @@ public sealed class UserConnection : ReactiveObject
 {
     private ConnectionStatus _status = ConnectionStatus.Disconnected;
 
+    /// <summary>The connector while connected, else null.</summary>
+    private MasterConnector _connector;
+
     public static UserConnection Instance { get; } = new();
 
     private UserConnection()
@@ -23,8 +26,6 @@ public sealed class UserConnection : ReactiveObject
         private set => this.RaiseAndSetIfChanged(ref _status, value);
     }
 
-    /// <summary>The connector while connected, else null.</summary>
-    public MasterConnector Connector { get; private set; }
 
     /// <summary>
     /// Connects with the given address and credentials; a failed attempt goes back to
@@ -37,7 +38,7 @@ public sealed class UserConnection : ReactiveObject
         {
             var connector = new MasterConnector(address, login, password);
             await connector.ConnectAsync();
-            Connector = connector;
+            _connector = connector;
             Status = ConnectionStatus.Connected;
         }
         catch
@@ -49,9 +50,9 @@ public sealed class UserConnection : ReactiveObject
 
     public async Task DisconnectAsync()
     {
-        if (Connector is { } connector)
+        if (_connector is { } connector)
         {
-            Connector = null;
+            _connector = null;
             await connector.DisconnectAsync();
         }
 
