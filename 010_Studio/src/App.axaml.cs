@@ -442,6 +442,11 @@ public class App : Application
                     Locator.Current.GetRequiredService<IUiSettings>()
                 )
             };
+            // A file named on the command line opens on the project screen.
+            if (desktop.Args is { Length: > 0 } args)
+            {
+                _ = ((MainWindow)desktop.MainWindow).ViewModel!.WelcomeScreenViewModel.Open(args[0]);
+            }
         }
 
         base.OnFrameworkInitializationCompleted();

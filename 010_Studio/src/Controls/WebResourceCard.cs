@@ -35,7 +35,7 @@ public class WebResourceCard : Button
         HorizontalContentAlignment = HorizontalAlignment.Left;
         Cursor = new Cursor(StandardCursorType.Hand);
         var text = new StackPanel { Children = { _title, _description } };
-        DockPanel.SetDock(_icon, Dock.Left);
+        DockPanel.SetDock(_icon, Avalonia.Controls.Dock.Left);
         Content = new DockPanel { Children = { _icon, text } };
     }
 

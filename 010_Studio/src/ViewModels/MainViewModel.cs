@@ -8,6 +8,7 @@ using Studio.Notifications.Handlers;
 using Studio.Project;
 using Studio.Settings;
 using Studio.ViewModels.Master;
+using Studio.ViewModels.ProjectScreen;
 using Studio.ViewModels.ProjectScreen.Tools.ProjectVSTemplate.Interfaces;
 using Studio.ViewModels.SettingsScreen;
 using Studio.ViewModels.WelcomeScreen;
@@ -56,8 +57,9 @@ public class MainViewModel : ReactiveObject, IScreen
         NavigateToWelcomeScreen = ReactiveCommand.CreateFromObservable(
             () => Router.Navigate.Execute(WelcomeScreenViewModel).Select(_ => Unit.Default), notOnWelcome);
         ReturnToPreviousScreen = ReactiveCommand.Create(ClosePanelOrGoBack);
-        Save = ReactiveCommand.Create(() => { }, this.WhenAnyValue(x => x.CanSave));
-        SaveAs = ReactiveCommand.Create(() => { }, this.WhenAnyValue(x => x.CanSaveAs));
+        Router.CurrentViewModel.Subscribe(vm => CanSave = CanSaveAs = vm is ProjectScreenViewModel);
+        Save = ReactiveCommand.CreateFromObservable(() => ((ProjectScreenViewModel)Router.GetCurrentViewModel()!).Save.Execute(), this.WhenAnyValue(x => x.CanSave));
+        SaveAs = ReactiveCommand.CreateFromObservable(() => ((ProjectScreenViewModel)Router.GetCurrentViewModel()!).SaveAs.Execute(), this.WhenAnyValue(x => x.CanSaveAs));
         OpenFile = ReactiveCommand.CreateFromObservable(() => WelcomeScreenViewModel.OpenFile.Execute());
         CreateNew = ReactiveCommand.CreateFromObservable(() => WelcomeScreenViewModel.CreateNew.Execute(), WelcomeScreenViewModel.CreateNew.CanExecute);
         ConnectToMaster = ReactiveCommand.CreateFromObservable(() => ShowMasterConnectionDialog.Handle(new MasterConnectionHostViewModel()));
@@ -116,6 +118,22 @@ public class MainViewModel : ReactiveObject, IScreen
 
     /// <summary>The main window shows the hotkeys window (one at a time).</summary>
     public Interaction<Unit, Unit> ShowHotckeyInformation { get; } = new();
+
+    /// <summary>
+    /// Opens a project or script file on a new project screen. The current project screen, if any, is asked first
+    /// whether its changes are saved; on cancel nothing opens.
+    /// </summary>
+    public async Task OpenProjectScreen(string path)
+    {
+        if (Router.GetCurrentViewModel() is ProjectScreenViewModel current && !await current.SaveOrDiscardChanges.Execute())
+        {
+            return;
+        }
+
+        var screen = new ProjectScreenViewModel(this);
+        screen.Open(path);
+        await Router.Navigate.Execute(screen);
+    }
 
     /// <summary>
     /// Esc: closes an open sliding panel, else goes back to the previous screen.

@@ -1,14 +1,170 @@
+using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Reactive.Linq;
 using ReactiveUI;
+using Studio.Helpers;
+using Studio.Interactions;
+using Studio.Project;
+using Studio.ViewModels.ProjectScreen.Panels;
 
 namespace Studio.ViewModels.ProjectScreen;
 
 /// <summary>
-/// Placeholder of the project screen (it joins with its own issue): the main window asks it, when
-/// closing, whether unsaved changes may be dropped. With nothing open there is nothing to save.
+/// The working screen: the open project (its tree), the open scripts as documents and the panels around them. The
+/// main window's router navigates here when a file opens; closing asks, through <see cref="SaveOrDiscardChanges"/>,
+/// whether unsaved changes are saved, dropped, or the close is cancelled.
 /// </summary>
-public class ProjectScreenViewModel : ReactiveObject
+public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
 {
-    public ReactiveCommand<Unit, bool> SaveOrDiscardChanges { get; } = ReactiveCommand.Create(() => true);
+    private ProjectTreeViewModel? _projectTree;
+    private ScriptDocumentViewModel? _activeDocument;
+    private object? _activityPanel, _stepPropertiesPanel, _variablesPanel, _userVariablesPanel, _parametersPanel,
+        _namespacesPanel, _contextVariablesPanel, _watchPanel, _logPanel, _breakpointsPanel, _searchResultPanel, _notificationPanel;
+
+    public ProjectScreenViewModel(IScreen hostScreen)
+    {
+        HostScreen = hostScreen;
+        ProjectTreePanel = new ProjectTreePanelViewModel(this);
+        var hasDocument = this.WhenAnyValue(x => x.ActiveDocument).Select(doc => doc != null);
+        Save = ReactiveCommand.Create(SaveAll);
+        SaveAs = ReactiveCommand.CreateFromTask(async () =>
+        {
+            var path = await ShowSaveFileDialog.Handle(ActiveDocument!.Path ?? ActiveDocument.Name + FileExtensions.Evvivio);
+            if (!string.IsNullOrEmpty(path))
+            {
+                ActiveDocument.Save(path);
+            }
+        }, hasDocument);
+        SaveOrDiscardChanges = ReactiveCommand.CreateFromTask(async () =>
+        {
+            if (!HasChanges)
+            {
+                return true;
+            }
+
+            var answer = await MessageInteractions.ConfirmSaveProjectChanges.Handle(Unit.Default);
+            if (answer == true)
+            {
+                SaveAll();
+            }
+
+            return answer != null;
+        });
+        CloseDocument = ReactiveCommand.CreateFromTask<ScriptDocumentViewModel, bool>(async document =>
+        {
+            if (document.IsChanged)
+            {
+                var answer = await MessageInteractions.ConfirmSaveProjectChanges.Handle(Unit.Default);
+                if (answer == null)
+                {
+                    return false;
+                }
+
+                if (answer == true)
+                {
+                    document.Save();
+                }
+            }
+
+            Documents.Remove(document);
+            ActiveDocument = Documents.LastOrDefault();
+            return true;
+        });
+    }
+
+    public string UrlPathSegment => "project";
+
+    public IScreen HostScreen { get; }
+
+    /// <summary>The open project; a script opened on its own gets a new project in its folder.</summary>
+    public ProjectTreeViewModel? ProjectTree { get => _projectTree; private set => this.RaiseAndSetIfChanged(ref _projectTree, value); }
+
+    public ObservableCollection<ScriptDocumentViewModel> Documents { get; } = new();
+
+    public ScriptDocumentViewModel? ActiveDocument { get => _activeDocument; set => this.RaiseAndSetIfChanged(ref _activeDocument, value); }
+
+    public bool HasChanges => Documents.Any(d => d.IsChanged) || ProjectTree?.IsChanged == true;
+
+    // The panels, each shown in its dock tool by the view registered for its view model.
+    public ProjectTreePanelViewModel ProjectTreePanel { get; }
+    public object? ActivityPanel { get => _activityPanel; set => this.RaiseAndSetIfChanged(ref _activityPanel, value); }
+    public object? StepPropertiesPanel { get => _stepPropertiesPanel; set => this.RaiseAndSetIfChanged(ref _stepPropertiesPanel, value); }
+    public object? VariablesPanel { get => _variablesPanel; set => this.RaiseAndSetIfChanged(ref _variablesPanel, value); }
+    public object? UserVariablesPanel { get => _userVariablesPanel; set => this.RaiseAndSetIfChanged(ref _userVariablesPanel, value); }
+    public object? ParametersPanel { get => _parametersPanel; set => this.RaiseAndSetIfChanged(ref _parametersPanel, value); }
+    public object? NamespacesPanel { get => _namespacesPanel; set => this.RaiseAndSetIfChanged(ref _namespacesPanel, value); }
+    public object? ContextVariablesPanel { get => _contextVariablesPanel; set => this.RaiseAndSetIfChanged(ref _contextVariablesPanel, value); }
+    public object? WatchPanel { get => _watchPanel; set => this.RaiseAndSetIfChanged(ref _watchPanel, value); }
+    public object? LogPanel { get => _logPanel; set => this.RaiseAndSetIfChanged(ref _logPanel, value); }
+    public object? BreakpointsPanel { get => _breakpointsPanel; set => this.RaiseAndSetIfChanged(ref _breakpointsPanel, value); }
+    public object? SearchResultPanel { get => _searchResultPanel; set => this.RaiseAndSetIfChanged(ref _searchResultPanel, value); }
+    public object? NotificationPanel { get => _notificationPanel; set => this.RaiseAndSetIfChanged(ref _notificationPanel, value); }
+
+    /// <summary>Saves the open scripts that changed and the project file.</summary>
+    public ReactiveCommand<Unit, Unit> Save { get; }
+
+    /// <summary>Saves the active script under a path the view asks for.</summary>
+    public ReactiveCommand<Unit, Unit> SaveAs { get; }
+
+    /// <summary>True when the screen may close: nothing changed, or the changes were saved (yes) or dropped (no); false on cancel.</summary>
+    public ReactiveCommand<Unit, bool> SaveOrDiscardChanges { get; }
+
+    /// <summary>Closes a document, asking first when it changed; false when the close was cancelled.</summary>
+    public ReactiveCommand<ScriptDocumentViewModel, bool> CloseDocument { get; }
+
+    /// <summary>The view asks where to save (the input is the current path or name); null when cancelled.</summary>
+    public Interaction<string, string?> ShowSaveFileDialog { get; } = new();
+
+    /// <summary>
+    /// Opens a project file (its main script too) or a script: the project file in the script's folder when there is
+    /// one, else a new project of that folder holding the script as its main one.
+    /// </summary>
+    public void Open(string path)
+    {
+        path = System.IO.Path.GetFullPath(path);
+        if (string.Equals(System.IO.Path.GetExtension(path), FileExtensions.Evdador, StringComparison.OrdinalIgnoreCase))
+        {
+            ProjectTree = new ProjectTreeViewModel(RobotizationProject.Load(path));
+            if (ProjectTree.Project.MainScript is { } main)
+            {
+                OpenScript(ProjectTree.Project.GetFullPath(main));
+            }
+
+            return;
+        }
+
+        var projectFile = Directory.EnumerateFiles(System.IO.Path.GetDirectoryName(path)!, "*" + FileExtensions.Evdador).FirstOrDefault();
+        ProjectTree = projectFile != null
+            ? new ProjectTreeViewModel(RobotizationProject.Load(projectFile))
+            : new ProjectTreeViewModel(RobotizationProject.CreateForScript(path), isNew: true);
+        OpenScript(path);
+    }
+
+    /// <summary>Shows the script's document, opening it first when it isn't open.</summary>
+    public ScriptDocumentViewModel OpenScript(string path)
+    {
+        path = System.IO.Path.GetFullPath(path);
+        var document = Documents.FirstOrDefault(d => d.Path == path);
+        if (document == null)
+        {
+            document = ScriptDocumentViewModel.Open(path, this);
+            Documents.Add(document);
+        }
+
+        ActiveDocument = document;
+        return document;
+    }
+
+    private void SaveAll()
+    {
+        foreach (var document in Documents.Where(d => d.IsChanged || !File.Exists(d.Path)))
+        {
+            document.Save();
+        }
+
+        if (ProjectTree?.IsChanged == true)
+        {
+            ProjectTree.Save();
+        }
+    }
 }

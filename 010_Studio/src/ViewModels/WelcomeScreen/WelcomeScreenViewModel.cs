@@ -44,7 +44,7 @@ public class WelcomeScreenViewModel : ReactiveObject, IRoutableViewModel
             var path = await ShowSingleFileSelectionDialogInteraction.Handle(Unit.Default);
             if (!string.IsNullOrEmpty(path))
             {
-                Open(path);
+                await Open(path);
             }
         });
         // The New-file wizard joins with its own issue; until then these stay disabled.
@@ -113,12 +113,22 @@ public class WelcomeScreenViewModel : ReactiveObject, IRoutableViewModel
     public Interaction<Unit, string?> ShowSingleFileSelectionDialogInteraction { get; } = new();
 
     /// <summary>
-    /// Puts the file first among the recent files. The project screen that shows it joins with its issue.
+    /// Puts the file first among the recent files and opens it on the project screen; a file that can't be read is
+    /// reported and stays on the list.
     /// </summary>
-    internal void Open(string path)
+    internal async Task Open(string path)
     {
+        path = System.IO.Path.GetFullPath(path);
         _settings.AddRecentFile(path);
         RefreshStoryItems();
+        try
+        {
+            await _main.OpenProjectScreen(path);
+        }
+        catch (Exception e) when (e is IOException or UnauthorizedAccessException or Newtonsoft.Json.JsonException)
+        {
+            await MessageInteractions.Error.Handle(e);
+        }
     }
 
     private void RefreshStoryItems()
@@ -153,7 +163,7 @@ public class RecentFileViewModel : ReactiveObject
         Path = path;
         Name = System.IO.Path.GetFileName(path);
         Folder = System.IO.Path.GetDirectoryName(path) ?? string.Empty;
-        Open = ReactiveCommand.Create(() => owner.Open(path));
+        Open = ReactiveCommand.CreateFromTask(() => owner.Open(path));
     }
 
     public string Path { get; }

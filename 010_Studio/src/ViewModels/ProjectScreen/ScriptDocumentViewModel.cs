@@ -1,0 +1,171 @@
+using System.Reactive;
+using System.Reactive.Linq;
+using System.Runtime.Serialization;
+using ReactiveUI;
+using Studio.ViewModels.ProjectScreen.Panels;
+using VALVINOR.Core;
+using VALVINOR.Logic;
+using VALVINOR.Logic.Savers;
+
+namespace Studio.ViewModels.ProjectScreen;
+
+/// <summary>
+/// One open script: a document of the project screen. It holds the engine's <see cref="VALVINOR.Logic.Script"/>
+/// (read and written by <see cref="FileSaver"/>), the selected step, whether it changed since it was read or saved,
+/// and the tree commands on its steps.
+/// </summary>
+public class ScriptDocumentViewModel : ReactiveObject
+{
+    private bool _isChanged;
+    private AbstractStep? _selectedStep;
+    private AbstractStep? _copiedStep;
+
+    public ScriptDocumentViewModel(Script script, ProjectScreenViewModel? projectScreen = null)
+    {
+        Script = script;
+        ProjectScreen = projectScreen;
+
+        var selected = this.WhenAnyValue(x => x.SelectedStep);
+        DeleteSelectedStep = ReactiveCommand.Create(DeleteStep, selected.Select(step => step is { CanBeDeleted: true, Parent: not null }));
+        MoveSelectedStepUp = ReactiveCommand.Create(() => MoveStep(-1), selected.Select(step => CanMove(step, -1)));
+        MoveSelectedStepDown = ReactiveCommand.Create(() => MoveStep(1), selected.Select(step => CanMove(step, 1)));
+        CopySelectedStep = ReactiveCommand.Create(() => { _copiedStep = SelectedStep; }, selected.Select(step => step is { IsRoot: false }));
+        PasteStep = ReactiveCommand.Create(PasteCopiedStep);
+        OpenScriptInNewTab = ReactiveCommand.Create<string>(path => ProjectScreen?.OpenScript(path));
+    }
+
+    public Script Script { get; }
+
+    public ProjectScreenViewModel? ProjectScreen { get; }
+
+    public ProjectTreeViewModel? ProjectTree => ProjectScreen?.ProjectTree;
+
+    /// <summary>The folder of the script, where relative paths in it start.</summary>
+    public string? Catalog => Script.Path is null ? null : System.IO.Path.GetDirectoryName(Script.Path);
+
+    public string? Path => Script.Path;
+
+    public string Name => Script.Name ?? string.Empty;
+
+    /// <summary>The tab's title: the name, with a star while there are unsaved changes.</summary>
+    public string Title => IsChanged ? Name + "*" : Name;
+
+    public bool IsChanged
+    {
+        get => _isChanged;
+        set
+        {
+            this.RaiseAndSetIfChanged(ref _isChanged, value);
+            this.RaisePropertyChanged(nameof(Title));
+        }
+    }
+
+    public AbstractStep? SelectedStep { get => _selectedStep; set => this.RaiseAndSetIfChanged(ref _selectedStep, value); }
+
+    public ReactiveCommand<Unit, Unit> DeleteSelectedStep { get; }
+    public ReactiveCommand<Unit, Unit> MoveSelectedStepUp { get; }
+    public ReactiveCommand<Unit, Unit> MoveSelectedStepDown { get; }
+    public ReactiveCommand<Unit, Unit> CopySelectedStep { get; }
+    public ReactiveCommand<Unit, Unit> PasteStep { get; }
+
+    /// <summary>Opens the script at the given path in a tab of its own.</summary>
+    public ReactiveCommand<string, Unit> OpenScriptInNewTab { get; }
+
+    public static ScriptDocumentViewModel Open(string path, ProjectScreenViewModel? projectScreen = null)
+    {
+        ActivityManager.Reload();
+        var script = new FileSaver(path).ReadScript(out var exception);
+        if (script is null)
+        {
+            throw new FileLoadException(exception?.Message, path, exception);
+        }
+
+        return new ScriptDocumentViewModel(script, projectScreen);
+    }
+
+    /// <summary>Writes the script to <paramref name="path"/> (by default where it was read) and clears the change mark.</summary>
+    public void Save(string? path = null)
+    {
+        new FileSaver(path ?? Script.Path!).SaveScript(Script);
+        IsChanged = false;
+        this.RaisePropertyChanged(nameof(Path));
+        this.RaisePropertyChanged(nameof(Name));
+        this.RaisePropertyChanged(nameof(Title));
+    }
+
+    private void DeleteStep()
+    {
+        var step = SelectedStep!;
+        step.Parent.Childs.Remove(step);
+        SelectedStep = null;
+        IsChanged = true;
+    }
+
+    /// <summary>A step moves among its siblings when it can be dragged and does not leave its parent's ends.</summary>
+    private static bool CanMove(AbstractStep? step, int offset)
+    {
+        if (step is not { IsDragable: true, Parent: not null })
+        {
+            return false;
+        }
+
+        var index = step.Parent.Childs.IndexOf(step) + offset;
+        return index >= 0 && index < step.Parent.Childs.Count;
+    }
+
+    private void MoveStep(int offset)
+    {
+        var step = SelectedStep!;
+        var parent = step.Parent;
+        var index = parent.Childs.IndexOf(step);
+        parent.Childs.Move(index, index + offset);
+        SelectedStep = step;
+        IsChanged = true;
+    }
+
+    /// <summary>
+    /// Pastes a copy of the copied step (with its children and new ids) after the selected step, or into the selected
+    /// step when it holds children, or at the end of the script.
+    /// </summary>
+    private void PasteCopiedStep()
+    {
+        if (_copiedStep is null)
+        {
+            return;
+        }
+
+        var copy = CloneStep(_copiedStep);
+        copy.UpdateId(withChildren: true);
+        var target = SelectedStep;
+        if (target is null || target.IsRoot)
+        {
+            Script.RootStep.Add(copy);
+        }
+        else if (target.CanHasChilds && target.IsDisplayedAsTree)
+        {
+            target.Add(copy);
+        }
+        else
+        {
+            target.Parent.Insert(target.Parent.Childs.IndexOf(target) + 1, new[] { copy });
+        }
+
+        SelectedStep = copy;
+        IsChanged = true;
+    }
+
+    /// <summary>A deep copy of a step: the script is copied through its serializer and the step taken out of the copy.</summary>
+    private AbstractStep CloneStep(AbstractStep step)
+    {
+        var serializer = new DataContractSerializer(typeof(Script), ActivityManager.SerializableTypes);
+        using var stream = new MemoryStream();
+        serializer.WriteObject(stream, Script);
+        stream.Position = 0;
+        var copy = (Script)serializer.ReadObject(stream)!;
+        var found = Flatten(copy.RootStep).First(s => s.Id == step.Id);
+        found.Parent.Childs.Remove(found);
+        return found;
+    }
+
+    private static IEnumerable<AbstractStep> Flatten(AbstractStep step) => step.Childs.SelectMany(Flatten).Prepend(step);
+}
