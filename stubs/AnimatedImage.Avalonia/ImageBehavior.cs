@@ -5,6 +5,9 @@ using Avalonia.Controls;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 
+// The library's XML namespace, which one view names instead of the CLR one.
+[assembly: Avalonia.Metadata.XmlnsDefinition("http://github.com/whistyun/AnimatedImage.Avalonia", "AnimatedImage.Avalonia")]
+
 namespace AnimatedImage.Avalonia;
 
 public static class ImageBehavior

@@ -2,7 +2,7 @@
 // rebuilt here. It serves only what ObsaNex.MasterConnection calls: the token endpoints, the version, the
 // runner hub (its GetLicense always refuses), the queue-confirm route and the three Idp routes; and for the Agent
 // (017): the agent hub (AgentHub.cs) and the /api/Agents routes that ask a connected Agent to start a robot, stop it
-// or disconnect, and give back what the Agent reported.
+// or disconnect, and give back what the Agent reported; and for the Studio: the /api/Projects routes (Projects.cs).
 // Settings (command line, e.g. --urls http://127.0.0.1:5000 --Login admin --Password admin):
 //   urls (default http://127.0.0.1:5000), Login and Password (default admin/admin), Version (default 1.0.0),
 //   TokenLifetimeSeconds (default 3600).
@@ -18,6 +18,7 @@ if (string.IsNullOrEmpty(builder.Configuration["urls"]))
     builder.WebHost.UseUrls("http://127.0.0.1:5000");
 builder.Services.AddSignalR();
 builder.Services.AddSingleton<Agents>();
+builder.Services.AddSingleton<Projects>();
 
 string login = builder.Configuration["Login"] ?? "admin";
 string password = builder.Configuration["Password"] ?? "admin";
@@ -154,6 +155,29 @@ app.MapPost("/api/Idp/Files/{process}", async (string process, HttpRequest reque
 app.MapGet("/api/Idp/ResultById/{id}", (string id) => idpResults.TryGetValue(id, out IdpResult? result)
     ? Results.Json(result)
     : Results.Text($"No result with id {id}.", statusCode: StatusCodes.Status404NotFound));
+
+// The Studio's Master projects (Projects.cs): type is Project, ProjectTemplate, ScriptTemplate or Dependency.
+app.MapGet("/api/Projects", (string? type, Projects projects) => Results.Json(projects.List(type)));
+app.MapGet("/api/Projects/{id}", (string id, Projects projects) => projects.Get(id) is { } project
+    ? Results.Json(project)
+    : Results.Text($"No project with id {id}.", statusCode: StatusCodes.Status404NotFound));
+app.MapPost("/api/Projects", (NewProject project, Projects projects) => string.IsNullOrWhiteSpace(project.Name)
+    ? Results.Text("A name is required.", statusCode: StatusCodes.Status400BadRequest)
+    : Results.Json(projects.Create(project.Name, project.Description, project.Type ?? "Project")));
+// Multipart form: file (the zip), version, description, isActual.
+app.MapPost("/api/Projects/{id}/Versions", async (string id, HttpRequest request, Projects projects) =>
+{
+    IFormCollection form = await request.ReadFormAsync();
+    if (form.Files["file"] is not { } file || !Version.TryParse(form["version"], out Version? number))
+        return Results.Text("A file and a version are required.", statusCode: StatusCodes.Status400BadRequest);
+    using var bytes = new MemoryStream();
+    await file.CopyToAsync(bytes);
+    string? error = projects.AddVersion(id, number, form["description"], bool.TryParse(form["isActual"], out bool actual) && actual, bytes.ToArray());
+    return error is null ? Results.Json(projects.Get(id)) : Results.Text(error, statusCode: StatusCodes.Status409Conflict);
+}).DisableAntiforgery();
+app.MapGet("/api/Projects/{id}/Versions/{version}/File", (string id, string version, Projects projects) => projects.File(id, version) is { } file
+    ? Results.File(file, "application/zip")
+    : Results.Text($"No version {version} of project {id}.", statusCode: StatusCodes.Status404NotFound));
 
 app.Run();
 

@@ -1,6 +1,10 @@
 using BR.Master.Enum;
 using ObsaNex.MasterConnection.MasterConnectors;
+using System.Reactive.Linq;
 using ReactiveUI;
+using Refit;
+using Studio.Interactions;
+using Studio.Localization;
 
 namespace Studio.MasterServer;
 
@@ -13,11 +17,19 @@ public sealed class UserConnection : ReactiveObject
 
     /// <summary>The connector while connected, else null.</summary>
     private MasterConnector _connector;
+    private MasterProjectApi _projects;
 
     public static UserConnection Instance { get; } = new();
 
     private UserConnection()
     {
+    }
+
+    /// <summary>The Master's project routes while connected, else null.</summary>
+    public MasterProjectApi Projects
+    {
+        get => _projects;
+        private set => this.RaiseAndSetIfChanged(ref _projects, value);
     }
 
     public ConnectionStatus Status
@@ -29,7 +41,9 @@ public sealed class UserConnection : ReactiveObject
 
     /// <summary>
     /// Connects with the given address and credentials; a failed attempt goes back to
-    /// <see cref="ConnectionStatus.Disconnected"/> (the address and login can be edited again) and throws.
+    /// <see cref="ConnectionStatus.Disconnected"/> (the address and login can be edited again) and throws; refused
+    /// credentials throw with the Master's message. A Master that gives no competitive licence is told through
+    /// <see cref="MessageInteractions.CompetitiveLicenseError"/>; the connection stays.
     /// </summary>
     public async Task ConnectAsync(Uri address, string login, string password)
     {
@@ -37,15 +51,25 @@ public sealed class UserConnection : ReactiveObject
         try
         {
             var connector = new MasterConnector(address, login, password);
+            await connector.RequestTokenAsync();
             await connector.ConnectAsync();
             _connector = connector;
+            Projects = new MasterProjectApi(address, connector.AccessToken);
             Status = ConnectionStatus.Connected;
+        }
+        catch (ApiException ex) when (!string.IsNullOrEmpty(ex.Content))
+        {
+            Status = ConnectionStatus.Disconnected;
+            throw new InvalidOperationException(ex.Content, ex);
         }
         catch
         {
             Status = ConnectionStatus.Disconnected;
             throw;
         }
+
+        if (await _connector.LockLicenseAsync() is null)
+            await MessageInteractions.CompetitiveLicenseError.Handle(new InvalidOperationException(Messages.MessageBox_NoCompetitiveLicense_Message));
     }
 
     public async Task DisconnectAsync()
@@ -53,6 +77,7 @@ public sealed class UserConnection : ReactiveObject
         if (_connector is { } connector)
         {
             _connector = null;
+            Projects = null;
             await connector.DisconnectAsync();
         }
 

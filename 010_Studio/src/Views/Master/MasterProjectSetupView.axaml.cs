@@ -12,12 +12,8 @@ using Studio.ViewModels.Master;
 
 namespace Studio.Views.Master;
 
-public class MasterProjectSetupView : ReactiveWindow<MasterProjectSetupViewModel>
+public partial class MasterProjectSetupView : ReactiveWindow<MasterProjectSetupViewModel>
 {
-    internal RoutedViewHost RoutedViewHost;
-    internal Button createProjectButton;
-    internal Button selectProjectButton;
-
     public MasterProjectSetupView()
     {
         InitializeComponent();
@@ -42,20 +38,5 @@ public class MasterProjectSetupView : ReactiveWindow<MasterProjectSetupViewModel
                 .Subscribe(_ => { Close(false); })
                 .DisposeWith(d);
         });
-    }
-
-    /// <summary>
-    /// Fields are looked up by the XAML Name values, so renaming either side leaves the field null.
-    /// </summary>
-    public void InitializeComponent(bool loadXaml = true, bool attachDevTools = true)
-    {
-        if (loadXaml)
-        {
-            AvaloniaXamlLoader.Load(this);
-        }
-
-        RoutedViewHost = this.FindNameScope()?.Find<RoutedViewHost>("RoutedViewHost");
-        createProjectButton = this.FindNameScope()?.Find<Button>("createProjectButton");
-        selectProjectButton = this.FindNameScope()?.Find<Button>("selectProjectButton");
     }
 }
