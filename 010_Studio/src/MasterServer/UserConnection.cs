@@ -1,6 +1,10 @@
 using BR.Master.Enum;
 using ObsaNex.MasterConnection.MasterConnectors;
+using System.Reactive.Linq;
 using ReactiveUI;
+using Refit;
+using Studio.Interactions;
+using Studio.Localization;
 
 namespace Studio.MasterServer;
 
@@ -11,10 +15,21 @@ public sealed class UserConnection : ReactiveObject
 {
     private ConnectionStatus _status = ConnectionStatus.Disconnected;
 
+    /// <summary>The connector while connected, else null.</summary>
+    private MasterConnector _connector;
+    private MasterProjectApi _projects;
+
     public static UserConnection Instance { get; } = new();
 
     private UserConnection()
     {
+    }
+
+    /// <summary>The Master's project routes while connected, else null.</summary>
+    public MasterProjectApi Projects
+    {
+        get => _projects;
+        private set => this.RaiseAndSetIfChanged(ref _projects, value);
     }
 
     public ConnectionStatus Status
@@ -23,12 +38,12 @@ public sealed class UserConnection : ReactiveObject
         private set => this.RaiseAndSetIfChanged(ref _status, value);
     }
 
-    /// <summary>The connector while connected, else null.</summary>
-    public MasterConnector Connector { get; private set; }
 
     /// <summary>
     /// Connects with the given address and credentials; a failed attempt goes back to
-    /// <see cref="ConnectionStatus.Disconnected"/> (the address and login can be edited again) and throws.
+    /// <see cref="ConnectionStatus.Disconnected"/> (the address and login can be edited again) and throws; refused
+    /// credentials throw with the Master's message. A Master that gives no competitive licence is told through
+    /// <see cref="MessageInteractions.CompetitiveLicenseError"/>; the connection stays.
     /// </summary>
     public async Task ConnectAsync(Uri address, string login, string password)
     {
@@ -36,22 +51,33 @@ public sealed class UserConnection : ReactiveObject
         try
         {
             var connector = new MasterConnector(address, login, password);
+            await connector.RequestTokenAsync();
             await connector.ConnectAsync();
-            Connector = connector;
+            _connector = connector;
+            Projects = new MasterProjectApi(address, connector.AccessToken);
             Status = ConnectionStatus.Connected;
+        }
+        catch (ApiException ex) when (!string.IsNullOrEmpty(ex.Content))
+        {
+            Status = ConnectionStatus.Disconnected;
+            throw new InvalidOperationException(ex.Content, ex);
         }
         catch
         {
             Status = ConnectionStatus.Disconnected;
             throw;
         }
+
+        if (await _connector.LockLicenseAsync() is null)
+            await MessageInteractions.CompetitiveLicenseError.Handle(new InvalidOperationException(Messages.MessageBox_NoCompetitiveLicense_Message));
     }
 
     public async Task DisconnectAsync()
     {
-        if (Connector is { } connector)
+        if (_connector is { } connector)
         {
-            Connector = null;
+            _connector = null;
+            Projects = null;
             await connector.DisconnectAsync();
         }
 
