@@ -60,7 +60,7 @@ public static class StringExtensions
     [return: NotNullIfNotNull("value")]
     public static string? ReplaceInvalidFileNameChars(
         this string? value,
-        char? replacementChar,
+        char? replacementChar = null,
         bool whitespaceToo = false)
     {
         // Both null and empty input return null, so an empty string never comes back.

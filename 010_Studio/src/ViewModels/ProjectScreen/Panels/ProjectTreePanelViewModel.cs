@@ -2,6 +2,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using ReactiveUI;
 using Studio.Helpers;
+using Studio.ViewModels.Master;
 using Studio.ViewModels.ProjectScreen.Tools;
 
 namespace Studio.ViewModels.ProjectScreen.Panels;
@@ -99,6 +100,9 @@ public class ProjectTreeMainContentViewModel : ReactiveObject, IRoutableViewMode
 
     /// <summary>The view says that files outside the project's folder can't be added.</summary>
     public Interaction<Unit, Unit> FileNotInCurrentDirectoryError { get; } = new();
+
+    /// <summary>Links the project to a Master project before its first upload (the upload comes with the Master's issue).</summary>
+    public Interaction<MasterProjectSetupViewModel, bool> ShowProjectSetupDialog { get; } = new();
 
     public Interaction<ProjectTreeViewModel, Unit> ShowNugetManager { get; } = new();
 

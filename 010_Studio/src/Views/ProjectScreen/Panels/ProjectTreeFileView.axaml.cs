@@ -78,7 +78,7 @@ public partial class ProjectTreeFileView : ReactiveUserControl<ProjectTreeFileVi
                         isMain => isMain ? FontWeight.Bold : FontWeight.Normal)
                     .DisposeWith(d);
 
-                (this.FindLogicalAncestorOfType<TreeViewItem>() as Interactive ?? this)
+                (this.FindLogicalAncestorOfType<TreeViewItem>() as Avalonia.Interactivity.Interactive ?? this)
                     .GetObservable(InputElement.DoubleTappedEvent, RoutingStrategies.Direct | RoutingStrategies.Tunnel, true)
                     .Select(_ => Unit.Default)
                     .InvokeCommand(this.FindLogicalAncestorOfType<ProjectTreeMainContentView>(), mainContentView => mainContentView!.ViewModel!.OpenFile)

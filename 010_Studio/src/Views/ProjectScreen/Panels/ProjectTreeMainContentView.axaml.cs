@@ -136,7 +136,7 @@ public partial class ProjectTreeMainContentView : ReactiveUserControl<ProjectTre
         });
     }
 
-    private async Task ShowOpenFileDialogHandler(InteractionContext<Unit, IEnumerable<string>?> interaction)
+    private async Task ShowOpenFileDialogHandler(IInteractionContext<Unit, IEnumerable<string>?> interaction)
     {
         var topLevel = this.GetWindow();
         // This view must be hosted in a window, since that window's storage provider opens the
@@ -185,7 +185,7 @@ public partial class ProjectTreeMainContentView : ReactiveUserControl<ProjectTre
         interaction.SetOutput(outputPaths.ToArray());
     }
 
-    private async Task FileNotInCurrentDirectoryErrorHandler(InteractionContext<Unit, Unit> interaction)
+    private async Task FileNotInCurrentDirectoryErrorHandler(IInteractionContext<Unit, Unit> interaction)
     {
         await MessageBoxes.ShowErrorAsync(
             this.GetWindow(),
@@ -196,7 +196,7 @@ public partial class ProjectTreeMainContentView : ReactiveUserControl<ProjectTre
         interaction.SetOutput(Unit.Default);
     }
 
-    private async Task ShowProjectSetupDialogHandler(InteractionContext<MasterProjectSetupViewModel, bool> interaction)
+    private async Task ShowProjectSetupDialogHandler(IInteractionContext<MasterProjectSetupViewModel, bool> interaction)
     {
         var dialog = new MasterProjectSetupView()
         {
@@ -209,7 +209,7 @@ public partial class ProjectTreeMainContentView : ReactiveUserControl<ProjectTre
         interaction.SetOutput(result);
     }
 
-    private IObservable<Unit> ShowNugetManagerHandler(InteractionContext<ProjectTreeViewModel, Unit> context)
+    private IObservable<Unit> ShowNugetManagerHandler(IInteractionContext<ProjectTreeViewModel, Unit> context)
     {
         // This runs on the UI thread because it creates and shows a window.
         return Observable.StartAsync(async () =>
@@ -236,7 +236,7 @@ public partial class ProjectTreeMainContentView : ReactiveUserControl<ProjectTre
         }, RxApp.MainThreadScheduler);
     }
 
-    private IObservable<Unit> ShowDependencyManagerHandler(InteractionContext<ProjectTreeViewModel, Unit> context)
+    private IObservable<Unit> ShowDependencyManagerHandler(IInteractionContext<ProjectTreeViewModel, Unit> context)
     {
         return Observable.StartAsync(async () =>
         {
@@ -260,7 +260,7 @@ public partial class ProjectTreeMainContentView : ReactiveUserControl<ProjectTre
         }, RxApp.MainThreadScheduler);
     }
 
-    private IObservable<Unit> ShowSaveChangeDialogHandler(InteractionContext<Unit, bool?> interaction)
+    private IObservable<Unit> ShowSaveChangeDialogHandler(IInteractionContext<Unit, bool?> interaction)
     {
         return Observable.FromAsync(async () =>
         {

@@ -1,0 +1,35 @@
+// Placeholders, until the Master dependency manager (issue 37) and the NuGet manager (issue 38) bring their view
+// models and windows: the project tree's view names these types. Nothing registers the view models, so the tree's
+// buttons show no window yet. Those issues replace this file.
+using Avalonia.ReactiveUI;
+using ReactiveUI;
+using Studio.Project;
+using Studio.ViewModels.ProjectScreen.Tools.DependencyManager;
+
+namespace Studio.ViewModels.ProjectScreen.Tools.DependencyManager
+{
+    public class NugetManagerViewModel : ReactiveObject
+    {
+        public RobotizationProject? Project { get; private set; }
+
+        public void SetRobotizationProject(RobotizationProject project) => Project = project;
+    }
+
+    public class DependencyManagerViewModel : ReactiveObject
+    {
+        public RobotizationProject? Project { get; private set; }
+
+        public void SetRobotizationProject(RobotizationProject project) => Project = project;
+    }
+}
+
+namespace Studio.Views.ProjectScreen.Tools.DependencyManager
+{
+    public class NugetManagerView : ReactiveWindow<NugetManagerViewModel>
+    {
+    }
+
+    public class DependencyManagerView : ReactiveWindow<DependencyManagerViewModel>
+    {
+    }
+}
