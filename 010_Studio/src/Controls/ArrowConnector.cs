@@ -17,6 +17,9 @@ using UI.Flowchart.ViewModels.Connectors;
 
 namespace Studio.Controls
 {
+    // Closer than AvaloniaEdit.Utils, whose Subscribe would otherwise clash with System.Reactive's.
+    using System;
+
     /// <summary>
     /// Handle on an arrow. Dragging it with the left button sends canvas positions to the view
     /// model, and ":arrow-selected" follows the arrow's selection.

@@ -25,8 +25,6 @@ using VALVINOR.Logic;
 using DynamicData;
 using DynamicData.Binding;
 using ReactiveUI;
-using Studio.Extensions.Builder.ReactiveChangeSets;
-using Studio.Extensions.Helpers.Reactive;
 using UI;
 using UI.DragDrop;
 using UI.Flowchart.Models;
@@ -36,6 +34,9 @@ using UI.Flowchart.ViewModels.StepNodes.Containers;
 
 namespace Studio.Controls
 {
+    // Closer than AvaloniaEdit.Utils, whose Subscribe would otherwise clash with System.Reactive's.
+    using System;
+
     /// <summary>
     /// Represents a control that displays and manages a flowchart of steps and their connections.
     /// Supports drag-and-drop, selection, zooming, scrolling, and arrow drawing between steps.

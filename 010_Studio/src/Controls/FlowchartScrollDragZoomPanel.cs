@@ -22,6 +22,9 @@ using UI.Flowchart.Models;
 
 namespace Studio.Controls;
 
+// Closer than AvaloniaEdit.Utils, whose Subscribe would otherwise clash with System.Reactive's.
+using System;
+
 /// <summary>
 /// A content control that pans its content by dragging with DragButton or SecondaryDragButton and
 /// zooms with Ctrl+wheel. Content is placed by a scale-then-translate render transform inside a
@@ -183,8 +186,8 @@ public sealed class FlowchartScrollDragZoomPanel : ContentControl
 
         // WhenAnyValue also emits the current value on subscription. At that point no template
         // parts exist, so the handlers return early.
-        this.WhenAnyValue(x => x.ContentLeftMargin, _ => this).Subscribe(x => x.HandleContentNegativeLeftChanged());
-        this.WhenAnyValue(x => x.ContentTopMargin, _ => this).Subscribe(x => x.HandleContentNegativeTopChanged());
+        this.WhenAnyValue(x => x.ContentLeftMargin, (double _) => this).Subscribe(x => x.HandleContentNegativeLeftChanged());
+        this.WhenAnyValue(x => x.ContentTopMargin, (double _) => this).Subscribe(x => x.HandleContentNegativeTopChanged());
     }
     
     /// <inheritdoc />

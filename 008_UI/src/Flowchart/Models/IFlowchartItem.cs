@@ -13,9 +13,3 @@ public interface IFlowchartItem
     void SetRealizedState(FlowchartItemViewModel newViewModel);
     void SetVirtualizedState();
 }
-
-public enum VirtualizationState
-{
-    Virtualized,
-    Realized
-}
