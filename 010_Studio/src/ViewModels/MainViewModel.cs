@@ -8,6 +8,7 @@ using Studio.Notifications.Handlers;
 using Studio.Project;
 using Studio.Settings;
 using Studio.ViewModels.Master;
+using Studio.ViewModels.ProjectScreen;
 using Studio.ViewModels.ProjectScreen.Tools.ProjectVSTemplate.Interfaces;
 using Studio.ViewModels.SettingsScreen;
 using Studio.ViewModels.WelcomeScreen;
@@ -36,17 +37,17 @@ public class MainViewModel : ReactiveObject, IScreen
         ILayoutSerializer layoutSerializer,
         IUiSettings uiSettings)
     {
-        PlatformOptions = platformOptions;
-        ScriptVisualStateManager = scriptVisualStateManager;
-        ScriptTemplateManager = scriptTemplateManager;
-        ProjectTemplateManager = projectTemplateManager;
-        UserConnection = userConnection;
-        NotificationManager = notificationManager;
-        NotificationHandlerContainer = notificationHandlerContainer;
-        RoslynPadHostProvider = roslynPadHostProvider;
-        SolutionGenerator = solutionGenerator;
-        LayoutSerializer = layoutSerializer;
-        UiSettings = uiSettings;
+        _platformOptions = platformOptions;
+        _scriptVisualStateManager = scriptVisualStateManager;
+        _scriptTemplateManager = scriptTemplateManager;
+        _projectTemplateManager = projectTemplateManager;
+        _userConnection = userConnection;
+        _notificationManager = notificationManager;
+        _notificationHandlerContainer = notificationHandlerContainer;
+        _roslynPadHostProvider = roslynPadHostProvider;
+        _solutionGenerator = solutionGenerator;
+        _layoutSerializer = layoutSerializer;
+        _uiSettings = uiSettings;
 
         SettingsScreenViewModel = new SettingsScreenViewModel(ApplicationSettings.Default);
         AboutProductViewModel = new AboutProductViewModel();
@@ -56,8 +57,9 @@ public class MainViewModel : ReactiveObject, IScreen
         NavigateToWelcomeScreen = ReactiveCommand.CreateFromObservable(
             () => Router.Navigate.Execute(WelcomeScreenViewModel).Select(_ => Unit.Default), notOnWelcome);
         ReturnToPreviousScreen = ReactiveCommand.Create(ClosePanelOrGoBack);
-        Save = ReactiveCommand.Create(() => { }, this.WhenAnyValue(x => x.CanSave));
-        SaveAs = ReactiveCommand.Create(() => { }, this.WhenAnyValue(x => x.CanSaveAs));
+        Router.CurrentViewModel.Subscribe(vm => CanSave = CanSaveAs = vm is ProjectScreenViewModel);
+        Save = ReactiveCommand.CreateFromObservable(() => ((ProjectScreenViewModel)Router.GetCurrentViewModel()!).Save.Execute(), this.WhenAnyValue(x => x.CanSave));
+        SaveAs = ReactiveCommand.CreateFromObservable(() => ((ProjectScreenViewModel)Router.GetCurrentViewModel()!).SaveAs.Execute(), this.WhenAnyValue(x => x.CanSaveAs));
         OpenFile = ReactiveCommand.CreateFromObservable(() => WelcomeScreenViewModel.OpenFile.Execute());
         CreateNew = ReactiveCommand.CreateFromObservable(() => WelcomeScreenViewModel.CreateNew.Execute(), WelcomeScreenViewModel.CreateNew.CanExecute);
         ConnectToMaster = ReactiveCommand.CreateFromObservable(() => ShowMasterConnectionDialog.Handle(new MasterConnectionHostViewModel()));
@@ -77,18 +79,18 @@ public class MainViewModel : ReactiveObject, IScreen
 
     public AboutProductViewModel AboutProductViewModel { get; }
 
-    // The project screen's services, handed to it when a file opens.
-    public IStudioPlatformOptions PlatformOptions { get; }
-    public IScriptVisualStateManager ScriptVisualStateManager { get; }
-    public ScriptTemplateManager ScriptTemplateManager { get; }
-    public ProjectTemplateManager ProjectTemplateManager { get; }
-    public UserConnection UserConnection { get; }
-    public IStudioNotificationManager NotificationManager { get; }
-    public IStudioNotificationHandlerContainer NotificationHandlerContainer { get; }
-    public IRoslynPadHostProvider RoslynPadHostProvider { get; }
-    public ISolutionGenerator SolutionGenerator { get; }
-    public ILayoutSerializer LayoutSerializer { get; }
-    public IUiSettings UiSettings { get; }
+    // The project screen's services: kept for the project screen, which takes them when it joins.
+    private readonly IStudioPlatformOptions _platformOptions;
+    private readonly IScriptVisualStateManager _scriptVisualStateManager;
+    private readonly ScriptTemplateManager _scriptTemplateManager;
+    private readonly ProjectTemplateManager _projectTemplateManager;
+    private readonly UserConnection _userConnection;
+    private readonly IStudioNotificationManager _notificationManager;
+    private readonly IStudioNotificationHandlerContainer _notificationHandlerContainer;
+    private readonly IRoslynPadHostProvider _roslynPadHostProvider;
+    private readonly ISolutionGenerator _solutionGenerator;
+    private readonly ILayoutSerializer _layoutSerializer;
+    private readonly IUiSettings _uiSettings;
 
     /// <summary>True while the current screen holds a file that can be saved.</summary>
     public bool CanSave { get => _canSave; set => this.RaiseAndSetIfChanged(ref _canSave, value); }
@@ -116,6 +118,22 @@ public class MainViewModel : ReactiveObject, IScreen
 
     /// <summary>The main window shows the hotkeys window (one at a time).</summary>
     public Interaction<Unit, Unit> ShowHotckeyInformation { get; } = new();
+
+    /// <summary>
+    /// Opens a project or script file on a new project screen. The current project screen, if any, is asked first
+    /// whether its changes are saved; on cancel nothing opens.
+    /// </summary>
+    public async Task OpenProjectScreen(string path)
+    {
+        if (Router.GetCurrentViewModel() is ProjectScreenViewModel current && !await current.SaveOrDiscardChanges.Execute())
+        {
+            return;
+        }
+
+        var screen = new ProjectScreenViewModel(this);
+        screen.Open(path);
+        await Router.Navigate.Execute(screen);
+    }
 
     /// <summary>
     /// Esc: closes an open sliding panel, else goes back to the previous screen.
