@@ -32,6 +32,9 @@ public class ScriptDocumentViewModel : ReactiveObject
         CopySelectedStep = ReactiveCommand.Create(() => { _copiedStep = SelectedStep; }, selected.Select(step => step is { IsRoot: false }));
         PasteStep = ReactiveCommand.Create(PasteCopiedStep);
         OpenScriptInNewTab = ReactiveCommand.Create<string>(path => ProjectScreen?.OpenScript(path));
+        ToggleBreakpoint = ReactiveCommand.Create(() => { SelectedStep!.HaveBreakPoint = !SelectedStep.HaveBreakPoint; },
+            selected.Select(step => step is { CanHaveBreakPoint: true }));
+        StartByStep = ReactiveCommand.Create<AbstractStep, AbstractStep>(step => step);
     }
 
     public Script Script { get; }
@@ -67,6 +70,12 @@ public class ScriptDocumentViewModel : ReactiveObject
     public ReactiveCommand<Unit, Unit> MoveSelectedStepDown { get; }
     public ReactiveCommand<Unit, Unit> CopySelectedStep { get; }
     public ReactiveCommand<Unit, Unit> PasteStep { get; }
+
+    /// <summary>Sets or clears the breakpoint of the selected step (a double click on a flowchart node).</summary>
+    public ReactiveCommand<Unit, Unit> ToggleBreakpoint { get; }
+
+    /// <summary>Asks for a run that starts at the given step (a node's start button); the run subscribes to it.</summary>
+    public ReactiveCommand<AbstractStep, AbstractStep> StartByStep { get; }
 
     /// <summary>Opens the script at the given path in a tab of its own.</summary>
     public ReactiveCommand<string, Unit> OpenScriptInNewTab { get; }

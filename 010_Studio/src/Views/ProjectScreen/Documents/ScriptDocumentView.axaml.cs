@@ -1,14 +1,19 @@
+using System.Collections.ObjectModel;
+using System.Reactive;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using Avalonia.Input;
 using Avalonia.ReactiveUI;
 using ReactiveUI;
 using Studio.Settings;
 using Studio.ViewModels.ProjectScreen;
+using VALVINOR.Logic;
 
 namespace Studio.Views.ProjectScreen.Documents;
 
 /// <summary>
-/// A script document: the script's steps as a tree (nested as in the file); Delete, Ctrl+C, Ctrl+V and Alt+Up/Down
+/// A script document: the script's steps as a flowchart or a tree (nested as in the file), as the setting
+/// ScriptViewVariant picks; Delete, Ctrl+C, Ctrl+V and Alt+Up/Down
 /// run the document's step commands on the selected step.
 /// </summary>
 public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentViewModel>
@@ -17,10 +22,29 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
     {
         InitializeComponent();
         scriptTreeView.ScriptViewVariant = ApplicationSettings.Default.ScriptViewVariant;
+        // The setting picks the view: the flowchart, or the tree (condensed or as strings).
+        flowchart.IsVisible = ApplicationSettings.Default.ScriptViewVariant == ScriptViewVariant.Flowchart;
+        scriptTreeView.IsVisible = !flowchart.IsVisible;
+        flowchart.SelectedSteps = new ObservableCollection<AbstractStep>();
+        flowchart.SelectedSteps.CollectionChanged += (_, _) =>
+        {
+            if (ViewModel is not null && flowchart.IsVisible)
+                ViewModel.SelectedStep = flowchart.SelectedSteps.LastOrDefault();
+        };
+        // What the flowchart edits (moves, resizes, drops, connections, alignment, deletion) marks the script changed.
+        var flowchartEdits = Observable.FromEventPattern(h => flowchart.ViewModel.NodePositionChangedOnDrag += h, h => flowchart.ViewModel.NodePositionChangedOnDrag -= h).Select(_ => Unit.Default)
+            .Merge(flowchart.ViewModel.AlignStepsCommand)
+            .Merge(flowchart.ViewModel.DeleteSelectedStepsAndArrowsCommand)
+            .Merge(Observable.FromEventPattern<System.Collections.Specialized.NotifyCollectionChangedEventHandler, System.Collections.Specialized.NotifyCollectionChangedEventArgs>(h => flowchart.ViewModel.Items.CollectionChanged += h, h => flowchart.ViewModel.Items.CollectionChanged -= h).Select(_ => Unit.Default));
         this.WhenActivated(d =>
         {
             this.OneWayBind(ViewModel, vm => vm.Script.RootStep.Childs, v => v.scriptTreeView.ItemsSource).DisposeWith(d);
             this.Bind(ViewModel, vm => vm.SelectedStep, v => v.scriptTreeView.SelectedItem).DisposeWith(d);
+            this.OneWayBind(ViewModel, vm => vm.Script, v => v.flowchart.Script).DisposeWith(d);
+            this.OneWayBind(ViewModel, vm => vm.Script.RootStep, v => v.flowchart.RootStep).DisposeWith(d);
+            this.OneWayBind(ViewModel, vm => vm.ToggleBreakpoint, v => v.flowchart.ToggleBreakpointCommand).DisposeWith(d);
+            this.OneWayBind(ViewModel, vm => vm.StartByStep, v => v.flowchart.StartByStepCommand).DisposeWith(d);
+            flowchartEdits.Where(_ => flowchart.RootContainerNode is not null).Subscribe(_ => ViewModel!.IsChanged = true).DisposeWith(d);
         });
         scriptTreeView.KeyBindings.Add(new KeyBinding { Gesture = new KeyGesture(Key.Delete), Command = new RelayCommand(() => ViewModel?.DeleteSelectedStep) });
         scriptTreeView.KeyBindings.Add(new KeyBinding { Gesture = new KeyGesture(Key.C, KeyModifiers.Control), Command = new RelayCommand(() => ViewModel?.CopySelectedStep) });

@@ -1,0 +1,120 @@
+using System.Numerics;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using Studio.Controls;
+using Studio.ViewModels.ProjectScreen;
+using Studio.Views.ProjectScreen.Documents;
+using UI.DragDrop;
+using VALVINOR.Core;
+using VALVINOR.Core.Base;
+using VALVINOR.Logic;
+using VALVINOR.Logic.Savers;
+using Xunit;
+
+namespace Studio.Tests;
+
+/// <summary>
+/// A script document shown as a flowchart (the default ScriptViewVariant) in a window, edited through the Flowchart
+/// control and saved.
+/// </summary>
+public class FlowchartEditTests
+{
+    private static readonly string Sample = Path.Combine(AppContext.BaseDirectory, "samples", "flowchart.evvivio");
+
+    private static (Window Window, ScriptDocumentViewModel Document, Flowchart Flowchart) Open()
+    {
+        var path = Path.Combine(Directory.CreateTempSubdirectory("flowchart-").FullName, "flowchart.evvivio");
+        File.Copy(Sample, path);
+        var document = ScriptDocumentViewModel.Open(path);
+        var window = new Window { Width = 1200, Height = 900, Content = new ScriptDocumentView { ViewModel = document } };
+        window.Show();
+        var flowchart = window.GetVisualDescendants().OfType<Flowchart>().Single();
+        for (var i = 0; i < 50 && flowchart.RootContainerNode is null; i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            Thread.Sleep(20);
+        }
+
+        Dispatcher.UIThread.RunJobs();
+        Assert.NotNull(flowchart.RootContainerNode);
+        return (window, document, flowchart);
+    }
+
+    private static AbstractStep StepOf<T>(Script script) => Flatten(script.RootStep).First(s => s is ExecutableStep e && e.ActivityType == typeof(T));
+
+    private static IEnumerable<AbstractStep> Flatten(AbstractStep step) => step.Childs.SelectMany(Flatten).Prepend(step);
+
+    [AvaloniaFact]
+    public void A_node_moved_with_the_mouse_keeps_its_place_in_the_saved_script()
+    {
+        var (window, document, flowchart) = Open();
+        var sleep = StepOf<Sleep>(document.Script);
+        var node = flowchart.ViewModel.FindStepNode(sleep)!;
+        var control = flowchart.GetVisualDescendants().OfType<SingleNode>().Single(x => x.ViewModel == node);
+        var start = control.TranslatePoint(new Point(20, 10), window)!.Value;
+        var (x, y) = (node.X, node.Y);
+
+        window.MouseDown(start, MouseButton.Left);
+        for (var i = 1; i <= 10; i++)
+        {
+            window.MouseMove(start + new Point(30 * i, 10 * i));
+            Dispatcher.UIThread.RunJobs();
+        }
+
+        window.MouseUp(start + new Point(300, 100), MouseButton.Left);
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.True(node.X > x + 250 && node.Y > y + 50, $"node at {node.X},{node.Y}, was {x},{y}");
+        Assert.True(document.IsChanged);
+        document.Save();
+
+        var saved = new FileSaver(document.Path!).ReadScript(out _)!;
+        var position = StepOf<Sleep>(saved).PositionOnFlowchart;
+        Assert.Equal(new Vector2(node.X, node.Y), position);
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public void A_step_dropped_into_a_container_that_refuses_it_leaves_the_script_unchanged()
+    {
+        var (window, document, flowchart) = Open();
+        document.Save(); // with the places the flowchart gave the steps
+        var before = File.ReadAllText(document.Path!);
+        var loop = (UI.Flowchart.ViewModels.StepNodes.Containers.ContainerNodeViewModel)flowchart.ViewModel.FindStepNode(StepOf<LoopFor>(document.Script))!;
+        var drop = new Point(loop.X + loop.Width / 2, loop.Y + loop.Height - 10);
+        var canvas = flowchart.GetVisualDescendants().OfType<VirtualContainer>().Single();
+        var at = canvas.TranslatePoint(drop, flowchart)!.Value;
+
+        // A case belongs in a switch: the loop refuses it, and nothing in the script changes.
+        var data = new DataObject();
+        data.Set("StepDragFormat", new StepDragData(new List<AbstractStep> { StepFactory.Create(typeof(Case)) }, null));
+        flowchart.RaiseEvent(new DragEventArgs(DragDrop.DragOverEvent, data, flowchart, at, KeyModifiers.None));
+        Dispatcher.UIThread.RunJobs();
+        Assert.False(loop.IsDragOverValid);
+        flowchart.RaiseEvent(new DragEventArgs(DragDrop.DropEvent, data, flowchart, at, KeyModifiers.None));
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.Single(loop.Step!.Childs);
+        Assert.False(document.IsChanged);
+        document.Save();
+        Assert.Equal(before, File.ReadAllText(document.Path!));
+
+        // A write-log step, in a new drag, may go there.
+        flowchart.RaiseEvent(new DragEventArgs(DragDrop.DragLeaveEvent, data, flowchart, at, KeyModifiers.None));
+        var writeLog = StepFactory.Create(typeof(WriteLog));
+        data.Set("StepDragFormat", new StepDragData(new List<AbstractStep> { writeLog }, null));
+        flowchart.RaiseEvent(new DragEventArgs(DragDrop.DragOverEvent, data, flowchart, at, KeyModifiers.None));
+        Dispatcher.UIThread.RunJobs();
+        Assert.True(loop.IsDragOverValid);
+        flowchart.RaiseEvent(new DragEventArgs(DragDrop.DropEvent, data, flowchart, at, KeyModifiers.None));
+        Dispatcher.UIThread.RunJobs();
+        Assert.Contains(writeLog, loop.Step!.Childs);
+        Assert.True(document.IsChanged);
+        window.Close();
+    }
+}
