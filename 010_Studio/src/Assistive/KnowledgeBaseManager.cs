@@ -12,6 +12,14 @@ public static class KnowledgeBaseManager
 
     public static void OpenActivationInstructionsPage() => OpenInBrowser(KnowledgeBaseLinks.ActivationInstructions);
 
+    public static void OpenActivityPageInBrowser(VALVINOR.Logic.ExecutableStep step) => OpenActivityPageInBrowser(step.PageAdress);
+
+    /// <summary>
+    /// An activity's page: its address under the knowledge base's main page.
+    /// </summary>
+    public static void OpenActivityPageInBrowser(string pageAdress) =>
+        OpenInBrowser(new Uri(new Uri(KnowledgeBaseLinks.MainPage), pageAdress).ToString());
+
     /// <summary>
     /// Hands the address to the desktop (xdg-open on Linux).
     /// </summary>

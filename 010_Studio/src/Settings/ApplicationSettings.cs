@@ -59,6 +59,8 @@ public class ApplicationSettings : IApplicationSettings, IUiSettings, IDebugHigh
     public byte[] MasterPassword { get; set; }
     public bool AutoConnectToMaster { get; set; }
     public List<string> RecentFiles { get; set; } = new();
+    /// <summary>Full type names of the activities the palette lists first.</summary>
+    public List<string> FavoriteActivities { get; set; } = new();
 
     /// <summary>
     /// Loads the settings file into <see cref="Default"/>. Returns false, with the defaults in

@@ -9,6 +9,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using Studio.Extensions;
 
 namespace Studio.Data.Converters;
 
