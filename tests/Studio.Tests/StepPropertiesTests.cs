@@ -1,7 +1,15 @@
 using Avalonia.Headless.XUnit;
+using System.Reactive;
+using System.Reactive.Linq;
+using ReactiveUI;
+using Studio.Interactions;
+using Studio.Project;
 using Studio.Settings;
+using Studio.ViewModels.Editors;
+using Studio.ViewModels.ProjectScreen.Panels;
 using Studio.ViewModels.ProjectScreen.Panels.Activities;
 using VALVINOR.Core.Base;
+using VALVINOR.Enums;
 using VALVINOR.Logic;
 using Xunit;
 
@@ -48,5 +56,44 @@ public class StepPropertiesTests
         favorites.Childs[0].RemoveFromFavorite.Execute().Subscribe();
         Assert.Empty(ApplicationSettings.Default.FavoriteActivities);
         File.Delete(ApplicationSettings.FilePath);
+    }
+
+    [AvaloniaFact]
+    public void An_expression_that_does_not_compile_is_reported_and_one_that_does_is_kept()
+    {
+        var step = (ExecutableStep)StepFactory.Create(typeof(WriteLog));
+        var text = step.PropertyValues.Single(v => v.PropertyName == nameof(WriteLog.Text));
+        var screen = PropertyEditorScreenViewModel.CreateExpressionOrXPathEditor(text, step, null, null);
+        var editor = Assert.IsType<ExpressionPropertyEditorViewModel>(screen.Router.GetCurrentViewModel());
+        string? shown = null;
+        using var _ = MessageInteractions.Information.RegisterHandler(c => { shown = c.Input; c.SetOutput(Unit.Default); });
+
+        editor.Expression = "\"n = \" + ";
+        screen.AcceptChangesCommand.Execute().Subscribe();
+
+        Assert.True(text.HaveErrors);
+        Assert.Contains("CS1525", text.ErrorString);
+        Assert.Equal(text.ErrorString, shown);
+
+        editor.Expression = "\"n = \" + Math.Max(1, 2)";
+        screen.AcceptChangesCommand.Execute().Subscribe();
+
+        Assert.False(text.HaveErrors);
+        Assert.Equal(StepPropertyValueDataType.Expression, text.DataType);
+        Assert.Equal("\"n = \" + Math.Max(1, 2)", step.PropertyValues.Single(v => v.PropertyName == nameof(WriteLog.Text)).Expression);
+    }
+
+    [AvaloniaFact]
+    public void A_picked_file_becomes_the_value_of_the_steps_property()
+    {
+        var step = (ExecutableStep)StepFactory.Create(typeof(ExecuteScript));
+        var path = step.InPropertyValues.First(v => v.Property.IsFilePathChooser);
+        var editor = new StepPropertyValueEditorViewModel(path, step, null, null, false, new StudioPlatformOptions());
+        editor.ShowFileDialog.RegisterHandler(c => c.SetOutput(new FileInfo("/tmp/my \"script\".evvivio")));
+
+        editor.EditProperty.Execute().Subscribe();
+
+        Assert.Equal("@\"/tmp/my \"\"script\"\".evvivio\"", path.Expression);
+        Assert.Equal(StepPropertyValueDataType.Expression, path.DataType);
     }
 }

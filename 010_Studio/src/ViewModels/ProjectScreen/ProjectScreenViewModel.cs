@@ -6,6 +6,7 @@ using Studio.Helpers;
 using Studio.Interactions;
 using Studio.Project;
 using Studio.ViewModels.ProjectScreen.Panels;
+using Studio.ViewModels.ProjectScreen.Panels.Activities;
 
 namespace Studio.ViewModels.ProjectScreen;
 
@@ -25,6 +26,12 @@ public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
     {
         HostScreen = hostScreen;
         ProjectTreePanel = new ProjectTreePanelViewModel(this);
+        var activityPanel = new ActivityPanelViewModel();
+        activityPanel.ActivityToAddInScript.Subscribe(step => ActiveDocument?.AddStep(step));
+        ActivityPanel = activityPanel;
+        var stepPropertiesPanel = new StepPropertiesPanelViewModel();
+        this.WhenAnyValue(x => x.ActiveDocument).BindTo(stepPropertiesPanel, p => p.ScriptDocument);
+        StepPropertiesPanel = stepPropertiesPanel;
         var hasDocument = this.WhenAnyValue(x => x.ActiveDocument).Select(doc => doc != null);
         Save = ReactiveCommand.Create(SaveAll);
         SaveAs = ReactiveCommand.CreateFromTask(async () =>

@@ -136,6 +136,15 @@ public class ScriptDocumentViewModel : ReactiveObject
 
         var copy = CloneStep(_copiedStep);
         copy.UpdateId(withChildren: true);
+        AddStep(copy);
+    }
+
+    /// <summary>
+    /// Adds a step after the selected step, or into the selected step when it holds children, or at the end of the
+    /// script; the new step is selected.
+    /// </summary>
+    public void AddStep(AbstractStep copy)
+    {
         var target = SelectedStep;
         if (target is null || target.IsRoot)
         {
