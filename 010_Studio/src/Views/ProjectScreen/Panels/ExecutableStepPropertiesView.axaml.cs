@@ -230,13 +230,13 @@ public class ExecutableStepPropertiesView : ReactiveUserControl<ExecutableStep>
                 .RegisterHandler(GetHoveredStepImpl)
                 .DisposeWith(d);
 
-            // The hovered step's Id is written into the "GUID" value on the UI thread because that
+            // The hovered step's Id is written into the jump's Target value on the UI thread because that
             // value is bound to controls, and the interaction is completed only after the write.
             IObservable<Unit> GetHoveredStepImpl(InteractionContext<ExecutableStep, Unit> interaction)
             {
                 return Observable.StartAsync(async () =>
                 {
-                    await Dispatcher.UIThread.InvokeAsync(() => ViewModel!.PropertyValues.FirstOrDefault(spv => spv.Property.Name == "GUID")!.Value = interaction.Input.Id);
+                    await Dispatcher.UIThread.InvokeAsync(() => ViewModel!.PropertyValues.FirstOrDefault(spv => spv.Property.Name == nameof(GoToBase.Target))!.Value = interaction.Input.Id);
                     interaction.SetOutput(Unit.Default);
                     return Unit.Default;
                 });
@@ -287,7 +287,7 @@ public class ExecutableStepPropertiesView : ReactiveUserControl<ExecutableStep>
                 .DisposeWith(d);
 
             // Only for jump steps: every change to any property value re-runs the search for a
-            // step whose Id equals the "GUID" value. StartWith(true) reports the target as present
+            // step whose Id equals the Target value. StartWith(true) reports the target as present
             // until the search answers, and SingleOrDefault throws if more than one step matches.
             isGoToStep
                 .Where(isGoToStep => isGoToStep)
@@ -428,9 +428,9 @@ public class ExecutableStepPropertiesView : ReactiveUserControl<ExecutableStep>
     }
 
     /// <summary>
-    /// The jump target is stored as a string in the property value named "GUID".
+    /// The jump target is stored as a string in the property value named Target (GoToBase.Target).
     /// </summary>
-    private string GetStepGUID() => (string)ViewModel!.PropertyValues.FirstOrDefault(spv => spv.Property.Name == "GUID")!.Value;
+    private string GetStepGUID() => (string)ViewModel!.PropertyValues.FirstOrDefault(spv => spv.Property.Name == nameof(GoToBase.Target))!.Value;
 
     /// <summary>
     /// The window is looked up at call time, so this must run while the view is attached to a
