@@ -8,7 +8,7 @@ namespace VALVINOR.Logic
     /// (or computes DefaultValueExpression) and reads it back afterwards.
     /// </summary>
     [DataContract]
-    public class Parameter : PropertyChangedCatcher
+    public class Parameter : CheckedScriptValue
     {
         private string _name;
         private Type? _type = typeof(object);

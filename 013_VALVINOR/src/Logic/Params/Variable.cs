@@ -8,7 +8,7 @@ namespace VALVINOR.Logic.Params
     /// during a run.
     /// </summary>
     [DataContract]
-    public class Variable : PropertyChangedCatcher
+    public class Variable : CheckedScriptValue
     {
         private string _name;
         private Type? _type = typeof(object);
