@@ -26,6 +26,15 @@ public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
         HostScreen = hostScreen;
         ProjectTreePanel = new ProjectTreePanelViewModel(this);
         var hasDocument = this.WhenAnyValue(x => x.ActiveDocument).Select(doc => doc != null);
+        // The variables, parameters and namespaces panels show the active script; their changes mark it changed.
+        this.WhenAnyValue(x => x.ActiveDocument).Subscribe(doc =>
+        {
+            Action changed = () => doc!.IsChanged = true;
+            VariablesPanel = doc is null ? null : new VariablesPanelViewModel(doc.Script);
+            UserVariablesPanel = doc is null ? null : new UserVariablesPanelViewModel(doc.Script, changed);
+            ParametersPanel = doc is null ? null : new ScriptParametersPanelViewModel(doc.Script, changed);
+            NamespacesPanel = doc is null ? null : new NamespacesPanelViewModel(doc.Script, ProjectTree, changed: changed);
+        });
         Save = ReactiveCommand.Create(SaveAll);
         SaveAs = ReactiveCommand.CreateFromTask(async () =>
         {

@@ -45,7 +45,7 @@ public partial class NameSpaceBrowserWindow : ReactiveWindow<NamespaceBrowserVie
 
     }
 
-    private Task SetSelectedNamespaces(InteractionContext<Unit, Unit> interaction)
+    private Task SetSelectedNamespaces(IInteractionContext<Unit, Unit> interaction)
     {
         if (this.namespaceListBox.SelectedItems == null)
             return Task.CompletedTask;

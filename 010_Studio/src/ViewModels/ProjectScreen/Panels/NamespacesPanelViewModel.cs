@@ -14,7 +14,7 @@ namespace Studio.ViewModels.ProjectScreen.Panels;
 /// </summary>
 public class NamespacesPanelViewModel : ReactiveObject
 {
-    public NamespacesPanelViewModel(Script script, object? projectTree = null, ObservableCollection<string>? projectNamespaces = null)
+    public NamespacesPanelViewModel(Script script, object? projectTree = null, ObservableCollection<string>? projectNamespaces = null, Action? changed = null)
     {
         ProjectTree = projectTree;
         ProjectNamespaces = projectNamespaces ?? new();
@@ -24,6 +24,7 @@ public class NamespacesPanelViewModel : ReactiveObject
         {
             script.Namespaces.Clear();
             script.Namespaces.AddRange(PluggableNamespaces);
+            changed?.Invoke();
         };
 
         AddScriptNamespacesCommand = ReactiveCommand.CreateFromObservable(() => AddNamespaces(PluggableNamespaces));

@@ -18,7 +18,7 @@ public class ScriptParametersPanelViewModel : ReactiveObject
 {
     private readonly Script _script;
 
-    public ScriptParametersPanelViewModel(Script script)
+    public ScriptParametersPanelViewModel(Script script, Action? changed = null)
     {
         _script = script;
         ScriptParameters = script.Params;
@@ -62,7 +62,11 @@ public class ScriptParametersPanelViewModel : ReactiveObject
             });
         });
         // Every change of the list or of a name checks the names again.
-        ScriptParameters.ToObservableChangeSet().AutoRefreshOnObservable(p => p.WhenAnyPropertyChanged(nameof(p.Name), nameof(p.DefaultValueExpression))).Subscribe(_ => UserVariablesPanelViewModel.CheckNames(_script));
+        ScriptParameters.ToObservableChangeSet()
+            .AutoRefreshOnObservable(p => p.WhenAnyPropertyChanged(nameof(p.Name), nameof(p.Type), nameof(p.DefaultValueExpression), nameof(p.Description)))
+            .Do(_ => UserVariablesPanelViewModel.CheckNames(_script))
+            .Skip(1)
+            .Subscribe(_ => changed?.Invoke());
     }
 
     public static IEnumerable<Type> AllTypes => UserVariablesPanelViewModel.AllTypes;

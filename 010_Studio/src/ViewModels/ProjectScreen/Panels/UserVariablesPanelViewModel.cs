@@ -24,7 +24,7 @@ public class UserVariablesPanelViewModel : ReactiveObject
 {
     private readonly Script _script;
 
-    public UserVariablesPanelViewModel(Script script)
+    public UserVariablesPanelViewModel(Script script, Action? changed = null)
     {
         _script = script;
         UserVariables = script.Variables;
@@ -65,8 +65,12 @@ public class UserVariablesPanelViewModel : ReactiveObject
                 return Unit.Default;
             });
         });
-        // Every change of the list or of a name checks the names again.
-        UserVariables.ToObservableChangeSet().AutoRefreshOnObservable(v => v.WhenAnyPropertyChanged(nameof(v.Name), nameof(v.DefaultValueExpression))).Subscribe(_ => CheckNames(_script));
+        // Every change of the list or of a variable checks the names and values again and marks the script changed.
+        UserVariables.ToObservableChangeSet()
+            .AutoRefreshOnObservable(v => v.WhenAnyPropertyChanged(nameof(v.Name), nameof(v.Type), nameof(v.DefaultValueExpression), nameof(v.Description)))
+            .Do(_ => CheckNames(_script))
+            .Skip(1)
+            .Subscribe(_ => changed?.Invoke());
     }
 
     /// <summary>

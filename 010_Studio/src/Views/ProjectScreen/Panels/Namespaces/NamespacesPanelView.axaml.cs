@@ -70,7 +70,7 @@ namespace Studio.Views.ProjectScreen.Panels.Namespaces
             });
         }
 
-        public async Task ShowNameSpaceBrowser(InteractionContext<NamespaceBrowserViewModel, bool> interaction)
+        public async Task ShowNameSpaceBrowser(IInteractionContext<NamespaceBrowserViewModel, bool> interaction)
         {
             var dialog = new NameSpaceBrowserWindow
             {

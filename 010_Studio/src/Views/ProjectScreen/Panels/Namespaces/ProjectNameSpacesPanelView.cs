@@ -77,7 +77,7 @@ public class ProjectNameSpacesPanelView : ReactiveUserControl<NamespacesPanelVie
         });
     }
 
-    public async Task ShowNameSpaceBrowser(InteractionContext<NamespaceBrowserViewModel, bool> interaction)
+    public async Task ShowNameSpaceBrowser(IInteractionContext<NamespaceBrowserViewModel, bool> interaction)
     {
         var vm = new NamespaceBrowserViewModel(ViewModel.AllNamespaces);
         var window = new NameSpaceBrowserWindow { ViewModel = interaction.Input };
