@@ -74,7 +74,7 @@ public class NamespacesPanelViewModel : ReactiveObject
     {
         var imported = DefaultNamespaces.Concat(ProjectNamespaces).Concat(PluggableNamespaces).ToHashSet();
         var browser = new NamespaceBrowserViewModel(AllNamespaces.Where(ns => !imported.Contains(ns)).ToList());
-        return ShowNameSpacesInteraction.Handle(browser).Select(ok =>
+        return ShowNameSpacesInteraction.Handle(browser).ObserveOn(RxApp.MainThreadScheduler).Select(ok =>
         {
             if (ok)
                 foreach (var ns in browser.SelectedNamespaces ?? [])
