@@ -33,6 +33,15 @@ public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
         this.WhenAnyValue(x => x.ActiveDocument).BindTo(stepPropertiesPanel, p => p.ScriptDocument);
         StepPropertiesPanel = stepPropertiesPanel;
         var hasDocument = this.WhenAnyValue(x => x.ActiveDocument).Select(doc => doc != null);
+        // The variables, parameters and namespaces panels show the active script; their changes mark it changed.
+        this.WhenAnyValue(x => x.ActiveDocument).Subscribe(doc =>
+        {
+            Action changed = () => doc!.IsChanged = true;
+            VariablesPanel = doc is null ? null : new VariablesPanelViewModel(doc.Script);
+            UserVariablesPanel = doc is null ? null : new UserVariablesPanelViewModel(doc.Script, changed);
+            ParametersPanel = doc is null ? null : new ScriptParametersPanelViewModel(doc.Script, changed);
+            NamespacesPanel = doc is null ? null : new NamespacesPanelViewModel(doc.Script, ProjectTree, changed: changed);
+        });
         Save = ReactiveCommand.Create(SaveAll);
         SaveAs = ReactiveCommand.CreateFromTask(async () =>
         {
