@@ -5,6 +5,7 @@ using QLicense;
 using ReactiveUI;
 using Studio.Interactions;
 using Studio.Settings;
+using Studio.ViewModels.Creation;
 
 namespace Studio.ViewModels.WelcomeScreen;
 
@@ -47,11 +48,9 @@ public class WelcomeScreenViewModel : ReactiveObject, IRoutableViewModel
                 Open(path);
             }
         });
-        // The New-file wizard joins with its own issue; until then these stay disabled.
-        var wizardAvailable = Observable.Return(false);
-        CreateNew = ReactiveCommand.Create(() => { }, wizardAvailable);
-        CreateNewScriptCommand = ReactiveCommand.Create(() => { }, wizardAvailable);
-        CreateNewProjectCommand = ReactiveCommand.Create(() => { }, wizardAvailable);
+        CreateNew = ReactiveCommand.CreateFromTask(() => CreateFileAsync(host => host.StartAtIntro()));
+        CreateNewScriptCommand = ReactiveCommand.CreateFromTask(() => CreateFileAsync(host => host.StartAtScriptPage()));
+        CreateNewProjectCommand = ReactiveCommand.CreateFromTask(() => CreateFileAsync(host => host.StartAtProjectPage()));
         ShowAboutProductViewCommand = ReactiveCommand.CreateFromObservable(() => main.OpenAboutWindow.Execute());
         ConnectToMasterCommand = ReactiveCommand.CreateFromObservable(() => main.ConnectToMaster.Execute());
         OpenSettingsCommand = ReactiveCommand.CreateFromObservable(() => main.OpenSettingsScreen.Execute());
@@ -111,6 +110,19 @@ public class WelcomeScreenViewModel : ReactiveObject, IRoutableViewModel
 
     /// <summary>The view asks for one file; null when cancelled.</summary>
     public Interaction<Unit, string?> ShowSingleFileSelectionDialogInteraction { get; } = new();
+
+    /// <summary>The view shows the New-file wizard; true when a file was created.</summary>
+    public Interaction<FileCreationHostViewModel, bool> ShowFileCreationDialogInteraction { get; } = new();
+
+    /// <summary>Runs the wizard from the given page and opens the file it created.</summary>
+    private async Task CreateFileAsync(Func<FileCreationHostViewModel, FileCreationHostViewModel> start)
+    {
+        var host = start(new FileCreationHostViewModel(_main.ScriptTemplateManager, _main.ProjectTemplateManager, _settings));
+        if (await ShowFileCreationDialogInteraction.Handle(host) && host.CreatedFilePath is not null)
+        {
+            Open(host.CreatedFilePath);
+        }
+    }
 
     /// <summary>
     /// Puts the file first among the recent files. The project screen that shows it joins with its issue.

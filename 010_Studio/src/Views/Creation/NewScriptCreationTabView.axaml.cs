@@ -9,14 +9,8 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace Studio.Views.Creation;
 
-public class NewScriptCreationTabView : ReactiveUserControl<NewScriptCreationTabViewModel>
+public partial class NewScriptCreationTabView : ReactiveUserControl<NewScriptCreationTabViewModel>
 {
-    internal TextBox fileNameTextBox;
-    internal TextBox scriptDirectoryPathTextBox;
-    internal Button selectDirectoryButton;
-    internal CheckBox addScriptToProjectCheckBox;
-    internal ListBox scriptTemplatesListBox;
-
     public NewScriptCreationTabView()
     {
         InitializeComponent();
@@ -50,27 +44,5 @@ public class NewScriptCreationTabView : ReactiveUserControl<NewScriptCreationTab
             this.BindCommand(ViewModel, vm => vm.HostViewModel.SelectDirectoryCommand, v => v.selectDirectoryButton)
                 .DisposeWith(d);
         });
-    }
-
-    /// <summary>
-    /// MemberNotNull lets the constructor pass nullable checks; the ! assumes each XAML Name
-    /// matches its field name.
-    /// </summary>
-    [MemberNotNull(nameof(fileNameTextBox))]
-    [MemberNotNull(nameof(scriptDirectoryPathTextBox))]
-    [MemberNotNull(nameof(selectDirectoryButton))]
-    [MemberNotNull(nameof(addScriptToProjectCheckBox))]
-    [MemberNotNull(nameof(scriptTemplatesListBox))]
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-        {
-            AvaloniaXamlLoader.Load(this);
-        }
-        fileNameTextBox = this.Find<TextBox>(nameof(fileNameTextBox))!;
-        scriptDirectoryPathTextBox = this.Find<TextBox>(nameof(scriptDirectoryPathTextBox))!;
-        selectDirectoryButton = this.Find<Button>(nameof(selectDirectoryButton))!;
-        addScriptToProjectCheckBox = this.Find<CheckBox>(nameof(addScriptToProjectCheckBox))!;
-        scriptTemplatesListBox = this.Find<ListBox>(nameof(scriptTemplatesListBox))!;
     }
 }

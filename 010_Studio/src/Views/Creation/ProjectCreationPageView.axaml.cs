@@ -13,11 +13,11 @@ using MsBox.Avalonia.Enums;
 
 namespace Studio.Views.Creation
 {
-    public class ProjectCreationPageView : ReactiveUserControl<ProjectCreationPageViewModel>
+    public partial class ProjectCreationPageView : ReactiveUserControl<ProjectCreationPageViewModel>
     {
         public ProjectCreationPageView()
         {
-            InitializeComponent(true);
+            InitializeComponent();
 
             // Bindings are created on activation and disposed with d on deactivation, so they
             // never outlive the attached view.
@@ -43,7 +43,7 @@ namespace Studio.Views.Creation
         }
 
         private async Task HandleNotifyDirectoryExistsInteraction(
-            InteractionContext<string, Unit> context)
+            IInteractionContext<string, Unit> context)
         {
             await MessageBoxes.ShowAsync(
                 this.GetWindow(),
@@ -56,18 +56,5 @@ namespace Studio.Views.Creation
             // user dismisses the warning.
             context.SetOutput(Unit.Default);
         }
-        public void InitializeComponent(bool loadXaml = true)
-        {
-            if (loadXaml)
-            {
-                AvaloniaXamlLoader.Load(this);
-            }
-            tabControl = this.FindNameScope()?.Find<TabControl>("tabControl");
-            createProjectButton = this.FindNameScope()?.Find<Button>("createProjectButton");
-            cancelButton = this.FindNameScope()?.Find<Button>("cancelButton");
-        }
-        internal TabControl? tabControl;
-        internal Button? createProjectButton;
-        internal Button? cancelButton;
     }
 }

@@ -8,11 +8,11 @@ using System.Reactive.Disposables;
 
 namespace Studio.Views.Creation
 {
-    public class ProjectTemplateView : ReactiveUserControl<ProjectTemplateViewModel>
+    public partial class ProjectTemplateView : ReactiveUserControl<ProjectTemplateViewModel>
     {
         public ProjectTemplateView()
         {
-            InitializeComponent(true);
+            InitializeComponent();
 
             this.WhenActivated(d =>
             {
@@ -25,16 +25,5 @@ namespace Studio.Views.Creation
                     .DisposeWith(d);
             });
         }
-        public void InitializeComponent(bool loadXaml = true)
-        {
-            if (loadXaml)
-            {
-                AvaloniaXamlLoader.Load(this);
-            }
-            nameTextBlock = this.FindNameScope()?.Find<TextBlock>("nameTextBlock");
-            descriptionTextBlock = this.FindNameScope()?.Find<TextBlock>("descriptionTextBlock");
-        }
-        internal TextBlock? nameTextBlock;
-        internal TextBlock? descriptionTextBlock;
     }
 }

@@ -44,7 +44,7 @@ public partial class ScriptCreationPageView : ReactiveUserControl<ScriptCreation
         });
     }
 
-    private IObservable<bool> HandleConfirmOverwriteInteraction(InteractionContext<Unit, bool> context)
+    private IObservable<bool> HandleConfirmOverwriteInteraction(IInteractionContext<Unit, bool> context)
     {
         return Observable.FromAsync(() =>
             {
@@ -60,7 +60,7 @@ public partial class ScriptCreationPageView : ReactiveUserControl<ScriptCreation
             .SubscribeOn(RxApp.MainThreadScheduler);
     }
 
-    private async Task HandleErrorInteraction(InteractionContext<Exception, Unit> context)
+    private async Task HandleErrorInteraction(IInteractionContext<Exception, Unit> context)
     {
         Exception exception = context.Input;
 
