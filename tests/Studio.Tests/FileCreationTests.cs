@@ -6,6 +6,7 @@ using Studio.Project;
 using Studio.Settings;
 using Studio.ViewModels;
 using Studio.ViewModels.Creation;
+using Studio.ViewModels.ProjectScreen;
 using Xunit;
 
 namespace Studio.Tests;
@@ -38,9 +39,40 @@ public class FileCreationTests
 
         await welcome.CreateNewProjectCommand.Execute();
 
-        string projectFile = Path.Combine(folder, "Demo", "Demo.pixproject");
-        Assert.Equal(new[] { "Demo.pixproject", "main.evvivio" }, Directory.GetFiles(Path.Combine(folder, "Demo")).Select(Path.GetFileName).Order());
+        string projectFile = Path.Combine(folder, "Demo", "Demo.evdador");
+        Assert.Equal(new[] { "Demo.evdador", "main.evvivio" }, Directory.GetFiles(Path.Combine(folder, "Demo")).Select(Path.GetFileName).Order());
         Assert.Equal(projectFile, ApplicationSettings.Default.RecentFiles[0]);
+        var screen = Assert.IsType<ProjectScreenViewModel>(welcome.HostScreen.Router.GetCurrentViewModel());
+        Assert.Equal("Demo", screen.ProjectTree!.Name);
+        Assert.Equal(new[] { "main.evvivio" }, screen.ProjectTree.Files.Select(f => f.Title));
+        Assert.Equal(Path.Combine(folder, "Demo", "main.evvivio"), screen.ActiveDocument!.Path);
+    }
+
+    [AvaloniaFact]
+    public async Task New_script_from_the_project_screen_joins_the_open_project()
+    {
+        var main = (MainViewModel)StudioStart.CreateMainWindow().DataContext!;
+        var templates = new ProjectTemplateManager();
+        string projectFile = templates.CreateProject(templates.GetTemplates()[0], Path.Combine(Folder, "Joined"), "Joined");
+        await main.OpenProjectScreen(projectFile);
+        var screen = (ProjectScreenViewModel)main.Router.GetCurrentViewModel()!;
+        main.WelcomeScreenViewModel.ShowFileCreationDialogInteraction.RegisterHandler(async context =>
+        {
+            var page = (ScriptCreationPageViewModel)context.Input.Router.GetCurrentViewModel()!;
+            var tab = (NewScriptCreationTabViewModel)page.SelectedTab!;
+            Assert.True(tab.AddScriptToProject);
+            Assert.True(context.Input.IsDirectoryPathReadOnly);
+            Assert.Equal(Path.Combine(Folder, "Joined"), tab.ScriptDirectoryPath);
+            tab.ScriptName = "second";
+            context.SetOutput(await Create(page) is not null);
+        });
+
+        await main.WelcomeScreenViewModel.CreateNewScriptCommand.Execute();
+
+        Assert.Same(screen, main.Router.GetCurrentViewModel());
+        Assert.Equal(new[] { "main.evvivio", "second.evvivio" }, screen.ProjectTree!.Files.Select(f => f.Title));
+        Assert.True(screen.ProjectTree.IsChanged);
+        Assert.Equal(Path.Combine(Folder, "Joined", "second.evvivio"), screen.ActiveDocument!.Path);
     }
 
     [AvaloniaFact]

@@ -1,5 +1,6 @@
 using System.IO.Abstractions;
 using Newtonsoft.Json.Linq;
+using Studio.Helpers;
 
 namespace Studio.Project;
 
@@ -79,8 +80,6 @@ public sealed record ScriptTemplate(string TemplateName, string Description, str
 /// </summary>
 public sealed class ProjectTemplateManager
 {
-    public const string ProjectExtension = ".pixproject";
-
     private readonly IFileSystem _fileSystem = new FileSystem();
 
     public string TemplatesDirectory { get; init; } = Path.Combine(AppContext.BaseDirectory, "Templates", "Projects");
@@ -96,7 +95,7 @@ public sealed class ProjectTemplateManager
     /// </summary>
     public string CreateProject(ProjectTemplate template, string projectDirectory, string projectName)
     {
-        string projectFile = Path.Combine(projectDirectory, projectName + ProjectExtension);
+        string projectFile = Path.Combine(projectDirectory, projectName + FileExtensions.Evdador);
         foreach (var file in Directory.GetFiles(template.Directory, "*", SearchOption.AllDirectories))
         {
             string relative = Path.GetRelativePath(template.Directory, file);
@@ -105,7 +104,7 @@ public sealed class ProjectTemplateManager
                 continue;
             }
 
-            string target = Path.GetExtension(file) == ProjectExtension ? projectFile : Path.Combine(projectDirectory, relative);
+            string target = Path.GetExtension(file) == FileExtensions.Evdador ? projectFile : Path.Combine(projectDirectory, relative);
             Directory.CreateDirectory(Path.GetDirectoryName(target)!);
             File.Copy(file, target);
         }

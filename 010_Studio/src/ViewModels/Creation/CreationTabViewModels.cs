@@ -62,6 +62,14 @@ public class NewScriptCreationTabViewModel : FileCreationTabViewModel
         ScriptTemplates = host.ScriptTemplateManager.GetTemplates();
         SelectedScriptTemplate = ScriptTemplates.FirstOrDefault();
         host.SelectDirectoryCommand.WhereNotNull().Subscribe(path => ScriptDirectoryPath = path);
+        this.WhenAnyValue(x => x.AddScriptToProject).Subscribe(add =>
+        {
+            host.IsDirectoryPathReadOnly = add;
+            if (add)
+            {
+                ScriptDirectoryPath = host.ProjectDirectory!;
+            }
+        });
         CanCreate = this.WhenAnyValue(x => x.ScriptName, x => x.ScriptDirectoryPath, x => x.SelectedScriptTemplate,
             (name, directory, template) => IsValidName(name) && !string.IsNullOrWhiteSpace(directory) && template is not null);
     }

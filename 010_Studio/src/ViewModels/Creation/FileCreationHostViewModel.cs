@@ -22,7 +22,8 @@ public class FileCreationHostViewModel : ReactiveObject, IScreen
         ProjectTemplateManager = projectTemplateManager;
         Settings = settings;
         ProjectDirectory = projectDirectory;
-        SelectDirectoryCommand = ReactiveCommand.CreateFromObservable(() => SelectDirectoryInteraction.Handle(Unit.Default));
+        SelectDirectoryCommand = ReactiveCommand.CreateFromObservable(() => SelectDirectoryInteraction.Handle(Unit.Default),
+            this.WhenAnyValue(x => x.IsDirectoryPathReadOnly, readOnly => !readOnly));
     }
 
     public RoutingState Router { get; } = new();
@@ -35,6 +36,7 @@ public class FileCreationHostViewModel : ReactiveObject, IScreen
 
     public string? ProjectDirectory { get; }
 
+    /// <summary>True while a new script is to join the open project: it goes into the project's folder.</summary>
     public bool IsDirectoryPathReadOnly { get => _isDirectoryPathReadOnly; set => this.RaiseAndSetIfChanged(ref _isDirectoryPathReadOnly, value); }
 
     /// <summary>The chosen folder (null when cancelled); each tab takes it.</summary>

@@ -6,6 +6,7 @@ using ReactiveUI;
 using Studio.Interactions;
 using Studio.Settings;
 using Studio.ViewModels.Creation;
+using Studio.ViewModels.ProjectScreen;
 
 namespace Studio.ViewModels.WelcomeScreen;
 
@@ -114,14 +115,45 @@ public class WelcomeScreenViewModel : ReactiveObject, IRoutableViewModel
     /// <summary>The view shows the New-file wizard; true when a file was created.</summary>
     public Interaction<FileCreationHostViewModel, bool> ShowFileCreationDialogInteraction { get; } = new();
 
-    /// <summary>Runs the wizard from the given page and opens the file it created.</summary>
+    /// <summary>
+    /// Runs the wizard from the given page (on this screen, which the wizard is shown over) and opens the file it
+    /// created. A script may join the project open on the project screen, which then shows it.
+    /// </summary>
     private async Task CreateFileAsync(Func<FileCreationHostViewModel, FileCreationHostViewModel> start)
     {
-        var host = start(new FileCreationHostViewModel(_main.ScriptTemplateManager, _main.ProjectTemplateManager, _settings));
-        if (await ShowFileCreationDialogInteraction.Handle(host) && host.CreatedFilePath is not null)
+        var projectScreen = _main.Router.NavigationStack.OfType<ProjectScreenViewModel>().LastOrDefault();
+        if (_main.Router.GetCurrentViewModel() != this)
         {
-            Open(host.CreatedFilePath);
+            await _main.Router.Navigate.Execute(this);
         }
+
+        var host = start(new FileCreationHostViewModel(_main.ScriptTemplateManager, _main.ProjectTemplateManager, _settings,
+            projectScreen?.ProjectTree?.Project.Directory));
+        if (!await ShowFileCreationDialogInteraction.Handle(host) || host.CreatedFilePath is not { } path)
+        {
+            return;
+        }
+
+        if (host.AddCreatedScriptToProject && projectScreen?.ProjectTree is { } tree)
+        {
+            string file = System.IO.Path.GetRelativePath(tree.Project.Directory, path);
+            if (!tree.Project.Files.Contains(file))
+            {
+                tree.Project.Files.Add(file);
+                tree.IsChanged = true;
+                tree.Rebuild();
+            }
+
+            while (_main.Router.GetCurrentViewModel() != projectScreen)
+            {
+                await _main.Router.NavigateBack.Execute();
+            }
+
+            projectScreen.OpenScript(path);
+            return;
+        }
+
+        await Open(path);
     }
 
     /// <summary>
