@@ -1,7 +1,10 @@
 using System.Reactive;
 using System.Reactive.Linq;
 using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
 using ReactiveUI;
+using System.Reactive.Threading.Tasks;
+using Studio.Views.Creation;
 using Studio.Project;
 using Studio.Settings;
 using Studio.ViewModels;
@@ -21,6 +24,22 @@ public class FileCreationTests
     /// <summary>Create: emits the file it made, or nothing when it made none.</summary>
     private static async Task<string?> Create(FileCreationPageViewModel page) =>
         (await page.CreateCommand.Execute().ToList()).SingleOrDefault();
+
+    private static async Task<T> WaitFor<T>(Func<T?> find) where T : class
+    {
+        for (int i = 0; i < 100; i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            if (find() is { } found)
+            {
+                return found;
+            }
+
+            await Task.Delay(20);
+        }
+
+        throw new TimeoutException();
+    }
 
     [AvaloniaFact]
     public async Task New_project_from_the_welcome_screen_creates_the_folder_and_opens_its_project_file()
@@ -51,24 +70,28 @@ public class FileCreationTests
     [AvaloniaFact]
     public async Task New_script_from_the_project_screen_joins_the_open_project()
     {
-        var main = (MainViewModel)StudioStart.CreateMainWindow().DataContext!;
+        var window = StudioStart.CreateMainWindow();
+        window.Show();
+        var main = (MainViewModel)window.DataContext!;
         var templates = new ProjectTemplateManager();
         string projectFile = templates.CreateProject(templates.GetTemplates()[0], Path.Combine(Folder, "Joined"), "Joined");
         await main.OpenProjectScreen(projectFile);
         var screen = (ProjectScreenViewModel)main.Router.GetCurrentViewModel()!;
-        main.WelcomeScreenViewModel.ShowFileCreationDialogInteraction.RegisterHandler(async context =>
-        {
-            var page = (ScriptCreationPageViewModel)context.Input.Router.GetCurrentViewModel()!;
-            var tab = (NewScriptCreationTabViewModel)page.SelectedTab!;
-            Assert.True(tab.AddScriptToProject);
-            Assert.True(context.Input.IsDirectoryPathReadOnly);
-            Assert.Equal(Path.Combine(Folder, "Joined"), tab.ScriptDirectoryPath);
-            tab.ScriptName = "second";
-            context.SetOutput(await Create(page) is not null);
-        });
+        // Ctrl+N on the project screen: the wizard opens over the Welcome screen, from its intro page.
+        var run = main.CreateNew.Execute().ToTask();
+        var dialog = await WaitFor(() => window.OwnedWindows.OfType<FileCreationHostWindow>().SingleOrDefault());
+        var host = dialog.ViewModel!;
+        await ((CreationIntroPageViewModel)host.Router.GetCurrentViewModel()!).NavigateToScriptPageCommand.Execute();
+        var page = (ScriptCreationPageViewModel)host.Router.GetCurrentViewModel()!;
+        var tab = (NewScriptCreationTabViewModel)page.SelectedTab!;
+        Assert.True(tab.AddScriptToProject);
+        Assert.True(host.IsDirectoryPathReadOnly);
+        Assert.Equal(Path.Combine(Folder, "Joined"), tab.ScriptDirectoryPath);
+        tab.ScriptName = "second";
+        await page.CreateCommand.Execute();
+        await run;
 
-        await main.WelcomeScreenViewModel.CreateNewScriptCommand.Execute();
-
+        Assert.False(dialog.IsVisible);
         Assert.Same(screen, main.Router.GetCurrentViewModel());
         Assert.Equal(new[] { "main.evvivio", "second.evvivio" }, screen.ProjectTree!.Files.Select(f => f.Title));
         Assert.True(screen.ProjectTree.IsChanged);

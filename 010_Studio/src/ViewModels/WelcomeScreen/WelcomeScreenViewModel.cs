@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using QLicense;
 using ReactiveUI;
 using Studio.Interactions;
@@ -23,7 +24,7 @@ public enum RecentFilesSortType
 /// <summary>
 /// The Welcome screen: recent files (searched and sorted), the version, the licence and the start commands.
 /// </summary>
-public class WelcomeScreenViewModel : ReactiveObject, IRoutableViewModel
+public class WelcomeScreenViewModel : ReactiveObject, IRoutableViewModel, IActivatableViewModel
 {
     private readonly MainViewModel _main;
     private readonly ApplicationSettings _settings;
@@ -68,6 +69,8 @@ public class WelcomeScreenViewModel : ReactiveObject, IRoutableViewModel
     }
 
     public string UrlPathSegment => "welcome";
+
+    public ViewModelActivator Activator { get; } = new();
 
     public IScreen HostScreen => _main;
 
@@ -124,7 +127,10 @@ public class WelcomeScreenViewModel : ReactiveObject, IRoutableViewModel
         var projectScreen = _main.Router.NavigationStack.OfType<ProjectScreenViewModel>().LastOrDefault();
         if (_main.Router.GetCurrentViewModel() != this)
         {
+            // The view shows the wizard once it is active again.
+            var activated = Activator.Activated.Take(1).ToTask();
             await _main.Router.Navigate.Execute(this);
+            await activated;
         }
 
         var host = start(new FileCreationHostViewModel(_main.ScriptTemplateManager, _main.ProjectTemplateManager, _settings,
