@@ -65,6 +65,9 @@ public class FileCreationTests
         Assert.Equal("Demo", screen.ProjectTree!.Name);
         Assert.Equal(new[] { "main.evvivio" }, screen.ProjectTree.Files.Select(f => f.Title));
         Assert.Equal(Path.Combine(folder, "Demo", "main.evvivio"), screen.ActiveDocument!.Path);
+        // The recent list is shared with the other tests.
+        ApplicationSettings.Default.RecentFiles.Clear();
+        ApplicationSettings.Default.Save();
     }
 
     [AvaloniaFact]
