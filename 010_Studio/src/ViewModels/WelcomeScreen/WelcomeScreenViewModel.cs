@@ -1,10 +1,13 @@
 using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using QLicense;
 using ReactiveUI;
 using Studio.Interactions;
 using Studio.Settings;
+using Studio.ViewModels.Creation;
+using Studio.ViewModels.ProjectScreen;
 
 namespace Studio.ViewModels.WelcomeScreen;
 
@@ -21,7 +24,7 @@ public enum RecentFilesSortType
 /// <summary>
 /// The Welcome screen: recent files (searched and sorted), the version, the licence and the start commands.
 /// </summary>
-public class WelcomeScreenViewModel : ReactiveObject, IRoutableViewModel
+public class WelcomeScreenViewModel : ReactiveObject, IRoutableViewModel, IActivatableViewModel
 {
     private readonly MainViewModel _main;
     private readonly ApplicationSettings _settings;
@@ -47,11 +50,9 @@ public class WelcomeScreenViewModel : ReactiveObject, IRoutableViewModel
                 await Open(path);
             }
         });
-        // The New-file wizard joins with its own issue; until then these stay disabled.
-        var wizardAvailable = Observable.Return(false);
-        CreateNew = ReactiveCommand.Create(() => { }, wizardAvailable);
-        CreateNewScriptCommand = ReactiveCommand.Create(() => { }, wizardAvailable);
-        CreateNewProjectCommand = ReactiveCommand.Create(() => { }, wizardAvailable);
+        CreateNew = ReactiveCommand.CreateFromTask(() => CreateFileAsync(host => host.StartAtIntro()));
+        CreateNewScriptCommand = ReactiveCommand.CreateFromTask(() => CreateFileAsync(host => host.StartAtScriptPage()));
+        CreateNewProjectCommand = ReactiveCommand.CreateFromTask(() => CreateFileAsync(host => host.StartAtProjectPage()));
         ShowAboutProductViewCommand = ReactiveCommand.CreateFromObservable(() => main.OpenAboutWindow.Execute());
         ConnectToMasterCommand = ReactiveCommand.CreateFromObservable(() => main.ConnectToMaster.Execute());
         OpenSettingsCommand = ReactiveCommand.CreateFromObservable(() => main.OpenSettingsScreen.Execute());
@@ -68,6 +69,8 @@ public class WelcomeScreenViewModel : ReactiveObject, IRoutableViewModel
     }
 
     public string UrlPathSegment => "welcome";
+
+    public ViewModelActivator Activator { get; } = new();
 
     public IScreen HostScreen => _main;
 
@@ -111,6 +114,53 @@ public class WelcomeScreenViewModel : ReactiveObject, IRoutableViewModel
 
     /// <summary>The view asks for one file; null when cancelled.</summary>
     public Interaction<Unit, string?> ShowSingleFileSelectionDialogInteraction { get; } = new();
+
+    /// <summary>The view shows the New-file wizard; true when a file was created.</summary>
+    public Interaction<FileCreationHostViewModel, bool> ShowFileCreationDialogInteraction { get; } = new();
+
+    /// <summary>
+    /// Runs the wizard from the given page (on this screen, which the wizard is shown over) and opens the file it
+    /// created. A script may join the project open on the project screen, which then shows it.
+    /// </summary>
+    private async Task CreateFileAsync(Func<FileCreationHostViewModel, FileCreationHostViewModel> start)
+    {
+        var projectScreen = _main.Router.NavigationStack.OfType<ProjectScreenViewModel>().LastOrDefault();
+        if (_main.Router.GetCurrentViewModel() != this)
+        {
+            // The view shows the wizard once it is active again.
+            var activated = Activator.Activated.Take(1).ToTask();
+            await _main.Router.Navigate.Execute(this);
+            await activated;
+        }
+
+        var host = start(new FileCreationHostViewModel(_main.ScriptTemplateManager, _main.ProjectTemplateManager, _settings,
+            projectScreen?.ProjectTree?.Project.Directory));
+        if (!await ShowFileCreationDialogInteraction.Handle(host) || host.CreatedFilePath is not { } path)
+        {
+            return;
+        }
+
+        if (host.AddCreatedScriptToProject && projectScreen?.ProjectTree is { } tree)
+        {
+            string file = System.IO.Path.GetRelativePath(tree.Project.Directory, path);
+            if (!tree.Project.Files.Contains(file))
+            {
+                tree.Project.Files.Add(file);
+                tree.IsChanged = true;
+                tree.Rebuild();
+            }
+
+            while (_main.Router.GetCurrentViewModel() != projectScreen)
+            {
+                await _main.Router.NavigateBack.Execute();
+            }
+
+            projectScreen.OpenScript(path);
+            return;
+        }
+
+        await Open(path);
+    }
 
     /// <summary>
     /// Puts the file first among the recent files and opens it on the project screen; a file that can't be read is
