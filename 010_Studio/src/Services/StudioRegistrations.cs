@@ -48,7 +48,12 @@ internal static class StudioRegistrations
     public static IMutableDependencyResolver SplatRegistrationsServices(this IMutableDependencyResolver resolver) =>
         resolver.RegisterLazySingletonAnd<IAssemblyLoadContextService>(() => new AssemblyLoadContextService());
 
-    public static IMutableDependencyResolver SplatRegistrationsViewModels(this IMutableDependencyResolver resolver) => resolver;
+    public static IMutableDependencyResolver SplatRegistrationsViewModels(this IMutableDependencyResolver resolver)
+    {
+        // Dialogs that DialogInteractions.ShowDialogInteraction opens by type: a new window each time.
+        resolver.Register(() => new Studio.Views.SettingsScreen.WebDriverManagerWindow());
+        return resolver;
+    }
 
     public static IMutableDependencyResolver BuildsSplatRegistrations(this IMutableDependencyResolver resolver) => resolver;
 }

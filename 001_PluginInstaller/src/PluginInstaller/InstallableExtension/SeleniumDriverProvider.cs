@@ -11,6 +11,11 @@ public class SeleniumDriverProvider : ExtensionProvider
     public SeleniumDriverProvider(ExtensionTypes type, string driver)
         : base(type) => _driver = driver;
 
+    /// <summary>
+    ///     The driver program's file name.
+    /// </summary>
+    public string Driver => _driver;
+
     protected override string[] ProgramNames => [_driver];
 
     public override Task<InstallationResult> TryInstallExtensionAsync() => ReportProgramAsync("--version");

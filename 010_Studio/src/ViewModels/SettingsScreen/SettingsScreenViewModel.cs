@@ -1,5 +1,7 @@
 using System.Reactive;
 using System.Reactive.Linq;
+using PluginInstaller.InstallableExtension;
+using PluginInstaller.ViewModels;
 using ReactiveUI;
 using Studio.Settings;
 using VALVINOR.Engine.Enums;
@@ -73,11 +75,11 @@ public class SettingsScreenViewModel : ReactiveObject
     public string ScriptDefaultDirectoryPath { get => _scriptDefaultDirectoryPath; set => this.RaiseAndSetIfChanged(ref _scriptDefaultDirectoryPath, value); }
     public string ProjectDefaultDirectoryPath { get => _projectDefaultDirectoryPath; set => this.RaiseAndSetIfChanged(ref _projectDefaultDirectoryPath, value); }
 
-    /// <summary>The browser-extension panels; they join with the extensions' issue.</summary>
-    public object GoogleChromeExtensionVM => null;
-    public object MozillaFirefoxExtensionVM => null;
-    public object YandexBrowserExtensionVM => null;
-    public object SeleniumExtensionVM => null;
+    /// <summary>The browser-extension tiles, installed through the plug-in installer's providers.</summary>
+    public ExtensionViewModel GoogleChromeExtensionVM { get; } = new(ExtensionTypes.Chromium);
+    public ExtensionViewModel MozillaFirefoxExtensionVM { get; } = new(ExtensionTypes.Firefox);
+    public ExtensionViewModel YandexBrowserExtensionVM { get; } = new(ExtensionTypes.Yandex);
+    public SeleniumExtensionProviderViewModel SeleniumExtensionVM { get; } = new();
 
     public ReactiveCommand<Unit, Unit> ReturnToPreviousScreen { get; }
     public ReactiveCommand<Unit, Unit> SelectScriptDirectoryCommand { get; }
@@ -102,6 +104,7 @@ public class SettingsScreenViewModel : ReactiveObject
 
     private void ReadSettings()
     {
+        SeleniumExtensionVM?.Refresh();
         Language = _settings.Language;
         StatusLog = _settings.StatusLog;
         EnableAutoSave = _settings.EnableAutoSave;

@@ -210,11 +210,10 @@ namespace Studio.Views.SettingsScreen
                         v => v.BottomCloseButton)
                     .DisposeWith(d);
 
-                // The interaction is completed with no view-side work. This lets the view model's
-                // Handle call finish instead of raising an unhandled-interaction error.
+                // A message box tells the user that the language applies at the next start.
                 this.BindInteraction(ViewModel,
                         vm => vm.NotifyAboutLanguageChanges,
-                        _ => _.Return())
+                        HandleShowLanguageChangedInteraction)
                     .DisposeWith(d);
                 
                 // The view model asks for a folder through this interaction, and the view handles

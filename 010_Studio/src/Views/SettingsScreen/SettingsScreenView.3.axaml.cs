@@ -43,6 +43,22 @@ public partial class SettingsScreenView : ReactiveUserControl<SettingsScreenView
         {
             combo.ItemsSource = EnumHelper.GetDisplayValues(enumType);
         }
+
+        // The factories look up the application's resources, which the view reaches once it is in the tree.
+        AttachedToLogicalTree += InitializeTemplates;
+    }
+
+    /// <summary>
+    /// The templates the markup only holds placeholders for.
+    /// </summary>
+    private void InitializeTemplates(object? sender, Avalonia.LogicalTree.LogicalTreeAttachmentEventArgs e)
+    {
+        AttachedToLogicalTree -= InitializeTemplates;
+        Resources["LanguageIconTemplateSelector"] = CreateLanguageIconTemplateSelector();
+        LanguageComboBox.ItemTemplate = CreateLanguageItemTemplate();
+        GoogleExtensionPresenter.ContentTemplate = MozillaExtensionPresenter.ContentTemplate =
+            YandexExtensionPresenter.ContentTemplate = CreateExtensionTemplate();
+        SeleniumExtensionPresenter.ContentTemplate = CreateSeleniumExtensionProviderTemplate();
     }
 
 private async Task HandleSelectDirectoryInteraction(IInteractionContext<Unit, string?> context)
