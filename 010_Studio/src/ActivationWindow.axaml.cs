@@ -42,10 +42,10 @@ namespace Studio
 
                 var closing = DemoButton.GetObservable(Button.ClickEvent, RoutingStrategies.Direct | RoutingStrategies.Bubble)
                     .Select(_ => false);
-                var activate = ActivateButton.GetObservable(Button.ClickEvent, RoutingStrategies.Direct | RoutingStrategies.Bubble)
+                // Closes once ActivateCommand has copied the file: closing on the click itself would unbind
+                // the command before the button runs it.
+                var activate = this.WhenAnyObservable(v => v.ViewModel.ActivateCommand)
                     .Select(_ => true);
-                // Closes on the click itself, separately from whatever ActivateCommand produces
-                // for the same click.
                 d(Observable.Merge(closing, activate).Subscribe(result =>
                 {
                     Close(result);

@@ -1,8 +1,14 @@
 using System.Diagnostics;
 using System.Reactive;
 using System.Reactive.Linq;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Threading;
+using QLicense;
+using Studio.ViewModels;
 using BR.Master.FormModels;
 using PluginInstaller.InstallableExtension;
 using ReactiveUI;
@@ -81,6 +87,30 @@ public class SettingsAboutTests
         vm.AcceptChangesCommand.Execute().Subscribe();
         Assert.True(closed);
         Assert.Equal(["name", "city"], ((FormFieldModel)property.Value!).Fields.Select(field => field.Id));
+    }
+
+    [AvaloniaFact]
+    public void Activate_copies_the_chosen_licence_file_and_the_licence_check_refuses_it()
+    {
+        var file = Path.GetTempFileName();
+        File.WriteAllText(file, "not a licence");
+        var owner = new Window();
+        owner.Show();
+        var window = new ActivationWindow { ViewModel = new ActivationViewModel { LicenseFilePath = file } };
+        var result = window.ShowDialog<bool>(owner);
+        var button = window.FindControl<Button>("ActivateButton")!;
+        var point = button.TranslatePoint(new Point(button.Bounds.Width / 2, button.Bounds.Height / 2), window)!.Value;
+        window.MouseDown(point, MouseButton.Left);
+        window.MouseUp(point, MouseButton.Left);
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.True(result.IsCompleted);
+        Assert.Equal(File.ReadAllText(file), File.ReadAllText(AboutProductViewModel.LicenseFilePath));
+        var about = new AboutProductViewModel();
+        Assert.Equal(LicenseStatus.Invalid, about.LicenseInfo.Status);
+        Assert.True(about.CanDeleteLicense);
+        File.Delete(AboutProductViewModel.LicenseFilePath);
+        owner.Close();
     }
 
     [AvaloniaFact]
