@@ -1,0 +1,200 @@
+using System.Reactive;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using BR.Master.Enum;
+using Master.Tests;
+using ObsaNex.MasterConnection.MasterConnectors;
+using ReactiveUI;
+using Studio.Interactions;
+using Studio.MasterServer;
+using Studio.Settings;
+using Studio.ViewModels.Creation;
+using Studio.ViewModels.Master;
+using Studio.ViewModels.Master.Projects.Setup;
+using Studio.ViewModels.ProjectScreen.Panels;
+using Xunit;
+
+namespace Studio.Tests;
+
+/// <summary>The Studio against the stand-in Master (stubs/MasterServer) started on a free port.</summary>
+public sealed class MasterTests : IDisposable
+{
+    private readonly StandIn _master = new();
+    private readonly List<Exception> _connectionErrors = new();
+    private readonly List<Exception> _licenceErrors = new();
+    private readonly List<IDisposable> _handlers = new();
+
+    public MasterTests()
+    {
+        _handlers.Add(MessageInteractions.MasterBackgroundConnectionError.RegisterHandler(c => { _connectionErrors.Add(c.Input); c.SetOutput(Unit.Default); }));
+        _handlers.Add(MessageInteractions.MasterProjectUploadError.RegisterHandler(c => { _connectionErrors.Add(c.Input); c.SetOutput(Unit.Default); }));
+    }
+
+    public void Dispose()
+    {
+        Wait(UserConnection.Instance.DisconnectAsync());
+        _handlers.ForEach(h => h.Dispose());
+        _master.Dispose();
+    }
+
+    [AvaloniaFact]
+    public void Connect_fails_with_a_wrong_password_and_connects_with_the_right_one()
+    {
+        _handlers.Add(MessageInteractions.CompetitiveLicenseError.RegisterHandler(c => { _licenceErrors.Add(c.Input); c.SetOutput(Unit.Default); }));
+        var panel = new MasterConnectPanelViewModel(new MasterConnectionHostViewModel(), UserConnection.Instance)
+        {
+            ServerAddress = _master.Address.ToString(), UserName = "admin", Password = "wrong", AutoConnectToMaster = true
+        };
+
+        Assert.ThrowsAny<Exception>(() => Wait(panel.Connect.Execute().ToTask()));
+        PumpUntil(() => _connectionErrors.Count > 0);
+        Assert.Equal("Invalid login or password.", Assert.Single(_connectionErrors).Message);
+        Assert.Equal(ConnectionStatus.Disconnected, panel.Status);
+
+        panel.Password = "admin";
+        Wait(panel.Connect.Execute().ToTask());
+        Assert.Equal(ConnectionStatus.Connected, panel.Status);
+        Assert.Equal("admin", MasterPasswordEncryption.DecryptPassword(ApplicationSettings.Default.MasterPassword));
+        Assert.True(ApplicationSettings.Default.AutoConnectToMaster);
+
+        Wait(panel.Disconnect.Execute().ToTask());
+        Assert.Equal(ConnectionStatus.Disconnected, UserConnection.Instance.Status);
+        Assert.Null(UserConnection.Instance.Projects);
+    }
+
+    [AvaloniaFact]
+    public void A_refused_competitive_licence_shows_the_licence_message()
+    {
+        var opened = new List<Window>();
+        using var _ = Window.WindowOpenedEvent.AddClassHandler<Window>((window, _) => opened.Add(window));
+        var connecting = UserConnection.Instance.ConnectAsync(_master.Address, "admin", "admin");
+        PumpUntil(() => opened.Count > 0);
+
+        // App's handler: the refusal, then the hint of the local licence check (no licence file here).
+        var box = Assert.Single(opened);
+        Assert.Contains(box.GetVisualDescendants().OfType<TextBlock>(), t => t.Text ==
+            Localization.Messages.MessageBox_NoCompetitiveLicense_Message + " " + Localization.Messages.MessageBox_NoCompetitiveLicense_UseLocal);
+        box.Close();
+        Wait(connecting);
+        Assert.Equal(ConnectionStatus.Connected, UserConnection.Instance.Status);
+    }
+
+    [AvaloniaFact]
+    public void A_created_project_is_uploaded_with_the_version_check_and_listed()
+    {
+        Connect();
+        var setup = new MasterProjectSetupViewModel(UserConnection.Instance);
+        Wait(setup.CreateProject.Execute().ToTask());
+        var creating = Assert.IsType<MasterProjectCreatingViewModel>(setup.Router.GetCurrentViewModel());
+        creating.Name = "Bills";
+        creating.Description = "monthly bills";
+        Wait(creating.Create.Execute().ToTask());
+        Assert.Equal("Bills", setup.Project.Name);
+
+        var folder = NewProjectFolder();
+        var upload = new ProjectTreeUploadContentViewModel(setup, UserConnection.Instance, folder, setup.Project.Id, new Version(1, 0));
+        Wait(upload.GetProjectInfo.Execute().ToTask());
+        Assert.Equal("Bills", upload.TargetProjectName);
+        Assert.Null(upload.TargetProjectVersion);
+
+        upload.NewProjectVersionText = "0.9";
+        Assert.Equal(InvalidUploadReason.MinimumVersion, upload.InvalidUploadReason);
+        upload.NewProjectVersionText = "one";
+        Assert.Equal(InvalidUploadReason.InvalidVersionFormat, upload.InvalidUploadReason);
+        upload.NewProjectVersionText = "1.1";
+        Assert.Null(upload.InvalidUploadReason);
+        Wait(upload.UploadProject.Execute().ToTask());
+        Assert.Equal(new Version(1, 1), upload.TargetProjectVersion);
+        // The uploaded version is now the Master's: the same one again is refused.
+        Assert.Equal(InvalidUploadReason.LowerThanTargetVersion, upload.InvalidUploadReason);
+
+        // The Master refuses it too (another Studio uploaded first).
+        var stale = new ProjectTreeUploadContentViewModel(setup, UserConnection.Instance, folder, setup.Project.Id, null) { NewProjectVersionText = "1.0.5" };
+        stale.TargetProjectName = "Bills";
+        Assert.ThrowsAny<Exception>(() => Wait(stale.UploadProject.Execute().ToTask()));
+        PumpUntil(() => _connectionErrors.Count > 0);
+        Assert.Contains("not higher", Assert.Single(_connectionErrors).Message);
+
+        var selection = new MasterProjectSelectionViewModel(setup);
+        PumpUntil(() => selection.Projects.Count > 0);
+        var listed = Assert.Single(selection.Projects);
+        Assert.Equal(("Bills", "1.1"), (listed.Name, listed.LatestVersion.Version));
+        selection.SelectedProject = listed;
+        Wait(selection.Confirm.Execute().ToTask());
+        Assert.Equal(listed.Id, setup.Project.Id);
+    }
+
+    [AvaloniaFact]
+    public void An_uploaded_project_is_imported_into_a_new_folder()
+    {
+        Connect();
+        var api = UserConnection.Instance.Projects;
+        var folder = NewProjectFolder();
+        var project = Wait(api.CreateProjectAsync("Invoices", null, MasterProjectType.Project));
+        Wait(api.UploadAsync(project.Id, folder, new Version(1, 0), "first", true));
+        Wait(api.UploadAsync(project.Id, folder, new Version(2, 0), "second", false));
+        Wait(api.CreateProjectAsync("Orders", null, MasterProjectType.Project));
+
+        var tab = new ImportProjectCreationTabViewModel(UserConnection.Instance);
+        PumpUntil(() => tab.Projects.Count > 0);
+        // A project with no version can't be imported: not listed.
+        var item = Assert.Single(tab.Projects);
+        tab.NameFilter = "ord";
+        Assert.Empty(tab.Projects);
+        tab.NameFilter = "INV";
+        Assert.Same(item, Assert.Single(tab.Projects));
+        // The actual version is chosen first; both can be chosen.
+        Assert.Equal("1.0", item.SelectedVersion.Version);
+        Assert.Equal(new[] { "2.0", "1.0" }, item.ProjectVersions.Select(v => v.Version));
+
+        tab.SelectedProject = item;
+        var target = Path.Combine(Directory.CreateTempSubdirectory("studio-import-").FullName, "Invoices");
+        Wait(tab.ImportAsync(target));
+        var expected = Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(folder, f)).Order();
+        Assert.Equal(expected, Directory.GetFiles(target, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(target, f)).Order());
+        Assert.Equal(File.ReadAllText(Path.Combine(folder, "main.evvivio")), File.ReadAllText(Path.Combine(target, "main.evvivio")));
+    }
+
+    private void Connect()
+    {
+        _handlers.Add(MessageInteractions.CompetitiveLicenseError.RegisterHandler(c => { _licenceErrors.Add(c.Input); c.SetOutput(Unit.Default); }));
+        Wait(UserConnection.Instance.ConnectAsync(_master.Address, "admin", "admin"));
+    }
+
+    private static string NewProjectFolder()
+    {
+        var folder = Directory.CreateTempSubdirectory("studio-project-").FullName;
+        File.WriteAllText(Path.Combine(folder, "main.evvivio"), "{\"Steps\":[]}");
+        Directory.CreateDirectory(Path.Combine(folder, "data"));
+        File.WriteAllText(Path.Combine(folder, "data", "rates.csv"), "a;b");
+        return folder;
+    }
+
+    private static void Pump()
+    {
+        Dispatcher.UIThread.RunJobs();
+        Thread.Sleep(10);
+    }
+
+    private static void PumpUntil(Func<bool> done)
+    {
+        for (var i = 0; i < 3000 && !done(); i++)
+            Pump();
+    }
+
+    private static void Wait(Task task)
+    {
+        PumpUntil(() => task.IsCompleted);
+        task.GetAwaiter().GetResult();
+    }
+
+    private static T Wait<T>(Task<T> task)
+    {
+        Wait((Task)task);
+        return task.Result;
+    }
+}
