@@ -37,6 +37,7 @@ public sealed class MasterTests : IDisposable
     public void Dispose()
     {
         Wait(UserConnection.Instance.DisconnectAsync());
+        ApplicationSettings.Default.AutoConnectToMaster = false;
         _handlers.ForEach(h => h.Dispose());
         _master.Dispose();
     }

@@ -1,7 +1,9 @@
 using System.Reactive;
 using System.Reactive.Linq;
+using ObsaNex.MasterConnection.MasterConnectors;
 using ReactiveUI;
 using Studio.Assistive;
+using Studio.Interactions;
 using Studio.MasterServer;
 using Studio.Notifications;
 using Studio.Notifications.Handlers;
@@ -67,6 +69,15 @@ public class MainViewModel : ReactiveObject, IScreen
         OpenKnowledgeBase = ReactiveCommand.Create(KnowledgeBaseManager.OpenMainPage);
 
         Router.Navigate.Execute(WelcomeScreenViewModel).Subscribe();
+
+        // Auto-connect with the stored credentials; a failure is told as a background connection error.
+        if (ApplicationSettings.Default is { AutoConnectToMaster: true, MasterServerAddress: { } address, MasterUserName: { } user } settings
+            && Uri.TryCreate(address, UriKind.Absolute, out var masterUri))
+        {
+            Observable.StartAsync(() => userConnection.ConnectAsync(masterUri, user, MasterPasswordEncryption.DecryptPassword(settings.MasterPassword)), RxApp.MainThreadScheduler)
+                .Catch((Exception ex) => MessageInteractions.MasterBackgroundConnectionError.Handle(ex))
+                .Subscribe();
+        }
     }
 
     public RoutingState Router { get; } = new();

@@ -46,8 +46,9 @@ public class ProjectTreeUploadContentViewModel : ReactiveObject, IRoutableViewMo
         CancelUpload = ReactiveCommand.Create(() => { });
         GetProjectInfo = ReactiveCommand.CreateFromObservable(() => Observable
             .StartAsync(token => _connection.Projects.GetProjectAsync(TargetProjectId, token))
-            .TakeUntil(CancelGetInfo));
-        GetProjectInfo.Subscribe(ShowTarget);
+            .TakeUntil(CancelGetInfo)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Do(ShowTarget));
         GetProjectInfo.ThrownExceptions.SelectMany(MessageInteractions.MasterProjectGetInfoError.Handle).Subscribe();
 
         _invalidUploadReason = this.WhenAnyValue(x => x.NewProjectVersionText, x => x.TargetProjectVersion, Check)
@@ -56,6 +57,7 @@ public class ProjectTreeUploadContentViewModel : ReactiveObject, IRoutableViewMo
             .StartAsync(token => _connection.Projects.UploadAsync(TargetProjectId, _projectDirectory, Version.Parse(NewProjectVersionText),
                 NewProjectDescriptionText, NewProjectIsActual, token))
             .TakeUntil(CancelUpload)
+            .ObserveOn(RxApp.MainThreadScheduler)
             .Do(ShowTarget)
             .Select(_ => Unit.Default),
             this.WhenAnyValue(x => x.InvalidUploadReason, x => x.TargetProjectName, (reason, name) => reason == null && name != null));
