@@ -16,6 +16,7 @@ using Studio.ViewModels.Creation;
 using Studio.ViewModels.Master;
 using Studio.ViewModels.Master.Projects.Setup;
 using Studio.ViewModels.ProjectScreen.Panels;
+using Studio.ViewModels.ProjectScreen.Tools.DependencyManager;
 using Xunit;
 
 namespace Studio.Tests;
@@ -158,6 +159,39 @@ public sealed class MasterTests : IDisposable
         var expected = Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(folder, f)).Order();
         Assert.Equal(expected, Directory.GetFiles(target, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(target, f)).Order());
         Assert.Equal(File.ReadAllText(Path.Combine(folder, "main.evvivio")), File.ReadAllText(Path.Combine(target, "main.evvivio")));
+    }
+
+    [AvaloniaFact]
+    public void A_dependency_version_is_downloaded_into_the_project()
+    {
+        Connect();
+        var api = UserConnection.Instance.Projects;
+        var dependency = Wait(api.CreateProjectAsync("Rates", "exchange rates", MasterProjectType.Dependency));
+        var source = NewProjectFolder();
+        Wait(api.UploadAsync(dependency.Id, source, new Version(1, 0), null, true));
+        File.WriteAllText(Path.Combine(source, "main.evvivio"), "{\"Steps\":[1]}");
+        Wait(api.UploadAsync(dependency.Id, source, new Version(1, 1), null, true));
+
+        var project = Directory.CreateTempSubdirectory("studio-deps-").FullName;
+        var manager = new DependencyManagerViewModel(UserConnection.Instance, project);
+        var asked = 0;
+        manager.ErrorDuplicateInstallInteraction.RegisterHandler(c => { asked++; c.SetOutput(true); });
+        manager.RefreshSelectInteraction.RegisterHandler(c => c.SetOutput(Unit.Default));
+        Wait(manager.UpdateDependencyListFromMaster.Execute().ToTask());
+        manager.SelectedDependency = Assert.Single(manager.Dependencies);
+        Assert.Equal(new[] { "1.1", "1.0" }, manager.SelectedDependency.Versions);
+        Assert.False(manager.SelectedDependency.IsCurrentProject);
+
+        manager.SelectedVersion = "1.0";
+        Wait(manager.DownloadDependencyFromMaster.Execute().ToTask());
+        Assert.Equal("{\"Steps\":[]}", File.ReadAllText(Path.Combine(project, "Dependencies", "Rates", "main.evvivio")));
+        Assert.True(Assert.Single(manager.Dependencies).IsCurrentProject);
+
+        // A second download asks first, then replaces the files.
+        manager.SelectedVersion = "1.1";
+        Wait(manager.DownloadDependencyFromMaster.Execute().ToTask());
+        Assert.Equal(1, asked);
+        Assert.Equal("{\"Steps\":[1]}", File.ReadAllText(Path.Combine(project, "Dependencies", "Rates", "main.evvivio")));
     }
 
     private void Connect()
