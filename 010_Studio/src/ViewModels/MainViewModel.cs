@@ -82,8 +82,8 @@ public class MainViewModel : ReactiveObject, IScreen
     // The project screen's services: kept for the project screen, which takes them when it joins.
     private readonly IStudioPlatformOptions _platformOptions;
     private readonly IScriptVisualStateManager _scriptVisualStateManager;
-    private readonly ScriptTemplateManager _scriptTemplateManager;
-    private readonly ProjectTemplateManager _projectTemplateManager;
+    internal readonly ScriptTemplateManager _scriptTemplateManager;
+    internal readonly ProjectTemplateManager _projectTemplateManager;
     private readonly UserConnection _userConnection;
     private readonly IStudioNotificationManager _notificationManager;
     private readonly IStudioNotificationHandlerContainer _notificationHandlerContainer;

@@ -133,7 +133,7 @@ public class WelcomeScreenViewModel : ReactiveObject, IRoutableViewModel, IActiv
             await activated;
         }
 
-        var host = start(new FileCreationHostViewModel(_main.ScriptTemplateManager, _main.ProjectTemplateManager, _settings,
+        var host = start(new FileCreationHostViewModel(_main._scriptTemplateManager, _main._projectTemplateManager, _settings,
             projectScreen?.ProjectTree?.Project.Directory));
         if (!await ShowFileCreationDialogInteraction.Handle(host) || host.CreatedFilePath is not { } path)
         {
