@@ -180,6 +180,10 @@ public class ProjectScreenTests
         picked = new[] { Path.Combine(folder, "double.evvivio") };
         await content.AddFiles.Execute();
         var added = screen.ProjectTree.Files.Single(f => f.Title == "double.evvivio");
+        content.SelectedItem = added;
+        await content.OpenFile.Execute();
+        Assert.Equal(added.FullPath, screen.ActiveDocument!.Path);
+        Assert.Equal(2, screen.Documents.Count);
 
         // Rename: the new name may not be taken; the file moves on disk.
         using var d3 = content.ShowRenameFileDialog.RegisterHandler(async c =>
