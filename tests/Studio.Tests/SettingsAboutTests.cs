@@ -189,7 +189,12 @@ public static class ClipboardChild
         Locator.CurrentMutable.RegisterClipboardListener();
         var data = new DataObject();
         data.Set(StudioFormats.ScriptParameters, text);
-        await ReplacementClipboard.GetReplacementClipboard().SetDataObjectAsync(data);
+        var clipboard = ReplacementClipboard.GetReplacementClipboard();
+        await clipboard.SetDataObjectAsync(data);
+        // Stops polling before the process ends, so no exit happens while this process holds the shared mutex
+        // (the other Studios' polling would end on the abandoned mutex).
+        clipboard.Dispose();
+        await Task.Delay(200);
         return 0;
     }
 }

@@ -69,7 +69,7 @@ internal sealed class SharedMemoryBuffer : IDisposable
     public void Send(IDataObject data)
     {
         // Waits without a timeout, whereas reads and write-time checks give up after 53 ms.
-        _mutex.WaitOne();
+        Lock(Timeout.Infinite);
 
         try
         {
@@ -132,9 +132,9 @@ internal sealed class SharedMemoryBuffer : IDisposable
 
             // A failed lock yields DateTime.MinValue, which never exceeds the stored time, so that
             // poll does nothing.
-            if (lastWriteTimeTemp > lastWriteTime)
+            // A read that can't take the lock leaves the stored time, so the next poll reads the data.
+            if (lastWriteTimeTemp > lastWriteTime && Read())
             {
-                Read();
                 lastWriteTime = lastWriteTimeTemp;
             }
 
@@ -143,13 +143,13 @@ internal sealed class SharedMemoryBuffer : IDisposable
         }
     }
 
-    private void Read()
+    private bool Read()
     {
         var receivedData = new Dictionary<string, object>();
 
-        if (!_mutex.WaitOne(_millisecondsBetweenUpdates))
+        if (!Lock(_millisecondsBetweenUpdates))
         {
-            return;
+            return false;
         }
 
         try
@@ -180,6 +180,7 @@ internal sealed class SharedMemoryBuffer : IDisposable
 
         // Raised after the mutex is released, on a thread-pool thread rather than the UI thread.
         Received?.Invoke(this, new SharedDataReceivedEventArgs(receivedData));
+        return true;
     }
 
     /// <summary>
@@ -189,7 +190,7 @@ internal sealed class SharedMemoryBuffer : IDisposable
     {
         var dateTime = DateTime.MinValue;
 
-        if (!_mutex.WaitOne(_millisecondsBetweenUpdates))
+        if (!Lock(_millisecondsBetweenUpdates))
         {
             return dateTime;
         }
@@ -204,6 +205,22 @@ internal sealed class SharedMemoryBuffer : IDisposable
         }
 
         return dateTime;
+    }
+
+    /// <summary>
+    /// Takes the mutex. A Studio that ended while holding it leaves it abandoned: the wait then takes it all the
+    /// same (and throws), so that is taken too rather than ending this instance's polling.
+    /// </summary>
+    private bool Lock(int millisecondsTimeout)
+    {
+        try
+        {
+            return _mutex.WaitOne(millisecondsTimeout);
+        }
+        catch (AbandonedMutexException)
+        {
+            return true;
+        }
     }
 
     [Serializable]
