@@ -9,7 +9,7 @@ namespace Studio;
 /// </summary>
 internal static class MessageBoxes
 {
-    internal static Task<ButtonResult> ShowAsync(Window? owner, string message, string caption, ButtonEnum buttons = ButtonEnum.Ok, Icon icon = Icon.None)
+    internal static Task<ButtonResult> ShowAsync(Window? owner, string message, string caption = "", ButtonEnum buttons = ButtonEnum.Ok, Icon icon = Icon.None)
     {
         var box = MessageBoxManager.GetMessageBoxStandard(caption, message, buttons, icon,
             owner != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen);

@@ -5,7 +5,13 @@ using ReactiveUI;
 using Studio.Helpers;
 using Studio.Interactions;
 using Studio.Project;
+using Studio.Notifications;
 using Studio.ViewModels.ProjectScreen.Panels;
+using Studio.ViewModels.ProjectScreen.Panels.Enums;
+using Studio.ViewModels.ProjectScreen.Panels.Notifications;
+using Studio.ViewModels.ProjectScreen.Search.Result;
+using Splat;
+using VALVINOR.Logic;
 
 namespace Studio.ViewModels.ProjectScreen;
 
@@ -25,6 +31,17 @@ public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
     {
         HostScreen = hostScreen;
         ProjectTreePanel = new ProjectTreePanelViewModel(this);
+        var notifications = Locator.Current.GetService<IStudioNotificationManager>() ?? new StudioNotificationManager();
+        Run = new ScriptRunViewModel(() => ActiveDocument?.Script, notifications, NavigateToStep);
+        LogPanel = Run.Log;
+        ContextVariablesPanel = Run.ContextVariables;
+        WatchPanel = Run.Watch;
+        NotificationPanel = new NotificationPanelViewModel(notifications);
+        BreakpointsPanel = Breakpoints = new BreakpointsPanelViewModel(type => type == BreakpointDisplayType.Script
+            ? (ActiveDocument is { } active ? new[] { active.Script } : Array.Empty<Script>())
+            : Documents.Select(d => d.Script), NavigateToStep);
+        Search = ReactiveCommand.Create<string>(text => SearchResultPanel = new SearchResultViewModel(text, () => Documents.Select(d => d.Script),
+            NavigateToStep, (script, _) => NavigateToStep(script, script.RootStep)));
         var hasDocument = this.WhenAnyValue(x => x.ActiveDocument).Select(doc => doc != null);
         Save = ReactiveCommand.Create(SaveAll);
         SaveAs = ReactiveCommand.CreateFromTask(async () =>
@@ -99,6 +116,24 @@ public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
     public object? BreakpointsPanel { get => _breakpointsPanel; set => this.RaiseAndSetIfChanged(ref _breakpointsPanel, value); }
     public object? SearchResultPanel { get => _searchResultPanel; set => this.RaiseAndSetIfChanged(ref _searchResultPanel, value); }
     public object? NotificationPanel { get => _notificationPanel; set => this.RaiseAndSetIfChanged(ref _notificationPanel, value); }
+
+    /// <summary>The run and debug commands, on the active document's script.</summary>
+    public ScriptRunViewModel Run { get; }
+
+    public BreakpointsPanelViewModel Breakpoints { get; }
+
+    /// <summary>Searches the open scripts' steps and parameters; the results fill the search panel.</summary>
+    public ReactiveCommand<string, Unit> Search { get; }
+
+    /// <summary>Shows a step: its script's document becomes the active one, with the step selected.</summary>
+    public void NavigateToStep(Script script, AbstractStep step)
+    {
+        if (Documents.FirstOrDefault(d => d.Script == script) is { } document)
+        {
+            ActiveDocument = document;
+            document.SelectedStep = step;
+        }
+    }
 
     /// <summary>Saves the open scripts that changed and the project file.</summary>
     public ReactiveCommand<Unit, Unit> Save { get; }

@@ -32,6 +32,11 @@ public class ScriptDocumentViewModel : ReactiveObject
         CopySelectedStep = ReactiveCommand.Create(() => { _copiedStep = SelectedStep; }, selected.Select(step => step is { IsRoot: false }));
         PasteStep = ReactiveCommand.Create(PasteCopiedStep);
         OpenScriptInNewTab = ReactiveCommand.Create<string>(path => ProjectScreen?.OpenScript(path));
+        ToggleBreakpoint = ReactiveCommand.Create(() =>
+        {
+            SelectedStep!.HaveBreakPoint = !SelectedStep.HaveBreakPoint;
+            ProjectScreen?.Breakpoints.Update();
+        }, selected.Select(step => step is { IsRoot: false, CanHaveBreakPoint: true }));
     }
 
     public Script Script { get; }
@@ -67,6 +72,9 @@ public class ScriptDocumentViewModel : ReactiveObject
     public ReactiveCommand<Unit, Unit> MoveSelectedStepDown { get; }
     public ReactiveCommand<Unit, Unit> CopySelectedStep { get; }
     public ReactiveCommand<Unit, Unit> PasteStep { get; }
+
+    /// <summary>Sets or clears the breakpoint of the selected step.</summary>
+    public ReactiveCommand<Unit, Unit> ToggleBreakpoint { get; }
 
     /// <summary>Opens the script at the given path in a tab of its own.</summary>
     public ReactiveCommand<string, Unit> OpenScriptInNewTab { get; }

@@ -21,6 +21,14 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
         {
             this.OneWayBind(ViewModel, vm => vm.Script.RootStep.Childs, v => v.scriptTreeView.ItemsSource).DisposeWith(d);
             this.Bind(ViewModel, vm => vm.SelectedStep, v => v.scriptTreeView.SelectedItem).DisposeWith(d);
+            // The run commands of the project screen act on the active document's script.
+            this.BindCommand(ViewModel, vm => vm.ProjectScreen!.Run.Run, v => v.runButton).DisposeWith(d);
+            this.BindCommand(ViewModel, vm => vm.ProjectScreen!.Run.StartFromStep, v => v.startFromStepButton, vm => vm.SelectedStep).DisposeWith(d);
+            this.BindCommand(ViewModel, vm => vm.ProjectScreen!.Run.Pause, v => v.pauseButton).DisposeWith(d);
+            this.BindCommand(ViewModel, vm => vm.ProjectScreen!.Run.Continue, v => v.continueButton).DisposeWith(d);
+            this.BindCommand(ViewModel, vm => vm.ProjectScreen!.Run.Step, v => v.stepButton).DisposeWith(d);
+            this.BindCommand(ViewModel, vm => vm.ProjectScreen!.Run.Stop, v => v.stopButton).DisposeWith(d);
+            this.BindCommand(ViewModel, vm => vm.ToggleBreakpoint, v => v.breakpointButton).DisposeWith(d);
         });
         scriptTreeView.KeyBindings.Add(new KeyBinding { Gesture = new KeyGesture(Key.Delete), Command = new RelayCommand(() => ViewModel?.DeleteSelectedStep) });
         scriptTreeView.KeyBindings.Add(new KeyBinding { Gesture = new KeyGesture(Key.C, KeyModifiers.Control), Command = new RelayCommand(() => ViewModel?.CopySelectedStep) });
