@@ -12,6 +12,7 @@ using Studio.ViewModels.ProjectScreen.Panels.Notifications;
 using Studio.ViewModels.ProjectScreen.Search.Result;
 using Splat;
 using VALVINOR.Logic;
+using Studio.ViewModels.ProjectScreen.Panels.Activities;
 
 namespace Studio.ViewModels.ProjectScreen;
 
@@ -42,6 +43,12 @@ public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
             : Documents.Select(d => d.Script), NavigateToStep);
         Search = ReactiveCommand.Create<string>(text => SearchResultPanel = new SearchResultViewModel(text, () => Documents.Select(d => d.Script),
             NavigateToStep, (script, _) => NavigateToStep(script, script.RootStep)));
+        var activityPanel = new ActivityPanelViewModel();
+        activityPanel.ActivityToAddInScript.Subscribe(step => ActiveDocument?.AddStep(step));
+        ActivityPanel = activityPanel;
+        var stepPropertiesPanel = new StepPropertiesPanelViewModel();
+        this.WhenAnyValue(x => x.ActiveDocument).BindTo(stepPropertiesPanel, p => p.ScriptDocument);
+        StepPropertiesPanel = stepPropertiesPanel;
         var hasDocument = this.WhenAnyValue(x => x.ActiveDocument).Select(doc => doc != null);
         Save = ReactiveCommand.Create(SaveAll);
         SaveAs = ReactiveCommand.CreateFromTask(async () =>

@@ -1,0 +1,99 @@
+using Avalonia.Headless.XUnit;
+using System.Reactive;
+using System.Reactive.Linq;
+using ReactiveUI;
+using Studio.Interactions;
+using Studio.Project;
+using Studio.Settings;
+using Studio.ViewModels.Editors;
+using Studio.ViewModels.ProjectScreen.Panels;
+using Studio.ViewModels.ProjectScreen.Panels.Activities;
+using VALVINOR.Core.Base;
+using VALVINOR.Enums;
+using VALVINOR.Logic;
+using Xunit;
+
+namespace Studio.Tests;
+
+public class StepPropertiesTests
+{
+    private static IEnumerable<ActivityTreeItemViewModel> VisibleActivities(IEnumerable<ActivityTreeItemViewModel> items) =>
+        items.Where(i => i.IsPassesFilters)
+            .SelectMany(i => i.IsCategory ? VisibleActivities(i.Childs) : new[] { i });
+
+    [AvaloniaFact]
+    public void Palette_filter_Sleep_leaves_one_activity_and_adds_its_step()
+    {
+        var panel = new ActivityPanelViewModel();
+        // The catalogue holds the built-in activities and the packs beside the engine.
+        Assert.Contains(VisibleActivities(panel.ActivityTree), i => i.Activity!.GetType().Assembly.GetName().Name == "Activities.Files");
+
+        panel.ApplyFilter("sleep");
+
+        var sleep = Assert.Single(VisibleActivities(panel.ActivityTree));
+        Assert.IsType<Sleep>(sleep.Activity);
+        Assert.True(panel.ActivityTree.Single(c => c.IsPassesFilters).IsExpanded);
+
+        AbstractStep? step = null;
+        panel.ActivityToAddInScript.Execute(sleep).Subscribe(s => step = s);
+        Assert.Equal(typeof(Sleep), Assert.IsType<ExecutableStep>(step).ActivityType);
+    }
+
+    [AvaloniaFact]
+    public void A_favourite_is_kept_in_the_settings_and_listed_first()
+    {
+        var panel = new ActivityPanelViewModel();
+        panel.ApplyFilter("sleep");
+        VisibleActivities(panel.ActivityTree).Single().AddToFavorite.Execute().Subscribe();
+
+        Assert.Contains(typeof(Sleep).FullName, ApplicationSettings.Default.FavoriteActivities);
+        Assert.True(ApplicationSettings.TryLoad(out var saved));
+        Assert.Contains(typeof(Sleep).FullName, saved.FavoriteActivities);
+        var favorites = new ActivityPanelViewModel().ActivityTree[0];
+        Assert.True(favorites.IsFavoriteHeader);
+        Assert.IsType<Sleep>(Assert.Single(favorites.Childs).Activity);
+
+        favorites.Childs[0].RemoveFromFavorite.Execute().Subscribe();
+        Assert.Empty(ApplicationSettings.Default.FavoriteActivities);
+        File.Delete(ApplicationSettings.FilePath);
+    }
+
+    [AvaloniaFact]
+    public void An_expression_that_does_not_compile_is_reported_and_one_that_does_is_kept()
+    {
+        var step = (ExecutableStep)StepFactory.Create(typeof(WriteLog));
+        var text = step.PropertyValues.Single(v => v.PropertyName == nameof(WriteLog.Text));
+        var screen = PropertyEditorScreenViewModel.CreateExpressionOrXPathEditor(text, step, null, null);
+        var editor = Assert.IsType<ExpressionPropertyEditorViewModel>(screen.Router.GetCurrentViewModel());
+        string? shown = null;
+        using var _ = MessageInteractions.Information.RegisterHandler(c => { shown = c.Input; c.SetOutput(Unit.Default); });
+
+        editor.Expression = "\"n = \" + ";
+        screen.AcceptChangesCommand.Execute().Subscribe();
+
+        Assert.True(text.HaveErrors);
+        Assert.Contains("CS1525", text.ErrorString);
+        Assert.Equal(text.ErrorString, shown);
+
+        editor.Expression = "\"n = \" + Math.Max(1, 2)";
+        screen.AcceptChangesCommand.Execute().Subscribe();
+
+        Assert.False(text.HaveErrors);
+        Assert.Equal(StepPropertyValueDataType.Expression, text.DataType);
+        Assert.Equal("\"n = \" + Math.Max(1, 2)", step.PropertyValues.Single(v => v.PropertyName == nameof(WriteLog.Text)).Expression);
+    }
+
+    [AvaloniaFact]
+    public void A_picked_file_becomes_the_value_of_the_steps_property()
+    {
+        var step = (ExecutableStep)StepFactory.Create(typeof(ExecuteScript));
+        var path = step.InPropertyValues.First(v => v.Property.IsFilePathChooser);
+        var editor = new StepPropertyValueEditorViewModel(path, step, null, null, false, new StudioPlatformOptions());
+        editor.ShowFileDialog.RegisterHandler(c => c.SetOutput(new FileInfo("/tmp/my \"script\".evvivio")));
+
+        editor.EditProperty.Execute().Subscribe();
+
+        Assert.Equal("@\"/tmp/my \"\"script\"\".evvivio\"", path.Expression);
+        Assert.Equal(StepPropertyValueDataType.Expression, path.DataType);
+    }
+}
