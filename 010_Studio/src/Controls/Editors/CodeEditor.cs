@@ -34,9 +34,23 @@ public class CodeEditor : TextEditor
 
     private CompletionWindow? _completionWindow;
 
+    /// <summary>The text as a bindable value (the context panel's cell editor binds a variable's value to it).</summary>
+    public static readonly StyledProperty<string?> BindingTextProperty =
+        AvaloniaProperty.Register<CodeEditor, string?>(nameof(BindingText), defaultBindingMode: Avalonia.Data.BindingMode.TwoWay);
+
+    public string? BindingText { get => GetValue(BindingTextProperty); set => SetValue(BindingTextProperty, value); }
+
     public CodeEditor()
     {
         Document = new TextDocument();
+        this.GetObservable(BindingTextProperty).Subscribe(text =>
+        {
+            if (Text != text)
+            {
+                Text = text ?? string.Empty;
+            }
+        });
+        TextChanged += (_, _) => BindingText = Text;
         SyntaxHighlighting ??= HighlightingManager.Instance.GetDefinition("C#");
         TextArea.TextEntered += (_, e) =>
         {

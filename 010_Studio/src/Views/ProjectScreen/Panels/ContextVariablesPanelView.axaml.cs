@@ -2,6 +2,7 @@ using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.ReactiveUI;
 using VALVINOR;
+using Engine = VALVINOR.Engine;
 using CodeContractor.Exceptions;
 using ReactiveUI;
 using Studio.Controls.Editors;
