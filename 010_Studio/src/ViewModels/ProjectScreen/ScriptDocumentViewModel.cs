@@ -32,8 +32,11 @@ public class ScriptDocumentViewModel : ReactiveObject
         CopySelectedStep = ReactiveCommand.Create(() => { _copiedStep = SelectedStep; }, selected.Select(step => step is { IsRoot: false }));
         PasteStep = ReactiveCommand.Create(PasteCopiedStep);
         OpenScriptInNewTab = ReactiveCommand.Create<string>(path => ProjectScreen?.OpenScript(path));
-        ToggleBreakpoint = ReactiveCommand.Create(() => { SelectedStep!.HaveBreakPoint = !SelectedStep.HaveBreakPoint; },
-            selected.Select(step => step is { CanHaveBreakPoint: true }));
+        ToggleBreakpoint = ReactiveCommand.Create(() =>
+        {
+            SelectedStep!.HaveBreakPoint = !SelectedStep.HaveBreakPoint;
+            ProjectScreen?.Breakpoints.Update();
+        }, selected.Select(step => step is { IsRoot: false, CanHaveBreakPoint: true }));
         StartByStep = ReactiveCommand.Create<AbstractStep, AbstractStep>(step => step);
     }
 

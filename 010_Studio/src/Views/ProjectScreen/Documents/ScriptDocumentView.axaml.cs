@@ -45,6 +45,14 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
             this.OneWayBind(ViewModel, vm => vm.ToggleBreakpoint, v => v.flowchart.ToggleBreakpointCommand).DisposeWith(d);
             this.OneWayBind(ViewModel, vm => vm.StartByStep, v => v.flowchart.StartByStepCommand).DisposeWith(d);
             flowchartEdits.Where(_ => flowchart.RootContainerNode is not null).Subscribe(_ => ViewModel!.IsChanged = true).DisposeWith(d);
+            // The run commands of the project screen act on the active document's script.
+            this.BindCommand(ViewModel, vm => vm.ProjectScreen!.Run.Run, v => v.runButton).DisposeWith(d);
+            this.BindCommand(ViewModel, vm => vm.ProjectScreen!.Run.StartFromStep, v => v.startFromStepButton, vm => vm.SelectedStep).DisposeWith(d);
+            this.BindCommand(ViewModel, vm => vm.ProjectScreen!.Run.Pause, v => v.pauseButton).DisposeWith(d);
+            this.BindCommand(ViewModel, vm => vm.ProjectScreen!.Run.Continue, v => v.continueButton).DisposeWith(d);
+            this.BindCommand(ViewModel, vm => vm.ProjectScreen!.Run.Step, v => v.stepButton).DisposeWith(d);
+            this.BindCommand(ViewModel, vm => vm.ProjectScreen!.Run.Stop, v => v.stopButton).DisposeWith(d);
+            this.BindCommand(ViewModel, vm => vm.ToggleBreakpoint, v => v.breakpointButton).DisposeWith(d);
         });
         scriptTreeView.KeyBindings.Add(new KeyBinding { Gesture = new KeyGesture(Key.Delete), Command = new RelayCommand(() => ViewModel?.DeleteSelectedStep) });
         scriptTreeView.KeyBindings.Add(new KeyBinding { Gesture = new KeyGesture(Key.C, KeyModifiers.Control), Command = new RelayCommand(() => ViewModel?.CopySelectedStep) });
