@@ -52,6 +52,8 @@ internal static class StudioRegistrations
     {
         // Dialogs that DialogInteractions.ShowDialogInteraction opens by type: a new window each time.
         resolver.Register(() => new Studio.Views.SettingsScreen.WebDriverManagerWindow());
+        resolver.Register(() => new Studio.ViewModels.ProjectScreen.Tools.DependencyManager.DependencyManagerViewModel(
+            Studio.MasterServer.UserConnection.Instance, string.Empty));
         return resolver;
     }
 

@@ -53,6 +53,7 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
             this.BindCommand(ViewModel, vm => vm.ProjectScreen!.Run.Step, v => v.stepButton).DisposeWith(d);
             this.BindCommand(ViewModel, vm => vm.ProjectScreen!.Run.Stop, v => v.stopButton).DisposeWith(d);
             this.BindCommand(ViewModel, vm => vm.ToggleBreakpoint, v => v.breakpointButton).DisposeWith(d);
+            ViewModel!.StartByStep.Subscribe(step => ViewModel.ProjectScreen?.Run.StartFromStep.Execute(step).Subscribe()).DisposeWith(d);
         });
         scriptTreeView.KeyBindings.Add(new KeyBinding { Gesture = new KeyGesture(Key.Delete), Command = new RelayCommand(() => ViewModel?.DeleteSelectedStep) });
         scriptTreeView.KeyBindings.Add(new KeyBinding { Gesture = new KeyGesture(Key.C, KeyModifiers.Control), Command = new RelayCommand(() => ViewModel?.CopySelectedStep) });

@@ -38,7 +38,7 @@ public class DependencyManagerViewModel : ReactiveObject
 {
     public const string Folder = "Dependencies";
     private readonly UserConnection _connection;
-    private readonly string _projectDirectory;
+    private string _projectDirectory;
     private DependencyManagerModel _selectedDependency;
     private string _selectedVersion;
     private string _statusText;
@@ -73,6 +73,9 @@ public class DependencyManagerViewModel : ReactiveObject
         }, this.WhenAnyValue(x => x.SelectedDependency, x => x.SelectedVersion, (d, v) => d != null && !string.IsNullOrEmpty(v)));
         DownloadDependencyFromMaster.ThrownExceptions.SelectMany(MessageInteractions.MasterProjectGetInfoError.Handle).Subscribe();
     }
+
+    /// <summary>The project tree hands in the project whose folder the dependencies go into.</summary>
+    public void SetRobotizationProject(Studio.Project.RobotizationProject project) => _projectDirectory = project.Directory;
 
     public ObservableCollection<DependencyManagerModel> Dependencies { get; } = new();
     public DependencyManagerModel SelectedDependency { get => _selectedDependency; set => this.RaiseAndSetIfChanged(ref _selectedDependency, value); }

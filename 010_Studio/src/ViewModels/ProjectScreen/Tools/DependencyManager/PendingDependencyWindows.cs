@@ -1,4 +1,4 @@
-// Placeholders, until the Master dependency manager (issue 37) and the NuGet manager (issue 38) bring their view
+// Placeholders, until the NuGet manager (issue 38) and the dependency manager's own window bring their view
 // models and windows: the project tree's view names these types. Nothing registers the view models, so the tree's
 // buttons show no window yet. Those issues replace this file.
 using Avalonia.ReactiveUI;
@@ -15,12 +15,6 @@ namespace Studio.ViewModels.ProjectScreen.Tools.DependencyManager
         public void SetRobotizationProject(RobotizationProject project) => Project = project;
     }
 
-    public class DependencyManagerViewModel : ReactiveObject
-    {
-        public RobotizationProject? Project { get; private set; }
-
-        public void SetRobotizationProject(RobotizationProject project) => Project = project;
-    }
 }
 
 namespace Studio.Views.ProjectScreen.Tools.DependencyManager
