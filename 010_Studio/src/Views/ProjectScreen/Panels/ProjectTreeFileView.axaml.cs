@@ -79,7 +79,7 @@ public partial class ProjectTreeFileView : ReactiveUserControl<ProjectTreeFileVi
                     .DisposeWith(d);
 
                 (this.FindLogicalAncestorOfType<TreeViewItem>() as Avalonia.Interactivity.Interactive ?? this)
-                    .GetObservable(InputElement.DoubleTappedEvent, RoutingStrategies.Direct | RoutingStrategies.Tunnel, true)
+                    .GetObservable(InputElement.DoubleTappedEvent, RoutingStrategies.Direct | RoutingStrategies.Tunnel | RoutingStrategies.Bubble, true)
                     .Select(_ => Unit.Default)
                     .InvokeCommand(this.FindLogicalAncestorOfType<ProjectTreeMainContentView>(), mainContentView => mainContentView!.ViewModel!.OpenFile)
                     .DisposeWith(d);
