@@ -1,10 +1,16 @@
 using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
 using System.Reactive;
 using System.Reactive.Linq;
 using ReactiveUI;
 using Studio.Interactions;
 using Studio.Project;
 using Studio.Settings;
+using Studio.ViewModels;
+using Studio.ViewModels.ProjectScreen;
+using Studio.Views.ProjectScreen.Panels;
+using VALVINOR.Logic.Savers;
 using Studio.ViewModels.Editors;
 using Studio.ViewModels.ProjectScreen.Panels;
 using Studio.ViewModels.ProjectScreen.Panels.Activities;
@@ -95,5 +101,54 @@ public class StepPropertiesTests
 
         Assert.Equal("@\"/tmp/my \"\"script\"\".evvivio\"", path.Expression);
         Assert.Equal(StepPropertyValueDataType.Expression, path.DataType);
+    }
+
+    [AvaloniaFact]
+    public async Task A_WriteLog_added_from_the_palette_shows_its_properties_and_an_edit_is_saved()
+    {
+        var path = Path.Combine(Directory.CreateTempSubdirectory("studio-properties-").FullName, "log.evvivio");
+        new FileSaver(path).SaveScript(new Script());
+        var window = StudioStart.CreateMainWindow();
+        window.Show();
+        var main = (MainViewModel)window.DataContext!;
+        await main.WelcomeScreenViewModel.Open(path);
+        ApplicationSettings.Default.RecentFiles.Clear();
+        ApplicationSettings.Default.Save();
+        var screen = Assert.IsType<ProjectScreenViewModel>(main.Router.GetCurrentViewModel());
+        var palette = (ActivityPanelViewModel)screen.ActivityPanel!;
+        await palette.ActivityToAddInScript.Execute(VisibleActivities(palette.ActivityTree).First(i => i.Activity is WriteLog));
+        var step = Assert.IsType<ExecutableStep>(screen.ActiveDocument!.SelectedStep);
+
+        // The properties panel shows the step; its name and the message's editor write into it.
+        var view = await Until(() => window.GetVisualDescendants().OfType<ExecutableStepPropertiesView>().SingleOrDefault());
+        view.StepNameTextBox.Text = "Greeting";
+        var editor = await Until(() => view.GetVisualDescendants().OfType<DefaultStepPropertyView>().FirstOrDefault());
+        var text = step.PropertyValues.Single(v => v.PropertyName == nameof(WriteLog.Text));
+        editor.PropertyValueEditor.Document.Text = "\"n = \" + 1";
+        await Until(() => text.Expression == "\"n = \" + 1" && step.Text == "Greeting" ? step : null);
+        Assert.True(screen.ActiveDocument.IsChanged);
+
+        await main.Save.Execute();
+        var saved = new FileSaver(path).ReadScript(out _)!.RootStep.Childs.OfType<ExecutableStep>().Single();
+        Assert.Equal("Greeting", saved.Text);
+        Assert.Equal("\"n = \" + 1", saved.PropertyValues.Single(v => v.PropertyName == nameof(WriteLog.Text)).Expression);
+        window.Close();
+    }
+
+    /// <summary>Runs the UI's jobs (the views' throttled bindings) until <paramref name="find"/> gives something.</summary>
+    private static async Task<T> Until<T>(Func<T?> find) where T : class
+    {
+        for (var i = 0; i < 100; i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            if (find() is { } found)
+            {
+                return found;
+            }
+
+            await Task.Delay(50);
+        }
+
+        throw new TimeoutException();
     }
 }

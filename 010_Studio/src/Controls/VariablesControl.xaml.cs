@@ -5,11 +5,11 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Metadata;
 using VALVINOR.Engine;
 using Studio.Assistive;
-using Studio.Tools;
+using Studio.Assistive.Items;
 
 namespace Studio.Controls
 {
-    public class VariablesControl : UserControl
+    public partial class VariablesControl : UserControl
     {
         #region Constructor
 

@@ -48,6 +48,7 @@ public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
         ActivityPanel = activityPanel;
         var stepPropertiesPanel = new StepPropertiesPanelViewModel();
         this.WhenAnyValue(x => x.ActiveDocument).BindTo(stepPropertiesPanel, p => p.ScriptDocument);
+        this.WhenAnyValue(x => x.Run.ContextVariables.Context).BindTo(stepPropertiesPanel, p => p.ScriptContext);
         StepPropertiesPanel = stepPropertiesPanel;
         var hasDocument = this.WhenAnyValue(x => x.ActiveDocument).Select(doc => doc != null);
         // The variables, parameters and namespaces panels show the active script; their changes mark it changed.

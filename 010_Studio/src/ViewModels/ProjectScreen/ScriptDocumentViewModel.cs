@@ -4,6 +4,7 @@ using System.Runtime.Serialization;
 using ReactiveUI;
 using Studio.ViewModels.ProjectScreen.Panels;
 using VALVINOR.Core;
+using VALVINOR.Engine;
 using VALVINOR.Logic;
 using VALVINOR.Logic.Savers;
 
@@ -38,7 +39,55 @@ public class ScriptDocumentViewModel : ReactiveObject
             ProjectScreen?.Breakpoints.Update();
         }, selected.Select(step => step is { IsRoot: false, CanHaveBreakPoint: true }));
         StartByStep = ReactiveCommand.Create<AbstractStep, AbstractStep>(step => step);
+
+        // Picking a jump's target: while tracking, the next step selected is handed to the properties view (which
+        // writes it into the jump's Target) and the jump is selected again.
+        ScriptWalker = new ScriptWalker(script);
+        var tracking = this.WhenAnyValue(x => x.IsTrackingHoveredStep);
+        StartTrackingHoveredStepCommand = ReactiveCommand.Create(() =>
+        {
+            _trackingStep = SelectedStep;
+            IsTrackingHoveredStep = true;
+        }, tracking.Select(on => !on));
+        CancelTrackingHoveredStepCommand = ReactiveCommand.Create(() => { IsTrackingHoveredStep = false; }, tracking);
+        selected.Where(step => IsTrackingHoveredStep && step is ExecutableStep && step != _trackingStep)
+            .SelectMany(step =>
+            {
+                IsTrackingHoveredStep = false;
+                SelectedStep = _trackingStep;
+                return GetHoveredStep.Handle((ExecutableStep)step!);
+            })
+            .Subscribe();
+        NavigateToExecutableStepByStepIdCommand = ReactiveCommand.Create<string>(
+            id => SelectedStep = ScriptWalker.FindAllStepsByCriteria(null, step => step.Id == id, true).FirstOrDefault(),
+            this.WhenAnyValue(x => x.IsExecutableStepWithIdPresent));
     }
+
+    private AbstractStep? _trackingStep;
+    private bool _isTrackingHoveredStep;
+    private bool _isExecutableStepWithIdPresent;
+
+    public ScriptWalker ScriptWalker { get; }
+
+    /// <summary>The context of the project screen's run (its variables, for the editors' completion); none before a run.</summary>
+    public Context? ContextManager => ProjectScreen?.Run.ContextVariables.Context;
+
+    public bool IsTrackingHoveredStep { get => _isTrackingHoveredStep; set => this.RaiseAndSetIfChanged(ref _isTrackingHoveredStep, value); }
+
+    /// <summary>Whether the selected jump's target is a step of this script (the properties view finds it).</summary>
+    public bool IsExecutableStepWithIdPresent
+    {
+        get => _isExecutableStepWithIdPresent;
+        set => this.RaiseAndSetIfChanged(ref _isExecutableStepWithIdPresent, value);
+    }
+
+    public Interaction<ExecutableStep, Unit> GetHoveredStep { get; } = new();
+
+    public ReactiveCommand<Unit, Unit> StartTrackingHoveredStepCommand { get; }
+
+    public ReactiveCommand<Unit, Unit> CancelTrackingHoveredStepCommand { get; }
+
+    public ReactiveCommand<string, Unit> NavigateToExecutableStepByStepIdCommand { get; }
 
     public Script Script { get; }
 

@@ -28,6 +28,9 @@ public class ProjectTreeViewModel : ReactiveObject
 
     public string Name { get => _name; private set => this.RaiseAndSetIfChanged(ref _name, value); }
 
+    /// <summary>The project's folder, where the paths in its scripts start.</summary>
+    public string DirectoryPath => Project.Directory;
+
     /// <summary>The project file is to be written (a file was added, removed, renamed or set as main).</summary>
     public bool IsChanged { get => _isChanged; set => this.RaiseAndSetIfChanged(ref _isChanged, value); }
 

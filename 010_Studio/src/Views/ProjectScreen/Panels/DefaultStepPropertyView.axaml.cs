@@ -21,15 +21,19 @@ public partial class DefaultStepPropertyView : ReactiveUserControl<StepPropertyV
 
             this.WhenActivated((d) =>
             {
-                // Two-way binding between the editor text and the value. The 700 ms interval and
-                // the main-thread scheduler govern when typed text is pushed back to the view
-                // model.
-                this.Bind(
+                // The editor shows the value's text; typed text becomes the value's expression
+                // (none when cleared) once it has rested for 700 ms, on the main thread.
+                this.OneWayBind(
                         this.ViewModel,
                         x => x.StepPropertyValue.ValueRepresentation,
                         x => x.PropertyValueEditor.Document.Text,
-                        TimeSpan.FromMilliseconds(700),
-                        RxApp.MainThreadScheduler)
+                        text => text ?? string.Empty)
+                    .DisposeWith(d);
+                this.WhenAnyValue(x => x.PropertyValueEditor.Document.Text)
+                    .Skip(1)
+                    .Throttle(TimeSpan.FromMilliseconds(700), RxApp.MainThreadScheduler)
+                    .Where(text => this.ViewModel is not null && text != (this.ViewModel.StepPropertyValue.ValueRepresentation ?? string.Empty))
+                    .Subscribe(text => this.ViewModel!.StepPropertyValue.Expression = string.IsNullOrWhiteSpace(text) ? null : text)
                     .DisposeWith(d);
                 this.OneWayBind(this.ViewModel, x => x.ScriptContext, x => x.PropertyValueEditor.ScriptContext)
                     .DisposeWith(d);

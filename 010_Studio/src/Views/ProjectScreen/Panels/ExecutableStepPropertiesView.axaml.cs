@@ -34,7 +34,7 @@ namespace Studio.Views.ProjectScreen.Panels;
 /// ExecutableStep view model resolves to this view.
 /// </summary>
 [ViewContract("StepProperties")]
-public class ExecutableStepPropertiesView : ReactiveUserControl<ExecutableStep>
+public partial class ExecutableStepPropertiesView : ReactiveUserControl<ExecutableStep>
 {
     internal Avalonia.Controls.Expander StepExpander;
     internal Avalonia.Controls.TextBlock StepTipTitle;
@@ -232,7 +232,7 @@ public class ExecutableStepPropertiesView : ReactiveUserControl<ExecutableStep>
 
             // The hovered step's Id is written into the jump's Target value on the UI thread because that
             // value is bound to controls, and the interaction is completed only after the write.
-            IObservable<Unit> GetHoveredStepImpl(InteractionContext<ExecutableStep, Unit> interaction)
+            IObservable<Unit> GetHoveredStepImpl(IInteractionContext<ExecutableStep, Unit> interaction)
             {
                 return Observable.StartAsync(async () =>
                 {

@@ -15,7 +15,7 @@ using System.Reactive.Linq;
 namespace Studio.Views.ProjectScreen.Panels;
 
 [ViewContract("ExpressionArgumentsEditorView")]
-public class ExpressionArgumentsEditorView : ReactiveUserControl<ExpressionArgumentsEditorViewModel>
+public partial class ExpressionArgumentsEditorView : ReactiveUserControl<ExpressionArgumentsEditorViewModel>
 {
     internal Border ButtonPanel;
     internal Button ImportArgumentsButton;

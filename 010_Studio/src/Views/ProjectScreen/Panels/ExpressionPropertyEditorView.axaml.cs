@@ -13,13 +13,12 @@ using System.Reactive.Linq;
 
 using AvaloniaEdit.CodeCompletion;
 
-using BR.CodeActivities;
+using VALVINOR.Core.Base;
 using VALVINOR.Engine;
 using VALVINOR.Logic;
 
 using Studio.Assistive.Items;
 using Studio.Controls.Editors;
-using Studio.ExpressionEditor;
 using Studio.Localization;
 using Studio.ViewModels.Editors;
 
@@ -197,7 +196,7 @@ namespace Studio.Views.ProjectScreen.Panels
         /// ShowAsync is not awaited, so the output is set as soon as the box is opened and the
         /// interaction completes without waiting for the user to close it.
         /// </summary>
-        private IObservable<Unit> ShowCodeEditorMessageHandler(InteractionContext<Unit, Unit> context)
+        private IObservable<Unit> ShowCodeEditorMessageHandler(IInteractionContext<Unit, Unit> context)
         {
             return Observable.Start(() =>
             {
@@ -212,7 +211,7 @@ namespace Studio.Views.ProjectScreen.Panels
             }, RxApp.MainThreadScheduler);
         }
 
-        private IObservable<Unit> ShowExpressionEditorMessageHandler(InteractionContext<Unit, Unit> context)
+        private IObservable<Unit> ShowExpressionEditorMessageHandler(IInteractionContext<Unit, Unit> context)
         {
             return Observable.Start(() =>
             {
@@ -231,7 +230,7 @@ namespace Studio.Views.ProjectScreen.Panels
         /// The interaction input is inserted into the localized error message template through
         /// string.Format.
         /// </summary>
-        private IObservable<Unit> ShowXPathParseErrorHandler(InteractionContext<string, Unit> context)
+        private IObservable<Unit> ShowXPathParseErrorHandler(IInteractionContext<string, Unit> context)
         {
             return Observable.Start(() =>
             {

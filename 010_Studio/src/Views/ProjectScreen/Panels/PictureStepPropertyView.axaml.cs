@@ -6,8 +6,6 @@ using Avalonia.Media.Imaging;
 using Avalonia.ReactiveUI;
 using Images.Core;
 using ReactiveUI;
-using Studio.Core.Design;
-using Studio.OldCode.ScreenRegions;
 using Studio.ViewModels.ProjectScreen.Panels;
 
 namespace Studio.Views.ProjectScreen.Panels;

@@ -20,7 +20,7 @@ using MsBox.Avalonia.Enums;
 namespace Studio.Views.ProjectScreen.Panels;
 
 [ViewContract("PropertyEditorScreenView")]
-public class PropertyEditorScreenView : ReactiveUserControl<PropertyEditorScreenViewModel>
+public partial class PropertyEditorScreenView : ReactiveUserControl<PropertyEditorScreenViewModel>
 {
     internal RoutedViewHost viewHost;
     internal Button switchEditorButton;

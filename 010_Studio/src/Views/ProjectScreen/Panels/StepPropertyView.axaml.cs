@@ -18,6 +18,7 @@ using ObsaNex.Extensions;
 using ReactiveUI;
 using Splat;
 using Studio.ViewModels.ProjectScreen;
+using Studio.Project;
 
 namespace Studio.Views.ProjectScreen.Panels;
 
