@@ -46,6 +46,11 @@ namespace Studio.Views.ProjectScreen.Panels
                 // A ReactiveUI interaction raised with no registered handler throws.
                 this.BindShowEditorDialogInteraction()
                     .DisposeWith(d);
+                // A path property's edit button opens the file or folder picker.
+                this.BindShowFileDialogInteraction()
+                    .DisposeWith(d);
+                this.BindShowDirectoryDialogInteraction()
+                    .DisposeWith(d);
 
                 // Bind in the "Select UI Element" button.
                 this.BindCommand(ViewModel, vm => vm.SelectUiOrWebElement, v => v.SelectUiOrWebElementButton)

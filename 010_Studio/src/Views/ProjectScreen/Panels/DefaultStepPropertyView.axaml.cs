@@ -64,6 +64,11 @@ public partial class DefaultStepPropertyView : ReactiveUserControl<StepPropertyV
                 // interaction with no handler gets an UnhandledInteractionException.
                 this.BindShowEditorDialogInteraction()
                     .DisposeWith(d);
+                // A path property's edit button opens the file or folder picker.
+                this.BindShowFileDialogInteraction()
+                    .DisposeWith(d);
+                this.BindShowDirectoryDialogInteraction()
+                    .DisposeWith(d);
                 this.BindCommand(
                         this.ViewModel,
                         x => x.SelectUiOrWebElement,
