@@ -107,6 +107,7 @@ public class StepPropertiesTests
     public async Task A_WriteLog_added_from_the_palette_shows_its_properties_and_an_edit_is_saved()
     {
         var path = Path.Combine(Directory.CreateTempSubdirectory("studio-properties-").FullName, "log.evvivio");
+        VALVINOR.Core.ActivityManager.Reload();
         new FileSaver(path).SaveScript(new Script());
         var window = StudioStart.CreateMainWindow();
         window.Show();

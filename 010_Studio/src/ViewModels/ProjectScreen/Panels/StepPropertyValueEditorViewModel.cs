@@ -19,6 +19,10 @@ namespace Studio.ViewModels.ProjectScreen.Panels;
 /// </summary>
 public class StepPropertyValueEditorViewModel : ReactiveObject
 {
+    /// <remarks>
+    /// The dialogs answer on a worker thread; what they give is written into the value on the UI thread, where the
+    /// views bound to it run.
+    /// </remarks>
     public StepPropertyValueEditorViewModel(
         StepPropertyValue stepPropertyValue,
         AbstractStep? step,
@@ -40,6 +44,7 @@ public class StepPropertyValueEditorViewModel : ReactiveObject
             if (property is { IsFilePathChooser: true, FilePathChooserFileType: not FileType.Directory })
             {
                 return ShowFileDialog.Handle(Unit.Default)
+                    .ObserveOn(RxApp.MainThreadScheduler)
                     .Do(file => SetPath(file?.FullName))
                     .Select(_ => Unit.Default);
             }
@@ -47,6 +52,7 @@ public class StepPropertyValueEditorViewModel : ReactiveObject
             if (property.IsFilePathChooser)
             {
                 return ShowDirectoryDialog.Handle(Unit.Default)
+                    .ObserveOn(RxApp.MainThreadScheduler)
                     .Do(directory => SetPath(directory?.FullName))
                     .Select(_ => Unit.Default);
             }
@@ -56,6 +62,7 @@ public class StepPropertyValueEditorViewModel : ReactiveObject
 
         SelectImage = ReactiveCommand.CreateFromObservable(
             () => ShowScreenRegionSelector.Handle(Unit.Default)
+                .ObserveOn(RxApp.MainThreadScheduler)
                 .Do(picture =>
                 {
                     if (picture is not null)
@@ -68,6 +75,7 @@ public class StepPropertyValueEditorViewModel : ReactiveObject
 
         ReadHotKey = ReactiveCommand.CreateFromObservable(
             () => ShowHotKeyReader.Handle(Unit.Default)
+                .ObserveOn(RxApp.MainThreadScheduler)
                 .Do(hotkey =>
                 {
                     if (hotkey is { HasValue: true })
