@@ -129,6 +129,17 @@ public class StepPropertiesTests
         await Until(() => text.Expression == "\"n = \" + 1" && step.Text == "Greeting" ? step : null);
         Assert.True(screen.ActiveDocument.IsChanged);
 
+        var doc = screen.ActiveDocument!;
+        var jump = StepFactory.Create(typeof(VALVINOR.BaseActivities.ConditionalGoTo));
+        doc.AddStep(jump);
+        await Until(() => window.GetVisualDescendants().OfType<ExecutableStepPropertiesView>().SingleOrDefault(v => v.ViewModel == jump));
+        await doc.StartTrackingHoveredStepCommand.Execute();
+        doc.SelectedStep = step;
+        await Until(() => jump.PropertyValues.Single(v => v.PropertyName == "Target").Value as string);
+        Assert.Equal(step.Id, jump.PropertyValues.Single(v => v.PropertyName == "Target").Value);
+        Assert.Same(jump, doc.SelectedStep);
+        Assert.True(doc.IsExecutableStepWithIdPresent);
+        doc.Script.RootStep.Childs.Remove(jump);
         await main.Save.Execute();
         var saved = new FileSaver(path).ReadScript(out _)!.RootStep.Childs.OfType<ExecutableStep>().Single();
         Assert.Equal("Greeting", saved.Text);

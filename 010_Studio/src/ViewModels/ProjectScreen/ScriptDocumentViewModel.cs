@@ -51,13 +51,14 @@ public class ScriptDocumentViewModel : ReactiveObject
         }, tracking.Select(on => !on));
         CancelTrackingHoveredStepCommand = ReactiveCommand.Create(() => { IsTrackingHoveredStep = false; }, tracking);
         selected.Where(step => IsTrackingHoveredStep && step is ExecutableStep && step != _trackingStep)
-            .SelectMany(step =>
+            .Subscribe(step =>
             {
                 IsTrackingHoveredStep = false;
+                GetHoveredStep.Handle((ExecutableStep)step!)
+                    .Catch<Unit, UnhandledInteractionException<ExecutableStep, Unit>>(_ => Observable.Empty<Unit>())
+                    .Subscribe();
                 SelectedStep = _trackingStep;
-                return GetHoveredStep.Handle((ExecutableStep)step!);
-            })
-            .Subscribe();
+            });
         NavigateToExecutableStepByStepIdCommand = ReactiveCommand.Create<string>(
             id => SelectedStep = ScriptWalker.FindAllStepsByCriteria(null, step => step.Id == id, true).FirstOrDefault(),
             this.WhenAnyValue(x => x.IsExecutableStepWithIdPresent));
