@@ -69,7 +69,8 @@ public class FlowchartEditTests
         window.MouseUp(start + new Point(300, 100), MouseButton.Left);
         Dispatcher.UIThread.RunJobs();
 
-        Assert.True(node.X > x + 250 && node.Y > y + 50, $"node at {node.X},{node.Y}, was {x},{y}");
+        // The node follows the mouse exactly: the canvas growing under it must not shift it further.
+        Assert.Equal((x + 300, y + 100), (node.X, node.Y));
         Assert.True(document.IsChanged);
         document.Save();
 
