@@ -179,7 +179,7 @@ public partial class ScriptParametersPanelView : ReactiveUserControl<ScriptParam
         }
     }
     
-    private async Task RenameVariableDialogHandler(InteractionContext<RenameVariableViewModel, bool> interaction)
+    private async Task RenameVariableDialogHandler(IInteractionContext<RenameVariableViewModel, bool> interaction)
     {
         var view = new Window
         {

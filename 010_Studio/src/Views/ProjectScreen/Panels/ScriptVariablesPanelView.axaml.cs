@@ -59,7 +59,7 @@ public partial class ScriptVariablesPanelView : ReactiveUserControl<VariablesPan
         });
     }
 
-	private IObservable<Unit> RenameVariableDialogHandler(InteractionContext<RenameVariableViewModel, bool> interaction)
+	private IObservable<Unit> RenameVariableDialogHandler(IInteractionContext<RenameVariableViewModel, bool> interaction)
 	{
 		// Runs on the UI thread because it creates and shows a window.
 		return Observable.FromAsync(async () =>

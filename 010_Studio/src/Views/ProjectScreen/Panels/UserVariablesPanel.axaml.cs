@@ -122,7 +122,7 @@ public partial class UserVariablesPanelView : ReactiveUserControl<UserVariablesP
      /// Runs on the main thread because the dialog Window must be created there. Its owner is the
      /// panel's window, and the dialog's bool is the interaction's result.
      /// </summary>
-     private IObservable<Unit> RenameVariableDialogHandler(InteractionContext<RenameVariableViewModel, bool> interaction) =>
+     private IObservable<Unit> RenameVariableDialogHandler(IInteractionContext<RenameVariableViewModel, bool> interaction) =>
             Observable.FromAsync(async () =>
             {
                 Window dialog = new Window

@@ -1,5 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.ReactiveUI;
+using Avalonia.Interactivity;
 using Avalonia.VisualTree;
 using VALVINOR.Logic.Params;
 using ReactiveUI;
