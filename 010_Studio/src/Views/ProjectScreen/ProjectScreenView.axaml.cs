@@ -40,6 +40,12 @@ public partial class ProjectScreenView : ReactiveUserControl<ProjectScreenViewMo
                     .DisposeWith(d);
             }
 
+            // A new search brings its results' tool to the front.
+            var searchTool = Flatten(dockControl.Layout!).OfType<StudioDockTool>().First(tool => tool.Id == nameof(viewModel.SearchResultPanel));
+            viewModel.WhenAnyValue(vm => vm.SearchResultPanel).Where(panel => panel != null)
+                .Subscribe(_ => dockControl.Factory!.SetActiveDockable(searchTool))
+                .DisposeWith(d);
+
             foreach (var document in viewModel.Documents)
             {
                 AddDocument(document);

@@ -2,11 +2,15 @@ using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using Avalonia.Controls;
 using Avalonia.Input;
+using Avalonia.Interactivity;
 using Avalonia.ReactiveUI;
 using ReactiveUI;
 using Studio.Settings;
 using Studio.ViewModels.ProjectScreen;
+using Studio.ViewModels.ProjectScreen.Tools;
+using Studio.Views.ProjectScreen.Tools;
 using VALVINOR.Logic;
 
 namespace Studio.Views.ProjectScreen.Documents;
@@ -54,12 +58,28 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
             this.BindCommand(ViewModel, vm => vm.ProjectScreen!.Run.Stop, v => v.stopButton).DisposeWith(d);
             this.BindCommand(ViewModel, vm => vm.ToggleBreakpoint, v => v.breakpointButton).DisposeWith(d);
             ViewModel!.StartByStep.Subscribe(step => ViewModel.ProjectScreen?.Run.StartFromStep.Execute(step).Subscribe()).DisposeWith(d);
+            // Enter searches the open scripts (the results fill the search tool); "Go to step" asks for a step's index.
+            searchTextBox.GetObservable(KeyDownEvent).Where(e => e.Key == Key.Enter && !string.IsNullOrEmpty(searchTextBox.Text))
+                .Select(_ => searchTextBox.Text!).InvokeCommand(this, v => v.ViewModel!.ProjectScreen!.Search).DisposeWith(d);
+            goToStepButton.GetObservable(Button.ClickEvent).Subscribe(async _ => await GoToStepAsync()).DisposeWith(d);
         });
         scriptTreeView.KeyBindings.Add(new KeyBinding { Gesture = new KeyGesture(Key.Delete), Command = new RelayCommand(() => ViewModel?.DeleteSelectedStep) });
         scriptTreeView.KeyBindings.Add(new KeyBinding { Gesture = new KeyGesture(Key.C, KeyModifiers.Control), Command = new RelayCommand(() => ViewModel?.CopySelectedStep) });
         scriptTreeView.KeyBindings.Add(new KeyBinding { Gesture = new KeyGesture(Key.V, KeyModifiers.Control), Command = new RelayCommand(() => ViewModel?.PasteStep) });
         scriptTreeView.KeyBindings.Add(new KeyBinding { Gesture = new KeyGesture(Key.Up, KeyModifiers.Alt), Command = new RelayCommand(() => ViewModel?.MoveSelectedStepUp) });
         scriptTreeView.KeyBindings.Add(new KeyBinding { Gesture = new KeyGesture(Key.Down, KeyModifiers.Alt), Command = new RelayCommand(() => ViewModel?.MoveSelectedStepDown) });
+    }
+
+    private async Task GoToStepAsync()
+    {
+        var script = ViewModel!.Script;
+        var goTo = new GoToStepIndexViewModel(script);
+        AbstractStep? step = null;
+        using var found = goTo.ConfirmCommand.Subscribe(s => step = s);
+        if (await new GoToStepIndexView { ViewModel = goTo }.ShowDialog<bool>(this.GetWindow()!) && step is not null)
+        {
+            ViewModel.ProjectScreen?.NavigateToStep(script, step);
+        }
     }
 
     /// <summary>Runs the view model's command of the moment (the view model may change after the key is bound).</summary>

@@ -8,7 +8,6 @@ using Avalonia.Media;
 using Avalonia.ReactiveUI;
 using ReactiveUI;
 using Studio.Notifications;
-using Studio.Utilities.Reactive;
 using Studio.ViewModels.ProjectScreen.Panels.Notifications;
 
 namespace Studio.Views.ProjectScreen.Panels.Notifications
