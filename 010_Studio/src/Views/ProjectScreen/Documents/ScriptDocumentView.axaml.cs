@@ -58,6 +58,14 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
             this.BindCommand(ViewModel, vm => vm.ProjectScreen!.Run.Stop, v => v.stopButton).DisposeWith(d);
             this.BindCommand(ViewModel, vm => vm.ToggleBreakpoint, v => v.breakpointButton).DisposeWith(d);
             ViewModel!.StartByStep.Subscribe(step => ViewModel.ProjectScreen?.Run.StartFromStep.Execute(step).Subscribe()).DisposeWith(d);
+            // A step shown from elsewhere (a search result, a breakpoint, go to step, the paused run) is selected on the flowchart too.
+            this.WhenAnyValue(v => v.ViewModel!.SelectedStep)
+                .Where(step => step is not null && flowchart.IsVisible && !flowchart.SelectedSteps.Contains(step))
+                .Subscribe(step =>
+                {
+                    flowchart.SelectedSteps.Clear();
+                    flowchart.SelectedSteps.Add(step!);
+                }).DisposeWith(d);
             // Enter searches the open scripts (the results fill the search tool); "Go to step" asks for a step's index.
             searchTextBox.GetObservable(KeyDownEvent).Where(e => e.Key == Key.Enter && !string.IsNullOrEmpty(searchTextBox.Text))
                 .Select(_ => searchTextBox.Text!).InvokeCommand(this, v => v.ViewModel!.ProjectScreen!.Search).DisposeWith(d);

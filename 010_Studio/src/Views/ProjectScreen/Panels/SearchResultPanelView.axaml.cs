@@ -6,6 +6,7 @@ using System.Reactive.Linq;
 using Avalonia.Controls;
 using Avalonia.ReactiveUI;
 using DynamicData;
+using DynamicData.Aggregation;
 using ReactiveUI;
 using Studio.ViewModels.ProjectScreen.Panels;
 using Studio.ViewModels.ProjectScreen.Search.Result;
