@@ -1,12 +1,16 @@
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
+using ReactiveUI;
 using System.Reactive.Linq;
 using Studio.Notifications;
 using Studio.ViewModels.ProjectScreen;
 using Studio.ViewModels.ProjectScreen.Panels;
 using Studio.ViewModels.ProjectScreen.Panels.Notifications;
 using Studio.ViewModels.ProjectScreen.Search.Result;
+using Studio.ViewModels;
 using Studio.ViewModels.ProjectScreen.Tools;
+using Studio.Views.ProjectScreen.Panels;
 using VALVINOR.Core;
 using VALVINOR.Logic;
 using VALVINOR.Logic.Savers;
@@ -134,6 +138,23 @@ public class DebugTests
         var parameter = Assert.IsType<SearchResultParameter>(Assert.Single(search.Grouping!.Single(g => g.Key == ResultKind.Parameter)));
         parameter.NavigateTo();
         Assert.Equal("result", Assert.IsType<Parameter>(shown.Last()).Name);
+    }
+
+    [AvaloniaFact]
+    public async Task A_search_on_the_project_screen_lists_the_found_step_in_the_search_tool()
+    {
+        var window = StudioStart.CreateMainWindow();
+        window.Show();
+        var main = (MainViewModel)window.DataContext!;
+        await main.WelcomeScreenViewModel.Open(Path.Combine(AppContext.BaseDirectory, "../../../../../examples/ValvRun/samples/main.evvivio"));
+        var screen = Assert.IsType<ProjectScreenViewModel>(main.Router.GetCurrentViewModel());
+
+        await screen.Search.Execute("SUM + i");
+        Dispatcher.UIThread.RunJobs();
+        var panel = window.GetVisualDescendants().OfType<SearchResultPanelView>().Single();
+        Assert.True(panel.stepsExpander.IsVisible);
+        var found = Assert.IsType<SearchResultStep>(Assert.Single(panel.stepsDataGrid.ItemsSource!.Cast<object>()));
+        Assert.Same(screen.ActiveDocument!.Script.RootStep.Childs[0].Childs[0], found.StepSearchData.Step);
     }
 
     [AvaloniaFact]
