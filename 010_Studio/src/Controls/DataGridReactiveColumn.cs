@@ -1,40 +1,37 @@
 using Avalonia.Controls;
+using Avalonia.Controls.Utils;
+using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.ReactiveUI;
-using Avalonia.Controls.Utils;
-using ReactiveUI;
 
-namespace Studio.Controls
+namespace Studio.Controls;
+
+/// <summary>
+/// A grid column whose cells show the row's item through the ReactiveUI view registered for it
+/// under <see cref="CellContract"/> (<c>[ViewContract]</c>); an editing cell uses
+/// <see cref="CellEditingContract"/> when one is given.
+/// </summary>
+public class DataGridReactiveColumn : DataGridColumn
 {
-    /// <summary>
-    /// A grid column whose cells are the registered views of the row's item (its view model): the view of
-    /// <see cref="CellContract"/> shows the cell, the view of <see cref="CellEditingContract"/> edits it
-    /// (none: the cell is not edited).
-    /// </summary>
-    public class DataGridReactiveColumn : DataGridColumn
+    public string? CellContract { get; set; }
+
+    public string? CellEditingContract { get; set; }
+
+    protected override Control GenerateElement(DataGridCell cell, object dataItem) => CreateHost(CellContract);
+
+    protected override Control GenerateEditingElement(DataGridCell cell, object dataItem, out ICellEditBinding binding)
     {
-        public string? CellContract { get; set; }
+        binding = null!;
+        return CreateHost(CellEditingContract ?? CellContract);
+    }
 
-        public string? CellEditingContract { get; set; }
+    protected override object PrepareCellForEdit(Control editingElement, RoutedEventArgs editingEventArgs) => null!;
 
-        protected override Control GenerateElement(DataGridCell cell, object dataItem) => CreateHost(dataItem, CellContract);
-
-        protected override Control GenerateEditingElement(DataGridCell cell, object dataItem, out ICellEditBinding? binding)
-        {
-            // The cell's view writes its own edits to the view model.
-            binding = null;
-            return CreateHost(dataItem, CellEditingContract ?? CellContract);
-        }
-
-        protected override object? PrepareCellForEdit(Control editingElement, RoutedEventArgs editingEventArgs) => null;
-
-        private static Control CreateHost(object dataItem, string? contract) => new ViewModelViewHost
-        {
-            ViewModel = dataItem,
-            ViewContract = contract,
-            PageTransition = null,
-            HorizontalContentAlignment = Avalonia.Layout.HorizontalAlignment.Stretch,
-            VerticalContentAlignment = Avalonia.Layout.VerticalAlignment.Center,
-        };
+    // The host's view model follows the cell's data context, the row's item.
+    private static Control CreateHost(string? contract)
+    {
+        var host = new ViewModelViewHost { ViewContract = contract, PageTransition = null };
+        host.Bind(ViewModelViewHost.ViewModelProperty, new Binding());
+        return host;
     }
 }
