@@ -5,10 +5,14 @@ using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using Activities.Desktop.Core;
 using Activities.Desktop.Linux;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
 using DesktopLinux.Tests;
 using ReactiveUI;
+using Studio.Localization;
 using Studio.ViewModels.Editors;
+using Studio.Views.ProjectScreen.Panels;
 using VALVINOR.Core.Base;
 using VALVINOR.Logic;
 using VALVINOR.Logic.Savers;
@@ -42,19 +46,22 @@ public class XPathEditorTests(AtSpiHost host)
         editor.XPathSettings.Nodes.Add(XPathSettings.TryParse(App, out _)!.Nodes[0]);
         editor.XPathSettings.Nodes.Add(new XPathNode("*", []) { IsEnabled = false });
         editor.XPathSettings.Nodes.Add(new XPathNode("toggle_button", [new XPathAttribute("Name", "togglebutton")]));
-        var highlighted = new List<int>();
-        editor.HighlightElements.RegisterHandler(c => { highlighted.Add(c.Input.Elements.Count); c.SetOutput(Unit.Default); });
-        int? shown = -1;
-        using var subscription = editor.CheckedElementsCount.Subscribe(count => shown = count);
+        var view = new XPathPropertyEditorView { ViewModel = editor };
+        var window = new Window { Content = view };
+        window.Show();
 
         Assert.Equal(4, await editor.CheckElements.Execute());
-        Assert.Equal(4, shown);
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal(UIElements.PropertyEditor_FoundedElements_Label + 4, view.visualElementsStatusLabel.Text);
 
         editor.XPathSettings.Nodes[2].Attributes[0].Value = "no such button";
-        Assert.Null(shown);
+        Dispatcher.UIThread.RunJobs();
+        Assert.False(view.visualElementsStatusLabel.IsVisible);
         Assert.Equal(0, await editor.CheckElements.Execute());
-        Assert.Equal(0, shown);
-        Assert.Equal([4], highlighted);
+        Dispatcher.UIThread.RunJobs();
+        Assert.True(view.visualElementsStatusLabel.IsVisible);
+        Assert.Equal(UIElements.PropertyEditor_ElementsNotFound_Label, view.visualElementsStatusLabel.Text);
+        window.Close();
     }
 
     [AvaloniaFact]

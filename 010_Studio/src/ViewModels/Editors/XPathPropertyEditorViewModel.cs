@@ -3,6 +3,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using Activities.Desktop.Core;
+using DynamicData.Kernel;
 using Images.Core;
 using ObsaNex.Extensions;
 using ReactiveUI;
@@ -123,6 +124,7 @@ public class XPathPropertyEditorViewModel : ReactiveObject, IRoutableViewModel
         // A new XPath has not been checked: the count is cleared until the next check.
         CheckedElementsCount = CheckedElementsSubject
             .Merge(this.WhenAnyValue(vm => vm.XPathSettings.XPath).Skip(1).Select(_ => (int?)null))
+            .Select(count => count.HasValue ? Optional.Some(count.Value) : Optional<int>.None)
             .Replay(1)
             .RefCount();
     }
@@ -181,8 +183,8 @@ public class XPathPropertyEditorViewModel : ReactiveObject, IRoutableViewModel
 
     public object? VisualElementTreeBrowser => null;
 
-    /// <summary>How many elements the last check found; null while the XPath is unchecked.</summary>
-    public IObservable<int?> CheckedElementsCount { get; }
+    /// <summary>How many elements the last check found; none while the XPath is unchecked.</summary>
+    public IObservable<Optional<int>> CheckedElementsCount { get; }
 
     public ReactiveCommand<Unit, Unit> ChooseElement { get; }
 
@@ -213,6 +215,8 @@ public class XPathPropertyEditorViewModel : ReactiveObject, IRoutableViewModel
     public Interaction<HighlightOptions, Unit> HighlightElements { get; } = new();
 
     public Interaction<ReadOnlyCollection<XPathAttributeError>, Unit> ShowAnalyzeError { get; } = new();
+
+    public Interaction<ExpressionArgumentsEditorViewModel, bool?> ShowExpressionArgumentsEditor { get; } = new();
 
     public Interaction<Unit, bool> ConfirmSwitchEditor { get; } = new();
 

@@ -8,7 +8,7 @@ namespace Activities.Desktop.Core;
 /// <summary>
 /// A desktop element that the activities act on: each platform's provider derives its own.
 /// </summary>
-public abstract class UIElement : IVisualElement, IDisposable
+public abstract class UIElement : IVisualElement, IVisualElementBounds, IDisposable
 {
     public abstract bool IsEnabled { get; }
 
@@ -35,6 +35,8 @@ public abstract class UIElement : IVisualElement, IDisposable
     public abstract void EnterText(string text);
 
     public abstract void Highlight(int milliseconds = 0);
+
+    public void Highlight(TimeSpan duration) => Highlight((int)duration.TotalMilliseconds);
 
     /// <summary>
     /// The element's bounds in screen coordinates.

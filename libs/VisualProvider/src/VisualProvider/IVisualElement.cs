@@ -6,4 +6,8 @@ namespace VisualProvider;
 /// </summary>
 public interface IVisualElement
 {
+    /// <summary>
+    /// Marks the element on the screen for the given time (the XPath editor's check).
+    /// </summary>
+    void Highlight(TimeSpan duration);
 }

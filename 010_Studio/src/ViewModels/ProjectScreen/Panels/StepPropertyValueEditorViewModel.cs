@@ -78,14 +78,25 @@ public class StepPropertyValueEditorViewModel : ReactiveObject
                 .Select(_ => Unit.Default),
             Observable.Return(property.Type == typeof(HotkeyArguments)));
 
-        // The element picker needs the property's visual provider; the XPath editor (its own
-        // issue) turns the picked element into the value's XPath settings.
+        // The element picker needs the property's visual provider; an XPath provider turns the
+        // picked element into the value's XPath settings.
         SelectUiOrWebElement = ReactiveCommand.CreateFromObservable(
-            () => Observable.Using(
-                () => HideWindowInteraction.Handle(Unit.Default).Wait(),
-                _ => ShowVisualElementSelector.Handle(new VisualSelectorParams(
-                    (IVisualProvider)Activator.CreateInstance(property.VisualProviderType)!)))
-                .Select(_ => Unit.Default),
+            () =>
+            {
+                var provider = (IVisualProvider)Activator.CreateInstance(property.VisualProviderType)!;
+                return Observable.Using(
+                    () => HideWindowInteraction.Handle(Unit.Default).Wait(),
+                    _ => ShowVisualElementSelector.Handle(new VisualSelectorParams(provider)))
+                    .Do(data =>
+                    {
+                        if (data is not null && provider is IVisualProviderXPath xPathProvider
+                            && xPathProvider.ConvertElementDataToXPath(data) is { } settings)
+                        {
+                            StepPropertyValue.XPathSettings = settings;
+                        }
+                    })
+                    .Select(_ => Unit.Default);
+            },
             Observable.Return(property.VisualProviderType is not null
                               && typeof(IVisualProvider).IsAssignableFrom(property.VisualProviderType)
                               && !ignoreProperties));

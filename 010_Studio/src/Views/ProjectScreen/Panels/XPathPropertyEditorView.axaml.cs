@@ -21,6 +21,7 @@ using Studio.Localization;
 using Studio.Reactive;
 using Studio.Settings;
 using Studio.ViewModels.Editors;
+using Studio.ViewModels.ProjectScreen.Panels;
 using VisualProvider;
 using EVVIVIO.FeatureFlags;
 using Avalonia.Input;
@@ -379,7 +380,7 @@ public partial class XPathPropertyEditorView : ReactiveUserControl<XPathProperty
     /// Highlight call has returned.
     /// </summary>
     private IObservable<Unit> HighlightElementsHandler(
-        InteractionContext<XPathPropertyEditorViewModel.HighlightOptions, Unit> context)
+        IInteractionContext<XPathPropertyEditorViewModel.HighlightOptions, Unit> context)
     {
         return Observable.Start(() =>
         {
@@ -411,7 +412,7 @@ public partial class XPathPropertyEditorView : ReactiveUserControl<XPathProperty
     }
 
     private IObservable<Task> ShowExpressionArgumentsEditorHandler(
-        InteractionContext<ExpressionArgumentsEditorViewModel, bool?> context)
+        IInteractionContext<ExpressionArgumentsEditorViewModel, bool?> context)
     {
         return Observable.Start(async () =>
         {
@@ -436,7 +437,7 @@ public partial class XPathPropertyEditorView : ReactiveUserControl<XPathProperty
     }
 
     private IObservable<Unit> SelectVisualElementHandler(
-        InteractionContext<VisualSelectorParams, VisualElementData> context)
+        IInteractionContext<VisualSelectorParams, VisualElementData> context)
     {
         return Observable.StartAsync(async () =>
         {
@@ -463,7 +464,7 @@ public partial class XPathPropertyEditorView : ReactiveUserControl<XPathProperty
     /// is set without waiting for it to close.
     /// </summary>
     private IObservable<Unit> ShowAnalyzeErrorHandler(
-        InteractionContext<ReadOnlyCollection<XPathAttributeError>, Unit> context)
+        IInteractionContext<ReadOnlyCollection<XPathAttributeError>, Unit> context)
     {
         return Observable.Start(() =>
         {
@@ -475,7 +476,7 @@ public partial class XPathPropertyEditorView : ReactiveUserControl<XPathProperty
         }, RxApp.MainThreadScheduler);
     }
 
-    private IObservable<bool> ConfirmSwitchEditor(InteractionContext<Unit, bool> context)
+    private IObservable<bool> ConfirmSwitchEditor(IInteractionContext<Unit, bool> context)
     {
         return Observable.FromAsync(
                 () => MessageBoxes.ShowAsync(
@@ -562,7 +563,7 @@ public partial class XPathPropertyEditorView : ReactiveUserControl<XPathProperty
     /// off, it gets Disposable.Empty so it can dispose the same way.
     /// </summary>
     private IObservable<Unit> HideWindowHandler(
-        InteractionContext<Unit, IDisposable> context)
+        IInteractionContext<Unit, IDisposable> context)
     {
         return Observable.Start(
             () =>
