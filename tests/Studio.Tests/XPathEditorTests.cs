@@ -11,7 +11,11 @@ using Avalonia.Threading;
 using DesktopLinux.Tests;
 using ReactiveUI;
 using Studio.Localization;
+using Studio.Project;
 using Studio.ViewModels.Editors;
+using Studio.ViewModels.ProjectScreen.Panels;
+using VALVINOR.Enums;
+using VisualProvider;
 using Studio.Views.ProjectScreen.Panels;
 using VALVINOR.Core.Base;
 using VALVINOR.Logic;
@@ -96,6 +100,23 @@ public class XPathEditorTests(AtSpiHost host)
         var run = Run(saved);
         Assert.Empty(run.Errors);
         Assert.Equal(["label: Inset"], run.Log);
+    }
+
+    [AvaloniaFact]
+    public void The_step_propertys_element_picker_stores_the_picked_xpath()
+    {
+        var step = Step<GetTextActivity>();
+        var xPath = step.PropertyValues.Single(v => v.PropertyName == "XPath");
+        var editor = new StepPropertyValueEditorViewModel(xPath, step, null, null, false, new StudioPlatformOptions());
+        editor.HideWindowInteraction.RegisterHandler(c => c.SetOutput(Disposable.Empty));
+        editor.ShowVisualElementSelector.RegisterHandler(c =>
+            c.SetOutput(new VisualElementData($"{App}/frame/label[@Name='Inset']") { ScreenShotBase64 = "iVBORw0KGgo=" }));
+
+        editor.SelectUiOrWebElement.Execute().Subscribe();
+
+        Assert.Equal(StepPropertyValueDataType.XPath, xPath.DataType);
+        Assert.Equal($"{App}/frame/label[@Name='Inset']", xPath.XPathSettings!.XPath);
+        Assert.Equal("iVBORw0KGgo=", xPath.XPathSettings.ScreenShotBase64);
     }
 
     [AvaloniaFact]

@@ -84,9 +84,9 @@ public class StepPropertyValueEditorViewModel : ReactiveObject
             () =>
             {
                 var provider = (IVisualProvider)Activator.CreateInstance(property.VisualProviderType)!;
-                return Observable.Using(
-                    () => HideWindowInteraction.Handle(Unit.Default).Wait(),
-                    _ => ShowVisualElementSelector.Handle(new VisualSelectorParams(provider)))
+                // Not waited for: the handlers run on the UI thread, where the command starts.
+                return HideWindowInteraction.Handle(Unit.Default)
+                    .SelectMany(hidden => ShowVisualElementSelector.Handle(new VisualSelectorParams(provider)).Finally(hidden.Dispose))
                     .Do(data =>
                     {
                         if (data is not null && provider is IVisualProviderXPath xPathProvider
