@@ -90,6 +90,17 @@ public class XPathEditorTests(AtSpiHost host)
         Assert.Contains(last.Attributes, a => a is { Name: "Name", Value: "Inset" });
         Assert.NotNull(editor.XPathSettings.ScreenShotBase64);
         Assert.Equal(1, await editor.CheckElements.Execute());
+
+        // Repair picks the element again and keeps what was edited: a node switched off.
+        editor.XPathSettings.Nodes[1].IsEnabled = false;
+        var repair = editor.RepairElement.Execute().ToTask();
+        await Task.Delay(1000);
+        using (var click = Process.Start("xdotool", $"mousemove {rectangle.X + rectangle.Width / 2} {rectangle.Y + rectangle.Height / 2} sleep 0.3 click 1"))
+            await click.WaitForExitAsync();
+        await repair.WaitAsync(TimeSpan.FromSeconds(20));
+        Assert.False(editor.XPathSettings.Nodes[1].IsEnabled);
+        Assert.Contains("//", editor.XPathSettings.XPath);
+        Assert.Equal(1, await editor.CheckElements.Execute());
         await editor.AcceptChangesCommand.Execute();
 
         var path = Path.Combine(Directory.CreateTempSubdirectory("xpath-").FullName, "label.evvivio");
@@ -100,6 +111,20 @@ public class XPathEditorTests(AtSpiHost host)
         var run = Run(saved);
         Assert.Empty(run.Errors);
         Assert.Equal(["label: Inset"], run.Log);
+    }
+
+    [AvaloniaFact]
+    public async Task The_element_screenshot_is_taken_from_the_screen()
+    {
+        var editor = Editor(Step<GetTextActivity>());
+        editor.XPathSettings.Nodes.Add(XPathSettings.TryParse(App, out _)!.Nodes[0]);
+        editor.XPathSettings.Nodes.Add(new XPathNode("*", []) { IsEnabled = false });
+        editor.XPathSettings.Nodes.Add(new XPathNode("label", [new XPathAttribute("Name", "Inset")]));
+
+        await editor.TakeElementScreenShot.Execute();
+
+        var png = Convert.FromBase64String(editor.XPathSettings.ScreenShotBase64!);
+        Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png[..4]);
     }
 
     [AvaloniaFact]
