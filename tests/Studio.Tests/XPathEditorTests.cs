@@ -43,13 +43,19 @@ public class XPathEditorTests(AtSpiHost host)
         return editor;
     }
 
+    /// <summary>The app's node, a node switched off (any depth), then the given node.</summary>
+    private static void AnywhereInTheApp(XPathPropertyEditorViewModel editor, XPathNode node)
+    {
+        editor.XPathSettings.Nodes.Add(XPathSettings.TryParse(App, out _)!.Nodes[0]);
+        editor.XPathSettings.Nodes.Add(new XPathNode("*", []) { IsEnabled = false });
+        editor.XPathSettings.Nodes.Add(node);
+    }
+
     [AvaloniaFact]
     public async Task Check_gives_the_count_of_a_known_xpath_and_none_for_a_missing_element()
     {
         var editor = Editor(Step<GetTextActivity>());
-        editor.XPathSettings.Nodes.Add(XPathSettings.TryParse(App, out _)!.Nodes[0]);
-        editor.XPathSettings.Nodes.Add(new XPathNode("*", []) { IsEnabled = false });
-        editor.XPathSettings.Nodes.Add(new XPathNode("toggle_button", [new XPathAttribute("Name", "togglebutton")]));
+        AnywhereInTheApp(editor, new XPathNode("toggle_button", [new XPathAttribute("Name", "togglebutton")]));
         var view = new XPathPropertyEditorView { ViewModel = editor };
         var window = new Window { Content = view };
         window.Show();
@@ -117,9 +123,7 @@ public class XPathEditorTests(AtSpiHost host)
     public async Task The_element_screenshot_is_taken_from_the_screen()
     {
         var editor = Editor(Step<GetTextActivity>());
-        editor.XPathSettings.Nodes.Add(XPathSettings.TryParse(App, out _)!.Nodes[0]);
-        editor.XPathSettings.Nodes.Add(new XPathNode("*", []) { IsEnabled = false });
-        editor.XPathSettings.Nodes.Add(new XPathNode("label", [new XPathAttribute("Name", "Inset")]));
+        AnywhereInTheApp(editor, new XPathNode("label", [new XPathAttribute("Name", "Inset")]));
 
         await editor.TakeElementScreenShot.Execute();
 
