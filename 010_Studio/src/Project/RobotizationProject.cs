@@ -18,6 +18,9 @@ public class RobotizationProject
 
     public List<string> Files { get; set; } = new();
 
+    /// <summary>The NuGet packages installed through the NuGet manager, id to version; their files are in <see cref="ProjectPackages.Folder"/>.</summary>
+    public Dictionary<string, string> NugetPackages { get; set; } = new(StringComparer.OrdinalIgnoreCase);
+
     [JsonIgnore]
     public string Directory { get; set; } = string.Empty;
 

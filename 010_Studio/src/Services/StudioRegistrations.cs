@@ -54,6 +54,7 @@ internal static class StudioRegistrations
         resolver.Register(() => new Studio.Views.SettingsScreen.WebDriverManagerWindow());
         resolver.Register(() => new Studio.ViewModels.ProjectScreen.Tools.DependencyManager.DependencyManagerViewModel(
             Studio.MasterServer.UserConnection.Instance, string.Empty));
+        resolver.Register(() => new Studio.ViewModels.ProjectScreen.Tools.DependencyManager.NugetManagerViewModel());
         return resolver;
     }
 

@@ -58,6 +58,8 @@ public class ApplicationSettings : IApplicationSettings, IUiSettings, IDebugHigh
     /// <summary>Encrypted with the machine-bound key (MasterPasswordEncryption).</summary>
     public byte[] MasterPassword { get; set; }
     public bool AutoConnectToMaster { get; set; }
+    /// <summary>The NuGet manager's feed: a v3 service index or a local folder of packages.</summary>
+    public string NugetFeed { get; set; } = "https://api.nuget.org/v3/index.json";
     public List<string> RecentFiles { get; set; } = new();
     /// <summary>Full type names of the activities the palette lists first.</summary>
     public List<string> FavoriteActivities { get; set; } = new();

@@ -59,6 +59,19 @@ public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
             ParametersPanel = doc is null ? null : new ScriptParametersPanelViewModel(doc.Script, changed);
             NamespacesPanel = doc is null ? null : new NamespacesPanelViewModel(doc.Script, ProjectTree, changed: changed);
         });
+        // The project's NuGet packages are loaded for its scripts; missing ones are offered for restore.
+        this.WhenAnyValue(x => x.ProjectTree).WhereNotNull().Subscribe(tree =>
+        {
+            var packages = new ProjectPackages(tree.Project);
+            if (packages.HasMissing)
+            {
+                RestorePackages = new Tools.DependencyManager.RestorePackageViewModel(tree.Project);
+            }
+            else
+            {
+                packages.Load();
+            }
+        });
         Save = ReactiveCommand.Create(SaveAll);
         SaveAs = ReactiveCommand.CreateFromTask(async () =>
         {
@@ -111,6 +124,9 @@ public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
 
     /// <summary>The open project; a script opened on its own gets a new project in its folder.</summary>
     public ProjectTreeViewModel? ProjectTree { get => _projectTree; private set => this.RaiseAndSetIfChanged(ref _projectTree, value); }
+
+    /// <summary>The project was opened without some of its packages: the view offers, once, to restore them.</summary>
+    public Tools.DependencyManager.RestorePackageViewModel? RestorePackages { get; set; }
 
     public ObservableCollection<ScriptDocumentViewModel> Documents { get; } = new();
 

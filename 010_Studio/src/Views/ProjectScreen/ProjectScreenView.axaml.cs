@@ -92,6 +92,12 @@ public partial class ProjectScreenView : ReactiveUserControl<ProjectScreenViewMo
                 context.SetOutput(file?.TryGetLocalPath());
             }).DisposeWith(d);
 
+            if (viewModel.RestorePackages is { } restore)
+            {
+                viewModel.RestorePackages = null;
+                new Tools.DependencyManager.RestorePackageView { ViewModel = restore }.ShowDialog((Window)TopLevel.GetTopLevel(this)!);
+            }
+
             viewModel.ProjectTreePanel.MainContent.ShowRenameFileDialog.RegisterHandler(async context =>
             {
                 var window = new RenameFileView { ViewModel = context.Input };

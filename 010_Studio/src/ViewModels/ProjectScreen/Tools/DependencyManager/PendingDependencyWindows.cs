@@ -8,21 +8,10 @@ using Studio.ViewModels.ProjectScreen.Tools.DependencyManager;
 
 namespace Studio.ViewModels.ProjectScreen.Tools.DependencyManager
 {
-    public class NugetManagerViewModel : ReactiveObject
-    {
-        public RobotizationProject? Project { get; private set; }
-
-        public void SetRobotizationProject(RobotizationProject project) => Project = project;
-    }
-
 }
 
 namespace Studio.Views.ProjectScreen.Tools.DependencyManager
 {
-    public class NugetManagerView : ReactiveWindow<NugetManagerViewModel>
-    {
-    }
-
     public class DependencyManagerView : ReactiveWindow<DependencyManagerViewModel>
     {
     }

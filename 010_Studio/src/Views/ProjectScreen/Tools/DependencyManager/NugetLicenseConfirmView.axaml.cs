@@ -28,7 +28,7 @@ namespace Studio.Views.ProjectScreen.Tools.DependencyManager
         }
 
         private IObservable<Unit> CloseWindowHandler(
-            InteractionContext<Unit, Unit> context)
+            IInteractionContext<Unit, Unit> context)
         {
             // Close must run on the UI thread, and the view model may raise this interaction from
             // elsewhere.

@@ -19,7 +19,6 @@ using Avalonia.Interactivity;
 using System.Reactive.Disposables;
 using Avalonia.Input;
 using System.Collections.Generic;
-using Studio.Views.Dialogs;
 
 namespace Studio.Views.ProjectScreen.Tools.DependencyManager;
 
@@ -216,7 +215,7 @@ public partial class NugetManagerView : ReactiveWindow<NugetManagerViewModel>
     /// Runs on the UI thread because focusing a control must happen there; setting Unit as output
     /// completes the interaction for the caller.
     /// </summary>
-    private IObservable<Unit> SetSearchFocusHandler(InteractionContext<System.Reactive.Unit, System.Reactive.Unit> context)
+    private IObservable<Unit> SetSearchFocusHandler(IInteractionContext<System.Reactive.Unit, System.Reactive.Unit> context)
     {
         return Observable.Start(() =>
             {
@@ -230,7 +229,7 @@ public partial class NugetManagerView : ReactiveWindow<NugetManagerViewModel>
     /// Asks a yes/no warning question about installing an already installed package; only a Yes
     /// answer returns true.
     /// </summary>
-    private IObservable<Unit> ErrorDuplicateInstallHandler(InteractionContext<System.Reactive.Unit, bool> context)
+    private IObservable<Unit> ErrorDuplicateInstallHandler(IInteractionContext<System.Reactive.Unit, bool> context)
     {
         return Observable.StartAsync(async () =>
             {
@@ -283,7 +282,7 @@ public partial class NugetManagerView : ReactiveWindow<NugetManagerViewModel>
     /// Shows an error popup with the title and message sent by the view model, and completes with
     /// Unit once the user closes it.
     /// </summary>
-    private IObservable<Unit> ShowErrorHandler(InteractionContext<(string Title, string Message), Unit> context)
+    private IObservable<Unit> ShowErrorHandler(IInteractionContext<(string Title, string Message), Unit> context)
     {
         return Observable.StartAsync(async () =>
             {
@@ -297,7 +296,7 @@ public partial class NugetManagerView : ReactiveWindow<NugetManagerViewModel>
     /// Opens the license list as a modal dialog owned by this window and returns whether the user
     /// confirmed it.
     /// </summary>
-    private IObservable<Unit> ShowConfirmLicenseWindowHandler(InteractionContext<List<NugetLicenseConfirmModel>, bool> context)
+    private IObservable<Unit> ShowConfirmLicenseWindowHandler(IInteractionContext<List<NugetLicenseConfirmModel>, bool> context)
     {
         return Observable.StartAsync(async () =>
             {
@@ -323,7 +322,7 @@ public partial class NugetManagerView : ReactiveWindow<NugetManagerViewModel>
     /// Selects the requested version string in the version combo box and returns the version that
     /// actually ended up selected.
     /// </summary>
-    private IObservable<Unit> SelectVersionIndexHandler(InteractionContext<string, string> context)
+    private IObservable<Unit> SelectVersionIndexHandler(IInteractionContext<string, string> context)
     {
         return Observable.Start(() =>
             {

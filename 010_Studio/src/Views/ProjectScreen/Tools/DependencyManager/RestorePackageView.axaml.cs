@@ -29,7 +29,7 @@ public partial class RestorePackageView : ReactiveWindow<RestorePackageViewModel
 		Title = UIElements.RestorePackageWindow_Title;
 	}
 
-	private IObservable<Unit> CloseWindowHandler(InteractionContext<Unit, Unit> context)
+	private IObservable<Unit> CloseWindowHandler(IInteractionContext<Unit, Unit> context)
 	{
 		// Close must run on the UI thread, so it is scheduled there whichever thread raised the
 		// interaction.
