@@ -1,7 +1,13 @@
 using System.Reactive.Linq;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
 using ReactiveUI;
+using Studio.Project;
 using Studio.ViewModels.ProjectScreen.Panels;
+using Studio.Views.ProjectScreen.Panels;
 using VALVINOR.Core;
 using VALVINOR.Core.Base;
 using VALVINOR.Engine;
@@ -136,5 +142,42 @@ public class VariablesPanelTests
         Assert.Equal(true, Coder.ExecuteExpression(expression, Coder.DefaultNamespaces.Concat(script.Namespaces), null, typeof(bool)));
         await panel.DeleteMouseHoverScriptNamespacesCommand.Execute("System.Text.RegularExpressions");
         Assert.Empty(script.Namespaces);
+    }
+
+    [AvaloniaFact]
+    public void The_grid_shows_the_variables_and_its_remove_cell_deletes_the_selected_row()
+    {
+        var script = ScriptWithLog("\"a\"");
+        script.Variables.Add(new Variable { Name = "first", Type = typeof(List<int>) });
+        script.Variables.Add(new Variable { Name = "second", Type = typeof(int) });
+        var panel = new UserVariablesPanelViewModel(script);
+        var window = new Window { Content = new UserVariablesPanelView { ViewModel = panel }, Width = 800, Height = 300 };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        var grid = window.GetVisualDescendants().OfType<DataGrid>().Single();
+
+        // The type cells are the views registered under the column's contract.
+        Assert.Equal(["List<int>", "int"], window.GetVisualDescendants().OfType<ScriptVariableTypeView>()
+            .Select(v => ((UI.Assistive.TypeItem)v.TypesComboBox.SelectedItem!).Representation).Order(StringComparer.Ordinal));
+        grid.SelectedItem = script.Variables[0];
+        Assert.Equal([script.Variables[0]], panel.SelectedVariables);
+        window.GetVisualDescendants().OfType<UserVariablesRemoveView>().First().RemoveButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+        Assert.Equal(["second"], script.Variables.Select(v => v.Name));
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public void The_project_namespaces_are_saved_and_read_with_the_project()
+    {
+        var folder = Directory.CreateTempSubdirectory("studio-namespaces-").FullName;
+        var tree = new ProjectTreeViewModel(new RobotizationProject { Name = "Usings", Directory = folder });
+        var panel = new NamespacesPanelViewModel(ScriptWithLog("\"a\""), tree, tree.Project.Namespaces);
+
+        panel.ProjectNamespaces.Add("System.Text.RegularExpressions");
+
+        Assert.True(tree.IsChanged);
+        tree.Save();
+        Assert.Equal(["System.Text.RegularExpressions"], RobotizationProject.Load(tree.Project.FilePath).Namespaces);
     }
 }

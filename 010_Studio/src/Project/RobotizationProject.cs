@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using Newtonsoft.Json;
 using Studio.Helpers;
 
@@ -17,6 +18,9 @@ public class RobotizationProject
     public string? MainScript { get; set; }
 
     public List<string> Files { get; set; } = new();
+
+    /// <summary>The project's usings, which the namespaces panel edits beside each script's own.</summary>
+    public ObservableCollection<string> Namespaces { get; set; } = new();
 
     [JsonIgnore]
     public string Directory { get; set; } = string.Empty;

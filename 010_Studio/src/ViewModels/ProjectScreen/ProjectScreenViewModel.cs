@@ -57,7 +57,7 @@ public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
             VariablesPanel = doc is null ? null : new VariablesPanelViewModel(doc.Script);
             UserVariablesPanel = doc is null ? null : new UserVariablesPanelViewModel(doc.Script, changed);
             ParametersPanel = doc is null ? null : new ScriptParametersPanelViewModel(doc.Script, changed);
-            NamespacesPanel = doc is null ? null : new NamespacesPanelViewModel(doc.Script, ProjectTree, changed: changed);
+            NamespacesPanel = doc is null ? null : new NamespacesPanelViewModel(doc.Script, ProjectTree, ProjectTree?.Project.Namespaces, changed);
         });
         Save = ReactiveCommand.Create(SaveAll);
         SaveAs = ReactiveCommand.CreateFromTask(async () =>

@@ -21,6 +21,7 @@ public class ProjectTreeViewModel : ReactiveObject
         Project = project;
         IsChanged = isNew;
         _savedFilePath = isNew ? null : project.FilePath;
+        project.Namespaces.CollectionChanged += (_, _) => IsChanged = true;
         Rebuild();
     }
 

@@ -64,7 +64,7 @@ public class ScriptParametersPanelViewModel : ReactiveObject
         // Every change of the list or of a name checks the names again.
         ScriptParameters.ToObservableChangeSet()
             .AutoRefreshOnObservable(p => p.WhenAnyPropertyChanged(nameof(p.Name), nameof(p.Type), nameof(p.DefaultValueExpression), nameof(p.Description)))
-            .Do(_ => UserVariablesPanelViewModel.CheckNames(_script))
+            .Do(_ => { UserVariablesPanelViewModel.AddTypes(_script); UserVariablesPanelViewModel.CheckNames(_script); })
             .Skip(1)
             .Subscribe(_ => changed?.Invoke());
     }

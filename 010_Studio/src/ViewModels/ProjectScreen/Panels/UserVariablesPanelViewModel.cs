@@ -10,6 +10,7 @@ using ReactiveUI;
 using Studio.Interactions;
 using Studio.Project.Helpers;
 using Studio.ViewModels.ProjectScreen.Tools;
+using UI.Assistive;
 using VALVINOR.Core;
 using VALVINOR.Logic;
 using VALVINOR.Logic.Params;
@@ -68,9 +69,22 @@ public class UserVariablesPanelViewModel : ReactiveObject
         // Every change of the list or of a variable checks the names and values again and marks the script changed.
         UserVariables.ToObservableChangeSet()
             .AutoRefreshOnObservable(v => v.WhenAnyPropertyChanged(nameof(v.Name), nameof(v.Type), nameof(v.DefaultValueExpression), nameof(v.Description)))
-            .Do(_ => CheckNames(_script))
+            .Do(_ => { AddTypes(_script); CheckNames(_script); })
             .Skip(1)
             .Subscribe(_ => changed?.Invoke());
+    }
+
+    /// <summary>
+    /// The types of the script's variables and parameters join the type cells' list, so that a cell shows the
+    /// type of a variable read from the file or pasted in (its combo box writes back what it selects).
+    /// </summary>
+    internal static void AddTypes(Script script)
+    {
+        foreach (var type in script.Variables.Select(v => v.Type).Concat(script.Params.Select(p => p.Type)))
+        {
+            if (type != null && TypesManager.FindType(type) == null)
+                TypesManager.AddUserType(type);
+        }
     }
 
     /// <summary>
