@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using Newtonsoft.Json;
 using Studio.Helpers;
 
@@ -20,6 +21,9 @@ public class RobotizationProject
 
     /// <summary>The NuGet packages installed through the NuGet manager, id to version; their files are in <see cref="ProjectPackages.Folder"/>.</summary>
     public Dictionary<string, string> NugetPackages { get; set; } = new(StringComparer.OrdinalIgnoreCase);
+
+    /// <summary>The project's usings, which the namespaces panel edits beside each script's own.</summary>
+    public ObservableCollection<string> Namespaces { get; set; } = new();
 
     [JsonIgnore]
     public string Directory { get; set; } = string.Empty;

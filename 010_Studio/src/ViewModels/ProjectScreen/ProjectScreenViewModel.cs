@@ -59,7 +59,7 @@ public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
             VariablesPanel = doc is null ? null : new VariablesPanelViewModel(doc.Script);
             UserVariablesPanel = doc is null ? null : new UserVariablesPanelViewModel(doc.Script, changed);
             ParametersPanel = doc is null ? null : new ScriptParametersPanelViewModel(doc.Script, changed);
-            NamespacesPanel = doc is null ? null : new NamespacesPanelViewModel(doc.Script, ProjectTree, changed: changed);
+            NamespacesPanel = doc is null ? null : new NamespacesPanelViewModel(doc.Script, ProjectTree, ProjectTree?.Project.Namespaces, changed);
         });
         // The project's NuGet packages are loaded for its scripts; missing ones are offered for restore.
         this.WhenAnyValue(x => x.ProjectTree).WhereNotNull().Subscribe(tree =>
