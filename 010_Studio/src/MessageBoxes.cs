@@ -17,6 +17,10 @@ internal static class MessageBoxes
         return box.ShowWindowDialogAsync(owner);
     }
 
+    /// <summary>A box over the dialog that asks (the dependency and NuGet windows).</summary>
+    internal static Task<ButtonResult> ShowPopupAsync(Window? owner, string message, string caption, ButtonEnum buttons, Icon icon) =>
+        ShowAsync(owner, message, caption, buttons, icon);
+
     internal static Task<ButtonResult> ShowErrorAsync(Window? owner, string message, string caption) =>
         ShowAsync(owner, message, caption, ButtonEnum.Ok, Icon.Error);
 }

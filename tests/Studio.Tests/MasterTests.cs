@@ -16,6 +16,7 @@ using Studio.ViewModels.Creation;
 using Studio.ViewModels.Master;
 using Studio.ViewModels.Master.Projects.Setup;
 using Studio.ViewModels.ProjectScreen.Panels;
+using Studio.ViewModels.ProjectScreen.Tools.CreateUserTemplate;
 using Studio.ViewModels.ProjectScreen.Tools.DependencyManager;
 using Xunit;
 
@@ -86,20 +87,27 @@ public sealed class MasterTests : IDisposable
     }
 
     [AvaloniaFact]
-    public void A_created_project_is_uploaded_with_the_version_check_and_listed()
+    public async Task The_project_tree_links_a_created_Master_project_and_uploads_it_with_the_version_check()
     {
         Connect();
-        var setup = new MasterProjectSetupViewModel(UserConnection.Instance);
-        Wait(setup.CreateProject.Execute().ToTask());
-        var creating = Assert.IsType<MasterProjectCreatingViewModel>(setup.Router.GetCurrentViewModel());
-        creating.Name = "Bills";
-        creating.Description = "monthly bills";
-        Wait(creating.Create.Execute().ToTask());
-        Assert.Equal("Bills", setup.Project.Name);
-
         var folder = NewProjectFolder();
-        var upload = new ProjectTreeUploadContentViewModel(setup, UserConnection.Instance, folder, setup.Project.Id, new Version(1, 0));
-        Wait(upload.GetProjectInfo.Execute().ToTask());
+        var screen = await OpenProject(Path.Combine(folder, "main.evvivio"));
+        var content = screen.ProjectTreePanel.MainContent;
+        MasterProjectSetupViewModel setup = null;
+        content.ShowProjectSetupDialog.RegisterHandler(async c =>
+        {
+            setup = c.Input;
+            await setup.CreateProject.Execute();
+            var creating = Assert.IsType<MasterProjectCreatingViewModel>(setup.Router.GetCurrentViewModel());
+            creating.Name = "Bills";
+            creating.Description = "monthly bills";
+            await creating.Create.Execute();
+            c.SetOutput(true);
+        });
+        Wait(content.UploadProjectToMaster.Execute().ToTask());
+        Assert.Equal("Bills", setup.Project.Name);
+        var panel = screen.ProjectTreePanel;
+        var upload = Assert.IsType<ProjectTreeUploadContentViewModel>(panel.Router.GetCurrentViewModel());
         Assert.Equal("Bills", upload.TargetProjectName);
         Assert.Null(upload.TargetProjectVersion);
 
@@ -115,7 +123,7 @@ public sealed class MasterTests : IDisposable
         Assert.Equal(InvalidUploadReason.LowerThanTargetVersion, upload.InvalidUploadReason);
 
         // The Master refuses it too (another Studio uploaded first).
-        var stale = new ProjectTreeUploadContentViewModel(setup, UserConnection.Instance, folder, setup.Project.Id, null) { NewProjectVersionText = "1.0.5" };
+        var stale = new ProjectTreeUploadContentViewModel(panel, UserConnection.Instance, folder, setup.Project.Id, null) { NewProjectVersionText = "1.0.5" };
         stale.TargetProjectName = "Bills";
         Assert.ThrowsAny<Exception>(() => Wait(stale.UploadProject.Execute().ToTask()));
         PumpUntil(() => _connectionErrors.Count > 0);
@@ -128,10 +136,66 @@ public sealed class MasterTests : IDisposable
         selection.SelectedProject = listed;
         Wait(selection.Confirm.Execute().ToTask());
         Assert.Equal(listed.Id, setup.Project.Id);
+
+        // Linked: the next upload goes to the same Master project without asking.
+        Wait(upload.GoBack.Execute().ToTask());
+        Wait(content.UploadProjectToMaster.Execute().ToTask());
+        Assert.Equal(new Version(1, 1), Assert.IsType<ProjectTreeUploadContentViewModel>(panel.Router.GetCurrentViewModel()).TargetProjectVersion);
     }
 
     [AvaloniaFact]
-    public void An_uploaded_project_is_imported_into_a_new_folder()
+    public async Task The_project_tree_saves_user_templates_on_the_Master_and_locally_and_the_wizard_lists_them()
+    {
+        Connect();
+        var folder = NewProjectFolder();
+        File.WriteAllText(Path.Combine(folder, "data", "extra.txt"), "x");
+        var screen = await OpenProject(Path.Combine(folder, "main.evvivio"));
+        var content = screen.ProjectTreePanel.MainContent;
+        Action<CreateUserTemplateViewModel> fill = null;
+        content.ShowCreateUserTemplateDialog.RegisterHandler(async c =>
+        {
+            var dialog = Assert.IsType<CreateUserTemplateViewModel>(c.Input);
+            fill(dialog);
+            c.SetOutput(await dialog.ApplyCommand.Execute());
+        });
+        var local = Path.Combine(new Project.ProjectTemplateManager().TemplatesDirectory, "My project");
+        try
+        {
+            // A script template with another file, on the Master.
+            fill = d =>
+            {
+                d.PlaceToSave = SavePlaceUserTemplate.Master;
+                (d.Name, d.Description, d.Version) = ("Greeting", "says hello", "1.0");
+                d.OtherFilePaths = new[] { Path.Combine(folder, "data", "extra.txt") };
+            };
+            Wait(content.CreateUserTemplate.Execute().ToTask());
+            var tab = Assert.Single(new ScriptCreationPageViewModel(NewWizard()).Tabs.OfType<ImportScriptTemplateCreationTabViewModel>());
+            PumpUntil(() => tab.Templates.Count > 0);
+            tab.SelectedScriptTemplate = Assert.Single(tab.Templates);
+            Assert.Equal(("Greeting", "1.0"), (tab.SelectedScriptTemplate.Name, tab.SelectedScriptTemplate.SelectedVersion.Version));
+            tab.ScriptDirectoryPath = Directory.CreateTempSubdirectory("studio-script-").FullName;
+            tab.ScriptName = "hello";
+            Assert.Equal(Path.Combine(tab.ScriptDirectoryPath, "hello.evvivio"), Wait(tab.CreateAsync()));
+            Assert.Equal(File.ReadAllText(Path.Combine(folder, "main.evvivio")), File.ReadAllText(Path.Combine(tab.ScriptDirectoryPath, "hello.evvivio")));
+            Assert.True(File.Exists(Path.Combine(tab.ScriptDirectoryPath, "extra.txt")));
+
+            // The project as a local template: the New project tab lists it.
+            fill = d => { d.IsScriptTemplate = false; (d.Name, d.Description) = ("My project", "the bills"); };
+            Wait(content.CreateUserTemplate.Execute().ToTask());
+            var newProject = Assert.Single(new ProjectCreationPageViewModel(NewWizard()).Tabs.OfType<NewProjectCreationTabViewModel>());
+            var template = Assert.Single(newProject.ProjectTemplates, t => t.Model.Name == "My project").Model;
+            Assert.Equal("the bills", template.Description);
+            Assert.True(File.Exists(Path.Combine(template.Directory, "main.evvivio")));
+        }
+        finally
+        {
+            if (Directory.Exists(local))
+                Directory.Delete(local, true);
+        }
+    }
+
+    [AvaloniaFact]
+    public void An_uploaded_project_is_imported_in_the_wizard_into_a_new_folder()
     {
         Connect();
         var api = UserConnection.Instance.Projects;
@@ -141,7 +205,10 @@ public sealed class MasterTests : IDisposable
         Wait(api.UploadAsync(project.Id, folder, new Version(2, 0), "second", false));
         Wait(api.CreateProjectAsync("Orders", null, MasterProjectType.Project));
 
-        var tab = new ImportProjectCreationTabViewModel(UserConnection.Instance);
+        var host = NewWizard();
+        var page = new ProjectCreationPageViewModel(host);
+        var tab = Assert.Single(page.Tabs.OfType<ImportProjectCreationTabViewModel>());
+        page.SelectedTab = tab;
         PumpUntil(() => tab.Projects.Count > 0);
         // A project with no version can't be imported: not listed.
         var item = Assert.Single(tab.Projects);
@@ -154,8 +221,11 @@ public sealed class MasterTests : IDisposable
         Assert.Equal(new[] { "2.0", "1.0" }, item.ProjectVersions.Select(v => v.Version));
 
         tab.SelectedProject = item;
-        var target = Path.Combine(Directory.CreateTempSubdirectory("studio-import-").FullName, "Invoices");
-        Wait(tab.ImportAsync(target));
+        tab.DirectoryPath = Directory.CreateTempSubdirectory("studio-import-").FullName;
+        var created = Wait(page.CreateCommand.Execute().ToTask());
+        var target = Path.Combine(tab.DirectoryPath, "Invoices");
+        Assert.Equal(target, created);
+        Assert.Equal(created, host.CreatedFilePath);
         var expected = Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(folder, f)).Order();
         Assert.Equal(expected, Directory.GetFiles(target, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(target, f)).Order());
         Assert.Equal(File.ReadAllText(Path.Combine(folder, "main.evvivio")), File.ReadAllText(Path.Combine(target, "main.evvivio")));
@@ -199,6 +269,22 @@ public sealed class MasterTests : IDisposable
         _handlers.Add(MessageInteractions.CompetitiveLicenseError.RegisterHandler(c => { _licenceErrors.Add(c.Input); c.SetOutput(Unit.Default); }));
         Wait(UserConnection.Instance.ConnectAsync(_master.Address, "admin", "admin"));
     }
+
+    /// <summary>Opens the folder's main.evvivio, the engine example's script, on the project screen (its window stays open: closing asks about the unsaved project).</summary>
+    private static async Task<ViewModels.ProjectScreen.ProjectScreenViewModel> OpenProject(string path)
+    {
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "../../../../../examples/ValvRun/samples/main.evvivio"), path, true);
+        var window = StudioStart.CreateMainWindow();
+        window.Show();
+        var main = (ViewModels.MainViewModel)window.DataContext!;
+        await main.WelcomeScreenViewModel.Open(path);
+        ApplicationSettings.Default.RecentFiles.Clear();
+        Dispatcher.UIThread.RunJobs();
+        return Assert.IsType<ViewModels.ProjectScreen.ProjectScreenViewModel>(main.Router.GetCurrentViewModel());
+    }
+
+    private static FileCreationHostViewModel NewWizard() =>
+        new(new Project.ScriptTemplateManager(new System.IO.Abstractions.FileSystem()), new Project.ProjectTemplateManager(), new ApplicationSettings());
 
     private static string NewProjectFolder()
     {

@@ -15,6 +15,7 @@ public enum MasterProjectType
 
 /// <summary>A project stored on the Master, with its uploaded versions.</summary>
 public sealed record MasterProject(string Id, string Name, string Description, MasterProjectType Type, MasterProjectVersion[] Versions)
+    : BR.Master.Templates.ITemplateInfo
 {
     /// <summary>The highest version, or null when none is uploaded.</summary>
     public MasterProjectVersion LatestVersion => Versions.MaxBy(v => Version.Parse(v.Version));

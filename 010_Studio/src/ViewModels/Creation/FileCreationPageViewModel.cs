@@ -3,6 +3,7 @@ using System.Reactive.Linq;
 using ReactiveUI;
 using Studio.Interactions;
 using Studio.Localization;
+using Studio.MasterServer;
 
 namespace Studio.ViewModels.Creation;
 
@@ -97,7 +98,8 @@ public abstract class FileCreationPageViewModel : ReactiveObject, IRoutableViewM
 public class ProjectCreationPageViewModel : FileCreationPageViewModel
 {
     public ProjectCreationPageViewModel(FileCreationHostViewModel host)
-        : base(host, [new NewProjectCreationTabViewModel(host)])
+        : base(host, [new NewProjectCreationTabViewModel(host), new ImportProjectCreationTabViewModel(host, UserConnection.Instance),
+            new ImportProjectTemplateCreationTabViewModel(host, UserConnection.Instance)])
     {
     }
 
@@ -122,7 +124,7 @@ public class ProjectCreationPageViewModel : FileCreationPageViewModel
 public class ScriptCreationPageViewModel : FileCreationPageViewModel
 {
     public ScriptCreationPageViewModel(FileCreationHostViewModel host)
-        : base(host, [new NewScriptCreationTabViewModel(host)])
+        : base(host, [new NewScriptCreationTabViewModel(host), new ImportScriptTemplateCreationTabViewModel(host, UserConnection.Instance)])
     {
     }
 

@@ -4,6 +4,7 @@ using System.Reactive.Linq;
 using BR.Master.Enum;
 using ReactiveUI;
 using Studio.Interactions;
+using Studio.Localization;
 using Studio.MasterServer;
 
 namespace Studio.ViewModels.Creation;
@@ -30,9 +31,9 @@ public class MasterProjectItemViewModel : ReactiveObject
 
 /// <summary>
 /// An import tab of the new-file wizard: the Master's projects of one kind, filtered by name; ImportAsync downloads
-/// the selected one's chosen version into the folder.
+/// the selected one's chosen version into the folder. Create imports it into a new folder named after it.
 /// </summary>
-public abstract class ImportCreationTabViewModel : ReactiveObject
+public abstract class ImportCreationTabViewModel : FileCreationTabViewModel
 {
     private readonly UserConnection _connection;
     private readonly MasterProjectType _type;
@@ -42,9 +43,12 @@ public abstract class ImportCreationTabViewModel : ReactiveObject
     private string _directoryPath;
     private readonly ObservableAsPropertyHelper<bool> _isConnectedToMaster;
 
-    protected ImportCreationTabViewModel(UserConnection connection, MasterProjectType type)
+    protected ImportCreationTabViewModel(FileCreationHostViewModel host, string header, UserConnection connection, MasterProjectType type)
+        : base(host, header)
     {
         _connection = connection;
+        _directoryPath = host.Settings.ProjectDefaultDirectoryPath;
+        host.SelectDirectoryCommand.WhereNotNull().Subscribe(path => DirectoryPath = path);
         _type = type;
         _isConnectedToMaster = connection.WhenAnyValue(x => x.Status, s => s == ConnectionStatus.Connected)
             .ToProperty(this, x => x.IsConnectedToMaster);
@@ -73,6 +77,18 @@ public abstract class ImportCreationTabViewModel : ReactiveObject
 
     public ReactiveCommand<Unit, Unit> ReloadCommand { get; }
 
+    public override IObservable<bool> CanCreate => this.WhenAnyValue(x => x.SelectedProject, x => x.DirectoryPath, x => x.IsConnectedToMaster,
+        (project, directory, connected) => project != null && !string.IsNullOrWhiteSpace(directory) && connected);
+
+    public override string TargetPath => Path.Combine(DirectoryPath, SelectedProject.Name);
+
+    /// <summary>Imports into the new folder and gives its project file (the folder when it holds none).</summary>
+    public override async Task<string> CreateAsync()
+    {
+        string directory = await ImportAsync(TargetPath);
+        return Directory.EnumerateFiles(directory, "*" + Helpers.FileExtensions.Evdador).FirstOrDefault() ?? directory;
+    }
+
     /// <summary>Downloads the selected version into the folder; gives the folder.</summary>
     public async Task<string> ImportAsync(string directory, CancellationToken cancellationToken = default)
     {
@@ -88,18 +104,53 @@ public abstract class ImportCreationTabViewModel : ReactiveObject
     }
 }
 
-public class ImportProjectCreationTabViewModel(UserConnection connection) : ImportCreationTabViewModel(connection, MasterProjectType.Project)
+public class ImportProjectCreationTabViewModel(FileCreationHostViewModel host, UserConnection connection)
+    : ImportCreationTabViewModel(host, UIElements.FileCreationWindow_ImportProjectTab, connection, MasterProjectType.Project)
 {
 }
 
-public class ImportProjectTemplateCreationTabViewModel(UserConnection connection) : ImportCreationTabViewModel(connection, MasterProjectType.ProjectTemplate)
+public class ImportProjectTemplateCreationTabViewModel(FileCreationHostViewModel host, UserConnection connection)
+    : ImportCreationTabViewModel(host, UIElements.FileCreationWindow_ImportProjectTemplateTab, connection, MasterProjectType.ProjectTemplate)
 {
 }
 
-/// <summary>The script-template tab: the template's files go into the script's folder.</summary>
-public class ImportScriptTemplateCreationTabViewModel(UserConnection connection) : ImportCreationTabViewModel(connection, MasterProjectType.ScriptTemplate)
+/// <summary>The script-template tab: the template's script becomes the named script, its other files go beside it.</summary>
+public class ImportScriptTemplateCreationTabViewModel : ImportCreationTabViewModel
 {
     private string _scriptName;
+
+    public ImportScriptTemplateCreationTabViewModel(FileCreationHostViewModel host, UserConnection connection)
+        : base(host, UIElements.FileCreationWindow_ImportScriptTemplateTab, connection, MasterProjectType.ScriptTemplate)
+    {
+        ScriptDirectoryPath = host.ProjectDirectory ?? host.Settings.ScriptDefaultDirectoryPath;
+    }
+
+    public override IObservable<bool> CanCreate => base.CanCreate.CombineLatest(this.WhenAnyValue(x => x.ScriptName), (can, name) => can && IsValidName(name));
+
+    public override string TargetPath
+    {
+        get
+        {
+            string name = ScriptName.Trim();
+            return Path.Combine(ScriptDirectoryPath, name.EndsWith(NewScriptCreationTabViewModel.ScriptExtension, StringComparison.OrdinalIgnoreCase) ? name : name + NewScriptCreationTabViewModel.ScriptExtension);
+        }
+    }
+
+    public override async Task<string> CreateAsync()
+    {
+        string path = TargetPath;
+        string files = await ImportAsync(Directory.CreateTempSubdirectory("script-template-").FullName);
+        foreach (var file in Directory.EnumerateFiles(files, "*", SearchOption.AllDirectories))
+        {
+            string relative = Path.GetRelativePath(files, file);
+            string target = Path.GetExtension(file) == NewScriptCreationTabViewModel.ScriptExtension ? path : Path.Combine(ScriptDirectoryPath, relative);
+            Directory.CreateDirectory(Path.GetDirectoryName(target)!);
+            File.Copy(file, target, true);
+        }
+
+        Directory.Delete(files, true);
+        return path;
+    }
 
     public ObservableCollection<MasterProjectItemViewModel> Templates => Projects;
     public MasterProjectItemViewModel SelectedScriptTemplate { get => SelectedProject; set => SelectedProject = value; }

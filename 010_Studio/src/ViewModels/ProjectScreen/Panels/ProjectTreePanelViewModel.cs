@@ -1,9 +1,13 @@
 using System.Reactive;
 using System.Reactive.Linq;
 using ReactiveUI;
+using BR.Master.Enum;
+using CodeContractor.FeatureManagement;
 using Studio.Helpers;
+using Studio.MasterServer;
 using Studio.ViewModels.Master;
 using Studio.ViewModels.ProjectScreen.Tools;
+using Studio.ViewModels.ProjectScreen.Tools.CreateUserTemplate;
 
 namespace Studio.ViewModels.ProjectScreen.Panels;
 
@@ -31,6 +35,7 @@ public class ProjectTreeMainContentViewModel : ReactiveObject, IRoutableViewMode
     private string _filteredText = string.Empty;
     private object? _selectedItem;
     private bool _showExlamenationIcon;
+    private string? _masterProjectId;
 
     public ProjectTreeMainContentViewModel(ProjectTreePanelViewModel panel, ProjectScreenViewModel projectScreen)
     {
@@ -64,8 +69,10 @@ public class ProjectTreeMainContentViewModel : ReactiveObject, IRoutableViewMode
         SetAsMain = ReactiveCommand.Create(() => Change(project => project.MainScript = ((ProjectTreeFileViewModel)SelectedItem!).RelativePath), selectedScript);
         EditProjectProperties = ReactiveCommand.CreateFromObservable(
             () => panel.Router.Navigate.Execute(new ProjectTreePropertyContentViewModel(panel, this)).Select(_ => Unit.Default), hasProject);
-        // The Master and NuGet commands show their windows through the view (their issues bring them).
-        UploadProjectToMaster = ReactiveCommand.Create(() => { }, Observable.Return(false));
+        // The Master and NuGet commands show their windows through the view. Upload needs the Master's connection.
+        UploadProjectToMaster = ReactiveCommand.CreateFromTask(() => UploadProjectToMasterAsync(panel), hasProject.CombineLatest(
+            UserConnection.Instance.WhenAnyValue(x => x.Status), (project, status) => project && status == ConnectionStatus.Connected));
+        CreateUserTemplate = ReactiveCommand.CreateFromTask(CreateUserTemplateAsync, hasProject);
         ShowNugetManagerWindow = ReactiveCommand.CreateFromObservable(() => ShowNugetManager.Handle(ProjectTree!), hasProject);
         ShowDependencyManagerWindow = ReactiveCommand.CreateFromObservable(() => ShowDependencyManager.Handle(ProjectTree!), hasProject);
     }
@@ -92,6 +99,7 @@ public class ProjectTreeMainContentViewModel : ReactiveObject, IRoutableViewMode
     public ReactiveCommand<Unit, Unit> SetAsMain { get; }
     public ReactiveCommand<Unit, Unit> EditProjectProperties { get; }
     public ReactiveCommand<Unit, Unit> UploadProjectToMaster { get; }
+    public ReactiveCommand<Unit, Unit> CreateUserTemplate { get; }
     public ReactiveCommand<Unit, Unit> ShowNugetManagerWindow { get; }
     public ReactiveCommand<Unit, Unit> ShowDependencyManagerWindow { get; }
 
@@ -101,8 +109,11 @@ public class ProjectTreeMainContentViewModel : ReactiveObject, IRoutableViewMode
     /// <summary>The view says that files outside the project's folder can't be added.</summary>
     public Interaction<Unit, Unit> FileNotInCurrentDirectoryError { get; } = new();
 
-    /// <summary>Links the project to a Master project before its first upload (the upload comes with the Master's issue).</summary>
+    /// <summary>Links the project to a Master project before its first upload.</summary>
     public Interaction<MasterProjectSetupViewModel, bool> ShowProjectSetupDialog { get; } = new();
+
+    /// <summary>The view shows the template dialog of the view model; true when the template was saved.</summary>
+    public Interaction<CreateUserTemplateViewModelBase, bool> ShowCreateUserTemplateDialog { get; } = new();
 
     public Interaction<ProjectTreeViewModel, Unit> ShowNugetManager { get; } = new();
 
@@ -121,6 +132,46 @@ public class ProjectTreeMainContentViewModel : ReactiveObject, IRoutableViewMode
         ProjectTree.IsChanged = true;
         ProjectTree.Rebuild(FilteredText);
         SelectedItem = null;
+    }
+
+    /// <summary>
+    /// Links the project to a Master project (once a session), then shows the upload panel with the Master project's
+    /// latest version.
+    /// </summary>
+    private async Task UploadProjectToMasterAsync(ProjectTreePanelViewModel panel)
+    {
+        if (_masterProjectId == null)
+        {
+            var setup = new MasterProjectSetupViewModel(UserConnection.Instance);
+            if (!await ShowProjectSetupDialog.Handle(setup) || setup.Project == null)
+            {
+                return;
+            }
+
+            _masterProjectId = setup.Project.Id;
+        }
+
+        var project = ProjectTree!.Project;
+        var upload = new ProjectTreeUploadContentViewModel(panel, UserConnection.Instance, project.Directory, _masterProjectId,
+            System.Version.TryParse(project.Version, out var version) ? version : null);
+        await panel.Router.Navigate.Execute(upload);
+        await upload.GetProjectInfo.Execute();
+    }
+
+    /// <summary>
+    /// Saves the open script (else the main one) or the project as a user template; the flag UserTemplateFix picks
+    /// the newer dialog.
+    /// </summary>
+    private async Task CreateUserTemplateAsync()
+    {
+        var main = _projectScreen.HostScreen as MainViewModel;
+        var scripts = main?._scriptTemplateManager ?? new Project.ScriptTemplateManager(new System.IO.Abstractions.FileSystem());
+        var projects = main?._projectTemplateManager ?? new Project.ProjectTemplateManager();
+        var project = ProjectTree!.Project;
+        var script = _projectScreen.ActiveDocument?.Path ?? (project.MainScript is { } mainScript ? project.GetFullPath(mainScript) : null);
+        await ShowCreateUserTemplateDialog.Handle(RpaFeatureManager.IsEnabled(Features.UserTemplateFix)
+            ? new CreateUserTemplateViewModelNew(UserConnection.Instance, scripts, projects, script, project)
+            : new CreateUserTemplateViewModel(UserConnection.Instance, scripts, projects, script, project));
     }
 
     private async Task AddFilesAsync()

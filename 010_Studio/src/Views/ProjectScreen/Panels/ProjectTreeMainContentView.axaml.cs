@@ -13,6 +13,7 @@ using Studio.ViewModels.Master;
 using Studio.ViewModels.ProjectScreen.Panels;
 using Splat;
 using Studio.ViewModels.ProjectScreen.Tools.DependencyManager;
+using Studio.ViewModels.ProjectScreen.Tools.CreateUserTemplate;
 using Avalonia.ReactiveUI;
 using System.IO;
 using Studio.Views.ProjectScreen.Tools.DependencyManager;
@@ -96,6 +97,11 @@ public partial class ProjectTreeMainContentView : ReactiveUserControl<ProjectTre
                 .DisposeWith(d);
 
             this.BindCommand(ViewModel,
+                    vm => vm.CreateUserTemplate,
+                    v => v.createUserTemplateMenuItem)
+                .DisposeWith(d);
+
+            this.BindCommand(ViewModel,
                     vm => vm.OpenFile,
                     v => v.openFileMenuItem)
                 .DisposeWith(d);
@@ -130,6 +136,7 @@ public partial class ProjectTreeMainContentView : ReactiveUserControl<ProjectTre
             //!SETUP DIALOGS
             this.BindInteraction(ViewModel, vm => vm.FileNotInCurrentDirectoryError, FileNotInCurrentDirectoryErrorHandler).DisposeWith(d);
             this.BindInteraction(ViewModel, vm => vm.ShowProjectSetupDialog, ShowProjectSetupDialogHandler).DisposeWith(d);
+            this.BindInteraction(ViewModel, vm => vm.ShowCreateUserTemplateDialog, ShowCreateUserTemplateDialogHandler).DisposeWith(d);
             this.BindInteraction(ViewModel, vm => vm.ShowNugetManager, ShowNugetManagerHandler).DisposeWith(d);
             this.BindInteraction(ViewModel, vm => vm.ShowDependencyManager, ShowDependencyManagerHandler).DisposeWith(d);
             this.BindInteraction(ViewModel, vm => vm.ShowSaveChangeDialog, ShowSaveChangeDialogHandler).DisposeWith(d);
@@ -207,6 +214,14 @@ public partial class ProjectTreeMainContentView : ReactiveUserControl<ProjectTre
         // This is a modal dialog. Closing it without a result yields false.
         var result = await dialog.ShowDialog<bool>(owner);
         interaction.SetOutput(result);
+    }
+
+    private async Task ShowCreateUserTemplateDialogHandler(IInteractionContext<CreateUserTemplateViewModelBase, bool> interaction)
+    {
+        Window dialog = interaction.Input is CreateUserTemplateViewModelNew newer
+            ? new Tools.CreateUserTemplateNew { ViewModel = newer }
+            : new Tools.CreateUserTemplateView { ViewModel = (CreateUserTemplateViewModel)interaction.Input };
+        interaction.SetOutput(await dialog.ShowDialog<bool>(this.GetWindow()!));
     }
 
     private IObservable<Unit> ShowNugetManagerHandler(IInteractionContext<ProjectTreeViewModel, Unit> context)

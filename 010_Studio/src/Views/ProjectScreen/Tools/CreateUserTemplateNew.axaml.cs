@@ -21,6 +21,7 @@ using EVVIVIO.FeatureFlags;
 using ReactiveUI;
 using Splat;
 using Studio.Extensions;
+using UI.Extensions;
 using Studio.Localization;
 using Studio.ViewModels.ProjectScreen.Tools.CreateUserTemplate;
 
@@ -304,7 +305,7 @@ public partial class CreateUserTemplateNew : ReactiveWindow<CreateUserTemplateVi
     /// UI thread.
     /// </summary>
     private IObservable<bool> HandleConfirmOverwriteInteraction(
-        InteractionContext<Unit, bool> context)
+        IInteractionContext<Unit, bool> context)
         => Observable.FromAsync(() => MessageBoxes.ShowAsync(this.GetWindow(), Messages.MessageBox_NewTemplateWindow_CreateTempate_TemplateExists, string.Empty, ButtonEnum.YesNo, MsBox.Avalonia.Enums.Icon.None))
                      .Select(result => result == ButtonResult.Yes)
                      .Do(context.SetOutput)
@@ -315,7 +316,7 @@ public partial class CreateUserTemplateNew : ReactiveWindow<CreateUserTemplateVi
     /// folder; otherwise the platform chooses the location.
     /// </summary>
     public IObservable<Unit> ShowOpenFileDialogHandler(
-        InteractionContext<Unit, IEnumerable<string>?> interaction) =>
+        IInteractionContext<Unit, IEnumerable<string>?> interaction) =>
         Observable.StartAsync(async () =>
                               {
                                   var storageProvider = this.GetWindow()!.StorageProvider!;

@@ -19,7 +19,6 @@ using Avalonia.Threading;
 using VALVINOR.Enums;
 using BR.Master.Templates;
 using Studio.Localization;
-using Studio.UIModels.Common;
 using Studio.ViewModels.ProjectScreen.Tools.CreateUserTemplate;
 using MsBox.Avalonia.Enums;
 using EVVIVIO.FeatureFlags;
@@ -233,7 +232,7 @@ namespace Studio.Views.ProjectScreen.Tools
         /// Asks whether to overwrite an existing template. Yes gives true, and No or a closed box
         /// gives false. The box is started on the UI thread.
         /// </summary>
-        private IObservable<bool> HandleConfirmOverwriteInteraction(InteractionContext<Unit, bool> context)
+        private IObservable<bool> HandleConfirmOverwriteInteraction(IInteractionContext<Unit, bool> context)
         {
             return Observable.FromAsync(() =>
                 {
@@ -251,7 +250,7 @@ namespace Studio.Views.ProjectScreen.Tools
         /// <param name="interaction">Interaction</param>
         /// <returns>Observable Unit</returns>
         public IObservable<Unit> ShowOpenFileDialogHandler(
-            InteractionContext<Unit, IEnumerable<string>?> interaction)
+            IInteractionContext<Unit, IEnumerable<string>?> interaction)
         {
             // Lets the user pick several files, starting in StartExplorerPath when it is set and
             // resolves to a folder. An empty selection yields null rather than an empty array.

@@ -1,6 +1,5 @@
-// Placeholders, until the NuGet manager (issue 38) and the dependency manager's own window bring their view
-// models and windows: the project tree's view names these types. Nothing registers the view models, so the tree's
-// buttons show no window yet. Those issues replace this file.
+// Placeholders, until the NuGet manager (issue 38) brings its view model and window: the project tree's view names
+// these types. Nothing registers the view model, so the tree's button shows no window yet. That issue replaces this file.
 using Avalonia.ReactiveUI;
 using ReactiveUI;
 using Studio.Project;
@@ -20,10 +19,6 @@ namespace Studio.ViewModels.ProjectScreen.Tools.DependencyManager
 namespace Studio.Views.ProjectScreen.Tools.DependencyManager
 {
     public class NugetManagerView : ReactiveWindow<NugetManagerViewModel>
-    {
-    }
-
-    public class DependencyManagerView : ReactiveWindow<DependencyManagerViewModel>
     {
     }
 }

@@ -167,7 +167,7 @@ public partial class DependencyManagerView : ReactiveWindow<DependencyManagerVie
     /// ReactiveUI, a handler that never calls `SetOutput` counts as not handling the interaction.
     /// </summary>
     private System.IObservable<Unit> ErrorMaterStorageHandler(
-        InteractionContext<Unit, Unit> context)
+        IInteractionContext<Unit, Unit> context)
     {
         return Observable.StartAsync(async () =>
         {
@@ -187,7 +187,7 @@ public partial class DependencyManagerView : ReactiveWindow<DependencyManagerVie
     /// or any other result gives false.
     /// </summary>
     private System.IObservable<Unit> ErrorDuplicateInstallHandler(
-        InteractionContext<Unit, bool> context)
+        IInteractionContext<Unit, bool> context)
     {
         return Observable.StartAsync(async () =>
         {
@@ -209,7 +209,7 @@ public partial class DependencyManagerView : ReactiveWindow<DependencyManagerVie
     /// fire.
     /// </summary>
     private System.IObservable<Unit> SelectIndexVersionComboboxHandler(
-        InteractionContext<Unit, Unit> context)
+        IInteractionContext<Unit, Unit> context)
     {
         return Observable.Start(() =>
         {
@@ -219,7 +219,7 @@ public partial class DependencyManagerView : ReactiveWindow<DependencyManagerVie
     }
     
     private System.IObservable<Unit> RefreshSelectHandler(
-        InteractionContext<DependencyManagerModel, Unit> context)
+        IInteractionContext<DependencyManagerModel, Unit> context)
     {
         return Observable.Start(() =>
         {
