@@ -224,7 +224,8 @@ public sealed class MasterTests : IDisposable
         tab.DirectoryPath = Directory.CreateTempSubdirectory("studio-import-").FullName;
         var created = Wait(page.CreateCommand.Execute().ToTask());
         var target = Path.Combine(tab.DirectoryPath, "Invoices");
-        Assert.Equal(target, created);
+        // The folder holds no project file: its script opens.
+        Assert.Equal(Path.Combine(target, "main.evvivio"), created);
         Assert.Equal(created, host.CreatedFilePath);
         var expected = Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(folder, f)).Order();
         Assert.Equal(expected, Directory.GetFiles(target, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(target, f)).Order());

@@ -82,11 +82,12 @@ public abstract class ImportCreationTabViewModel : FileCreationTabViewModel
 
     public override string TargetPath => Path.Combine(DirectoryPath, SelectedProject.Name);
 
-    /// <summary>Imports into the new folder and gives its project file (the folder when it holds none).</summary>
+    /// <summary>Imports into the new folder and gives its project file, else a script of it (the folder when it holds neither).</summary>
     public override async Task<string> CreateAsync()
     {
         string directory = await ImportAsync(TargetPath);
-        return Directory.EnumerateFiles(directory, "*" + Helpers.FileExtensions.Evdador).FirstOrDefault() ?? directory;
+        return Directory.EnumerateFiles(directory, "*" + Helpers.FileExtensions.Evdador).FirstOrDefault()
+            ?? Directory.EnumerateFiles(directory, "*" + Helpers.FileExtensions.Evvivio).Order().FirstOrDefault() ?? directory;
     }
 
     /// <summary>Downloads the selected version into the folder; gives the folder.</summary>
