@@ -114,6 +114,44 @@ public class SettingsAboutTests
     }
 
     [AvaloniaFact]
+    public void A_run_log_goes_to_the_log_file_and_the_exported_zip_holds_it()
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(dir.FullName, "Automation.sln")))
+        {
+            dir = dir.Parent!;
+        }
+
+        ActivityManager.Reload();
+        var script = new VALVINOR.Logic.Savers.FileSaver(Path.Combine(dir.FullName, "examples/ValvRun/samples/main.evvivio")).ReadScript(out _)!;
+        var run = new Studio.ViewModels.ProjectScreen.ScriptRunViewModel(() => script, new Studio.Notifications.StudioNotificationManager(), (_, _) => { });
+        run.Run.Execute().Subscribe();
+        var until = DateTime.Now.AddSeconds(60);
+        while (run.IsRunning && DateTime.Now < until)
+        {
+            Dispatcher.UIThread.RunJobs();
+            Thread.Sleep(10);
+        }
+
+        NLog.LogManager.Flush();
+        var zip = Path.Combine(Directory.CreateTempSubdirectory().FullName, "logs.zip");
+        var about = new AboutProductViewModel();
+        about.ShowSaveFileDialogInteraction.RegisterHandler(i => i.SetOutput(zip));
+        var done = false;
+        about.UnloadingLogsCommand.Execute().Subscribe(_ => done = true);
+        while (!done && DateTime.Now < until)
+        {
+            Dispatcher.UIThread.RunJobs();
+            Thread.Sleep(10);
+        }
+
+        using var archive = System.IO.Compression.ZipFile.OpenRead(zip);
+        var log = archive.Entries.Single(e => e.FullName.StartsWith("logs/studio-"));
+        using var reader = new StreamReader(log.Open());
+        Assert.Contains("result = 12", reader.ReadToEnd());
+    }
+
+    [AvaloniaFact]
     public async Task Data_copied_in_another_Studio_process_is_pasted_here()
     {
         var text = "parameters " + Guid.NewGuid();

@@ -100,6 +100,8 @@ public class ScriptRunViewModel : ReactiveObject
         IsRunning = true;
         manager.OnLog += (_, e) =>
         {
+            // The run's log also goes to the Studio's log file (StudioLogging), which the log export collects.
+            NLog.LogManager.GetLogger(e.LoggerName).Log(e);
             var step = _runningStep;
             OnUi(() => Log.Add(e.Level, e.FormattedMessage, step));
         };
