@@ -56,13 +56,21 @@ internal sealed class HostProcess : IDisposable
         throw new InvalidOperationException("Nothing listens on 127.0.0.1:" + port);
     }
 
+    private static readonly HashSet<int> GivenPorts = new();
+
+    // A port is given once per test run: the hosts bind theirs later, so the system could offer a port again.
     public static int FreePort()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
+        while (true)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            lock (GivenPorts)
+                if (GivenPorts.Add(port))
+                    return port;
+        }
     }
 
     public string Output { get { lock (_output) return string.Join("\n", _output); } }
