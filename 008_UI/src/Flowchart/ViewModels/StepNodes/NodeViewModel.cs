@@ -115,6 +115,9 @@ public abstract partial class NodeViewModel : FlowchartItemViewModel, IStepProvi
 
         ParentContainerNode?.FitToChildren();
         _flowchart.UpdateSize();
+
+        if (IsResizing)
+            _flowchart.RaiseNodePositionChangedOnDrag();
     }
 
     public bool BoundsContains(Vector2 point, float margin = 0) => GetBounds().Contains(point, margin);
