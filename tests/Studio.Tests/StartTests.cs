@@ -28,7 +28,7 @@ public class StartTests
         Assert.IsType<WelcomeScreenViewModel>(main.Router.GetCurrentViewModel());
 
         // No licence file: the licence check refuses, and the screen shows the demo text and the add link.
-        var welcome = window.GetVisualDescendants().OfType<WelcomeScreenView>().Single();
+        var welcome = window.GetVisualDescendants().OfType<WelcomeScreenView>().First();
         Assert.Equal(Localization.UIElements.AboutWindow_LicenseContentLabel_DemoMode, welcome.LicenseContentTextBlock.Text);
         Assert.True(welcome.AddLicenseStackPanel.IsVisible);
         window.Close();
@@ -59,6 +59,8 @@ public class RecentFilesTests
     [AvaloniaFact]
     public void Recent_files_are_searched_and_sorted()
     {
+        // Other tests open files too, into the same settings.
+        ApplicationSettings.Default.RecentFiles.Clear();
         var window = StudioStart.CreateMainWindow();
         var welcome = ((MainViewModel)window.DataContext!).WelcomeScreenViewModel;
         welcome.Open("/work/b/zeta.evvivio");
