@@ -168,16 +168,24 @@ public class VariablesPanelTests
     }
 
     [AvaloniaFact]
-    public void The_project_namespaces_are_saved_and_read_with_the_project()
+    public void The_project_namespaces_are_saved_with_the_project_and_its_expressions_compile_with_them()
     {
         var folder = Directory.CreateTempSubdirectory("studio-namespaces-").FullName;
-        var tree = new ProjectTreeViewModel(new RobotizationProject { Name = "Usings", Directory = folder });
-        var panel = new NamespacesPanelViewModel(ScriptWithLog("\"a\""), tree, tree.Project.Namespaces);
+        var project = new RobotizationProject { Name = "Usings", Directory = folder };
+        project.Save();
+        var screen = new Studio.ViewModels.ProjectScreen.ProjectScreenViewModel(null!);
+        screen.Open(project.FilePath);
+        var panel = new NamespacesPanelViewModel(ScriptWithLog("\"a\""), screen.ProjectTree, screen.ProjectTree!.Project.Namespaces);
+        const string expression = "Regex.IsMatch(\"abc\", \"b\")";
 
         panel.ProjectNamespaces.Add("System.Text.RegularExpressions");
 
-        Assert.True(tree.IsChanged);
-        tree.Save();
-        Assert.Equal(["System.Text.RegularExpressions"], RobotizationProject.Load(tree.Project.FilePath).Namespaces);
+        Assert.True(screen.ProjectTree.IsChanged);
+        screen.ProjectTree.Save();
+        Assert.Equal(["System.Text.RegularExpressions"], RobotizationProject.Load(project.FilePath).Namespaces);
+        Assert.Equal(true, Coder.ExecuteExpression(expression, Coder.DefaultNamespaces, null, typeof(bool)));
+        Assert.DoesNotContain("System.Text.RegularExpressions", panel.DefaultNamespaces);
+        panel.ProjectNamespaces.Clear();
+        Assert.ThrowsAny<Exception>(() => Coder.ExecuteExpression(expression, Coder.DefaultNamespaces, null, typeof(bool)));
     }
 }

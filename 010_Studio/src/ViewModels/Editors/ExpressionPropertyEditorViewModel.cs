@@ -95,7 +95,7 @@ public class ExpressionPropertyEditorViewModel : ReactiveObject, IRoutableViewMo
             return Observable.Return(Unit.Default);
         }
 
-        var errors = Check(text, IsEditingCode, ScriptContext);
+        var errors = Check(text, IsEditingCode, ScriptContext, ScriptDocument?.Script.Namespaces ?? []);
         foreach (var error in errors)
         {
             StepPropertyValue.Errors.Add(error);
@@ -107,13 +107,13 @@ public class ExpressionPropertyEditorViewModel : ReactiveObject, IRoutableViewMo
     }
 
     /// <summary>
-    /// Compiles the text as the engine runs it (the default namespaces, the context's variables as
-    /// fields) without running it, and gives the compiler's errors.
+    /// Compiles the text as the engine runs it (the default and the script's namespaces, the context's
+    /// variables as fields) without running it, and gives the compiler's errors.
     /// </summary>
-    internal static IReadOnlyList<string> Check(string text, bool isCode, Context? context)
+    internal static IReadOnlyList<string> Check(string text, bool isCode, Context? context, IEnumerable<string> scriptNamespaces)
     {
         var code = new StringBuilder();
-        foreach (var ns in Coder.DefaultNamespaces)
+        foreach (var ns in Coder.DefaultNamespaces.Concat(scriptNamespaces).Distinct())
         {
             code.AppendLine($"using {ns};");
         }

@@ -11,6 +11,7 @@ using Studio.ViewModels.ProjectScreen.Panels.Enums;
 using Studio.ViewModels.ProjectScreen.Panels.Notifications;
 using Studio.ViewModels.ProjectScreen.Search.Result;
 using Splat;
+using VALVINOR.Engine;
 using VALVINOR.Logic;
 using Studio.ViewModels.ProjectScreen.Panels.Activities;
 
@@ -23,6 +24,7 @@ namespace Studio.ViewModels.ProjectScreen;
 /// </summary>
 public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
 {
+    private static readonly string[] EngineNamespaces = Coder.DefaultNamespaces.ToArray();
     private ProjectTreeViewModel? _projectTree;
     private ScriptDocumentViewModel? _activeDocument;
     private object? _activityPanel, _stepPropertiesPanel, _variablesPanel, _userVariablesPanel, _parametersPanel,
@@ -60,6 +62,16 @@ public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
             UserVariablesPanel = doc is null ? null : new UserVariablesPanelViewModel(doc.Script, changed);
             ParametersPanel = doc is null ? null : new ScriptParametersPanelViewModel(doc.Script, changed);
             NamespacesPanel = doc is null ? null : new NamespacesPanelViewModel(doc.Script, ProjectTree, ProjectTree?.Project.Namespaces, changed);
+        });
+        // The open project's namespaces are imported, beside the engine's, into every expression that runs or compiles.
+        this.WhenAnyValue(x => x.ProjectTree).Subscribe(tree =>
+        {
+            void Import() => Coder.SetNamespaces(EngineNamespaces.Concat(tree?.Project.Namespaces ?? []).Distinct());
+            Import();
+            if (tree != null)
+            {
+                tree.Project.Namespaces.CollectionChanged += (_, _) => Import();
+            }
         });
         // The project's NuGet packages are loaded for its scripts; missing ones are offered for restore.
         this.WhenAnyValue(x => x.ProjectTree).WhereNotNull().Subscribe(tree =>

@@ -40,7 +40,7 @@ public class NamespacesPanelViewModel : ReactiveObject
     /// </summary>
     public object? ProjectTree { get; }
 
-    public ReadOnlyCollection<string> DefaultNamespaces => Coder.DefaultNamespaces;
+    public ReadOnlyCollection<string> DefaultNamespaces => Coder.DefaultNamespaces.Except(ProjectNamespaces).ToList().AsReadOnly();
 
     public ObservableCollection<string> ProjectNamespaces { get; }
 
