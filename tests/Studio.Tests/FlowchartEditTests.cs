@@ -118,4 +118,72 @@ public class FlowchartEditTests
         Assert.True(document.IsChanged);
         window.Close();
     }
+
+    private static void Drag(Window window, Point from, Point to)
+    {
+        // The pointer comes near first, as a hand does: a node shows its connectors only then.
+        window.MouseMove(from);
+        Dispatcher.UIThread.RunJobs();
+        window.MouseDown(from, MouseButton.Left);
+        var steps = (int)Point.Distance(from, to) / 4 + 1;
+        for (var i = 1; i <= steps; i++)
+        {
+            window.MouseMove(from + (to - from) * ((double)i / steps), RawInputModifiers.LeftMouseButton);
+            Dispatcher.UIThread.RunJobs();
+        }
+
+        window.MouseUp(to, MouseButton.Left);
+        Dispatcher.UIThread.RunJobs();
+    }
+
+    private static void Click(Window window, Point at)
+    {
+        window.MouseDown(at, MouseButton.Left);
+        window.MouseUp(at, MouseButton.Left);
+        Dispatcher.UIThread.RunJobs();
+    }
+
+    [AvaloniaFact]
+    public void A_go_to_arrow_is_connected_and_moved_by_its_ends_and_deleted_with_the_selected_node()
+    {
+        var (window, document, flowchart) = Open();
+        var canvas = flowchart.GetVisualDescendants().OfType<VirtualContainer>().Single();
+        Point OnWindow(float x, float y) => canvas.TranslatePoint(new Point(x, y), window)!.Value;
+        var goTo = StepFactory.Create(typeof(VALVINOR.BaseActivities.ConditionalGoTo));
+        var data = new DataObject();
+        data.Set("StepDragFormat", new StepDragData(new List<AbstractStep> { goTo }, null));
+        var empty = canvas.TranslatePoint(new Point(600, 40), flowchart)!.Value;
+        flowchart.RaiseEvent(new DragEventArgs(DragDrop.DragOverEvent, data, flowchart, empty, KeyModifiers.None));
+        flowchart.RaiseEvent(new DragEventArgs(DragDrop.DropEvent, data, flowchart, empty, KeyModifiers.None));
+        Dispatcher.UIThread.RunJobs();
+        var loop = flowchart.ViewModel.FindStepNode(StepOf<LoopFor>(document.Script))!;
+        var @if = flowchart.ViewModel.FindStepNode(StepOf<If>(document.Script))!;
+
+        // The go-to's true connector dragged onto the loop makes the loop its target.
+        var source = flowchart.ViewModel.FindStepNode(goTo)!.Connectors.OfType<UI.Flowchart.ViewModels.Connectors.NodeConnectors.Conditional.GoToConditionTrueConnectorViewModel>().Single();
+        Drag(window, OnWindow(source.CenterPosOnCanvas.X, source.CenterPosOnCanvas.Y), OnWindow(loop.X + 20, loop.Y + 10));
+        Assert.Equal(loop.Step!.Id, goTo.GoToTargetId);
+
+        // Its end, grabbed where the arrow head lies over it, moves it to the if.
+        var arrow = flowchart.ViewModel.Items.OfType<UI.Flowchart.ViewModels.ArrowViewModel>().Single(a => a.SourceNodeConnector == source);
+        var end = arrow.EndArrowConnector.CenterPosOnCanvas;
+        Drag(window, OnWindow(end.X, end.Y - 1), OnWindow(@if.X + 20, @if.Y + 10));
+        Assert.Equal(@if.Step!.Id, goTo.GoToTargetId);
+        arrow = flowchart.ViewModel.Items.OfType<UI.Flowchart.ViewModels.ArrowViewModel>().Single(a => a.SourceNodeConnector == source);
+
+        // A click beside the thin line selects the arrow, and Delete drops the jump; the sleep clicked and Delete
+        // drop its node from the canvas.
+        Click(window, OnWindow((arrow.Path[0].X + arrow.Path[1].X) / 2 + 3, (arrow.Path[0].Y + arrow.Path[1].Y) / 2 + 3));
+        Assert.True(arrow.IsSelected);
+        window.KeyPress(Key.Delete, RawInputModifiers.None, PhysicalKey.Delete, null);
+        Dispatcher.UIThread.RunJobs();
+        Assert.True(string.IsNullOrEmpty(goTo.GoToTargetId));
+        var sleep = flowchart.ViewModel.FindStepNode(StepOf<Sleep>(document.Script))!;
+        Click(window, OnWindow(sleep.X + 20, sleep.Y + 10));
+        window.KeyPress(Key.Delete, RawInputModifiers.None, PhysicalKey.Delete, null);
+        Dispatcher.UIThread.RunJobs();
+        Assert.DoesNotContain(sleep.Step, document.Script.RootStep.Childs);
+        Assert.DoesNotContain(canvas.RealizedItems, c => ((UI.Flowchart.Models.IFlowchartItem)c).CurrentViewModel == sleep);
+        window.Close();
+    }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Numerics;
@@ -19,6 +20,7 @@ using Avalonia.Data;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
+using Avalonia.Threading;
 using Avalonia.VisualTree;
 using AvaloniaEdit.Utils;
 using VALVINOR.Logic;
@@ -85,6 +87,7 @@ namespace Studio.Controls
         private ContainerNodeViewModel _previousDragOverContainer;
         /// <summary>Cached result of whether the current drag is over a valid drop target.</summary>
         private bool _isDragOverValid;
+        private bool _itemsChangePending;
         /// <summary>Disposable composite for reactive bindings created when the template is applied.</summary>
         private CompositeDisposable _bindingsDisposable;
 
@@ -410,6 +413,22 @@ namespace Studio.Controls
             ViewModel.AlignStepsCommand
                 .WithLatestFrom(Observable.Return(this))
                 .Subscribe(x => x.Item2._itemsControl?.InvalidateReality())
+                .DisposeWith(d);
+            // Nodes and arrows added or removed (a deletion, a drop, a connection) reach the virtualized canvas
+            // once the edit that changes them is done.
+            Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
+                    handler => ViewModel.Items.CollectionChanged += handler,
+                    handler => ViewModel.Items.CollectionChanged -= handler)
+                .Where(_ => !_itemsChangePending)
+                .Subscribe(_ =>
+                {
+                    _itemsChangePending = true;
+                    Dispatcher.UIThread.Post(() =>
+                    {
+                        _itemsChangePending = false;
+                        _itemsControl?.InvalidateReality();
+                    });
+                })
                 .DisposeWith(d);
 
             //Anything that triggers a scroll, zoom or drag event will cause an invalidation of the virtualized canvas

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Numerics;
 using Avalonia;
 using Avalonia.Controls.Shapes;
+using Avalonia.Rendering;
 using Avalonia.Media;
 
 namespace Studio.Controls.Shapes;
@@ -10,7 +11,7 @@ namespace Studio.Controls.Shapes;
 /// A polyline through <see cref="Points"/> with an arrow head at its last point. Callers fill the
 /// points, then call <see cref="Update"/> to redraw.
 /// </summary>
-public sealed class Arrow : Shape
+public sealed class Arrow : Shape, ICustomHitTest
 {
     public static readonly StyledProperty<double> HeadSizeProperty =
         AvaloniaProperty.Register<Arrow, double>(nameof(HeadSize), 8);
@@ -24,6 +25,9 @@ public sealed class Arrow : Shape
     }
 
     public void Update() => InvalidateGeometry();
+
+    /// <summary>A press within a few pixels of the thin line hits it, so an arrow can be clicked to select it.</summary>
+    public bool HitTest(Point point) => DefiningGeometry?.StrokeContains(new Pen(Brushes.Transparent, 8), point) == true;
 
     protected override Geometry? CreateDefiningGeometry()
     {

@@ -23,6 +23,9 @@ public sealed partial class ArrowConnectorViewModel : ConnectorViewModel
         IsStart = isStart;
         MoveOnDragCommand = ReactiveCommand.Create<Vector2>(MoveOnDrag);
 
+        // An end draws above its arrow, whose head would otherwise cover it, so it can be grabbed.
+        arrow.WhenAnyValue(x => x.ZIndex).Subscribe(zIndex => ZIndex = zIndex + 1);
+
         // A dropped end no longer marks the node under it.
         this.WhenAnyValue(x => x.IsDragging)
             .Where(isDragging => !isDragging && AttachedNode is not null)
