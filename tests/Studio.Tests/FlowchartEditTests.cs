@@ -186,4 +186,27 @@ public class FlowchartEditTests
         Assert.DoesNotContain(canvas.RealizedItems, c => ((UI.Flowchart.Models.IFlowchartItem)c).CurrentViewModel == sleep);
         window.Close();
     }
+
+    [AvaloniaFact]
+    public void A_step_added_from_the_activity_panel_shows_on_the_flowchart()
+    {
+        var (window, document, flowchart) = Open();
+        var canvas = flowchart.GetVisualDescendants().OfType<VirtualContainer>().Single();
+        document.SelectedStep = StepOf<Sleep>(document.Script);
+        Dispatcher.UIThread.RunJobs();
+        var writeLog = StepFactory.Create(typeof(WriteLog));
+
+        document.AddStep(writeLog);
+        for (var i = 0; i < 50 && flowchart.ViewModel.FindStepNode(writeLog) is null; i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            Thread.Sleep(20);
+        }
+
+        Dispatcher.UIThread.RunJobs();
+        var node = flowchart.ViewModel.FindStepNode(writeLog)!;
+        Assert.True(node.IsSelected);
+        Assert.Contains(canvas.RealizedItems, c => ((UI.Flowchart.Models.IFlowchartItem)c).CurrentViewModel == node);
+        window.Close();
+    }
 }

@@ -1013,6 +1013,17 @@ namespace Studio.Controls
         }
 
         /// <summary>
+        /// Shows the script again from its steps, after steps were added to it outside the flowchart (the activity
+        /// panel, a paste).
+        /// </summary>
+        public async void Reload()
+        {
+            foreach (var item in ViewModel.Items.ToList())
+                await ViewModel.RemoveItemFromFlowchartAsync(item);
+            LoadInitialScript(RootStep);
+        }
+
+        /// <summary>
         /// Selects the specified step within the flowchart.
         /// </summary>
         /// <param name="step">The step to select.</param>

@@ -63,6 +63,15 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
                 .Where(step => step is not null && flowchart.IsVisible && !flowchart.SelectedSteps.Contains(step))
                 .Subscribe(step =>
                 {
+                    // A step added outside the flowchart (the activity panel, a paste) has no node yet; it is placed
+                    // below the flowchart, under the step before it, and scrolled to.
+                    if (flowchart.RootContainerNode is not null && flowchart.ViewModel.FindStepNode(step!) is null)
+                    {
+                        var before = flowchart.ViewModel.FindStepNode(step!.Parent.Childs.ElementAtOrDefault(step.Parent.Childs.IndexOf(step) - 1) ?? step.Parent);
+                        step.SetFlowchartStepPosition(step.PositionOnFlowchart ?? new System.Numerics.Vector2(before?.X ?? 0, (float)flowchart.ViewModel.Height), false);
+                        flowchart.Reload();
+                        Avalonia.Threading.Dispatcher.UIThread.Post(() => flowchart.SelectStep(step));
+                    }
                     flowchart.SelectedSteps.Clear();
                     flowchart.SelectedSteps.Add(step!);
                 }).DisposeWith(d);
