@@ -157,6 +157,11 @@ public class FlowchartTests
             Assert.False(Crosses(arrow.Path[i - 1], arrow.Path[i], B(ifNode)), $"segment {i} crosses the condition");
             Assert.True(arrow.Path[i - 1].X == arrow.Path[i].X || arrow.Path[i - 1].Y == arrow.Path[i].Y);
         }
+
+        // Close below the sleep and off its centre, the arrow turns half way down and never goes back up.
+        writeLogNode.SetPosition(sleepBounds.Left + 100, sleepBounds.Bottom + 25);
+        Assert.Equal(new Vector2(writeLogNode.X + writeLogNode.Width / 2, writeLogNode.Y), arrow.Path[^1]);
+        Assert.All(arrow.Path.Zip(arrow.Path.Skip(1)), segment => Assert.True(segment.Second.Y >= segment.First.Y));
     }
 
     [Fact]

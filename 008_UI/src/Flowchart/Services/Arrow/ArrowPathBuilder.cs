@@ -39,6 +39,12 @@ public sealed class ArrowPathBuilder
         Vector2 endPoint = end.CenterPosOnCanvas;
         Vector2 endLead = end.AttachedNode is null ? endPoint : endPoint - new Vector2(0, Lead);
 
+        // A node less than two leads below a downward start (a container's first child off its header's centre) is
+        // reached by a turn half way down, not by a lead that goes below the end's lead and back up.
+        float gap = endPoint.Y - startPoint.Y;
+        if (end.AttachedNode is not null && direction == Vector2.UnitY && gap > 0 && gap < 2 * Lead)
+            startLead.Y = endLead.Y = startPoint.Y + gap / 2;
+
         NodeViewModel sourceNode = arrow.SourceNodeConnector.ParentNode;
         var excluded = sourceNode.EnumerateParents(false).ToHashSet();
 
