@@ -59,15 +59,7 @@ public class FlowchartEditTests
         var start = control.TranslatePoint(new Point(20, 10), window)!.Value;
         var (x, y) = (node.X, node.Y);
 
-        window.MouseDown(start, MouseButton.Left);
-        for (var i = 1; i <= 10; i++)
-        {
-            window.MouseMove(start + new Point(30 * i, 10 * i));
-            Dispatcher.UIThread.RunJobs();
-        }
-
-        window.MouseUp(start + new Point(300, 100), MouseButton.Left);
-        Dispatcher.UIThread.RunJobs();
+        Drag(window, start, start + new Point(300, 100));
 
         // The node follows the mouse exactly: the canvas growing under it must not shift it further.
         Assert.Equal((x + 300, y + 100), (node.X, node.Y));
