@@ -2,10 +2,9 @@
 //   ValvRun --list                         prints the activity catalogue
 //   ValvRun <script.evvivio> ['{"n":5}']   runs a script file with parameter values given as JSON,
 //                                          prints its log lines and its final variables and
-//                                          parameters; exits 1 when the script fails.
-using Activities.Interactive;
 //                                          parameters; exits 1 when the script fails, 2 when the
 //                                          file or the parameters are wrong.
+using Activities.Interactive;
 using Desktop.Core.Extensions;
 using Images.Core.Extensions;
 using Newtonsoft.Json.Linq;
@@ -57,7 +56,11 @@ try
     {
         var parameter = script.Params.FirstOrDefault(p => p.Name == name)
                         ?? throw new ArgumentException($"the script has no parameter '{name}'");
-        parameter.Value = token!.ToObject(parameter.Type ?? typeof(object));
+        var value = token!.ToObject(parameter.Type ?? typeof(object));
+        // ToObject converts (3.5 to 4, true to 1): a value that doesn't come back as it was given has the wrong type.
+        if (!JToken.DeepEquals(JToken.FromObject(value!), token))
+            throw new ArgumentException($"'{name}' is of type {parameter.Type?.Name}, not {token.ToString(Newtonsoft.Json.Formatting.None)}");
+        parameter.Value = value;
     }
 }
 catch (Exception ex)
