@@ -1,4 +1,4 @@
-// Stand-in for the Master's project store, which the Studio uses (issue 37): projects, project templates, script
+// Stand-in for the Master's project store, which the Studio uses: projects, project templates, script
 // templates and dependencies, each with its uploaded versions. It keeps in memory what it is sent and lists it back.
 using System.Collections.Concurrent;
 
