@@ -77,6 +77,22 @@ public class DebugTests
     }
 
     [AvaloniaFact]
+    public void A_second_run_takes_the_parameter_default_as_edited_not_the_first_runs_value()
+    {
+        var script = ReadSample();
+        var n = script.Params.Single(p => p.Name == "n");
+        var run = new ScriptRunViewModel(() => script, new StudioNotificationManager(), (_, _) => { });
+        foreach (var (value, sum) in new[] { ("4", "sum of 1..4 = 10"), ("2", "sum of 1..2 = 3"), ("2", "sum of 1..2 = 3") })
+        {
+            n.DefaultValueExpression = value;
+            run.Log.Logs.Clear();
+            run.Run.Execute().Subscribe();
+            WaitFor(() => !run.IsRunning);
+            Assert.Equal(sum, run.Log.Logs.First().Message);
+        }
+    }
+
+    [AvaloniaFact]
     public void Pause_holds_the_run_before_the_next_step_and_stop_ends_it()
     {
         var script = ReadSample();

@@ -94,6 +94,13 @@ public class ScriptRunViewModel : ReactiveObject
             return;
         }
 
+        // A run starts from the script as edited: the engine writes each run's final values back on the parameters,
+        // which would otherwise stand in for their defaults in the next run.
+        foreach (var parameter in script.Params)
+        {
+            parameter.Value = null;
+        }
+
         var manager = _manager = new ExecutionManager { Directory = Path.GetDirectoryName(script.Path) };
         _breakOnNextStep = _skipOne = _stopping = false;
         _resume.Set();
