@@ -79,7 +79,7 @@ public class CSExpressionExecutor
             .Where(d => d.Severity == DiagnosticSeverity.Error)
             .Select(d =>
             {
-                var span = d.Location.GetLineSpan().StartLinePosition;
+                var span = d.Location.GetMappedLineSpan().StartLinePosition;
                 return new CompilationError(d.Id, d.GetMessage(), span.Line + 1, span.Character + 1);
             })
             .ToList();

@@ -1,3 +1,4 @@
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
@@ -90,6 +91,32 @@ public class StepPropertiesTests
     }
 
     [AvaloniaFact]
+    public async Task Without_a_run_the_check_knows_the_scripts_variables_and_counts_lines_from_the_expression()
+    {
+        var path = Path.Combine(Directory.CreateTempSubdirectory("studio-properties-").FullName, "main.evvivio");
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "../../../../../examples/ValvRun/samples/main.evvivio"), path);
+        var (window, _, screen) = await Open(path);
+        var doc = screen.ActiveDocument!;
+        var step = doc.Script.RootStep.Childs.OfType<ExecutableStep>().First(s => s.ActivityType == typeof(WriteLog));
+        var text = step.PropertyValues.Single(v => v.PropertyName == nameof(WriteLog.Text));
+        doc.SelectedStep = step;
+
+        // The pencil of the Text in the properties panel opens the editor's window; OK checks the expression.
+        var view = await Until(() => window.GetVisualDescendants().OfType<DefaultStepPropertyView>().FirstOrDefault(v => v.ViewModel?.StepPropertyValue == text));
+        await view.ViewModel!.EditProperty.Execute();
+        var popup = await Until(() => window.OwnedWindows.FirstOrDefault());
+        var editor = ((PropertyEditorScreenView)popup.Content!).ViewModel!;
+        using var _ = MessageInteractions.Information.RegisterHandler(c => c.SetOutput(Unit.Default));
+        await editor.AcceptChangesCommand.Execute();
+        Assert.False(text.HaveErrors, text.ErrorString);
+
+        ((ExpressionPropertyEditorViewModel)editor.Router.GetCurrentViewModel()!).Expression = "\"a\" + nosuchvar";
+        await editor.AcceptChangesCommand.Execute();
+        Assert.StartsWith("(1,7): error CS0103", Assert.Single(text.Errors));
+        popup.Close();
+    }
+
+    [AvaloniaFact]
     public void A_picked_file_becomes_the_value_of_the_steps_property()
     {
         var step = (ExecutableStep)StepFactory.Create(typeof(ExecuteScript));
@@ -109,13 +136,7 @@ public class StepPropertiesTests
         var path = Path.Combine(Directory.CreateTempSubdirectory("studio-properties-").FullName, "log.evvivio");
         VALVINOR.Core.ActivityManager.Reload();
         new FileSaver(path).SaveScript(new Script());
-        var window = StudioStart.CreateMainWindow();
-        window.Show();
-        var main = (MainViewModel)window.DataContext!;
-        await main.WelcomeScreenViewModel.Open(path);
-        ApplicationSettings.Default.RecentFiles.Clear();
-        ApplicationSettings.Default.Save();
-        var screen = Assert.IsType<ProjectScreenViewModel>(main.Router.GetCurrentViewModel());
+        var (window, main, screen) = await Open(path);
         var palette = (ActivityPanelViewModel)screen.ActivityPanel!;
         await palette.ActivityToAddInScript.Execute(VisibleActivities(palette.ActivityTree).First(i => i.Activity is WriteLog));
         var step = Assert.IsType<ExecutableStep>(screen.ActiveDocument!.SelectedStep);
@@ -145,6 +166,18 @@ public class StepPropertiesTests
         Assert.Equal("Greeting", saved.Text);
         Assert.Equal("\"n = \" + 1", saved.PropertyValues.Single(v => v.PropertyName == nameof(WriteLog.Text)).Expression);
         window.Close();
+    }
+
+    /// <summary>Opens the script on the project screen of a new main window.</summary>
+    private static async Task<(Window window, MainViewModel main, ProjectScreenViewModel screen)> Open(string path)
+    {
+        var window = StudioStart.CreateMainWindow();
+        window.Show();
+        var main = (MainViewModel)window.DataContext!;
+        await main.WelcomeScreenViewModel.Open(path);
+        ApplicationSettings.Default.RecentFiles.Clear();
+        ApplicationSettings.Default.Save();
+        return (window, main, Assert.IsType<ProjectScreenViewModel>(main.Router.GetCurrentViewModel()));
     }
 
     /// <summary>Runs the UI's jobs (the views' throttled bindings) until <paramref name="find"/> gives something.</summary>

@@ -95,7 +95,7 @@ public class ExpressionPropertyEditorViewModel : ReactiveObject, IRoutableViewMo
             return Observable.Return(Unit.Default);
         }
 
-        var errors = Check(text, IsEditingCode, ScriptContext, ScriptDocument?.Script.Namespaces ?? []);
+        var errors = Check(text, IsEditingCode, ScriptContext, ScriptDocument?.Script);
         foreach (var error in errors)
         {
             StepPropertyValue.Errors.Add(error);
@@ -107,21 +107,25 @@ public class ExpressionPropertyEditorViewModel : ReactiveObject, IRoutableViewMo
     }
 
     /// <summary>
-    /// Compiles the text as the engine runs it (the default and the script's namespaces, the context's
-    /// variables as fields) without running it, and gives the compiler's errors.
+    /// Compiles the text as the engine runs it (the default and the script's namespaces, a paused run's
+    /// variables and the script's parameters and variables with their types as fields) without running
+    /// it, and gives the compiler's errors, their lines counted from the text's first line.
     /// </summary>
-    internal static IReadOnlyList<string> Check(string text, bool isCode, Context? context, IEnumerable<string> scriptNamespaces)
+    internal static IReadOnlyList<string> Check(string text, bool isCode, Context? context, Script? script)
     {
         var code = new StringBuilder();
-        foreach (var ns in Coder.DefaultNamespaces.Concat(scriptNamespaces).Distinct())
+        foreach (var ns in Coder.DefaultNamespaces.Concat(script?.Namespaces ?? []).Distinct())
         {
             code.AppendLine($"using {ns};");
         }
 
         code.AppendLine("public class ExpressionCheck {");
-        foreach (var variable in context ?? Enumerable.Empty<ContextVariable>())
+        var variables = (context ?? Enumerable.Empty<ContextVariable>()).Select(v => (v.Name, v.Type))
+            .Concat(script?.Params.Select(p => (p.Name, p.Type ?? typeof(object))) ?? [])
+            .Concat(script?.Variables.Select(v => (v.Name, v.Type ?? typeof(object))) ?? []);
+        foreach (var (name, type) in variables.DistinctBy(v => v.Name))
         {
-            code.AppendLine($"{TypeHelper.GetRepresentation(variable.Type, true)} {variable.Name};");
+            code.AppendLine($"{TypeHelper.GetRepresentation(type, true)} {name};");
         }
 
         code.AppendLine(isCode ? "void Run() {" : "object Run() { return (object)(");
