@@ -9,6 +9,7 @@ using Avalonia.VisualTree;
 using Studio.Controls;
 using Studio.Interactions;
 using Studio.Project;
+using Studio.Project.Helpers;
 using Studio.Settings;
 using Studio.ViewModels;
 using Studio.ViewModels.ProjectScreen;
@@ -111,6 +112,29 @@ public class ProjectScreenTests
         Assert.Equal(4, root.Childs.Count);
         Assert.DoesNotContain(copy, root.Childs);
         Assert.True(document.IsChanged);
+        using var discard = MessageInteractions.ConfirmSaveProjectChanges.RegisterHandler(c => c.SetOutput(false));
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task A_copied_step_pastes_into_another_script_through_the_clipboard()
+    {
+        var folder = CopySamples();
+        var (window, _, screen) = await OpenAsync(Path.Combine(folder, "main.evvivio"));
+        var main = screen.ActiveDocument!;
+        var log = main.SelectedStep = main.Script.RootStep.Childs[1];
+        await main.CopySelectedStep.Execute();
+        // The clipboard holds the step as text, the form the shared buffer hands to another Studio.
+        Assert.Single(Assert.IsType<List<string>>(await SystemInteractions.GetClipboardData.Handle(DataFormats.CopyStepFormat)));
+
+        var other = screen.OpenScript(Path.Combine(folder, "double.evvivio"));
+        other.SelectedStep = other.Script.RootStep.Childs[0];
+        await other.PasteStep.Execute();
+        other.Save();
+        var pasted = new FileSaver(other.Path!).ReadScript(out _)!.RootStep.Childs[1];
+        static string? Text(AbstractStep step) => step.PropertyValues.Single(v => v.PropertyName == "Text").Expression;
+        Assert.NotEqual(log.Id, pasted.Id);
+        Assert.Equal(Text(log), Text(pasted));
         using var discard = MessageInteractions.ConfirmSaveProjectChanges.RegisterHandler(c => c.SetOutput(false));
         window.Close();
     }

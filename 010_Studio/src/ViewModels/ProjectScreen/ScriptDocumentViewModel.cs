@@ -1,9 +1,13 @@
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Runtime.Serialization;
+using System.Xml;
 using ReactiveUI;
+using Studio.Interactions;
+using Studio.Project.Helpers;
 using Studio.ViewModels.ProjectScreen.Panels;
 using VALVINOR.Core;
+using VALVINOR.Core.Base;
 using VALVINOR.Engine;
 using VALVINOR.Logic;
 using VALVINOR.Logic.Savers;
@@ -19,7 +23,6 @@ public class ScriptDocumentViewModel : ReactiveObject
 {
     private bool _isChanged;
     private AbstractStep? _selectedStep;
-    private AbstractStep? _copiedStep;
 
     public ScriptDocumentViewModel(Script script, ProjectScreenViewModel? projectScreen = null)
     {
@@ -30,8 +33,9 @@ public class ScriptDocumentViewModel : ReactiveObject
         DeleteSelectedStep = ReactiveCommand.Create(DeleteStep, selected.Select(step => step is { CanBeDeleted: true, Parent: not null }));
         MoveSelectedStepUp = ReactiveCommand.Create(() => MoveStep(-1), selected.Select(step => CanMove(step, -1)));
         MoveSelectedStepDown = ReactiveCommand.Create(() => MoveStep(1), selected.Select(step => CanMove(step, 1)));
-        CopySelectedStep = ReactiveCommand.Create(() => { _copiedStep = SelectedStep; }, selected.Select(step => step is { IsRoot: false }));
-        PasteStep = ReactiveCommand.Create(PasteCopiedStep);
+        CopySelectedStep = ReactiveCommand.CreateFromObservable(() => SystemInteractions.SetClipboardData.Handle((DataFormats.CopyStepFormat,
+            (SelectedSteps.Count > 0 ? SelectedSteps : [SelectedStep!]).Select(SerializeStep).ToList())), selected.Select(step => step is { IsRoot: false }));
+        PasteStep = ReactiveCommand.CreateFromObservable(() => SystemInteractions.GetClipboardData.Handle(DataFormats.CopyStepFormat).Select(PasteCopiedSteps));
         OpenScriptInNewTab = ReactiveCommand.Create<string>(path => ProjectScreen?.OpenScript(path));
         ToggleBreakpoint = ReactiveCommand.Create(() =>
         {
@@ -118,6 +122,9 @@ public class ScriptDocumentViewModel : ReactiveObject
 
     public AbstractStep? SelectedStep { get => _selectedStep; set => this.RaiseAndSetIfChanged(ref _selectedStep, value); }
 
+    /// <summary>The steps selected on the flowchart (the view hands its selection), which Copy takes over <see cref="SelectedStep"/>.</summary>
+    public IList<AbstractStep> SelectedSteps { get; set; } = new List<AbstractStep>();
+
     public ReactiveCommand<Unit, Unit> DeleteSelectedStep { get; }
     public ReactiveCommand<Unit, Unit> MoveSelectedStepUp { get; }
     public ReactiveCommand<Unit, Unit> MoveSelectedStepDown { get; }
@@ -186,20 +193,39 @@ public class ScriptDocumentViewModel : ReactiveObject
     }
 
     /// <summary>
-    /// Pastes a copy of the copied step (with its children and new ids) after the selected step, or into the selected
-    /// step when it holds children, or at the end of the script.
+    /// Pastes the steps on the clipboard (copies, with their children and new ids) after the selected step, or into the
+    /// selected step when it holds children, or at the end of the script, in the order they were copied.
     /// </summary>
-    private void PasteCopiedStep()
+    private Unit PasteCopiedSteps(object? data)
     {
-        if (_copiedStep is null)
+        foreach (var text in data as List<string> ?? [])
         {
-            return;
+            using var reader = XmlReader.Create(new StringReader(text));
+            var copy = (AbstractStep)StepSerializer.ReadObject(reader)!;
+            copy.UpdateId(withChildren: true);
+            // Without the place it had, the copy shows below the flowchart rather than over the step it was copied from.
+            copy.SetFlowchartStepPosition(null, false);
+            AddStep(copy);
         }
 
-        var copy = CloneStep(_copiedStep);
-        copy.UpdateId(withChildren: true);
-        AddStep(copy);
+        return Unit.Default;
     }
+
+    /// <summary>
+    /// A step in the engine's serialized form, for the clipboard: a copy of it in an empty container, so that the
+    /// parent the step refers to doesn't bring the rest of the script along.
+    /// </summary>
+    private string SerializeStep(AbstractStep step)
+    {
+        var copy = CloneStep(step);
+        StepFactory.Create(typeof(Container)).Add(copy);
+        var text = new StringWriter();
+        using (var writer = XmlWriter.Create(text))
+            StepSerializer.WriteObject(writer, copy);
+        return text.ToString();
+    }
+
+    private static DataContractSerializer StepSerializer => new(typeof(AbstractStep), ActivityManager.SerializableTypes);
 
     /// <summary>
     /// Adds a step after the selected step, or into the selected step when it holds children, or at the end of the

@@ -48,6 +48,7 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
             this.OneWayBind(ViewModel, vm => vm.Script.RootStep, v => v.flowchart.RootStep).DisposeWith(d);
             this.OneWayBind(ViewModel, vm => vm.ToggleBreakpoint, v => v.flowchart.ToggleBreakpointCommand).DisposeWith(d);
             this.OneWayBind(ViewModel, vm => vm.StartByStep, v => v.flowchart.StartByStepCommand).DisposeWith(d);
+            ViewModel!.SelectedSteps = flowchart.SelectedSteps;
             flowchartEdits.Where(_ => flowchart.RootContainerNode is not null).Subscribe(_ => ViewModel!.IsChanged = true).DisposeWith(d);
             // The run commands of the project screen act on the active document's script.
             this.BindCommand(ViewModel, vm => vm.ProjectScreen!.Run.Run, v => v.runButton).DisposeWith(d);
@@ -83,6 +84,12 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
         scriptTreeView.KeyBindings.Add(new KeyBinding { Gesture = new KeyGesture(Key.Delete), Command = new RelayCommand(() => ViewModel?.DeleteSelectedStep) });
         scriptTreeView.KeyBindings.Add(new KeyBinding { Gesture = new KeyGesture(Key.C, KeyModifiers.Control), Command = new RelayCommand(() => ViewModel?.CopySelectedStep) });
         scriptTreeView.KeyBindings.Add(new KeyBinding { Gesture = new KeyGesture(Key.V, KeyModifiers.Control), Command = new RelayCommand(() => ViewModel?.PasteStep) });
+        // On the flowchart, Ctrl+C and Ctrl+V that no text box took (a key binding would take them first) copy and paste the selected steps.
+        flowchart.KeyDown += (_, e) =>
+        {
+            if (e.KeyModifiers == KeyModifiers.Control && e.Key is Key.C or Key.V)
+                new RelayCommand(() => e.Key == Key.C ? ViewModel?.CopySelectedStep : ViewModel?.PasteStep).Execute(null);
+        };
         scriptTreeView.KeyBindings.Add(new KeyBinding { Gesture = new KeyGesture(Key.Up, KeyModifiers.Alt), Command = new RelayCommand(() => ViewModel?.MoveSelectedStepUp) });
         scriptTreeView.KeyBindings.Add(new KeyBinding { Gesture = new KeyGesture(Key.Down, KeyModifiers.Alt), Command = new RelayCommand(() => ViewModel?.MoveSelectedStepDown) });
     }
