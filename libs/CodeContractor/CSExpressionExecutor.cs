@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Runtime.Loader;
 using CodeContractor.Exceptions;
 using Microsoft.CodeAnalysis;
@@ -8,7 +9,7 @@ namespace CodeContractor;
 /// <summary>
 /// Compiles C# source with Roslyn against the loaded assemblies and creates a class from it.
 /// Each compiled assembly goes into its own collectible load context, which the runtime unloads
-/// once nothing uses its types any more.
+/// once nothing uses its types any more, and runs against the loaded assemblies it was compiled against.
 /// </summary>
 public class CSExpressionExecutor
 {
@@ -34,7 +35,7 @@ public class CSExpressionExecutor
         }
 
         stream.Position = 0;
-        var context = new AssemblyLoadContext("CodeContractor." + compilation.AssemblyName, isCollectible: true);
+        var context = new ScriptContext("CodeContractor." + compilation.AssemblyName, MetadataReferences.Loaded());
         var assembly = context.LoadFromStream(stream);
 
         return Activator.CreateInstance(assembly.GetType(className, throwOnError: true)!)!;
@@ -83,5 +84,11 @@ public class CSExpressionExecutor
                 return new CompilationError(d.Id, d.GetMessage(), span.Line + 1, span.Character + 1);
             })
             .ToList();
+    }
+
+    /// <summary>A compiled assembly's context: the names it asks for resolve to the loaded assemblies it was compiled against.</summary>
+    private sealed class ScriptContext(string name, Dictionary<string, Assembly> loaded) : AssemblyLoadContext(name, isCollectible: true)
+    {
+        protected override Assembly? Load(AssemblyName assemblyName) => loaded.GetValueOrDefault(assemblyName.Name!);
     }
 }

@@ -12,12 +12,13 @@ internal static class MetadataReferences
 {
     private static readonly ConcurrentDictionary<string, MetadataReference> _byPath = new(StringComparer.Ordinal);
 
-    public static IReadOnlyList<MetadataReference> Get()
+    /// <summary>
+    /// The loaded assembly of each name that user code compiles and runs against: the last loaded, such as
+    /// a package's newer version beside the older one.
+    /// </summary>
+    public static Dictionary<string, Assembly> Loaded()
     {
-        var paths = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-
-        // Loaded assemblies come first: where the runtime list holds another file of the same
-        // name, the loaded one is what runs.
+        var loaded = new Dictionary<string, Assembly>(StringComparer.OrdinalIgnoreCase);
         foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
         {
             if (assembly.IsDynamic || string.IsNullOrEmpty(assembly.Location) || assembly.GetName().Name is not { } name)
@@ -25,8 +26,17 @@ internal static class MetadataReferences
                 continue;
             }
 
-            paths.TryAdd(name, assembly.Location);
+            loaded[name] = assembly;
         }
+
+        return loaded;
+    }
+
+    public static IReadOnlyList<MetadataReference> Get()
+    {
+        // Loaded assemblies come first: where the runtime list holds another file of the same
+        // name, the loaded one is what runs.
+        var paths = Loaded().ToDictionary(p => p.Key, p => p.Value.Location, StringComparer.OrdinalIgnoreCase);
 
         var trusted = AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES") as string ?? string.Empty;
         foreach (var path in trusted.Split(Path.PathSeparator, StringSplitOptions.RemoveEmptyEntries))

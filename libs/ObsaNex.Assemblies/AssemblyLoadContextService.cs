@@ -6,12 +6,15 @@ namespace ObsaNex.Assemblies;
 
 /// <summary>
 /// IAssemblyLoadContextService over the default AssemblyLoadContext,
-/// so that types of the loaded assemblies are the same types the host sees.
+/// so that types of the loaded assemblies are the same types the host sees. Another file of a name loaded here
+/// before (another version of a package) goes into a context of its own, as the default context holds one
+/// assembly a name.
 /// </summary>
 public class AssemblyLoadContextService : IAssemblyLoadContextService
 {
     private readonly AssemblyLoadContext _context = AssemblyLoadContext.Default;
     private readonly ConcurrentDictionary<string, byte> _directories = new(StringComparer.Ordinal);
+    private readonly ConcurrentDictionary<string, Assembly> _loaded = new(StringComparer.Ordinal);
 
     public AssemblyLoadContextService()
     {
@@ -25,8 +28,13 @@ public class AssemblyLoadContextService : IAssemblyLoadContextService
 
         _directories.TryAdd(Path.GetDirectoryName(fullPath)!, 0);
 
+        if (_loaded.TryGetValue(name.Name!, out var previous))
+        {
+            return previous.Location == fullPath ? previous : _loaded[name.Name!] = new NewerContext(_loaded).LoadFromAssemblyPath(fullPath);
+        }
+
         var loaded = _context.Assemblies.FirstOrDefault(a => AssemblyName.ReferenceMatchesDefinition(name, a.GetName()));
-        return loaded ?? _context.LoadFromAssemblyPath(fullPath);
+        return loaded ?? (_loaded[name.Name!] = _context.LoadFromAssemblyPath(fullPath));
     }
 
     public Assembly? AssemblyResolver(object? sender, ResolveEventArgs args)
@@ -52,5 +60,11 @@ public class AssemblyLoadContextService : IAssemblyLoadContextService
         }
 
         return null;
+    }
+
+    /// <summary>The context of a newer file: the names it asks for resolve to the assemblies loaded here last.</summary>
+    private sealed class NewerContext(ConcurrentDictionary<string, Assembly> loaded) : AssemblyLoadContext
+    {
+        protected override Assembly? Load(AssemblyName name) => loaded.GetValueOrDefault(name.Name!);
     }
 }

@@ -9,7 +9,8 @@ public interface IAssemblyLoadContextService
 {
     /// <summary>
     /// Loads the assembly at path; its folder is then searched for the dependencies it asks for.
-    /// An assembly of the same name that is already loaded is returned instead of a second copy.
+    /// An assembly of the same name that is already loaded is returned instead of a second copy, unless it was
+    /// loaded here from another file (another version of a package): that file is then loaded beside it.
     /// </summary>
     Assembly LoadAssemblyFromFile(string path);
 

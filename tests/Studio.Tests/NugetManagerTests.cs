@@ -13,15 +13,17 @@ using Studio.Settings;
 using Studio.ViewModels;
 using Studio.ViewModels.ProjectScreen.Tools.DependencyManager;
 using Studio.Views.ProjectScreen.Tools.DependencyManager;
+using VALVINOR.Core.Base;
 using Xunit;
+using static Engine.Tests.RunHelpers;
 
 namespace Studio.Tests;
 
 public class NugetManagerTests
 {
     /// <summary>
-    /// A local folder feed: Tiny.Core 1.0.0 (its licence must be accepted) and Tiny.Text 1.0.0 and 1.1.0, which
-    /// depend on it; each holds one small assembly compiled here.
+    /// A local folder feed: Tiny.Core 1.0.0 (its licence must be accepted) and Tiny.Text 1.0.0 and 1.1.0 (which adds
+    /// Wave), which depend on it; each holds one small assembly compiled here, all of assembly version 0.0.0.0.
     /// </summary>
     private static string CreateFeed()
     {
@@ -30,7 +32,8 @@ public class NugetManagerTests
         WritePackage(feed, "Tiny.Core", "1.0.0", core, "<requireLicenseAcceptance>true</requireLicenseAcceptance><licenseUrl>https://example.org/license</licenseUrl>");
         foreach (var version in new[] { "1.0.0", "1.1.0" })
         {
-            var text = Compile("Tiny.Text", "namespace Tiny.Text { public static class Greeter { public static string Greet(string name) => Tiny.Core.Words.Hello + \" \" + name; } }",
+            var wave = version == "1.1.0" ? "public static string Wave(string name) => Greet(name) + \"!\"; " : "";
+            var text = Compile("Tiny.Text", "namespace Tiny.Text { public static class Greeter { public static string Greet(string name) => Tiny.Core.Words.Hello + \" \" + name; " + wave + "} }",
                 MetadataReference.CreateFromImage(core));
             WritePackage(feed, "Tiny.Text", version, text,
                 "<dependencies><group targetFramework=\"net8.0\"><dependency id=\"Tiny.Core\" version=\"1.0.0\" /></group></dependencies>");
@@ -149,6 +152,10 @@ public class NugetManagerTests
         await manager.DownloadPackage.Execute();
         Assert.Equal("1.1.0", RobotizationProject.Load(project.FilePath).NugetPackages["Tiny.Text"]);
         Assert.Equal(new[] { "Tiny.Core.1.0.0", "Tiny.Text.1.1.0" }, Directory.GetDirectories(packages).Select(Path.GetFileName).Order());
+        // A step runs against the updated package, in the same session: its new member.
+        var run = Run(Script(Step<WriteLog>(("Text", "=Tiny.Text.Greeter.Wave(\"world\")"))));
+        Assert.Empty(run.Errors);
+        Assert.Equal(["hello world!"], run.Log);
 
         await manager.SelectInstalled.Execute();
         await SelectAsync(manager, "Tiny.Text");
