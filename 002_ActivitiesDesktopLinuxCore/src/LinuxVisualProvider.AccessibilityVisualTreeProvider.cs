@@ -112,13 +112,12 @@ public class LinuxVisualProvider : IVisualProviderXPath
             .Switch()
             .Do(isEsc => skipGettingTheElement = isEsc);
 
-        // Samples the cursor and the window under it every 50 ms, and DistinctUntilChanged passes
-        // only changes. TakeUntil ends on the first Escape or accepted click, and the awaited
-        // result is the last sample taken, so the location can be up to one interval old.
-        var (location, window) = await Observable.Interval(TimeSpan.FromMilliseconds(50))
+        // Reads the cursor and the window under it on the first Escape or accepted click, on the
+        // input hook's thread, so a click that follows a move at once gets where it landed, and
+        // the xdo display connection is used by that thread alone.
+        var (location, window) = await mouseDown
             .Select(_ => (_xdo.GetMouseLocation(), _xdo.GetWindowUnderCursor()))
-            .DistinctUntilChanged()
-            .TakeUntil(mouseDown)
+            .FirstAsync()
             .ToTask(cancellationToken).ConfigureAwait(false);
         if (skipGettingTheElement)
         {
@@ -390,8 +389,9 @@ public class LinuxVisualProvider : IVisualProviderXPath
         XLib.XQueryTree(display, window, out root, out parent, out children, out count);
         var ignoredRoot = default(Window);
         // Climbs parents until the parent is the root window. The result is the top-level window
-        // holding the given one, or the window itself if it is already a direct child of root.
-        while (root != parent)
+        // holding the given one, or the window itself if it is already a direct child of root
+        // or the root window (which has no parent).
+        while (parent != default && root != parent)
         {
             result = parent;
             XLib.XQueryTree(display, parent, out ignoredRoot, out parent, out children, out count);

@@ -117,9 +117,11 @@ public class LinuxVisualProviderTests(AtSpiHost host)
         // Read before picking: the pick ends on the D-Bus reader's thread, where a blocking call waits for ever.
         var xpath = label.GetXPathToElement();
 
+        Xdotool("mousemove 0 0");
         var pick = ((IVisualProviderXPath)host.Provider).SelectElementAsync();
         await Task.Delay(1000);
-        Xdotool($"mousemove {rectangle.X + rectangle.Width / 2} {rectangle.Y + rectangle.Height / 2} sleep 0.3 click 1");
+        // The move and the click in one command: the pointer was elsewhere until the click.
+        Xdotool($"mousemove {rectangle.X + rectangle.Width / 2} {rectangle.Y + rectangle.Height / 2} click 1");
         var data = await pick.WaitAsync(TimeSpan.FromSeconds(20));
 
         Assert.NotNull(data);
@@ -132,12 +134,18 @@ public class LinuxVisualProviderTests(AtSpiHost host)
         Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png[..4]);
     }
 
-    [Fact]
-    public async Task Escape_cancels_the_picker()
+    /// <summary>
+    /// Escape cancels; a click on the bare desktop (the server keeps the pointer in the screen's
+    /// bottom right corner, off the app) lands on the root window, which has no parent.
+    /// </summary>
+    [Theory]
+    [InlineData("key Escape")]
+    [InlineData("mousemove 10000 10000 click 1")]
+    public async Task Escape_or_a_click_on_the_bare_desktop_picks_nothing(string input)
     {
         var pick = ((IVisualProviderXPath)host.Provider).SelectElementAsync();
         await Task.Delay(1000);
-        Xdotool("key Escape");
+        Xdotool(input);
 
         Assert.Null(await pick.WaitAsync(TimeSpan.FromSeconds(20)));
     }

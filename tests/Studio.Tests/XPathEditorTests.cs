@@ -87,7 +87,7 @@ public class XPathEditorTests(AtSpiHost host)
 
         var choose = editor.ChooseElement.Execute().ToTask();
         await Task.Delay(1000);
-        using (var click = Process.Start("xdotool", $"mousemove {rectangle.X + rectangle.Width / 2} {rectangle.Y + rectangle.Height / 2} sleep 0.3 click 1"))
+        using (var click = Process.Start("xdotool", $"mousemove {rectangle.X + rectangle.Width / 2} {rectangle.Y + rectangle.Height / 2} click 1"))
             await click.WaitForExitAsync();
         await choose.WaitAsync(TimeSpan.FromSeconds(20));
 
@@ -101,7 +101,7 @@ public class XPathEditorTests(AtSpiHost host)
         editor.XPathSettings.Nodes[1].IsEnabled = false;
         var repair = editor.RepairElement.Execute().ToTask();
         await Task.Delay(1000);
-        using (var click = Process.Start("xdotool", $"mousemove {rectangle.X + rectangle.Width / 2} {rectangle.Y + rectangle.Height / 2} sleep 0.3 click 1"))
+        using (var click = Process.Start("xdotool", $"mousemove {rectangle.X + rectangle.Width / 2} {rectangle.Y + rectangle.Height / 2} click 1"))
             await click.WaitForExitAsync();
         await repair.WaitAsync(TimeSpan.FromSeconds(20));
         Assert.False(editor.XPathSettings.Nodes[1].IsEnabled);
