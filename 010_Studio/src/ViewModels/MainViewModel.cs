@@ -58,7 +58,7 @@ public class MainViewModel : ReactiveObject, IScreen
         var notOnWelcome = Router.CurrentViewModel.Select(vm => vm is not WelcomeScreen.WelcomeScreenViewModel);
         NavigateToWelcomeScreen = ReactiveCommand.CreateFromObservable(
             () => Router.Navigate.Execute(WelcomeScreenViewModel).Select(_ => Unit.Default), notOnWelcome);
-        ReturnToPreviousScreen = ReactiveCommand.Create(ClosePanelOrGoBack);
+        ReturnToPreviousScreen = ReactiveCommand.CreateFromTask(ClosePanelOrGoBack);
         Router.CurrentViewModel.Subscribe(vm => CanSave = CanSaveAs = vm is ProjectScreenViewModel);
         Save = ReactiveCommand.CreateFromObservable(() => ((ProjectScreenViewModel)Router.GetCurrentViewModel()!).Save.Execute(), this.WhenAnyValue(x => x.CanSave));
         SaveAs = ReactiveCommand.CreateFromObservable(() => ((ProjectScreenViewModel)Router.GetCurrentViewModel()!).SaveAs.Execute(), this.WhenAnyValue(x => x.CanSaveAs));
@@ -131,25 +131,27 @@ public class MainViewModel : ReactiveObject, IScreen
     public Interaction<Unit, Unit> ShowHotckeyInformation { get; } = new();
 
     /// <summary>
-    /// Opens a project or script file on a new project screen. The current project screen, if any, is asked first
-    /// whether its changes are saved; on cancel nothing opens.
+    /// Opens a project or script file on a new project screen, which takes the place of the open one (shown or under
+    /// the Welcome screen). That one is asked first whether its changes are saved; on cancel nothing opens.
     /// </summary>
     public async Task OpenProjectScreen(string path)
     {
-        if (Router.GetCurrentViewModel() is ProjectScreenViewModel current && !await current.SaveOrDiscardChanges.Execute())
+        if (Router.NavigationStack.OfType<ProjectScreenViewModel>().LastOrDefault() is { } current && !await current.SaveOrDiscardChanges.Execute())
         {
             return;
         }
 
         var screen = new ProjectScreenViewModel(this);
         screen.Open(path);
+        await Router.NavigateAndReset.Execute(WelcomeScreenViewModel);
         await Router.Navigate.Execute(screen);
     }
 
     /// <summary>
-    /// Esc: closes an open sliding panel, else goes back to the previous screen.
+    /// Esc: closes an open sliding panel, else goes back to the previous screen; the project screen asks first whether
+    /// its changes are saved, and stays on cancel.
     /// </summary>
-    private void ClosePanelOrGoBack()
+    private async Task ClosePanelOrGoBack()
     {
         if (AboutProductViewModel.IsShowed)
         {
@@ -159,9 +161,10 @@ public class MainViewModel : ReactiveObject, IScreen
         {
             SettingsScreenViewModel.IsShowed = false;
         }
-        else if (Router.NavigationStack.Count > 1)
+        else if (Router.NavigationStack.Count > 1
+                 && (Router.GetCurrentViewModel() is not ProjectScreenViewModel screen || await screen.SaveOrDiscardChanges.Execute()))
         {
-            Router.NavigateBack.Execute().Subscribe();
+            await Router.NavigateBack.Execute();
         }
     }
 }

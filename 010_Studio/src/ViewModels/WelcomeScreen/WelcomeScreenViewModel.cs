@@ -44,6 +44,7 @@ public class WelcomeScreenViewModel : ReactiveObject, IRoutableViewModel, IActiv
 
         OpenFile = ReactiveCommand.CreateFromTask(async () =>
         {
+            await ShowAsync();
             var path = await ShowSingleFileSelectionDialogInteraction.Handle(Unit.Default);
             if (!string.IsNullOrEmpty(path))
             {
@@ -125,14 +126,7 @@ public class WelcomeScreenViewModel : ReactiveObject, IRoutableViewModel, IActiv
     private async Task CreateFileAsync(Func<FileCreationHostViewModel, FileCreationHostViewModel> start)
     {
         var projectScreen = _main.Router.NavigationStack.OfType<ProjectScreenViewModel>().LastOrDefault();
-        if (_main.Router.GetCurrentViewModel() != this)
-        {
-            // The view shows the wizard once it is active again.
-            var activated = Activator.Activated.Take(1).ToTask();
-            await _main.Router.Navigate.Execute(this);
-            await activated;
-        }
-
+        await ShowAsync();
         var host = start(new FileCreationHostViewModel(_main._scriptTemplateManager, _main._projectTemplateManager, _settings,
             projectScreen?.ProjectTree?.Project.Directory));
         if (!await ShowFileCreationDialogInteraction.Handle(host) || host.CreatedFilePath is not { } path)
@@ -160,6 +154,17 @@ public class WelcomeScreenViewModel : ReactiveObject, IRoutableViewModel, IActiv
         }
 
         await Open(path);
+    }
+
+    /// <summary>Shows this screen over the current one: its view shows the file dialog and the wizard once it is active again.</summary>
+    private async Task ShowAsync()
+    {
+        if (_main.Router.GetCurrentViewModel() != this)
+        {
+            var activated = Activator.Activated.Take(1).ToTask();
+            await _main.Router.Navigate.Execute(this);
+            await activated;
+        }
     }
 
     /// <summary>

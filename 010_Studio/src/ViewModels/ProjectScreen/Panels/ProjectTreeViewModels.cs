@@ -19,7 +19,6 @@ public class ProjectTreeViewModel : ReactiveObject
     public ProjectTreeViewModel(RobotizationProject project, bool isNew = false)
     {
         Project = project;
-        IsChanged = isNew;
         _savedFilePath = isNew ? null : project.FilePath;
         project.Namespaces.CollectionChanged += (_, _) => IsChanged = true;
         Rebuild();
