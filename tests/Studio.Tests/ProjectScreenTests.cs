@@ -3,7 +3,9 @@ using System.Windows.Input;
 using System.Reactive.Linq;
 using ReactiveUI;
 using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Studio.Controls;
@@ -13,6 +15,7 @@ using Studio.Settings;
 using Studio.ViewModels;
 using Studio.ViewModels.ProjectScreen;
 using Studio.ViewModels.ProjectScreen.Panels;
+using Studio.ViewModels.WelcomeScreen;
 using VALVINOR.Logic;
 using VALVINOR.Logic.Savers;
 using Xunit;
@@ -130,8 +133,7 @@ public class ProjectScreenTests
             context.SetOutput(answer);
         });
 
-        // Nothing changed yet (the project file is new, so save it first): no question.
-        await screen.Save.Execute();
+        // A script opened and not edited (nor its new project) has no changes: no question.
         Assert.True(await screen.SaveOrDiscardChanges.Execute());
         Assert.Equal(0, asked);
 
@@ -157,6 +159,79 @@ public class ProjectScreenTests
         Assert.False(screen.HasChanges);
         window.Close();
         Assert.False(window.IsVisible);
+    }
+
+    private static async Task WaitUntil(Func<bool> done)
+    {
+        for (var i = 0; i < 100 && !done(); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(20);
+        }
+
+        Assert.True(done());
+    }
+
+    [AvaloniaFact]
+    public async Task Esc_on_the_project_screen_asks_and_stays_on_cancel_or_saves_and_goes_back()
+    {
+        var path = Path.Combine(CopySamples(), "main.evvivio");
+        var original = File.ReadAllText(path);
+        var (window, main, screen) = await OpenAsync(path);
+        var document = screen.ActiveDocument!;
+        document.SelectedStep = document.Script.RootStep.Childs[3];
+        await document.DeleteSelectedStep.Execute();
+        bool? answer = null;
+        var asked = 0;
+        using var handler = MessageInteractions.ConfirmSaveProjectChanges.RegisterHandler(context =>
+        {
+            asked++;
+            context.SetOutput(answer);
+        });
+
+        window.KeyPress(Key.Escape, RawInputModifiers.None, PhysicalKey.Escape, null);
+        await WaitUntil(() => asked == 1);
+        Dispatcher.UIThread.RunJobs();
+        Assert.Same(screen, main.Router.GetCurrentViewModel());
+        Assert.Equal(original, File.ReadAllText(path));
+
+        answer = true;
+        window.KeyPress(Key.Escape, RawInputModifiers.None, PhysicalKey.Escape, null);
+        await WaitUntil(() => main.Router.GetCurrentViewModel() is WelcomeScreenViewModel);
+        Assert.Equal(2, asked);
+        Assert.Equal(3, new FileSaver(path).ReadScript(out _)!.RootStep.Childs.Count);
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task Ctrl_O_on_the_project_screen_asks_about_the_open_project_and_opens_the_chosen_file_in_its_place()
+    {
+        var folder = CopySamples();
+        var path = Path.Combine(folder, "main.evvivio");
+        var original = File.ReadAllText(path);
+        var (window, main, screen) = await OpenAsync(path);
+        var document = screen.ActiveDocument!;
+        document.SelectedStep = document.Script.RootStep.Childs[3];
+        await document.DeleteSelectedStep.Execute();
+        var asked = 0;
+        using var discard = MessageInteractions.ConfirmSaveProjectChanges.RegisterHandler(c => { asked++; c.SetOutput(false); });
+        // The file dialog is the Welcome view's: its handler is registered as the view activates (after the view model
+        // does); this one comes after it, before the dialog is asked for.
+        var welcome = main.WelcomeScreenViewModel;
+        var second = Path.Combine(folder, "double.evvivio");
+        using var picked = welcome.Activator.Activated.Take(1).Subscribe(_ => Dispatcher.UIThread.Post(
+            () => welcome.ShowSingleFileSelectionDialogInteraction.RegisterHandler(c => c.SetOutput(second)), DispatcherPriority.Send));
+
+        window.KeyPress(Key.O, RawInputModifiers.Control, PhysicalKey.O, "o");
+        await WaitUntil(() => (main.Router.GetCurrentViewModel() as ProjectScreenViewModel)?.ActiveDocument?.Path == second);
+        Assert.Equal(1, asked);
+        Assert.Equal(original, File.ReadAllText(path));
+        // The old project is closed: under the new one lies the Welcome screen alone.
+        Assert.Equal(2, main.Router.NavigationStack.Count);
+        Assert.DoesNotContain(screen, main.Router.NavigationStack);
+        ApplicationSettings.Default.RecentFiles.Clear();
+        ApplicationSettings.Default.Save();
+        window.Close();
     }
 
     [AvaloniaFact]
