@@ -128,7 +128,7 @@ public class ProjectScreenTests
         var log = main.SelectedStep = main.Script.RootStep.Childs[1];
         await main.CopySelectedStep.Execute();
         // The clipboard holds the step as text, the form the shared buffer hands to another Studio.
-        Assert.Single(Assert.IsType<List<string>>(await SystemInteractions.GetClipboardData.Handle(DataFormats.CopyStepFormat)));
+        Assert.Single(Assert.IsType<List<string>>(await SystemInteractions.GetClipboardData.Handle(Studio.Project.Helpers.DataFormats.CopyStepFormat)));
 
         var other = screen.OpenScript(Path.Combine(folder, "double.evvivio"));
         other.SelectedStep = other.Script.RootStep.Childs[0];
