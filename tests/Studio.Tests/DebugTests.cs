@@ -4,6 +4,7 @@ using Avalonia.VisualTree;
 using ReactiveUI;
 using System.Reactive.Linq;
 using Studio.Notifications;
+using Studio.Settings;
 using Studio.ViewModels.ProjectScreen;
 using Studio.ViewModels.ProjectScreen.Panels;
 using Studio.ViewModels.ProjectScreen.Panels.Notifications;
@@ -94,6 +95,27 @@ public class DebugTests
         run.Stop.Execute().Subscribe();
         WaitFor(() => !run.IsRunning);
         Assert.DoesNotContain(run.Log.Logs, l => l.Message.StartsWith("sum of"));
+    }
+
+    [AvaloniaFact]
+    public void With_log_clearing_on_a_new_run_empties_the_log_first()
+    {
+        var script = ReadSample();
+        var run = new ScriptRunViewModel(() => script, new StudioNotificationManager(), (_, _) => { });
+        ApplicationSettings.Default.LogClearingMode = LogClearingMode.OnNewDebug;
+        try
+        {
+            run.Run.Execute().Subscribe();
+            WaitFor(() => !run.IsRunning);
+            run.Run.Execute().Subscribe();
+            WaitFor(() => !run.IsRunning);
+        }
+        finally
+        {
+            ApplicationSettings.Default.LogClearingMode = LogClearingMode.Disabled;
+        }
+
+        Assert.Equal(new[] { "sum of 1..3 = 6", "double: 12", "result = 12" }, run.Log.Logs.Select(l => l.Message));
     }
 
     [AvaloniaFact]

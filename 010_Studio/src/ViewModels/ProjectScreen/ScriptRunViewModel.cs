@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using Avalonia.Threading;
 using ReactiveUI;
 using Studio.Notifications;
+using Studio.Settings;
 using Studio.ViewModels.ProjectScreen.Panels;
 using VALVINOR.Engine;
 using VALVINOR.Logic;
@@ -92,6 +93,11 @@ public class ScriptRunViewModel : ReactiveObject
         if (script is null)
         {
             return;
+        }
+
+        if (ApplicationSettings.Default.LogClearingMode == LogClearingMode.OnNewDebug)
+        {
+            Log.Logs.Clear();
         }
 
         var manager = _manager = new ExecutionManager { Directory = Path.GetDirectoryName(script.Path) };
