@@ -69,6 +69,7 @@ public class App : Application
 
         ApplicationSettings.TryLoad(out var settings);
         StudioLogging.Configure();
+        settings.SettingsUpdated += (_, _) => StudioLogging.Configure();
 
         // The language setting is cast straight to a culture identifier. It is set before any view
         // is built so localized strings resolve in that language.
