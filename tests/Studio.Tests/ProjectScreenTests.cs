@@ -81,6 +81,35 @@ public class ProjectScreenTests
     }
 
     [AvaloniaFact]
+    public async Task With_autosave_on_a_changed_script_is_saved_after_the_interval()
+    {
+        var path = Path.Combine(CopySamples(), "main.evvivio");
+        var (window, _, screen) = await OpenAsync(path);
+        var document = screen.ActiveDocument!;
+        document.SelectedStep = document.Script.RootStep.Childs[3];
+        await document.DeleteSelectedStep.Execute();
+        ApplicationSettings.Default.EnableAutoSave = true;
+        ApplicationSettings.Default.AutoSaveIntervalSeconds = 2;
+        try
+        {
+            var until = DateTime.Now.AddSeconds(20);
+            while (document.IsChanged && DateTime.Now < until)
+            {
+                Dispatcher.UIThread.RunJobs();
+                Thread.Sleep(50);
+            }
+        }
+        finally
+        {
+            ApplicationSettings.Default.EnableAutoSave = false;
+        }
+
+        Assert.False(document.IsChanged);
+        Assert.Equal(3, new FileSaver(path).ReadScript(out _)!.RootStep.Childs.Count);
+        window.Close();
+    }
+
+    [AvaloniaFact]
     public async Task Script_tree_copies_pastes_deletes_and_keeps_steps_in_place()
     {
         var (window, _, screen) = await OpenAsync(Path.Combine(CopySamples(), "main.evvivio"));

@@ -1,10 +1,12 @@
 using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Reactive.Linq;
+using Avalonia.Threading;
 using ReactiveUI;
 using Studio.Helpers;
 using Studio.Interactions;
 using Studio.Project;
+using Studio.Settings;
 using Studio.Notifications;
 using Studio.ViewModels.ProjectScreen.Panels;
 using Studio.ViewModels.ProjectScreen.Panels.Enums;
@@ -87,6 +89,18 @@ public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
             }
         });
         Save = ReactiveCommand.Create(SaveAll);
+        // Autosave: while the setting is on, this screen's changes are saved, as Save does, every interval it names.
+        var autoSaveSeconds = 0;
+        Observable.Interval(TimeSpan.FromSeconds(1)).Subscribe(_ => Dispatcher.UIThread.Post(() =>
+        {
+            var settings = ApplicationSettings.Default;
+            autoSaveSeconds = settings.EnableAutoSave && HostScreen.Router.GetCurrentViewModel() == this ? autoSaveSeconds + 1 : 0;
+            if (autoSaveSeconds >= settings.AutoSaveIntervalSeconds)
+            {
+                autoSaveSeconds = 0;
+                SaveAll();
+            }
+        }));
         SaveAs = ReactiveCommand.CreateFromTask(async () =>
         {
             var path = await ShowSaveFileDialog.Handle(ActiveDocument!.Path ?? ActiveDocument.Name + FileExtensions.Evvivio);
