@@ -333,6 +333,14 @@ public class App : Application
                 .Do(interaction.SetOutput);
         });
 
+        MessageInteractions.ConfirmContinueAfterScriptException.RegisterHandler(interaction =>
+        {
+            return Observable.FromAsync(() => MessageBoxes.ShowAsync(MainWindow, string.Format(Messages.MessageBox_PauseOnScriptException_Question, interaction.Input), UIElements.MessageBoxes_ConfirmAction, ButtonEnum.YesNo))
+                .SubscribeOn(RxApp.MainThreadScheduler)
+                .Select(result => result == ButtonResult.Yes)
+                .Do(interaction.SetOutput);
+        });
+
         MessageInteractions.ConfirmOpeningTemporaryFile.RegisterHandler(interaction =>
         {
             return Observable

@@ -3,6 +3,7 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using ReactiveUI;
 using System.Reactive.Linq;
+using Studio.Interactions;
 using Studio.Notifications;
 using Studio.Settings;
 using Studio.ViewModels.ProjectScreen;
@@ -13,6 +14,7 @@ using Studio.ViewModels;
 using Studio.ViewModels.ProjectScreen.Tools;
 using Studio.Views.ProjectScreen.Panels;
 using VALVINOR.Core;
+using VALVINOR.Engine.Enums;
 using VALVINOR.Logic;
 using VALVINOR.Logic.Savers;
 using Xunit;
@@ -141,6 +143,51 @@ public class DebugTests
         item.ExecuteActionCommand.Execute().Subscribe();
         Assert.Same(assign, Assert.Single(shown));
         Assert.Empty(panel.Notifications);
+    }
+
+    [AvaloniaFact]
+    public void With_pause_on_exception_a_failing_step_pauses_the_run_asks_and_stops_or_goes_on_as_set()
+    {
+        var script = ReadSample();
+        var assign = script.RootStep.Childs[0].Childs[0];
+        assign.PropertyValues.Single(v => v.PropertyName == "Value").Expression = "sum / (i - i)";
+        var shown = new List<AbstractStep>();
+        var run = new ScriptRunViewModel(() => script, new StudioNotificationManager(), (_, step) => shown.Add(step));
+        var answers = new System.Reactive.Subjects.Subject<bool>();
+        string? question = null;
+        using var handler = MessageInteractions.ConfirmContinueAfterScriptException.RegisterHandler(context =>
+        {
+            question = context.Input;
+            return answers.Take(1).Do(context.SetOutput);
+        });
+        var settings = ApplicationSettings.Default;
+        settings.PauseOnScriptException = PauseOnScriptExceptionMode.Unhandled;
+        try
+        {
+            // Ask, answered No: the run waits on the step, then stops without going on to the error's end.
+            run.Run.Execute().Subscribe();
+            WaitFor(() => question != null);
+            Assert.True(run.IsPaused);
+            Assert.Same(assign, run.CurrentStep);
+            Assert.Same(assign, shown.Last());
+            Assert.Contains("divide by zero", question);
+            answers.OnNext(false);
+            WaitFor(() => !run.IsRunning);
+            Assert.Empty(run.Log.Logs);
+
+            // Continue: the run goes on by itself, and the error ends it as without the pause.
+            settings.PauseOnScriptExceptionHandlingMode = PauseOnScriptExceptionHandlingMode.Continue;
+            question = null;
+            run.Run.Execute().Subscribe();
+            WaitFor(() => !run.IsRunning);
+            Assert.Null(question);
+            Assert.Same(assign, run.Log.Logs.Last().Step);
+        }
+        finally
+        {
+            settings.PauseOnScriptException = PauseOnScriptExceptionMode.Disabled;
+            settings.PauseOnScriptExceptionHandlingMode = PauseOnScriptExceptionHandlingMode.Ask;
+        }
     }
 
     [AvaloniaFact]

@@ -27,6 +27,9 @@ public static class MessageInteractions
 
     public static Interaction<Unit, bool?> ConfirmSaveProjectChanges { get; } = new();
 
+    /// <summary>Input: the error a run paused on; output: true to go on with the run, false to stop it.</summary>
+    public static Interaction<string, bool> ConfirmContinueAfterScriptException { get; } = new();
+
     /// <summary>Input: the temporary file found beside a file being opened.</summary>
     public static Interaction<string, bool?> ConfirmOpeningTemporaryFile { get; } = new();
 

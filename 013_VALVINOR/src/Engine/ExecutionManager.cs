@@ -33,6 +33,12 @@ public class ExecutionManager
     /// <summary>An error of the engine outside the steps (loading, parameters); the run ends.</summary>
     public event ExceptionEventHandler? OnRuntimeException;
 
+    /// <summary>
+    /// Raised on the run's thread when a step fails, before its error goes on; the flag is true when the script handles
+    /// it (a retry, a TryCatch or a TryFix). A handler may hold the thread, to pause the run on the error.
+    /// </summary>
+    public event Action<ScriptExceptionInfo, bool>? OnStepException;
+
     /// <summary>The script's log lines (WriteLog) and, with the detail log, handled errors.</summary>
     public event System.EventHandler<LogEventInfo>? OnLog;
 
@@ -100,6 +106,7 @@ public class ExecutionManager
         };
         runtimer.OnLog += (sender, e) => OnLog?.Invoke(this, e);
         runtimer.OnCurrentStep += (sender, e) => OnStepStarted?.Invoke((AbstractStep)sender!);
+        runtimer.OnScriptException += (info, e) => OnStepException?.Invoke(info, e.IsHandled);
         runtimer.OnBreakpoint += (sender, e) => OnBreakpoint?.Invoke((AbstractStep)sender!);
         runtimer.OnScriptStarted += (sender, e) => OnScriptStarted?.Invoke(this, new ExecutionManagerScriptEvenArgs(e.FilePath, e.Script));
         runtimer.OnScriptFinished += (sender, e) => OnScriptFinished?.Invoke(this, new ExecutionManagerScriptEvenArgs(e.FilePath, e.Script));

@@ -9,10 +9,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using Avalonia.Threading;
 using ReactiveUI;
+using Studio.Interactions;
 using Studio.Notifications;
 using Studio.Settings;
 using Studio.ViewModels.ProjectScreen.Panels;
 using VALVINOR.Engine;
+using VALVINOR.Engine.Enums;
 using VALVINOR.Logic;
 
 namespace Studio.ViewModels.ProjectScreen;
@@ -118,6 +120,7 @@ public class ScriptRunViewModel : ReactiveObject
             _skipOne = true;
             OnUi(() => ShowPaused(step));
         };
+        manager.OnStepException += PauseOnException;
         manager.OnScriptException += info => OnUi(() => ShowError(script, info));
         manager.OnRuntimeException += info => OnUi(() => ShowError(script, info));
         try
@@ -159,6 +162,47 @@ public class ScriptRunViewModel : ReactiveObject
         }
 
         OnUi(() => CurrentStep = step);
+    }
+
+    // Runs on the engine's thread when a step fails. With the setting on (for every error, or for those the script
+    // doesn't handle), the run pauses on the failing step as at a breakpoint, then asks whether to go on, goes on (the
+    // error takes its way) or stops, as the handling setting says.
+    private void PauseOnException(ScriptExceptionInfo info, bool handled)
+    {
+        var settings = ApplicationSettings.Default;
+        if (info.Step is not { } step || settings.PauseOnScriptException == PauseOnScriptExceptionMode.Disabled
+            || (handled && settings.PauseOnScriptException == PauseOnScriptExceptionMode.Unhandled))
+        {
+            return;
+        }
+
+        _resume.Reset();
+        OnUi(() =>
+        {
+            ShowPaused(step);
+            var goOn = settings.PauseOnScriptExceptionHandlingMode switch
+            {
+                PauseOnScriptExceptionHandlingMode.Ask => MessageInteractions.ConfirmContinueAfterScriptException
+                    .Handle($"{step.Title}: {info.Exception.Message}"),
+                var mode => Observable.Return(mode == PauseOnScriptExceptionHandlingMode.Continue),
+            };
+            goOn.Subscribe(answer =>
+            {
+                if (answer)
+                {
+                    Resume(false);
+                }
+                else
+                {
+                    StopRun();
+                }
+            });
+        });
+        _resume.Wait();
+        if (_stopping)
+        {
+            throw new OperationCanceledException();
+        }
     }
 
     private void ShowPaused(AbstractStep step)
