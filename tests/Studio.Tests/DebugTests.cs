@@ -140,6 +140,7 @@ public class DebugTests
         Assert.Equal(StudioNotificationType.Error, item.Type);
         Assert.Equal(error.Message, item.Message);
 
+        shown.Clear(); // the steps the run showed while highlighting
         item.ExecuteActionCommand.Execute().Subscribe();
         Assert.Same(assign, Assert.Single(shown));
         Assert.Empty(panel.Notifications);

@@ -105,7 +105,15 @@ public class ExecutionManager
             IsDetailLog = isDetailLog
         };
         runtimer.OnLog += (sender, e) => OnLog?.Invoke(this, e);
-        runtimer.OnCurrentStep += (sender, e) => OnStepStarted?.Invoke((AbstractStep)sender!);
+        var highlite = Locator.Current.GetService<IDebugHighliteInfo>();
+        runtimer.OnCurrentStep += (sender, e) =>
+        {
+            OnStepStarted?.Invoke((AbstractStep)sender!);
+            if (highlite is { EnableHighliteOnDebug: true })
+            {
+                cancellation.Token.WaitHandle.WaitOne(highlite.HighlitingMilleconds);
+            }
+        };
         runtimer.OnScriptException += (info, e) => OnStepException?.Invoke(info, e.IsHandled);
         runtimer.OnBreakpoint += (sender, e) => OnBreakpoint?.Invoke((AbstractStep)sender!);
         runtimer.OnScriptStarted += (sender, e) => OnScriptStarted?.Invoke(this, new ExecutionManagerScriptEvenArgs(e.FilePath, e.Script));

@@ -161,7 +161,15 @@ public class ScriptRunViewModel : ReactiveObject
             }
         }
 
-        OnUi(() => CurrentStep = step);
+        OnUi(() =>
+        {
+            CurrentStep = step;
+            // With highlighting while debugging on, the running step is shown selected (the engine holds it a while).
+            if (ApplicationSettings.Default.EnableHighliteOnDebug && IsRunning && step.RootStep == _script()?.RootStep)
+            {
+                _navigateToStep(_script()!, step);
+            }
+        });
     }
 
     // Runs on the engine's thread when a step fails. With the setting on (for every error, or for those the script
