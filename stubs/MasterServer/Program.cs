@@ -164,7 +164,7 @@ app.MapGet("/api/Projects/{id}", (string id, Projects projects) => projects.Get(
 app.MapPost("/api/Projects", (NewProject project, Projects projects) => string.IsNullOrWhiteSpace(project.Name)
     ? Results.Text("A name is required.", statusCode: StatusCodes.Status400BadRequest)
     : Results.Json(projects.Create(project.Name, project.Description, project.Type ?? "Project")));
-// Multipart form: file (the zip), version, description, isActual.
+// Multipart form: file (a zip, or a .nupkg by its name), version, description, isActual.
 app.MapPost("/api/Projects/{id}/Versions", async (string id, HttpRequest request, Projects projects) =>
 {
     IFormCollection form = await request.ReadFormAsync();
@@ -172,7 +172,7 @@ app.MapPost("/api/Projects/{id}/Versions", async (string id, HttpRequest request
         return Results.Text("A file and a version are required.", statusCode: StatusCodes.Status400BadRequest);
     using var bytes = new MemoryStream();
     await file.CopyToAsync(bytes);
-    string? error = projects.AddVersion(id, number, form["description"], bool.TryParse(form["isActual"], out bool actual) && actual, bytes.ToArray());
+    string? error = projects.AddVersion(id, number, form["description"], bool.TryParse(form["isActual"], out bool actual) && actual, bytes.ToArray(), file.FileName);
     return error is null ? Results.Json(projects.Get(id)) : Results.Text(error, statusCode: StatusCodes.Status409Conflict);
 }).DisableAntiforgery();
 app.MapGet("/api/Projects/{id}/Versions/{version}/File", (string id, string version, Projects projects) => projects.File(id, version) is { } file

@@ -144,6 +144,33 @@ public sealed class MasterTests : IDisposable
     }
 
     [AvaloniaFact]
+    public async Task With_the_nupkg_format_the_project_uploads_as_a_package_named_and_versioned_as_the_Master_project()
+    {
+        Connect();
+        var folder = NewProjectFolder();
+        var screen = await OpenProject(Path.Combine(folder, "main.evvivio"));
+        var api = UserConnection.Instance.Projects;
+        var project = Wait(api.CreateProjectAsync("Bills", null, MasterProjectType.Project));
+        var upload = new ProjectTreeUploadContentViewModel(screen.ProjectTreePanel, UserConnection.Instance, folder, project.Id, null)
+            { NewProjectVersionText = "1.2", TargetProjectName = "Bills" };
+        ApplicationSettings.Default.UploadMasterFormatArchive = UploadMasterFormatArchive.Nupkg;
+        try
+        {
+            Wait(upload.UploadProject.Execute().ToTask());
+        }
+        finally
+        {
+            ApplicationSettings.Default.UploadMasterFormatArchive = UploadMasterFormatArchive.Zip;
+        }
+
+        var target = Directory.CreateTempSubdirectory("studio-nupkg-").FullName;
+        Wait(api.DownloadAsync(project.Id, "1.2", target));
+        Assert.True(File.Exists(Path.Combine(target, "main.evvivio")));
+        var metadata = System.Xml.Linq.XDocument.Load(Path.Combine(target, "Bills.nuspec")).Root!.Elements().Single().Elements();
+        Assert.Equal(new[] { "Bills", "1.2" }, metadata.Where(e => e.Name.LocalName is "id" or "version").Select(e => e.Value));
+    }
+
+    [AvaloniaFact]
     public async Task The_project_tree_saves_user_templates_on_the_Master_and_locally_and_the_wizard_lists_them()
     {
         Connect();

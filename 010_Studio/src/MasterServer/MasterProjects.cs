@@ -1,6 +1,8 @@
 using System.IO.Compression;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using System.Xml.Linq;
+using Studio.Settings;
 
 namespace Studio.MasterServer;
 
@@ -26,7 +28,7 @@ public sealed record MasterProjectVersion(string Version, string Description, bo
 
 /// <summary>
 /// The Master's project routes (/api/Projects), over the connection's address and token: list, create, upload a
-/// version (a zip of the project folder) and download one into a folder.
+/// version (a zip or a .nupkg of the project folder) and download one into a folder.
 /// </summary>
 public sealed class MasterProjectApi
 {
@@ -49,8 +51,13 @@ public sealed class MasterProjectApi
         await ReadAsync<MasterProject>(await _httpClient.PostAsync(ProjectsUrl,
             JsonContent.Create(new { Name = name, Description = description, Type = type.ToString() }), cancellationToken), cancellationToken);
 
-    /// <summary>Uploads the folder (or one file) as a new version; the Master refuses a version not above its latest.</summary>
-    public async Task<MasterProject> UploadAsync(string id, string path, Version version, string description, bool isActual, CancellationToken cancellationToken = default)
+    /// <summary>
+    /// Uploads the folder (or one file) as a new version; the Master refuses a version not above its latest. As a
+    /// <see cref="UploadMasterFormatArchive.Nupkg"/> the zip also holds, at its root, the package's manifest
+    /// (<c>name.nuspec</c>) with <paramref name="name"/> (the Master project's) as its id and the version.
+    /// </summary>
+    public async Task<MasterProject> UploadAsync(string id, string path, Version version, string description, bool isActual, CancellationToken cancellationToken = default,
+        UploadMasterFormatArchive format = UploadMasterFormatArchive.Zip, string name = null)
     {
         using var zip = new MemoryStream();
         if (Directory.Exists(path))
@@ -58,9 +65,20 @@ public sealed class MasterProjectApi
         else
             using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
                 archive.CreateEntryFromFile(path, Path.GetFileName(path));
+        var nupkg = format == UploadMasterFormatArchive.Nupkg;
+        if (nupkg)
+        {
+            XNamespace ns = "http://schemas.microsoft.com/packaging/2013/05/nuspec.xsd";
+            using var archive = new ZipArchive(zip, ZipArchiveMode.Update, true);
+            using var manifest = archive.CreateEntry(name + ".nuspec").Open();
+            new XDocument(new XElement(ns + "package", new XElement(ns + "metadata",
+                new XElement(ns + "id", name), new XElement(ns + "version", version), new XElement(ns + "authors", name),
+                new XElement(ns + "description", string.IsNullOrEmpty(description) ? name : description)))).Save(manifest);
+        }
+
         using var form = new MultipartFormDataContent
         {
-            { new ByteArrayContent(zip.ToArray()), "file", "project.zip" },
+            { new ByteArrayContent(zip.ToArray()), "file", nupkg ? $"{name}.{version}.nupkg" : "project.zip" },
             { new StringContent(version.ToString()), "version" },
             { new StringContent(description ?? string.Empty), "description" },
             { new StringContent(isActual.ToString()), "isActual" }

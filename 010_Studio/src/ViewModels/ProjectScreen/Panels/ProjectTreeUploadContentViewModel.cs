@@ -1,6 +1,7 @@
 using System.Reactive;
 using System.Reactive.Linq;
 using ReactiveUI;
+using Studio.Settings;
 using Studio.Interactions;
 using Studio.MasterServer;
 
@@ -55,7 +56,7 @@ public class ProjectTreeUploadContentViewModel : ReactiveObject, IRoutableViewMo
             .ToProperty(this, x => x.InvalidUploadReason);
         UploadProject = ReactiveCommand.CreateFromObservable(() => Observable
             .StartAsync(token => _connection.Projects.UploadAsync(TargetProjectId, _projectDirectory, Version.Parse(NewProjectVersionText),
-                NewProjectDescriptionText, NewProjectIsActual, token))
+                NewProjectDescriptionText, NewProjectIsActual, token, ApplicationSettings.Default.UploadMasterFormatArchive, TargetProjectName))
             .TakeUntil(CancelUpload)
             .ObserveOn(RxApp.MainThreadScheduler)
             .Do(ShowTarget)
