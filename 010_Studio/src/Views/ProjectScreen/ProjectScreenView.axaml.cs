@@ -9,6 +9,7 @@ using Avalonia.ReactiveUI;
 using ReactiveUI;
 using Studio.Controls;
 using Studio.Helpers;
+using Studio.Settings;
 using Studio.ViewModels.ProjectScreen;
 using Studio.ViewModels.ProjectScreen.Tools;
 using Studio.Views.ProjectScreen.Documents;
@@ -83,6 +84,39 @@ public partial class ProjectScreenView : ReactiveUserControl<ProjectScreenViewMo
                 .Select(e => (e.EventArgs.Dockable as StudioDockDocument)?.Tag as ScriptDocumentViewModel)
                 .Where(document => document != null)
                 .Subscribe(document => viewModel.ActiveDocument = document)
+                .DisposeWith(d);
+
+            // Collapse the Studio: while a run goes on (not paused), the main window is minimized or hidden, as set,
+            // and comes back as it was when the run pauses or ends.
+            WindowState? restoreState = null;
+            viewModel.WhenAnyValue(vm => vm.Run.IsRunning, vm => vm.Run.IsPaused, (running, paused) => running && !paused)
+                .Subscribe(collapse =>
+                {
+                    var mode = ApplicationSettings.Default.CollapseMode;
+                    if (TopLevel.GetTopLevel(this) is not Window window)
+                    {
+                        return;
+                    }
+
+                    if (collapse && restoreState == null && mode != CollapseMode.None)
+                    {
+                        restoreState = window.WindowState;
+                        if (mode == CollapseMode.Hide)
+                        {
+                            window.Hide();
+                        }
+                        else
+                        {
+                            window.WindowState = WindowState.Minimized;
+                        }
+                    }
+                    else if (!collapse && restoreState is { } state)
+                    {
+                        restoreState = null;
+                        window.Show();
+                        window.WindowState = state;
+                    }
+                })
                 .DisposeWith(d);
 
             viewModel.ShowSaveFileDialog.RegisterHandler(async context =>
