@@ -194,7 +194,8 @@ public class ScriptRunViewModel : ReactiveObject
                     .Handle($"{step.Title}: {info.Exception.Message}"),
                 var mode => Observable.Return(mode == PauseOnScriptExceptionHandlingMode.Continue),
             };
-            goOn.Subscribe(answer =>
+            // The answer is acted on after the message box has closed (from within its closing, the resume was lost).
+            goOn.Subscribe(answer => OnUi(() =>
             {
                 if (answer)
                 {
@@ -204,7 +205,7 @@ public class ScriptRunViewModel : ReactiveObject
                 {
                     StopRun();
                 }
-            });
+            }));
         });
         _resume.Wait();
         if (_stopping)
