@@ -14,6 +14,8 @@ using Studio.ViewModels.ProjectScreen.Panels.Notifications;
 using Studio.ViewModels.ProjectScreen.Search.Result;
 using Splat;
 using VALVINOR.Engine;
+using VALVINOR.Engine.Enums;
+using VALVINOR.Enums;
 using VALVINOR.Logic;
 using Studio.ViewModels.ProjectScreen.Panels.Activities;
 
@@ -27,6 +29,7 @@ namespace Studio.ViewModels.ProjectScreen;
 public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
 {
     private static readonly string[] EngineNamespaces = Coder.DefaultNamespaces.ToArray();
+    private readonly IStudioNotificationManager _notifications;
     private ProjectTreeViewModel? _projectTree;
     private ScriptDocumentViewModel? _activeDocument;
     private object? _activityPanel, _stepPropertiesPanel, _variablesPanel, _userVariablesPanel, _parametersPanel,
@@ -36,7 +39,7 @@ public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
     {
         HostScreen = hostScreen;
         ProjectTreePanel = new ProjectTreePanelViewModel(this);
-        var notifications = Locator.Current.GetService<IStudioNotificationManager>() ?? new StudioNotificationManager();
+        var notifications = _notifications = Locator.Current.GetService<IStudioNotificationManager>() ?? new StudioNotificationManager();
         Run = new ScriptRunViewModel(() => ActiveDocument?.Script, notifications, NavigateToStep);
         LogPanel = Run.Log;
         ContextVariablesPanel = Run.ContextVariables;
@@ -94,7 +97,7 @@ public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
         Observable.Interval(TimeSpan.FromSeconds(1)).Subscribe(_ => Dispatcher.UIThread.Post(() =>
         {
             var settings = ApplicationSettings.Default;
-            autoSaveSeconds = settings.EnableAutoSave && HostScreen.Router.GetCurrentViewModel() == this ? autoSaveSeconds + 1 : 0;
+            autoSaveSeconds = settings.EnableAutoSave && HostScreen?.Router.GetCurrentViewModel() == this ? autoSaveSeconds + 1 : 0;
             if (autoSaveSeconds >= settings.AutoSaveIntervalSeconds)
             {
                 autoSaveSeconds = 0;
@@ -244,10 +247,65 @@ public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
         {
             document = ScriptDocumentViewModel.Open(path, this);
             Documents.Add(document);
+            if (ApplicationSettings.Default.EnableAutoProjectAnalysis)
+            {
+                Analyse(document.Script);
+            }
         }
 
         ActiveDocument = document;
         return document;
+    }
+
+    /// <summary>
+    /// Project analysis: the expressions of an opened script are compiled in the background, as the property editor
+    /// checks them (the script's parameters and variables as the context); each one's errors are kept on its property
+    /// and listed in the notifications, whose action shows the step.
+    /// </summary>
+    private void Analyse(Script script)
+    {
+        var context = new ExecutionManager().Context; // an empty context (only the engine constructs one)
+        foreach (var parameter in script.Params)
+        {
+            context.Add(parameter.Name, script.Name ?? "", DataElementType.Parameter, parameter.Type ?? typeof(object));
+        }
+
+        foreach (var variable in script.Variables.Where(v => context[v.Name] is null))
+        {
+            context.Add(variable.Name, script.Name ?? "", DataElementType.Variable, variable.Type ?? typeof(object));
+        }
+
+        // The variables that out-values create for their children (a loop's index) are known to the expressions too.
+        var steps = BreakpointsPanelViewModel.Descendants(script.RootStep).ToList();
+        foreach (var value in steps.SelectMany(step => step.PropertyValues)
+                     .Where(v => v.Property is { IsOut: true, OnlyForChild: true } && context[v.Expression ?? ""] is null && !string.IsNullOrWhiteSpace(v.Expression)))
+        {
+            context.Add(value.Expression!.Trim(), script.Name ?? "", DataElementType.Variable, value.Property.Type ?? typeof(object));
+        }
+
+        var expressions = steps
+            .SelectMany(step => step.PropertyValues
+                .Where(v => v.DataType == StepPropertyValueDataType.Expression && v.Property is { IsOut: false } && !string.IsNullOrWhiteSpace(v.Expression))
+                .Select(value => (step, value, text: value.Expression!)))
+            .ToList();
+        Task.Run(() => expressions
+                .Select(e => (e.step, e.value, errors: Editors.ExpressionPropertyEditorViewModel.Check(e.text, false, context, script.Namespaces)))
+                .Where(e => e.errors.Count > 0)
+                .ToList())
+            .ContinueWith(found => Dispatcher.UIThread.Post(() =>
+            {
+                foreach (var (step, value, errors) in found.Result)
+                {
+                    value.Errors.Clear();
+                    foreach (var error in errors)
+                    {
+                        value.Errors.Add(error);
+                    }
+
+                    _notifications.Notify(new StudioNotification(StudioNotificationType.Error, $"{step.Title}: {errors[0]}",
+                        () => NavigateToStep(script, step)));
+                }
+            }), TaskContinuationOptions.OnlyOnRanToCompletion);
     }
 
     private void SaveAll()

@@ -114,6 +114,8 @@ public partial class ProjectScreenView : ReactiveUserControl<ProjectScreenViewMo
                     {
                         restoreState = null;
                         window.Show();
+                        // Set again: a hidden window may have lost its state with the window manager.
+                        window.WindowState = WindowState.Normal;
                         window.WindowState = state;
                     }
                 })
