@@ -69,6 +69,7 @@ public class App : Application
 
         ApplicationSettings.TryLoad(out var settings);
         StudioLogging.Configure();
+        settings.SettingsUpdated += (_, _) => StudioLogging.Configure();
 
         // The language setting is cast straight to a culture identifier. It is set before any view
         // is built so localized strings resolve in that language.
@@ -329,6 +330,14 @@ public class App : Application
             return Observable.FromAsync(() => MessageBoxes.ShowAsync(MainWindow, Messages.MessageBox_MainWindowClosing, UIElements.MessageBoxes_ConfirmAction, ButtonEnum.YesNoCancel))
                 .SubscribeOn(RxApp.MainThreadScheduler)
                 .Select(ToConfirmationResult)
+                .Do(interaction.SetOutput);
+        });
+
+        MessageInteractions.ConfirmContinueAfterScriptException.RegisterHandler(interaction =>
+        {
+            return Observable.FromAsync(() => MessageBoxes.ShowAsync(MainWindow, string.Format(Messages.MessageBox_PauseOnScriptException_Question, interaction.Input), UIElements.MessageBoxes_ConfirmAction, ButtonEnum.YesNo))
+                .SubscribeOn(RxApp.MainThreadScheduler)
+                .Select(result => result == ButtonResult.Yes)
                 .Do(interaction.SetOutput);
         });
 

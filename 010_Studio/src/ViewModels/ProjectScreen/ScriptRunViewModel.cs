@@ -9,9 +9,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using Avalonia.Threading;
 using ReactiveUI;
+using Studio.Interactions;
 using Studio.Notifications;
+using Studio.Settings;
 using Studio.ViewModels.ProjectScreen.Panels;
 using VALVINOR.Engine;
+using VALVINOR.Engine.Enums;
 using VALVINOR.Logic;
 
 namespace Studio.ViewModels.ProjectScreen;
@@ -101,6 +104,11 @@ public class ScriptRunViewModel : ReactiveObject
             parameter.Value = null;
         }
 
+        if (ApplicationSettings.Default.LogClearingMode == LogClearingMode.OnNewDebug)
+        {
+            Log.Logs.Clear();
+        }
+
         var manager = _manager = new ExecutionManager { Directory = Path.GetDirectoryName(script.Path) };
         _breakOnNextStep = _skipOne = _stopping = false;
         _resume.Set();
@@ -119,6 +127,7 @@ public class ScriptRunViewModel : ReactiveObject
             _skipOne = true;
             OnUi(() => ShowPaused(step));
         };
+        manager.OnStepException += PauseOnException;
         manager.OnScriptException += info => OnUi(() => ShowError(script, info));
         manager.OnRuntimeException += info => OnUi(() => ShowError(script, info));
         try
@@ -159,7 +168,57 @@ public class ScriptRunViewModel : ReactiveObject
             }
         }
 
-        OnUi(() => CurrentStep = step);
+        OnUi(() =>
+        {
+            CurrentStep = step;
+            // With highlighting while debugging on, the running step is shown selected (the engine holds it a while).
+            if (ApplicationSettings.Default.EnableHighliteOnDebug && IsRunning && step.RootStep == _script()?.RootStep)
+            {
+                _navigateToStep(_script()!, step);
+            }
+        });
+    }
+
+    // Runs on the engine's thread when a step fails. With the setting on (for every error, or for those the script
+    // doesn't handle), the run pauses on the failing step as at a breakpoint, then asks whether to go on, goes on (the
+    // error takes its way) or stops, as the handling setting says.
+    private void PauseOnException(ScriptExceptionInfo info, bool handled)
+    {
+        var settings = ApplicationSettings.Default;
+        if (info.Step is not { } step || settings.PauseOnScriptException == PauseOnScriptExceptionMode.Disabled
+            || (handled && settings.PauseOnScriptException == PauseOnScriptExceptionMode.Unhandled))
+        {
+            return;
+        }
+
+        _resume.Reset();
+        OnUi(() =>
+        {
+            ShowPaused(step);
+            var goOn = settings.PauseOnScriptExceptionHandlingMode switch
+            {
+                PauseOnScriptExceptionHandlingMode.Ask => MessageInteractions.ConfirmContinueAfterScriptException
+                    .Handle($"{step.Title}: {info.Exception.Message}"),
+                var mode => Observable.Return(mode == PauseOnScriptExceptionHandlingMode.Continue),
+            };
+            // The answer is acted on after the message box has closed (from within its closing, the resume was lost).
+            goOn.Subscribe(answer => OnUi(() =>
+            {
+                if (answer)
+                {
+                    Resume(false);
+                }
+                else
+                {
+                    StopRun();
+                }
+            }));
+        });
+        _resume.Wait();
+        if (_stopping)
+        {
+            throw new OperationCanceledException();
+        }
     }
 
     private void ShowPaused(AbstractStep step)
