@@ -289,7 +289,7 @@ public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
                 .Select(value => (step, value, text: value.Expression!)))
             .ToList();
         Task.Run(() => expressions
-                .Select(e => (e.step, e.value, errors: Editors.ExpressionPropertyEditorViewModel.Check(e.text, false, context, script.Namespaces)))
+                .Select(e => (e.step, e.value, errors: Editors.ExpressionPropertyEditorViewModel.Check(e.text, false, context, script)))
                 .Where(e => e.errors.Count > 0)
                 .ToList())
             .ContinueWith(found => Dispatcher.UIThread.Post(() =>
