@@ -265,20 +265,11 @@ public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
     private void Analyse(Script script)
     {
         var context = new ExecutionManager().Context; // an empty context (only the engine constructs one)
-        foreach (var parameter in script.Params)
-        {
-            context.Add(parameter.Name, script.Name ?? "", DataElementType.Parameter, parameter.Type ?? typeof(object));
-        }
-
-        foreach (var variable in script.Variables.Where(v => context[v.Name] is null))
-        {
-            context.Add(variable.Name, script.Name ?? "", DataElementType.Variable, variable.Type ?? typeof(object));
-        }
-
-        // The variables that out-values create for their children (a loop's index) are known to the expressions too.
+        // Beside the script's parameters and variables, which the check declares, the variables that out-values create
+        // for their children (a loop's index) are known to the expressions too.
         var steps = BreakpointsPanelViewModel.Descendants(script.RootStep).ToList();
         foreach (var value in steps.SelectMany(step => step.PropertyValues)
-                     .Where(v => v.Property is { IsOut: true, OnlyForChild: true } && context[v.Expression ?? ""] is null && !string.IsNullOrWhiteSpace(v.Expression)))
+                     .Where(v => v.Property is { IsOut: true, OnlyForChild: true } && !string.IsNullOrWhiteSpace(v.Expression) && context[v.Expression.Trim()] is null))
         {
             context.Add(value.Expression!.Trim(), script.Name ?? "", DataElementType.Variable, value.Property.Type ?? typeof(object));
         }
