@@ -58,7 +58,7 @@ try
                         ?? throw new ArgumentException($"the script has no parameter '{name}'");
         var value = token!.ToObject(parameter.Type ?? typeof(object));
         // ToObject converts (3.5 to 4, true to 1): a value that doesn't come back as it was given has the wrong type.
-        if (!JToken.DeepEquals(JToken.FromObject(value!), token))
+        if (value is not null && !JToken.DeepEquals(JToken.FromObject(value), token))
             throw new ArgumentException($"'{name}' is of type {parameter.Type?.Name}, not {token.ToString(Newtonsoft.Json.Formatting.None)}");
         parameter.Value = value;
     }
