@@ -17,7 +17,7 @@ fi
 
 dotnet build Automation.sln -c Release -nologo -v q || exit 1
 log=$(mktemp)
-dotnet test Automation.sln -c Release --no-build -nologo -m:1 2>&1 | tee "$log"
+dotnet test Automation.sln -c Release --no-build -nologo -m:1 --blame-hang-timeout 10m --blame-hang-dump-type none 2>&1 | tee "$log"
 rc=${PIPESTATUS[0]}
 passed=$(grep -oE 'Passed: +[0-9]+' "$log" | awk '{s+=$2} END {print s+0}')
 failed=$(grep -oE 'Failed: +[0-9]+' "$log" | awk '{s+=$2} END {print s+0}')

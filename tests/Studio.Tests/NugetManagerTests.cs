@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reactive;
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using CodeContractor;
@@ -126,8 +127,10 @@ public class NugetManagerTests
         var licenses = new List<NugetLicenseConfirmModel>();
         var manager = CreateManager(project, errors, licenses);
 
+        // The search runs once the text rests (so no later search of the text comes between the steps below).
+        var searched = manager.SelectSearch.Take(1).ToTask();
         manager.Search = "Tiny.Text";
-        await manager.SelectSearch.Execute();
+        await searched;
         Assert.Equal("Tiny.Text", Assert.Single(manager.NugetManagerModels).Title);
         await SelectAsync(manager, "Tiny.Text", "1.0.0");
         Assert.Equal(new[] { "1.1.0", "1.0.0" }, manager.Versions.Select(v => v.Version.OriginalVersion));
@@ -172,8 +175,9 @@ public class NugetManagerTests
         var errors = new List<string>();
         ApplicationSettings.Default.NugetFeed = CreateFeed();
         var manager = CreateManager(CreateProject(), errors);
+        var searched = manager.SelectSearch.Take(1).ToTask();
         manager.Search = "nothing-like-this";
-        await manager.SelectSearch.Execute();
+        await searched;
         Assert.Equal("No package matches \"nothing-like-this\".", Assert.Single(errors));
         Assert.False(manager.CanRetrySearch);
 

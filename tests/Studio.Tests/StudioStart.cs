@@ -7,6 +7,8 @@ using Avalonia.ReactiveUI;
 using Studio.Tests;
 
 [assembly: AvaloniaTestApplication(typeof(StudioStart))]
+// The tests share the one UI thread and the App's settings: one at a time, so none runs between another's steps.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Studio.Tests;
 
