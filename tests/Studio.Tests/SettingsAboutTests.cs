@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Reactive;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Avalonia;
 using Avalonia.Controls;
@@ -31,6 +32,10 @@ public class SettingsAboutTests
     [AvaloniaFact]
     public void Settings_are_saved_when_the_panel_closes_and_read_back_at_the_next_start()
     {
+        // A config folder that isn't there yet (a new XDG_CONFIG_HOME) is the one written to.
+        var home = Path.Combine(StudioStart.ConfigHome, "new-" + Guid.NewGuid());
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
+        using var restore = Disposable.Create(() => Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", StudioStart.ConfigHome));
         ApplicationSettings.TryLoad(out var settings);
         var vm = new SettingsScreenViewModel(settings);
         var languageChanges = 0;
@@ -43,6 +48,7 @@ public class SettingsAboutTests
         vm.CommentsHeight = 77;
         vm.IsShowed = false;
 
+        Assert.True(File.Exists(Path.Combine(home, "Studio", "settings.json")));
         Assert.True(ApplicationSettings.TryLoad(out var loaded));
         Assert.Equal(vm.Language, loaded.Language);
         Assert.True(loaded.EnableAutoSave);

@@ -12,7 +12,7 @@ namespace Agent.Properties
     public sealed class ClientSettings : IConnectionSettings
     {
         private static readonly string FilePath = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "EVVIVIO Agent", "ClientSettings.json");
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "EVVIVIO Agent", "ClientSettings.json");
 
         public static ClientSettings Default { get; } = Load();
 

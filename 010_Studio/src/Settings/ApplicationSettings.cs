@@ -26,7 +26,8 @@ public class ApplicationSettings : IApplicationSettings, IUiSettings, IDebugHigh
 
     [JsonIgnore]
     public static string FilePath =>
-        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Studio", "settings.json");
+        // DoNotVerify: a config folder that doesn't exist yet is created on save, not replaced by the current folder.
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Studio", "settings.json");
 
     /// <summary>
     /// Raised after each <see cref="Save"/>.
