@@ -39,7 +39,7 @@ public class ProjectScreenTests
         return folder;
     }
 
-    private static async Task<(Window window, MainViewModel main, ProjectScreenViewModel screen)> OpenAsync(string path)
+    internal static async Task<(Window window, MainViewModel main, ProjectScreenViewModel screen)> OpenAsync(string path)
     {
         var window = StudioStart.CreateMainWindow();
         window.Show();

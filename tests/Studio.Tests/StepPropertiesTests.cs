@@ -95,7 +95,7 @@ public class StepPropertiesTests
     {
         var path = Path.Combine(Directory.CreateTempSubdirectory("studio-properties-").FullName, "main.evvivio");
         File.Copy(Path.Combine(AppContext.BaseDirectory, "../../../../../examples/ValvRun/samples/main.evvivio"), path);
-        var (window, _, screen) = await Open(path);
+        var (window, _, screen) = await ProjectScreenTests.OpenAsync(path);
         var doc = screen.ActiveDocument!;
         var step = doc.Script.RootStep.Childs.OfType<ExecutableStep>().First(s => s.ActivityType == typeof(WriteLog));
         var text = step.PropertyValues.Single(v => v.PropertyName == nameof(WriteLog.Text));
@@ -136,7 +136,7 @@ public class StepPropertiesTests
         var path = Path.Combine(Directory.CreateTempSubdirectory("studio-properties-").FullName, "log.evvivio");
         VALVINOR.Core.ActivityManager.Reload();
         new FileSaver(path).SaveScript(new Script());
-        var (window, main, screen) = await Open(path);
+        var (window, main, screen) = await ProjectScreenTests.OpenAsync(path);
         var palette = (ActivityPanelViewModel)screen.ActivityPanel!;
         await palette.ActivityToAddInScript.Execute(VisibleActivities(palette.ActivityTree).First(i => i.Activity is WriteLog));
         var step = Assert.IsType<ExecutableStep>(screen.ActiveDocument!.SelectedStep);
@@ -166,18 +166,6 @@ public class StepPropertiesTests
         Assert.Equal("Greeting", saved.Text);
         Assert.Equal("\"n = \" + 1", saved.PropertyValues.Single(v => v.PropertyName == nameof(WriteLog.Text)).Expression);
         window.Close();
-    }
-
-    /// <summary>Opens the script on the project screen of a new main window.</summary>
-    private static async Task<(Window window, MainViewModel main, ProjectScreenViewModel screen)> Open(string path)
-    {
-        var window = StudioStart.CreateMainWindow();
-        window.Show();
-        var main = (MainViewModel)window.DataContext!;
-        await main.WelcomeScreenViewModel.Open(path);
-        ApplicationSettings.Default.RecentFiles.Clear();
-        ApplicationSettings.Default.Save();
-        return (window, main, Assert.IsType<ProjectScreenViewModel>(main.Router.GetCurrentViewModel()));
     }
 
     /// <summary>Runs the UI's jobs (the views' throttled bindings) until <paramref name="find"/> gives something.</summary>
