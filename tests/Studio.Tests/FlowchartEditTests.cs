@@ -7,6 +7,7 @@ using Avalonia.Input;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Studio.Controls;
+using Studio.Settings;
 using Studio.ViewModels.ProjectScreen;
 using Studio.Views.ProjectScreen.Documents;
 using UI.DragDrop;
@@ -199,6 +200,59 @@ public class FlowchartEditTests
         var node = flowchart.ViewModel.FindStepNode(writeLog)!;
         Assert.True(node.IsSelected);
         Assert.Contains(canvas.RealizedItems, c => ((UI.Flowchart.Models.IFlowchartItem)c).CurrentViewModel == node);
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task A_run_that_shows_steps_inside_a_Try_catch_leaves_the_script_unchanged()
+    {
+        var path = Path.Combine(Directory.CreateTempSubdirectory("flowchart-").FullName, "trycatch.evvivio");
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "samples", "trycatch.evvivio"), path);
+        var saved = File.ReadAllBytes(path);
+        Assert.True(ApplicationSettings.Default.EnableHighliteOnDebug);
+        var (window, _, screen) = await ProjectScreenTests.OpenAsync(path);
+        var flowchart = window.GetVisualDescendants().OfType<Flowchart>().Single();
+        for (var i = 0; i < 50 && flowchart.RootContainerNode is null; i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            Thread.Sleep(20);
+        }
+
+        void RunToEnd()
+        {
+            screen.Run.Run.Execute().Subscribe();
+            for (var i = 0; i < 3000 && screen.Run.IsRunning; i++)
+            {
+                if (screen.Run.IsPaused)
+                    screen.Run.Continue.Execute().Subscribe();
+                Dispatcher.UIThread.RunJobs();
+                Thread.Sleep(10);
+            }
+        }
+
+        // Highlighting shows each running step, the Assign in the Try and the Write log in the Catch among them; then a
+        // run pauses at a breakpoint on the Assign.
+        var document = screen.ActiveDocument!;
+        var assign = Flatten(document.Script.RootStep).First(s => s is ExecutableStep { ActivityType: var t } && t == typeof(Assign));
+        RunToEnd();
+        assign.HaveBreakPoint = true;
+        RunToEnd();
+
+        Assert.Equal(2, screen.Run.Log.Logs.Count(l => l.Message == "caught: division by zero"));
+        Assert.False(document.IsChanged);
+        Assert.Null(assign.PositionOnFlowchart);
+        Assert.Equal(saved, File.ReadAllBytes(path));
+
+        // Shown from elsewhere (a search result, go to step), the Assign stays the document's step and no node is selected.
+        var writeLog = flowchart.ViewModel.FindStepNode(document.Script.RootStep.Childs[1])!;
+        document.SelectedStep = writeLog.Step;
+        Dispatcher.UIThread.RunJobs();
+        Assert.True(writeLog.IsSelected);
+        screen.NavigateToStep(document.Script, assign);
+        Dispatcher.UIThread.RunJobs();
+        Assert.Same(assign, document.SelectedStep);
+        Assert.Empty(flowchart.SelectedSteps);
+        Assert.False(writeLog.IsSelected);
         window.Close();
     }
 }

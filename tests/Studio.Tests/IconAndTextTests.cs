@@ -38,6 +38,10 @@ public class IconAndTextTests
         var icons = window.GetVisualDescendants().Concat(editor.GetVisualDescendants()).OfType<PathIcon>().ToList();
         Assert.Contains(icons, icon => icon.Classes.Contains("nugetmaster"));
         Assert.Contains(icons, icon => icon.Classes.Contains("eyeOpen"));
+        // The menu's Master item reads "Not connected", with the offline mark, before any connection.
+        var master = ((Studio.Views.MainWindow)window).MasterConnectionHamburgerItem;
+        Assert.Equal(Localization.UIElements.WelcomeScreen_MasterStatus_NotConnected, master.Content);
+        Assert.Contains(icons, icon => icon == master.Icon && icon.Classes.Contains("offline"));
         Assert.All(icons, icon => Assert.True(icon.Data != null, string.Join(" ", icon.Classes)));
         editor.Close();
         // The new project of the folder is saved, so closing asks nothing.

@@ -93,9 +93,7 @@ public class StepPropertiesTests
     [AvaloniaFact]
     public async Task Without_a_run_the_check_knows_the_scripts_variables_and_counts_lines_from_the_expression()
     {
-        var path = Path.Combine(Directory.CreateTempSubdirectory("studio-properties-").FullName, "main.evvivio");
-        File.Copy(Path.Combine(AppContext.BaseDirectory, "../../../../../examples/ValvRun/samples/main.evvivio"), path);
-        var (window, _, screen) = await ProjectScreenTests.OpenAsync(path);
+        var (window, screen) = await OpenMainAsync();
         var doc = screen.ActiveDocument!;
         var step = doc.Script.RootStep.Childs.OfType<ExecutableStep>().First(s => s.ActivityType == typeof(WriteLog));
         var text = step.PropertyValues.Single(v => v.PropertyName == nameof(WriteLog.Text));
@@ -166,6 +164,42 @@ public class StepPropertiesTests
         Assert.Equal("Greeting", saved.Text);
         Assert.Equal("\"n = \" + 1", saved.PropertyValues.Single(v => v.PropertyName == nameof(WriteLog.Text)).Expression);
         window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task A_run_paused_at_a_breakpoint_shows_the_step_properties_with_its_context_and_a_running_one_hides_them()
+    {
+        var (window, screen) = await OpenMainAsync();
+        var doc = screen.ActiveDocument!;
+        var panel = (StepPropertiesPanelViewModel)screen.StepPropertiesPanel!;
+        var assign = doc.Script.RootStep.Childs[0].Childs[0]; // inside the loop
+        assign.HaveBreakPoint = true;
+
+        screen.Run.Run.Execute().Subscribe();
+        Assert.True(panel.IsContextDisabled);
+        await Until(() => screen.Run.IsPaused ? panel : null);
+        Assert.False(panel.IsContextDisabled);
+
+        // The editor of a Write log's text offers the paused run's variables.
+        doc.SelectedStep = doc.Script.RootStep.Childs.OfType<ExecutableStep>().First(s => s.ActivityType == typeof(WriteLog));
+        var view = await Until(() => window.GetVisualDescendants().OfType<DefaultStepPropertyView>()
+            .FirstOrDefault(v => v.ViewModel?.StepPropertyValue.PropertyName == nameof(WriteLog.Text) && v.PropertyValueEditor.ScriptContext is not null));
+        Assert.Same(screen.Run.ContextVariables.Context, view.PropertyValueEditor.ScriptContext);
+        Assert.True(view.IsEffectivelyVisible);
+
+        assign.HaveBreakPoint = false;
+        screen.Run.Continue.Execute().Subscribe();
+        await Until(() => screen.Run.IsRunning ? null : panel);
+        window.Close();
+    }
+
+    /// <summary>A copy of the engine example's main.evvivio, opened on the project screen.</summary>
+    private static async Task<(Window, ProjectScreenViewModel)> OpenMainAsync()
+    {
+        var path = Path.Combine(Directory.CreateTempSubdirectory("studio-properties-").FullName, "main.evvivio");
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "../../../../../examples/ValvRun/samples/main.evvivio"), path);
+        var (window, _, screen) = await ProjectScreenTests.OpenAsync(path);
+        return (window, screen);
     }
 
     /// <summary>Runs the UI's jobs (the views' throttled bindings) until <paramref name="find"/> gives something.</summary>

@@ -56,7 +56,7 @@ public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
         var stepPropertiesPanel = new StepPropertiesPanelViewModel();
         this.WhenAnyValue(x => x.ActiveDocument).BindTo(stepPropertiesPanel, p => p.ScriptDocument);
         this.WhenAnyValue(x => x.Run.ContextVariables.Context).BindTo(stepPropertiesPanel, p => p.ScriptContext);
-        this.WhenAnyValue(x => x.Run.IsRunning).BindTo(stepPropertiesPanel, p => p.IsContextDisabled);
+        this.WhenAnyValue(x => x.Run.IsRunning, x => x.Run.IsPaused, (running, paused) => running && !paused).BindTo(stepPropertiesPanel, p => p.IsContextDisabled);
         StepPropertiesPanel = stepPropertiesPanel;
         var hasDocument = this.WhenAnyValue(x => x.ActiveDocument).Select(doc => doc != null);
         // The variables, parameters and namespaces panels show the active script; their changes mark it changed.

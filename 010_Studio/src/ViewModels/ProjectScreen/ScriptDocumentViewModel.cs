@@ -122,6 +122,9 @@ public class ScriptDocumentViewModel : ReactiveObject
 
     public AbstractStep? SelectedStep { get => _selectedStep; set => this.RaiseAndSetIfChanged(ref _selectedStep, value); }
 
+    /// <summary>A step joined the script through <see cref="AddStep"/> (the activity panel, a paste), before it is selected.</summary>
+    public event Action<AbstractStep>? StepAdded;
+
     /// <summary>The steps selected on the flowchart (the view hands its selection), which Copy takes over <see cref="SelectedStep"/>.</summary>
     public IList<AbstractStep> SelectedSteps { get; set; } = new List<AbstractStep>();
 
@@ -229,7 +232,7 @@ public class ScriptDocumentViewModel : ReactiveObject
 
     /// <summary>
     /// Adds a step after the selected step, or into the selected step when it holds children, or at the end of the
-    /// script; the new step is selected.
+    /// script; <see cref="StepAdded"/> tells the view, and the new step is selected.
     /// </summary>
     public void AddStep(AbstractStep copy)
     {
@@ -247,6 +250,7 @@ public class ScriptDocumentViewModel : ReactiveObject
             target.Parent.Insert(target.Parent.Childs.IndexOf(target) + 1, new[] { copy });
         }
 
+        StepAdded?.Invoke(copy);
         SelectedStep = copy;
         IsChanged = true;
     }

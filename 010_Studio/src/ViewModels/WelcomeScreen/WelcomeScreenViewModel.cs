@@ -1,10 +1,12 @@
 using System.Collections.ObjectModel;
+using System.ComponentModel.DataAnnotations;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using QLicense;
 using ReactiveUI;
 using Studio.Interactions;
+using Studio.Localization;
 using Studio.Settings;
 using Studio.ViewModels.Creation;
 using Studio.ViewModels.ProjectScreen;
@@ -12,12 +14,15 @@ using Studio.ViewModels.ProjectScreen;
 namespace Studio.ViewModels.WelcomeScreen;
 
 /// <summary>
-/// How the recent files are ordered.
+/// How the recent files are ordered; the sort box shows each one's display name.
 /// </summary>
 public enum RecentFilesSortType
 {
+    [Display(Name = nameof(UIElements.WelcomeScreen_SortType_LastOpened), ResourceType = typeof(UIElements))]
     LastOpened,
+    [Display(Name = nameof(UIElements.WelcomeScreen_SortType_Name), ResourceType = typeof(UIElements))]
     Name,
+    [Display(Name = nameof(UIElements.WelcomeScreen_SortType_Folder), ResourceType = typeof(UIElements))]
     Folder
 }
 

@@ -15,6 +15,7 @@ using Avalonia.ReactiveUI;
 using Avalonia.Styling;
 using ReactiveUI;
 using Studio.ViewModels.WelcomeScreen;
+using UI.Extensions;
 
 namespace Studio.Views.WelcomeScreen;
 
@@ -37,10 +38,10 @@ public partial class WelcomeScreenView : ReactiveUserControl<WelcomeScreenViewMo
             this.Bind(ViewModel, vm => vm.SearchQuery, v => v.SearchQueryTextBox.Text)
                 .DisposeWith(d);
             
-            this.OneWayBind(ViewModel, vm => vm.SortTypes, v => v.SortTypeSelector.ItemsSource)
+            this.OneWayBind(ViewModel, vm => vm.SortTypes, v => v.SortTypeSelector.ItemsSource, types => types.Select(t => t.GetDisplayValue()).ToList())
                 .DisposeWith(d);
             
-            this.Bind(ViewModel, vm => vm.SelectedSortType, v => v.SortTypeSelector.SelectedItem)
+            this.Bind(ViewModel, vm => vm.SelectedSortType, v => v.SortTypeSelector.SelectedItem, t => t.GetDisplayValue(), o => ((string)o).ConvertFromDisplayValue<RecentFilesSortType>())
                 .DisposeWith(d);
             
             this.OneWayBind(ViewModel, vm => vm.StoryItems, v => v.RecentItems.ItemsSource)

@@ -11,7 +11,7 @@ namespace Studio.ViewModels.ProjectScreen.Panels;
 /// The step properties panel: the step selected in the open script, edited through the engine's
 /// step itself (its name, enabled flag, option, values and error handling). The project screen
 /// sets the document, and the context whose variables the editors offer; while the context is
-/// disabled (a run) the panel shows a hint instead.
+/// disabled (a run whose steps go on, not paused) the panel shows a hint instead.
 /// </summary>
 public class StepPropertiesPanelViewModel : ReactiveObject
 {

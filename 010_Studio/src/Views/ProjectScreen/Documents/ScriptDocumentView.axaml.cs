@@ -30,9 +30,10 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
         flowchart.IsVisible = ApplicationSettings.Default.ScriptViewVariant == ScriptViewVariant.Flowchart;
         scriptTreeView.IsVisible = !flowchart.IsVisible;
         flowchart.SelectedSteps = new ObservableCollection<AbstractStep>();
+        var showingStepWithoutNode = false;
         flowchart.SelectedSteps.CollectionChanged += (_, _) =>
         {
-            if (ViewModel is not null && flowchart.IsVisible)
+            if (ViewModel is not null && flowchart.IsVisible && !showingStepWithoutNode)
                 ViewModel.SelectedStep = flowchart.SelectedSteps.LastOrDefault();
         };
         // What the flowchart edits (moves, resizes, drops, connections, alignment, deletion) marks the script changed.
@@ -59,22 +60,28 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
             this.BindCommand(ViewModel, vm => vm.ProjectScreen!.Run.Stop, v => v.stopButton).DisposeWith(d);
             this.BindCommand(ViewModel, vm => vm.ToggleBreakpoint, v => v.breakpointButton).DisposeWith(d);
             ViewModel!.StartByStep.Subscribe(step => ViewModel.ProjectScreen?.Run.StartFromStep.Execute(step).Subscribe()).DisposeWith(d);
-            // A step shown from elsewhere (a search result, a breakpoint, go to step, the paused run) is selected on the flowchart too.
+            // A step added outside the flowchart (the activity panel, a paste) has no node yet; it is placed below the
+            // flowchart, under the step before it, and scrolled to.
+            Observable.FromEvent<AbstractStep>(h => ViewModel!.StepAdded += h, h => ViewModel!.StepAdded -= h)
+                .Where(step => flowchart.IsVisible && flowchart.RootContainerNode is not null && flowchart.ViewModel.FindStepNode(step) is null)
+                .Subscribe(step =>
+                {
+                    var before = flowchart.ViewModel.FindStepNode(step.Parent.Childs.ElementAtOrDefault(step.Parent.Childs.IndexOf(step) - 1) ?? step.Parent);
+                    step.SetFlowchartStepPosition(step.PositionOnFlowchart ?? new System.Numerics.Vector2(before?.X ?? 0, (float)flowchart.ViewModel.Height), false);
+                    flowchart.Reload();
+                    Avalonia.Threading.Dispatcher.UIThread.Post(() => flowchart.SelectStep(step));
+                }).DisposeWith(d);
+            // A step shown from elsewhere (a search result, a breakpoint, go to step, the running or paused step) is
+            // selected on the flowchart too; one with no node of its own (inside a Try catch) leaves no node selected.
             this.WhenAnyValue(v => v.ViewModel!.SelectedStep)
                 .Where(step => step is not null && flowchart.IsVisible && !flowchart.SelectedSteps.Contains(step))
                 .Subscribe(step =>
                 {
-                    // A step added outside the flowchart (the activity panel, a paste) has no node yet; it is placed
-                    // below the flowchart, under the step before it, and scrolled to.
-                    if (flowchart.RootContainerNode is not null && flowchart.ViewModel.FindStepNode(step!) is null)
-                    {
-                        var before = flowchart.ViewModel.FindStepNode(step!.Parent.Childs.ElementAtOrDefault(step.Parent.Childs.IndexOf(step) - 1) ?? step.Parent);
-                        step.SetFlowchartStepPosition(step.PositionOnFlowchart ?? new System.Numerics.Vector2(before?.X ?? 0, (float)flowchart.ViewModel.Height), false);
-                        flowchart.Reload();
-                        Avalonia.Threading.Dispatcher.UIThread.Post(() => flowchart.SelectStep(step));
-                    }
+                    showingStepWithoutNode = flowchart.RootContainerNode is not null && flowchart.ViewModel.FindStepNode(step!) is null;
                     flowchart.SelectedSteps.Clear();
-                    flowchart.SelectedSteps.Add(step!);
+                    if (!showingStepWithoutNode)
+                        flowchart.SelectedSteps.Add(step!);
+                    showingStepWithoutNode = false;
                 }).DisposeWith(d);
             // Enter searches the open scripts (the results fill the search tool); "Go to step" asks for a step's index.
             searchTextBox.GetObservable(KeyDownEvent).Where(e => e.Key == Key.Enter && !string.IsNullOrEmpty(searchTextBox.Text))
