@@ -34,6 +34,12 @@ public class FlowchartEditTests
         var document = ScriptDocumentViewModel.Open(path);
         var window = new Window { Width = 1200, Height = 900, Content = new ScriptDocumentView { ViewModel = document } };
         window.Show();
+        return (window, document, LoadedFlowchart(window));
+    }
+
+    /// <summary>The window's flowchart, once it has loaded its script.</summary>
+    private static Flowchart LoadedFlowchart(Window window)
+    {
         var flowchart = window.GetVisualDescendants().OfType<Flowchart>().Single();
         for (var i = 0; i < 50 && flowchart.RootContainerNode is null; i++)
         {
@@ -43,7 +49,7 @@ public class FlowchartEditTests
 
         Dispatcher.UIThread.RunJobs();
         Assert.NotNull(flowchart.RootContainerNode);
-        return (window, document, flowchart);
+        return flowchart;
     }
 
     private static AbstractStep StepOf<T>(Script script) => Flatten(script.RootStep).First(s => s is ExecutableStep e && e.ActivityType == typeof(T));
@@ -211,13 +217,7 @@ public class FlowchartEditTests
         var saved = File.ReadAllBytes(path);
         Assert.True(ApplicationSettings.Default.EnableHighliteOnDebug);
         var (window, _, screen) = await ProjectScreenTests.OpenAsync(path);
-        var flowchart = window.GetVisualDescendants().OfType<Flowchart>().Single();
-        for (var i = 0; i < 50 && flowchart.RootContainerNode is null; i++)
-        {
-            Dispatcher.UIThread.RunJobs();
-            Thread.Sleep(20);
-        }
-
+        var flowchart = LoadedFlowchart(window);
         void RunToEnd()
         {
             screen.Run.Run.Execute().Subscribe();

@@ -63,7 +63,7 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
             // A step added outside the flowchart (the activity panel, a paste) has no node yet; it is placed below the
             // flowchart, under the step before it, and scrolled to.
             Observable.FromEvent<AbstractStep>(h => ViewModel!.StepAdded += h, h => ViewModel!.StepAdded -= h)
-                .Where(step => flowchart.IsVisible && flowchart.RootContainerNode is not null && flowchart.ViewModel.FindStepNode(step) is null)
+                .Where(_ => flowchart.IsVisible && flowchart.RootContainerNode is not null)
                 .Subscribe(step =>
                 {
                     var before = flowchart.ViewModel.FindStepNode(step.Parent.Childs.ElementAtOrDefault(step.Parent.Childs.IndexOf(step) - 1) ?? step.Parent);
