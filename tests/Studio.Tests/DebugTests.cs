@@ -1,4 +1,8 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using ReactiveUI;
@@ -241,6 +245,39 @@ public class DebugTests
         Assert.True(panel.stepsExpander.IsVisible);
         var found = Assert.IsType<SearchResultStep>(Assert.Single(panel.stepsDataGrid.ItemsSource!.Cast<object>()));
         Assert.Same(screen.ActiveDocument!.Script.RootStep.Childs[0].Childs[0], found.StepSearchData.Step);
+    }
+
+    [AvaloniaFact]
+    public void A_double_click_on_a_breakpoints_cell_selects_its_row_and_goes_to_its_step_at_once()
+    {
+        var script = ReadSample();
+        var steps = new[] { script.RootStep.Childs[0], script.RootStep.Childs[1] };
+        foreach (var step in steps)
+        {
+            step.HaveBreakPoint = true;
+        }
+
+        var shown = new List<AbstractStep>();
+        var panel = new BreakpointsPanelViewModel(_ => new[] { script }, (_, step) => shown.Add(step));
+        panel.Update();
+        panel.SelectedBreakpoint = panel.Breakpoints[0];
+        var view = new BreakpointsPanelView { ViewModel = panel };
+        var window = new Window { Width = 1000, Height = 400, Content = view };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+
+        // The other row's last cell (its step index), a read-only text box.
+        var cell = view.breakpointsDataGrid.GetVisualDescendants().OfType<TextBox>().Last(t => t.DataContext == panel.Breakpoints[1]);
+        var at = cell.TranslatePoint(new Point(4, cell.Bounds.Height / 2), window)!.Value;
+        for (var i = 0; i < 2; i++)
+        {
+            window.MouseDown(at, MouseButton.Left);
+            window.MouseUp(at, MouseButton.Left);
+        }
+
+        Assert.Same(panel.Breakpoints[1], panel.SelectedBreakpoint);
+        Assert.Same(steps[1], Assert.Single(shown));
+        window.Close();
     }
 
     [AvaloniaFact]

@@ -50,7 +50,7 @@ public sealed class MasterTests : IDisposable
         _handlers.Add(MessageInteractions.CompetitiveLicenseError.RegisterHandler(c => { _licenceErrors.Add(c.Input); c.SetOutput(Unit.Default); }));
         var panel = new MasterConnectPanelViewModel(new MasterConnectionHostViewModel(), UserConnection.Instance)
         {
-            ServerAddress = _master.Address.ToString(), UserName = "admin", Password = "wrong", AutoConnectToMaster = true
+            ServerAddress = _master.Address.ToString(), UserName = "admin", Password = "wrong"
         };
 
         Assert.ThrowsAny<Exception>(() => Wait(panel.Connect.Execute().ToTask()));
@@ -62,6 +62,8 @@ public sealed class MasterTests : IDisposable
         Wait(panel.Connect.Execute().ToTask());
         Assert.Equal(ConnectionStatus.Connected, panel.Status);
         Assert.Equal("admin", MasterPasswordEncryption.DecryptPassword(ApplicationSettings.Default.MasterPassword));
+        // Auto-connect ticked while connected (Connect can't run) is kept too.
+        panel.AutoConnectToMaster = true;
         Assert.True(ApplicationSettings.Default.AutoConnectToMaster);
 
         Wait(panel.Disconnect.Execute().ToTask());

@@ -48,7 +48,6 @@ public class MasterConnectPanelViewModel : ReactiveObject, IRoutableViewModel
             _settings.MasterServerAddress = ServerAddress;
             _settings.MasterUserName = UserName;
             _settings.MasterPassword = MasterPasswordEncryption.EncryptPassword(Password ?? string.Empty);
-            _settings.AutoConnectToMaster = AutoConnectToMaster;
             await _connection.ConnectAsync(new Uri(ServerAddress), UserName, Password ?? string.Empty);
         }, canConnect);
         Connect.ThrownExceptions.SelectMany(e => MessageInteractions.MasterBackgroundConnectionError.Handle(e)).Subscribe();
@@ -70,7 +69,8 @@ public class MasterConnectPanelViewModel : ReactiveObject, IRoutableViewModel
     public string ServerAddress { get => _serverAddress; set => this.RaiseAndSetIfChanged(ref _serverAddress, value); }
     public string UserName { get => _userName; set => this.RaiseAndSetIfChanged(ref _userName, value); }
     public string Password { get => _password; set => this.RaiseAndSetIfChanged(ref _password, value); }
-    public bool AutoConnectToMaster { get => _autoConnectToMaster; set => this.RaiseAndSetIfChanged(ref _autoConnectToMaster, value); }
+    /// <summary>Goes to the settings as it is ticked, connected or not (the address and credentials on Connect).</summary>
+    public bool AutoConnectToMaster { get => _autoConnectToMaster; set => _settings.AutoConnectToMaster = this.RaiseAndSetIfChanged(ref _autoConnectToMaster, value); }
 
     public ReactiveCommand<Unit, Unit> Connect { get; }
     public ReactiveCommand<Unit, Unit> Disconnect { get; }
