@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Microsoft.CodeAnalysis;
 
 namespace CodeContractor;
@@ -12,6 +13,22 @@ internal static class MetadataReferences
 {
     private static readonly ConcurrentDictionary<string, MetadataReference> _byPath = new(StringComparer.Ordinal);
 
+    // The order the assemblies were loaded in: AppDomain.GetAssemblies() loses it once the GC has unloaded a
+    // script's collectible context, as the runtime puts the next assembly it loads into the freed slot.
+    private static readonly ConditionalWeakTable<Assembly, object> _loadOrder = new();
+    private static long _loads;
+
+    static MetadataReferences()
+    {
+        AppDomain.CurrentDomain.AssemblyLoad += (_, e) => _loadOrder.TryAdd(e.LoadedAssembly, Interlocked.Increment(ref _loads));
+        // Those loaded before: no script has been compiled yet, so the list is still in load order.
+        var earlier = AppDomain.CurrentDomain.GetAssemblies();
+        for (var i = 0; i < earlier.Length; i++)
+        {
+            _loadOrder.TryAdd(earlier[i], (long)(i - earlier.Length));
+        }
+    }
+
     /// <summary>
     /// The loaded assembly of each name that user code compiles and runs against: the last loaded, such as
     /// a package's newer version beside the older one.
@@ -19,7 +36,7 @@ internal static class MetadataReferences
     public static Dictionary<string, Assembly> Loaded()
     {
         var loaded = new Dictionary<string, Assembly>(StringComparer.OrdinalIgnoreCase);
-        foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+        foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().OrderBy(a => _loadOrder.TryGetValue(a, out var order) ? (long)order : 0))
         {
             if (assembly.IsDynamic || string.IsNullOrEmpty(assembly.Location) || assembly.GetName().Name is not { } name)
             {

@@ -189,9 +189,21 @@ public sealed class FilesTests : IDisposable
 
         Assert.Equal("alpha", File.ReadAllText(P("x/a.txt")));
         Assert.Equal("beta", File.ReadAllText(P("x/b.txt")));
-        var ex = Assert.Throws<FormatException>(() => ScriptRun.Run(
-            Files(nameof(UnZipFiles)).Set("ZipFilePath", P("out/p.zip")).Set("ExtractFolder", P("y")).Set("Password", "wrong")));
-        Assert.Equal(FilesResources.UnZipFiles_BadPasswordError, ex.Message);
+        // A wrong password fails and extracts no file with the right text. ZipCrypto's header check lets one through
+        // about 1 time in 256 (each zip gets a random header), and the data fails then: of a few, one is told as bad.
+        Exception? ex = null;
+        for (var i = 0; i < 5 && ex is not FormatException; i++)
+        {
+            var folder = P("y" + i);
+            ex = Record.Exception(() => ScriptRun.Run(
+                Files(nameof(UnZipFiles)).Set("ZipFilePath", P("out/p.zip")).Set("ExtractFolder", folder).Set("Password", "wrong" + i)));
+            Assert.NotNull(ex);
+            var texts = Directory.Exists(folder) ? Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(File.ReadAllText).ToList() : [];
+            Assert.DoesNotContain("alpha", texts);
+            Assert.DoesNotContain("beta", texts);
+        }
+
+        Assert.Equal(FilesResources.UnZipFiles_BadPasswordError, Assert.IsType<FormatException>(ex).Message);
     }
 
     [Fact]

@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
+using System.Runtime.CompilerServices;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using CodeContractor;
@@ -118,6 +119,26 @@ public class NugetManagerTests
         }
     }
 
+    /// <summary>Compiles code and holds its object in the box; the weak reference to its assembly.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static WeakReference Evaluate(string code, string className, StrongBox<object?> script)
+    {
+        script.Value = new CSExpressionExecutor().EvaluateCode(code, className);
+        return new WeakReference(script.Value.GetType().Assembly);
+    }
+
+    /// <summary>Collects until the script's assembly, which nothing holds any more, is unloaded with its context.</summary>
+    private static void Collect(WeakReference script)
+    {
+        for (var i = 0; i < 100 && script.IsAlive; i++)
+        {
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+        }
+
+        Assert.False(script.IsAlive);
+    }
+
     [AvaloniaFact]
     public async Task Search_install_with_its_dependency_update_and_remove_a_package_the_scripts_then_use()
     {
@@ -138,6 +159,10 @@ public class NugetManagerTests
         Assert.Equal("Tiny.Core (>= 1.0.0)", dependency.Id + " " + dependency.VersionRange!.PrettyPrint());
         Assert.True(manager.CanInstallPackage);
 
+        // A script compiled before the install, held until the update (below).
+        var earlier = new StrongBox<object?>();
+        var earlierAssembly = Evaluate("public class B { }", "B", earlier);
+
         // The dependency's licence is asked for; both packages land in the project's folder, the project records the one asked for.
         await manager.DownloadPackage.Execute();
         Assert.Equal("Tiny.Core", Assert.Single(licenses).PackageId);
@@ -149,6 +174,10 @@ public class NugetManagerTests
         // A script's code compiles against the package and runs.
         var code = "public class C { public override string ToString() => Tiny.Text.Greeter.Greet(\"world\"); }";
         Assert.Equal("hello world", new CSExpressionExecutor().EvaluateCode(code, "C").ToString());
+        // Once the GC has unloaded the scripts, the runtime puts the next assembly it loads into a freed slot of
+        // AppDomain.GetAssemblies(): the update then stands ahead of the version loaded before it.
+        earlier.Value = null;
+        Collect(earlierAssembly);
 
         await SelectAsync(manager, "Tiny.Text", "1.1.0");
         Assert.True(manager.CanUpdatePackage);
@@ -157,7 +186,7 @@ public class NugetManagerTests
         Assert.Equal(new[] { "Tiny.Core.1.0.0", "Tiny.Text.1.1.0" }, Directory.GetDirectories(packages).Select(Path.GetFileName).Order());
         // A step runs against the updated package, in the same session: its new member.
         var run = Run(Script(Step<WriteLog>(("Text", "=Tiny.Text.Greeter.Wave(\"world\")"))));
-        Assert.Empty(run.Errors);
+        Assert.Empty(run.Errors.Select(e => e.Exception.Message));
         Assert.Equal(["hello world!"], run.Log);
 
         await manager.SelectInstalled.Execute();
