@@ -7,6 +7,9 @@ using Avalonia.ReactiveUI;
 using Studio.Tests;
 
 [assembly: AvaloniaTestApplication(typeof(StudioStart))]
+// One App and UI thread for the whole run: per-test isolation resets Dispatcher.UIThread between tests, and a thread
+// that reads it then (the autosave's interval posts from the thread pool) takes it, so the next test can't run frames.
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 // The tests share the one UI thread and the App's settings: one at a time, so none runs between another's steps.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
