@@ -86,8 +86,24 @@ namespace Activities.Desktop.Linux.Core
 
             // For example, Name OK and Index 2 give [@Name='OK' and @Index='2'], the same strings
             // the navigator returns for those attributes.
-            var filter = validProperties.Select(p => $"@{p.Key}='{p.Value}'");
+            var filter = validProperties.Select(p => $"@{p.Key}={ToXPathLiteral(p.Value)}");
             stringBuilder.Append('[').Append(string.Join(" and ", filter)).Append(']');
+        }
+
+        // Quote a value as an XPath 1.0 literal, using concat() when it holds both quote kinds.
+        private static string ToXPathLiteral(string value)
+        {
+            if (!value.Contains("'"))
+            {
+                return $"'{value}'";
+            }
+
+            if (!value.Contains("\""))
+            {
+                return $"\"{value}\"";
+            }
+
+            return "concat('" + value.Replace("'", "', \"'\", '") + "')";
         }
     }
 }

@@ -367,16 +367,16 @@ public class LinuxVisualProvider : IVisualProviderXPath
 
     private static (string xpathWithoutApp, string appName) GetAppName(string xpath)
     {
-        // Expects one leading character, then an app node holding "Name = '...'" (spaces around '='
-        // optional, as AccessibleXpathBuilder writes none), then '/'. For
+        // Expects one leading character, then an app node holding Name = '...' or Name = "..."
+        // (spaces around '=' optional, as AccessibleXpathBuilder writes none), then '/'. For
         // "/App[@Name = 'gedit']/Button" this gives appName "gedit" and xpathWithoutApp "/Button".
         var pathWithoutApp = xpath[1..];
         var nextNodeSlash = pathWithoutApp.IndexOf('/');
         var node = pathWithoutApp[..nextNodeSlash];
         var xpathWithoutApp = pathWithoutApp[nextNodeSlash..];
-        var nodeText = Regex.Split(node, @"Name\s*=\s*'")[1];
-        var nextQuote = nodeText.IndexOf('\'');
-        var appName = nodeText[..nextQuote];
+        var nodeText = Regex.Split(node, @"Name\s*=\s*(?=['""])")[1];
+        var nextQuote = nodeText.IndexOf(nodeText[0], 1);
+        var appName = nodeText[1..nextQuote];
         return (xpathWithoutApp, appName);
     }
 
