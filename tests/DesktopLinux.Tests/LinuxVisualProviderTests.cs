@@ -76,6 +76,11 @@ public class LinuxVisualProviderTests(AtSpiHost host)
         Find(Entry).Focus();
 
         Assert.True(HasState(Find(Entry), 12));
+        // A button is only focused, not pressed.
+        var toggle = $"{ToggleButton}[1]";
+        var before = HasState(Find(toggle), 4);
+        Find(toggle).Focus();
+        Assert.Equal(before, HasState(Find(toggle), 4));
     }
 
     [Fact]
