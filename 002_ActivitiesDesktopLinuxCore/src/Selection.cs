@@ -145,7 +145,7 @@ namespace Activities.Desktop.Linux.Core
             List<string> changedList = new List<string>();
             // Arguments run left to right, so the changed list is filled before it is copied and
             // before the invalidated array is read.
-            return new PropertyChanges<SelectionProperties>(ReadProperties(ref reader, changedList), changedList.ToArray(), ReadInvalidates(ref reader));
+            return new PropertyChanges<SelectionProperties>(ReadProperties(ref reader, changedList), ReadInvalidates(ref reader), changedList.ToArray());
         }
         internal static string[] ReadInvalidates(ref Reader reader)
         {
