@@ -27,6 +27,8 @@ namespace Activities.FTP
 
             if (port > 0)
                 uriBuilder.Port = port;
+            else if (uriBuilder.Uri.IsDefaultPort)
+                uriBuilder.Port = -1;
 
             uriBuilder.Scheme = Uri.UriSchemeFtp;
 
@@ -124,14 +126,16 @@ namespace Activities.FTP
                 // Each FtpWebRequest can be sent only once, so the caller must pass a request made
                 // just for this check.
                 request.Method = WebRequestMethods.Ftp.GetFileSize;
-                FtpWebResponse _ = (FtpWebResponse)request.GetResponse();
-                return true;
+                using (FtpWebResponse response = (FtpWebResponse)request.GetResponse())
+                {
+                    return true;
+                }
             }
             catch (WebException ex)
             {
                 // A 550 reply to SIZE means there is no such file. Other FTP errors are rethrown
                 // with only the message.
-                if (((FtpWebResponse)ex.Response).StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
+                if (ex.Response is FtpWebResponse ftpResponse && ftpResponse.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
                     return false;
                 else
                     throw new WebException(ex.Message);
@@ -153,8 +157,10 @@ namespace Activities.FTP
                 // A 550 or 450 reply to LIST means the folder is missing; any other error
                 // propagates unchanged.
                 request.Method = WebRequestMethods.Ftp.ListDirectoryDetails;
-                FtpWebResponse _ = (FtpWebResponse)request.GetResponse();
-                return true;
+                using (FtpWebResponse response = (FtpWebResponse)request.GetResponse())
+                {
+                    return true;
+                }
             }
             catch (WebException ex) when (ex.Response is FtpWebResponse ftpResponse && (ftpResponse.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable || ftpResponse.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailableOrBusy))
             {
