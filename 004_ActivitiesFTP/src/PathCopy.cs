@@ -58,9 +58,10 @@ namespace Activities.FTP
             // Throws for any error other than 550, before anything is copied.
             bool isExist = FTPHelper.FileExist(requestExistFile);
 
-            // Copies when the target exists and Overwrite is set, or whenever the two paths differ
-            // as typed. The raw strings are compared, not the built target.
-            if ((Overwrite & isExist) || FileDirectoryPath != FileDirectoryPathNew)
+            // Copies when the two paths differ as typed and the target is missing or Overwrite
+            // is set. The raw strings are compared, not the built target.
+            bool copy = (Overwrite || !isExist) && FileDirectoryPath != FileDirectoryPathNew;
+            if (copy)
             {
                 requestNewFile.Method = WebRequestMethods.Ftp.UploadFile;
 
@@ -72,10 +73,10 @@ namespace Activities.FTP
                     responseStream.CopyTo(requestStream);
             }
 
-            if (DeleteOldFile)
+            if (DeleteOldFile && copy)
             {
-                // The first request was already sent, so DELE needs a fresh one. This runs whether
-                // or not the copy above happened.
+                // The first request was already sent, so DELE needs a fresh one. This runs only
+                // when the copy above happened.
                 request = FTPHelper.CreateRequest(Server, FileDirectoryPath, Port);
                 if (!AnonymousLogin)
                     request.Credentials = new NetworkCredential(Login, Password);

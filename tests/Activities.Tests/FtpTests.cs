@@ -98,18 +98,23 @@ public sealed class FtpTests : IDisposable
         Remote("a.txt", "first");
         Remote("b.txt", "second");
         Remote("kept/old.txt", "old");
+        Remote("c.txt", "third");
 
         ScriptRun.Run(
             Ftp(nameof(PathCopy)).Set("FileDirectoryPath", "/a.txt").Set("FileDirectoryPathNew", "/copy.txt"),
             Ftp(nameof(PathCopy)).Set("FileDirectoryPath", "/a.txt").Set("FileDirectoryPathNew", "/kept/old.txt").Set("Overwrite", true),
             Ftp(nameof(PathCopy)).Set("FileDirectoryPath", "/b.txt").Set("FileDirectoryPathNew", "/b.txt"),
-            Ftp(nameof(PathCopy)).Set("FileDirectoryPath", "/b.txt").Set("FileDirectoryPathNew", "/moved.txt").Set("DeleteOldFile", true));
+            Ftp(nameof(PathCopy)).Set("FileDirectoryPath", "/b.txt").Set("FileDirectoryPathNew", "/moved.txt").Set("DeleteOldFile", true),
+            Ftp(nameof(PathCopy)).Set("FileDirectoryPath", "/a.txt").Set("FileDirectoryPathNew", "/c.txt"),
+            Ftp(nameof(PathCopy)).Set("FileDirectoryPath", "/c.txt").Set("FileDirectoryPathNew", "/c.txt").Set("DeleteOldFile", true));
 
         Assert.Equal("first", File.ReadAllText(_ftp.Local("copy.txt")));
         Assert.Equal("first", File.ReadAllText(_ftp.Local("kept/old.txt")));
         Assert.Equal("second", File.ReadAllText(_ftp.Local("moved.txt")));
         Assert.False(File.Exists(_ftp.Local("b.txt")));
         Assert.True(File.Exists(_ftp.Local("a.txt")));
+        // Without Overwrite an existing target stays, and a copy onto itself copies and deletes nothing.
+        Assert.Equal("third", File.ReadAllText(_ftp.Local("c.txt")));
     }
 
     [Fact]
