@@ -97,6 +97,10 @@ namespace Activities.Email
                         var part = (MimePart)item;
                         var fileName = part.FileName;
                         fileName = RenameFileName(fileName);
+                        if (string.IsNullOrEmpty(fileName))
+                        {
+                            fileName = Guid.NewGuid().ToString();
+                        }
                         var path = Path.Combine(Folder, fileName);
                         if (File.Exists(path))
                         {
@@ -120,7 +124,17 @@ namespace Activities.Email
                 {
                     // The whole attachment is buffered in memory, sized by the stream's Length.
                     byte[] bytes = new byte[item.ContentStream.Length];
-                    item.ContentStream.Read(bytes, 0, (int)item.ContentStream.Length);
+                    item.ContentStream.Position = 0;
+                    int total = 0;
+                    while (total < bytes.Length)
+                    {
+                        int read = item.ContentStream.Read(bytes, total, bytes.Length - total);
+                        if (read == 0)
+                        {
+                            break;
+                        }
+                        total += read;
+                    }
                     var fileName = RenameFileName(item.Name);
                     var path = Path.Combine(Folder, fileName);
 
