@@ -136,11 +136,11 @@ namespace Activities.Email
                         // happens before the server is contacted.
                         var oauth2 = OAuth2ConnectionHelper.GetOAuth2(ClientID, TenantID, Email);
                         client.Connect(Server, Port, Ssl, cancellationToken: mergedToken);
-                        client.Authenticate(oauth2, CancellationToken.None);
+                        client.Authenticate(oauth2, mergedToken);
                     }
                     else
                     {
-                        client.Connect(Server, Port, Ssl, cancellationToken: CancellationToken);
+                        client.Connect(Server, Port, Ssl, cancellationToken: mergedToken);
                         // A non-empty Password takes precedence. Otherwise SecurePassword is
                         // converted.
                         var password = string.IsNullOrEmpty(Password) ? base.SecureStringToString(SecurePassword) : Password;
