@@ -70,8 +70,8 @@ namespace Activities.Email
         {
             using (Pop3Client client = new Pop3Client())
             {
-                // TimeoutMS is passed as the receive timeout.
-                client.Connect(Server, Port, Ssl, TimeoutMS, 1, null);
+                // TimeoutMS is passed as the receive and send timeout.
+                client.Connect(Server, Port, Ssl, TimeoutMS, TimeoutMS, null);
                 var password = string.IsNullOrEmpty(Password) ? base.SecureStringToString(SecurePassword) : Password;
                 client.Authenticate(Email, password, AuthenticationMethod.Auto);
 
