@@ -87,7 +87,7 @@ public partial class InputWindow : Window
 
     public static readonly DirectProperty<InputWindow, bool> CanUserSelectFileProperty =
         AvaloniaProperty.RegisterDirect<InputWindow, bool>(
-            nameof(CanUserSelectFile), w => w._canUserSelectFile, (w, v) => w._canUserSelectFile = v);
+            nameof(CanUserSelectFile), w => w._canUserSelectFile, (w, v) => w.CanUserSelectFile = v);
 
     public string InputText { get; private set; }
 
