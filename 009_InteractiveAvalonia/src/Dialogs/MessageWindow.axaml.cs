@@ -44,8 +44,9 @@ public partial class MessageWindow : Window
             // Captured once so each tick rebuilds from the original label, giving "OK (2)" rather
             // than "OK (3) (2)".
             var content = this.OkButton.Content;
-            CustomObservables.Countdown(sec, timeLeft => $"{content} ({timeLeft})", AvaloniaScheduler.Instance)
+            var countdown = CustomObservables.Countdown(sec, timeLeft => $"{content} ({timeLeft})", AvaloniaScheduler.Instance)
                 .Subscribe(text => this.OkButton.Content = text, () => Close());
+            this.Closed += (_, _) => countdown.Dispose();
         }
     }
 
