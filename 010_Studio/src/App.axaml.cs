@@ -391,7 +391,7 @@ public class App : Application
 
         DialogInteractions.ShowActivationDialog.RegisterHandler(interaction =>
         {
-            var observableFromAsync = Observable.Start(async () =>
+            var observableFromAsync = Observable.FromAsync(async () =>
             {
                 var activationWindow = new ActivationWindow {ViewModel = interaction.Input};
 
@@ -402,9 +402,8 @@ public class App : Application
                     : await activationWindow.ShowDialog<bool>(MainWindow);
 
                 interaction.SetOutput(result);
-            },
-                RxApp.MainThreadScheduler
-            );
+            })
+                .SubscribeOn(RxApp.MainThreadScheduler);
 
             return observableFromAsync;
         });
@@ -451,6 +450,11 @@ public class App : Application
                     Locator.Current.GetRequiredService<IUiSettings>()
                 )
             };
+
+            if (!OperatingSystem.IsLinux() && desktop.MainWindow.Clipboard is { } clipboard)
+            {
+                _clipboard = new TopLevelClipboard(clipboard);
+            }
             // A file named on the command line opens on the project screen.
             if (desktop.Args is { Length: > 0 } args)
             {
