@@ -306,7 +306,7 @@ namespace Studio.Behaviors
             });
             // TargetXOffset holds the destination from the start, while XOffset moves toward it.
             TargetXOffset = x;
-            _xAnimation.RunAsync(AssociatedObject, _xAnimationCTS.Token);
+            _xAnimation.RunAsync(_targetTransform, _xAnimationCTS.Token);
         }
 
         /// <summary>
@@ -336,7 +336,7 @@ namespace Studio.Behaviors
                 Value = y,
             });
             TargetYOffset = y;
-            _yAnimation.RunAsync(AssociatedObject, _yAnimationCTS.Token);
+            _yAnimation.RunAsync(_targetTransform, _yAnimationCTS.Token);
         }
 
         /// <summary>
