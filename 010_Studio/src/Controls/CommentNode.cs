@@ -24,7 +24,21 @@ public sealed class CommentNode : SingleNode
 
     public CommentNode()
     {
+        Loaded += HandleLoaded;
         Unloaded += HandleUnloaded;
+    }
+
+    private void HandleLoaded(object? sender, RoutedEventArgs e)
+    {
+        // Re-attaches the handlers that a previous unload detached, without adding them twice.
+        Unloaded -= HandleUnloaded;
+        Unloaded += HandleUnloaded;
+
+        if (_commentTextBox is not null)
+        {
+            _commentTextBox.LostFocus -= HandleCommentTextBoxLostFocus;
+            _commentTextBox.LostFocus += HandleCommentTextBoxLostFocus;
+        }
     }
 
     private protected override void FindTemplateParts(TemplateAppliedEventArgs e)
