@@ -115,6 +115,15 @@ public class FlowchartEditTests
         Dispatcher.UIThread.RunJobs();
         Assert.Contains(writeLog, loop.Step!.Childs);
         Assert.True(document.IsChanged);
+
+        // A drop ends the drag (no drag-leave follows it): the next drag is checked anew, and a case is refused again.
+        data.Set("StepDragFormat", new StepDragData(new List<AbstractStep> { StepFactory.Create(typeof(Case)) }, null));
+        flowchart.RaiseEvent(new DragEventArgs(DragDrop.DragOverEvent, data, flowchart, at, KeyModifiers.None));
+        Dispatcher.UIThread.RunJobs();
+        Assert.False(loop.IsDragOverValid);
+        flowchart.RaiseEvent(new DragEventArgs(DragDrop.DropEvent, data, flowchart, at, KeyModifiers.None));
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal(2, loop.Step!.Childs.Count);
         window.Close();
     }
 

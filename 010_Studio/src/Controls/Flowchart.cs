@@ -90,6 +90,8 @@ namespace Studio.Controls
         private bool _itemsChangePending;
         /// <summary>Disposable composite for reactive bindings created when the template is applied.</summary>
         private CompositeDisposable _bindingsDisposable;
+        /// <summary>Activation handle of the current root container node.</summary>
+        private IDisposable _rootNodeActivation;
 
         /// <summary>
         /// Identifies the <see cref="RootStep"/> styled property.
@@ -651,7 +653,7 @@ namespace Studio.Controls
             }
 
             // Recorded before the await below, so drag-over events that arrive while validation is
-            // still running take the cached branch above and reuse the previous result.
+            // still running take the cached branch above instead of validating again.
             _previousDragOverContainer = dragOverContainer;
 
             //Perform validation logic
@@ -659,6 +661,9 @@ namespace Studio.Controls
             {
                 if (dragOverContainer != null)
                 {
+                    // Until validation completes, the new container is treated as invalid.
+                    _isDragOverValid = false;
+                    e.DragEffects = DragDropEffects.None;
                     await dragOverContainer.ValidateDragOverCommand.Execute(stepDragData);
                     _isDragOverValid = dragOverContainer.IsDragOverValid; 
                 }
@@ -698,6 +703,7 @@ namespace Studio.Controls
             // Drag-over state is reset first, so every return path below leaves no container
             // highlighted.
             ResetDragOverStateForAll();
+            _previousDragOverContainer = null;
 
             if (e.Data.Get(DragDataFormatName) is not StepDragData stepDragData)
             {
@@ -995,7 +1001,8 @@ namespace Studio.Controls
             await rootNode.GenerateChildNodesRecursiveAsync();
             rootNode.RepositionChildNodesRecursive(false);
             rootNode.GenerateArrowsRecursive();
-            rootNode.Activator.Activate();
+            _rootNodeActivation?.Dispose();
+            _rootNodeActivation = rootNode.Activator.Activate();
             ViewModel.Activator.Activate();
 
             // The view model's Width and Height are read after the tree is laid out and applied
