@@ -17,6 +17,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Data;
 using Avalonia.Input;
 using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
 using DynamicData.Binding;
 using ReactiveUI;
 
@@ -36,6 +37,7 @@ public sealed class FlowchartStepRepresentation : TemplatedControl
     /// template is applied.
     /// </summary>
     private CompositeDisposable _bindingsDisposables;
+    private Panel? _parentPanel;
     private readonly PropertyValuePairRepresentationBuilder _propertyValuePairRepresentationBuilder;
     private readonly ToolTipRepresentationBuilder _toolTipRepresentationBuilder;
 
@@ -133,11 +135,42 @@ public sealed class FlowchartStepRepresentation : TemplatedControl
 
         // Hover is watched on the parent panel rather than on this control, so the tooltip reacts
         // to the whole panel area. Nothing is attached unless the parent is a Panel.
+        DetachParentPanelHandlers();
         if (Parent is Panel parentPanel)
         {
+            _parentPanel = parentPanel;
             parentPanel.PointerEntered += HandleParentPanelMouseEnter;
             parentPanel.PointerExited += HandleParentPanelMouseLeave;
         }
+    }
+
+    protected override void OnAttachedToLogicalTree(LogicalTreeAttachmentEventArgs e)
+    {
+        base.OnAttachedToLogicalTree(e);
+        if (_parentPanel is null && Parent is Panel parentPanel)
+        {
+            _parentPanel = parentPanel;
+            parentPanel.PointerEntered += HandleParentPanelMouseEnter;
+            parentPanel.PointerExited += HandleParentPanelMouseLeave;
+        }
+    }
+
+    protected override void OnDetachedFromLogicalTree(LogicalTreeAttachmentEventArgs e)
+    {
+        base.OnDetachedFromLogicalTree(e);
+        DetachParentPanelHandlers();
+    }
+
+    private void DetachParentPanelHandlers()
+    {
+        if (_parentPanel is null)
+        {
+            return;
+        }
+
+        _parentPanel.PointerEntered -= HandleParentPanelMouseEnter;
+        _parentPanel.PointerExited -= HandleParentPanelMouseLeave;
+        _parentPanel = null;
     }
 
     private void SetTooltipOpenState(bool isOpen)
