@@ -68,11 +68,6 @@ public abstract class Node<T> : FlowchartItem<T> where T : NodeViewModel
                               };
 
         Interaction.GetBehaviors(this).Add(_repositionBehavior);
-
-        // Registered on TopLevel with handled events included, so Ctrl is tracked across the whole
-        // window even when another control consumes the key.
-        KeyDownEvent.AddClassHandler<TopLevel>(HandleKeyDown, RoutingStrategies.Direct | RoutingStrategies.Bubble, true);
-        KeyUpEvent.AddClassHandler<TopLevel>(HandleKeyUp, RoutingStrategies.Direct | RoutingStrategies.Bubble, true);
     }
 
     public override RepositionBehavior RepositionBehavior => _repositionBehavior;
@@ -100,6 +95,11 @@ public abstract class Node<T> : FlowchartItem<T> where T : NodeViewModel
 
         _repositionBehavior.PositionChanged += HandleRepositionBehaviorPositionChanged;
         _repositionBehavior.DragStateChanged += HandleRepositionBehaviorDragStateChanged;
+
+        // Registered on TopLevel with handled events included, so Ctrl is tracked across the whole
+        // window even when another control consumes the key.
+        d.Add(KeyDownEvent.AddClassHandler<TopLevel>(HandleKeyDown, RoutingStrategies.Direct | RoutingStrategies.Bubble, true));
+        d.Add(KeyUpEvent.AddClassHandler<TopLevel>(HandleKeyUp, RoutingStrategies.Direct | RoutingStrategies.Bubble, true));
 
         if (_flowchart is not null)
         {
