@@ -134,9 +134,8 @@ namespace Studio.Controls
 
         private void UpdateScriptViewVariant(ScriptViewVariant variant)
         {
-            PseudoClasses.Set(":strings", false);
-            PseudoClasses.Set(":workflow", false);
-            PseudoClasses.Set(":strings", true);
+            PseudoClasses.Set(":strings", variant == ScriptViewVariant.Strings);
+            PseudoClasses.Set(":workflow", variant != ScriptViewVariant.Strings);
         }
 
         private void UpdateDataContext(object? dataContext)
