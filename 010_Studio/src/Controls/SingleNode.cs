@@ -255,11 +255,14 @@ public class SingleNode : Node<SingleNodeViewModel>
 
     private void HandleBottomLeftDragDelta(object? sender, VectorEventArgs e)
     {
-        // Width follows the raw delta, while the left edge is clamped only at _dragMaxX.
-        _dragWidth  = Math.Clamp(_dragWidth - e.Vector.X, MinWidth, double.PositiveInfinity);
+        // The left edge is clamped between the minimum offset and _dragMaxX, and width changes by the clamped move.
+        double x = Math.Clamp(RepositionBehavior.XOffset + e.Vector.X, RepositionBehavior.MinXOffset, _dragMaxX);
+        double xDiff = x - RepositionBehavior.XOffset;
+
+        _dragWidth  = Math.Clamp(_dragWidth - xDiff, MinWidth, double.PositiveInfinity);
         _dragHeight = Math.Clamp(_dragHeight + e.Vector.Y, MinHeight, double.PositiveInfinity);
 
-        RepositionBehavior.XOffset = Math.Clamp(RepositionBehavior.XOffset + e.Vector.X, double.NegativeInfinity, _dragMaxX);
+        RepositionBehavior.XOffset = x;
         Width                      = _dragWidth;
         Height                     = _dragHeight;
 
