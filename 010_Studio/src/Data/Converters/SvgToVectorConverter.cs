@@ -226,9 +226,10 @@ sealed class SvgToVectorConverter : IValueConverter
             return new Avalonia.Controls.Shapes.Path();
         }
 
-        // Expects "x,y" pairs separated by single spaces. "0,0 10,0 10,10" becomes "M0 0L10 0 10
+        // Reads numbers separated by commas or whitespace as x,y pairs. "0,0 10,0 10,10" becomes "M0 0L10 0 10
         // 10 ", and a polygon also appends "0 0" to close back to the start.
-        string[][] allPoints = points.Split(' ').Select(x => x.Split(',')).ToArray();
+        string[] coordinates = points.Split(new[] { ' ', ',', '\t', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
+        string[][] allPoints = Enumerable.Range(0, coordinates.Length / 2).Select(i => new[] { coordinates[2 * i], coordinates[2 * i + 1] }).ToArray();
 
         string pathData = $"M{allPoints[0][0]} {allPoints[0][1]}L";
 
@@ -366,7 +367,8 @@ sealed class SvgToVectorConverter : IValueConverter
 
     private System.Collections.Generic.IEnumerable<XElement> GetDescendants(XElement parentElement, string descendantName)
     {
-        return parentElement.Descendants(GetDescendantQuery(descendantName));
+        return parentElement.Descendants(GetDescendantQuery(descendantName))
+            .Where(x => x.Ancestors().TakeWhile(a => a != parentElement).All(a => a.Name != GetDescendantQuery("mask")));
     }
 
     private Avalonia.Media.Geometry? GetMaskGeometryById(string id, XElement rootElement)
