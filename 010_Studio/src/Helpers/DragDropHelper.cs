@@ -5,6 +5,7 @@ using System.Reactive.Linq;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
+using Avalonia.Layout;
 using Studio.DragDrop;
 
 namespace Studio.Helpers;
@@ -38,7 +39,7 @@ internal static class DragDropHelper
         bool hasExpandableResult;
         Size size;
 
-        if (dropTarget is TreeViewItem item)
+        if (target is TreeViewItem item)
         {
             // Inside is offered only for an expanded item with children, and only the header
             // height is split into bands, not the whole subtree.
@@ -48,7 +49,7 @@ internal static class DragDropHelper
         else
         {
             hasExpandableResult = false;
-            size = dropTarget?.DesiredSize ?? default;
+            size = (target as Layoutable)?.DesiredSize ?? default;
         }
 
         var dragPosition = e.GetPosition(target).Y;
