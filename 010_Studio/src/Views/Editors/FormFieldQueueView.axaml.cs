@@ -63,10 +63,10 @@ public partial class FormFieldQueueView
                 .BindTo(this, static v => v.duplicateErrorLabel.Content)
                 .DisposeWith(d);
 
-            // The label shows exactly when saving is blocked, so it follows CanExecute rather than
-            // the duplicate count.
-            this.WhenAnyObservable(static v => v.ViewModel.AcceptChangesCommand.CanExecute)
-                .Select(static canSave => !canSave)
+            // The label shows exactly when duplicate keys exist, so it follows the duplicate count
+            // rather than CanExecute.
+            this.WhenAnyValue(static v => v.ViewModel.DuplicatedKeys.Count)
+                .Select(static count => count > 0)
                 .BindTo(this, static v => v.duplicateErrorLabel.IsVisible)
                 .DisposeWith(d);
 
