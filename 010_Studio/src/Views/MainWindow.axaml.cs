@@ -99,7 +99,7 @@ namespace Studio.Views
                         this.BindCommand(this.ViewModel, vm => vm.ConnectToMaster, v => v.MasterConnectionHamburgerItem)
                             .DisposeWith(d);
 
-                        UserConnection.Instance
+                        var connectionStatus = UserConnection.Instance
                             .WhenAnyValue(x => x.Status)
                             .Replay(1, RxApp.MainThreadScheduler)
                             .RefCount();
@@ -107,13 +107,14 @@ namespace Studio.Views
                         // is visible then. It shows the connection text only while the menu is
                         // collapsed.
                         this.WhenAnyValue(v => v.StudioHamburgerMenu.IsOpen)
-                            .Select(isOpen =>
+                            .CombineLatest(connectionStatus, (isOpen, status) => (isOpen, status))
+                            .Select(state =>
                             {
-                                if (isOpen == true)
+                                if (state.isOpen == true)
                                 {
                                     return null;
                                 }
-                                switch (UserConnection.Instance.Status)
+                                switch (state.status)
                                 {
                                     // Подключен к Master
                                     case ConnectionStatus.Connected:
@@ -125,10 +126,11 @@ namespace Studio.Views
                                     default:
                                         // Any status without a localized text falls back to the
                                         // enum member's name.
-                                        return UserConnection.Instance.Status.ToString();
+                                        return state.status.ToString();
                                 }
                             })
-                            .Subscribe(toolTip => ToolTip.SetTip(this.MasterConnectionHamburgerItem, toolTip));
+                            .Subscribe(toolTip => ToolTip.SetTip(this.MasterConnectionHamburgerItem, toolTip))
+                            .DisposeWith(d);
 
                         this.BindCommand(this.ViewModel, vm => vm.OpenSettingsScreen, v => v.OpenSettingsHamburgerItem)
                             .DisposeWith(d);
@@ -270,6 +272,11 @@ namespace Studio.Views
                                     task.Take(1).Subscribe((result) =>
                                     {
                                         e.Cancel = !result;
+                                        frame.Continue = false;
+                                    },
+                                    (error) =>
+                                    {
+                                        e.Cancel = true;
                                         frame.Continue = false;
                                     });
                                     Dispatcher.UIThread.PushFrame(frame);

@@ -127,6 +127,7 @@ public class ProjectScreenViewModel : ReactiveObject, IRoutableViewModel
 
             return answer != null;
         });
+        SaveOrDiscardChanges.ThrownExceptions.SelectMany(MessageInteractions.Error.Handle).Subscribe();
         CloseDocument = ReactiveCommand.CreateFromTask<ScriptDocumentViewModel, bool>(async document =>
         {
             if (document.IsChanged)
