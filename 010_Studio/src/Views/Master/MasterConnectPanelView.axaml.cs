@@ -79,7 +79,7 @@ namespace Studio.Views.Master
 
                     // Enter in any of the three text boxes runs Connect. InvokeCommand skips it
                     // while Connect cannot execute.
-                    Observable.Merge(RxApp.TaskpoolScheduler, this.ServerAddressTextBox.GetObservable(InputElement.KeyDownEvent), this.UserNameTextBox.GetObservable(InputElement.KeyDownEvent), this.PasswordTextBox.GetObservable(InputElement.KeyDownEvent))
+                    Observable.Merge(this.ServerAddressTextBox.GetObservable(InputElement.KeyDownEvent), this.UserNameTextBox.GetObservable(InputElement.KeyDownEvent), this.PasswordTextBox.GetObservable(InputElement.KeyDownEvent))
                         .Where(e => e.Key is Key.Enter)
                         .Select(_ => Unit.Default)
                         .InvokeCommand(this, v => v.ViewModel.Connect)
