@@ -18,7 +18,7 @@ public partial class MasterConnectionWindow : ReactiveWindow<MasterConnectionHos
         this.WhenActivated(d =>
         {
             RoutedViewHost.Router = new();
-            RoutedViewHost.Router.NavigateAndReset.Execute(new MasterConnectPanelViewModel(ViewModel!, Studio.MasterServer.UserConnection.Instance)).Select(_ => Unit.Default);
+            RoutedViewHost.Router.NavigateAndReset.Execute(new MasterConnectPanelViewModel(ViewModel!, Studio.MasterServer.UserConnection.Instance)).Select(_ => Unit.Default).Subscribe();
             DisposableMixins.DisposeWith(Observable.FromEventPattern<SizeChangedEventArgs>(handler => SizeChanged += handler, handler => SizeChanged -= handler).Subscribe((vm) =>
             {
                 // Without an owner there is nothing to centre over, so the position is left
