@@ -38,20 +38,26 @@ namespace Studio.Views.ProjectScreen.Panels
                     scriptRadioButton.IsChecked = displayType == BreakpointDisplayType.Script;
                 }).DisposeWith(d);
 
-                allRadioButton.Checked += (s, e) =>
+                EventHandler<RoutedEventArgs> onAllChecked = (s, e) =>
                 {
                     ViewModel!.DisplayType = BreakpointDisplayType.All;
                 };
+                allRadioButton.Checked += onAllChecked;
+                Disposable.Create(() => allRadioButton.Checked -= onAllChecked).DisposeWith(d);
 
-                projectRadioButton.Checked += (s, e) =>
+                EventHandler<RoutedEventArgs> onProjectChecked = (s, e) =>
                 {
                     ViewModel!.DisplayType = BreakpointDisplayType.Project;
                 };
+                projectRadioButton.Checked += onProjectChecked;
+                Disposable.Create(() => projectRadioButton.Checked -= onProjectChecked).DisposeWith(d);
 
-                scriptRadioButton.Checked += (s, e) =>
+                EventHandler<RoutedEventArgs> onScriptChecked = (s, e) =>
                 {
                     ViewModel!.DisplayType = BreakpointDisplayType.Script;
                 };
+                scriptRadioButton.Checked += onScriptChecked;
+                Disposable.Create(() => scriptRadioButton.Checked -= onScriptChecked).DisposeWith(d);
 
                 // The context menu only shows Delete as its gesture, so this subscription is what
                 // makes the key work. Marking it handled stops the key press from going any
