@@ -224,6 +224,11 @@ public partial class ExecutableStepPropertiesView : ReactiveUserControl<Executab
                     v => v.stepSelectorPanel.IsVisible)
                 .DisposeWith(d);
 
+            if (stepPropertiesPanelView is null)
+            {
+                return;
+            }
+
             var scriptDocument = stepPropertiesPanelView.ViewModel.ScriptDocument;
             scriptDocument
                 .GetHoveredStep
@@ -262,10 +267,10 @@ public partial class ExecutableStepPropertiesView : ReactiveUserControl<Executab
                 evh => ApplicationSettings.Default.SettingsUpdated += evh,
                 evh => ApplicationSettings.Default.SettingsUpdated -= evh);
 
-            // A settings change pushes true so the Condensed-view check is re-evaluated; the
-            // choose-step button appears only in that view variant.
+            // A settings change re-emits the current CanExecute value so the Condensed-view check
+            // is re-evaluated; the choose-step button appears only in that view variant.
             scriptDocument.StartTrackingHoveredStepCommand.CanExecute
-                .Merge(settingsUpdated.Select(_ => true))
+                .CombineLatest(settingsUpdated.Select(_ => Unit.Default).StartWith(Unit.Default), (canExecute, _) => canExecute)
                 .Select(x => x && ApplicationSettings.Default.ScriptViewVariant == ScriptViewVariant.Condensed)
                 .BindTo(
                     this,
