@@ -115,7 +115,8 @@ public partial class ExpressionArgumentsEditorView : ReactiveUserControl<Express
                     this.WhenAnyObservable(v => v.ViewModel.CancelChanges).Select(_ => true),
                     this.GetWindow().GetObservable(InputElement.KeyDownEvent, RoutingStrategies.Tunnel)
                         .Where(e => e.Source is Window && e.Key == Key.Escape).Select(_ => true))
-                .Subscribe(dialogResult => this.GetWindow().Close());
+                .Subscribe(dialogResult => this.GetWindow().Close())
+                .DisposeWith(d);
         });
     }
 
