@@ -29,7 +29,8 @@ public partial class LogItemView : ReactiveUserControl<LogItemViewModel>
             {
                 // Double-tap opens the full message in a message box on the containing window.
                 MessageBoxes.ShowAsync(this.GetWindow()!, ViewModel.Message);
-            });
+            })
+            .DisposeWith(disposables);
         });
     }
 }
