@@ -48,11 +48,11 @@ namespace Studio.Views.ProjectScreen.Panels.Namespaces
                             collection.Remove(deleteItem);
                     }));
 
-                // Space deletes the selected namespaces; the command gets an empty string instead
+                // Delete removes the selected namespaces; the command gets an empty string instead
                 // of a row's namespace.
                 d(pluggableNamespaces
                     .GetObservable(KeyDownEvent)
-                    .Where(args => args.Key == Key.Space)
+                    .Where(args => args.Key == Key.Delete)
                     .Select(_ => string.Empty)
                     .InvokeCommand(this, v => v.ViewModel.DeleteScriptNamespacesCommand));
 
