@@ -285,13 +285,14 @@ public partial class ProjectTreeMainContentView : ReactiveUserControl<ProjectTre
             UIElements.MessageBoxes_ConfirmAction,
             ButtonEnum.YesNoCancel);
 
-            // Yes maps to true, No to false and Cancel to null. Any other result throws.
+            // Yes maps to true, No to false and Cancel to null. Any other result, such as closing
+            // the box, maps to null as well.
             interaction.SetOutput(result switch
             {
                 ButtonResult.Yes => true,
                 ButtonResult.No => false,
                 ButtonResult.Cancel => null,
-                _ => throw new Exception(),
+                _ => null,
             });
         }, RxApp.MainThreadScheduler);
     }
