@@ -72,7 +72,7 @@ namespace Studio.Views.ProjectScreen.Panels
                         .ToObservable()
                         .Select(_ => viewModel))
                     .Switch()
-                    .Delay(TimeSpan.FromMilliseconds(100), RxApp.TaskpoolScheduler)
+                    .Delay(TimeSpan.FromMilliseconds(100), RxApp.MainThreadScheduler)
                     .Select(viewModel => {
                         if (viewModel.CreatedType != null)
                         {
