@@ -35,7 +35,8 @@ public partial class WatchPanelItemEditExpressionView : ReactiveUserControl<Watc
                 {
                     var topLevel = TopLevel.GetTopLevel(this);
                     topLevel?.Focus(NavigationMethod.Tab);
-                });
+                })
+                .DisposeWith(d);
         });
     }
 }
