@@ -414,7 +414,7 @@ public partial class XPathPropertyEditorView : ReactiveUserControl<XPathProperty
     private IObservable<Task> ShowExpressionArgumentsEditorHandler(
         IInteractionContext<ExpressionArgumentsEditorViewModel, bool?> context)
     {
-        return Observable.Start(async () =>
+        return Observable.StartAsync(async () =>
         {
             var window = new Window
             {
@@ -433,7 +433,7 @@ public partial class XPathPropertyEditorView : ReactiveUserControl<XPathProperty
             // The dialog is modal to this view's window. Closing it without a result yields null.
             var result = await window.ShowDialog<bool?>(this.GetWindow());
             context.SetOutput(result);
-        }, RxApp.MainThreadScheduler);
+        }, RxApp.MainThreadScheduler).Select(_ => Task.CompletedTask);
     }
 
     private IObservable<Unit> SelectVisualElementHandler(
@@ -447,13 +447,19 @@ public partial class XPathPropertyEditorView : ReactiveUserControl<XPathProperty
             var windowLastState = window.WindowState;
             window.WindowState = WindowState.Minimized;
 
-            var provider = context.Input.Provider;
-            // The provider comes from the caller, so the flag is reset before every pick.
-            provider.IgnoreSelection = false;
+            VisualElementData element;
+            try
+            {
+                var provider = context.Input.Provider;
+                // The provider comes from the caller, so the flag is reset before every pick.
+                provider.IgnoreSelection = false;
 
-            var element = await provider.SelectElementAsync();
-
-            window.WindowState = windowLastState;
+                element = await provider.SelectElementAsync();
+            }
+            finally
+            {
+                window.WindowState = windowLastState;
+            }
 
             context.SetOutput(element);
         }, RxApp.MainThreadScheduler);
