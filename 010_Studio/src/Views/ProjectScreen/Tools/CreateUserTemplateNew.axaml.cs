@@ -132,7 +132,8 @@ public partial class CreateUserTemplateNew : ReactiveWindow<CreateUserTemplateVi
                                                                 ? ViewModel.UserScriptTemplateFromMaster
                                                                 : ViewModel.UserProjectTemplateFromMaster;
                                                         }
-                                                    });
+                                                    })
+                                         .DisposeWith(d);
 
                                // Switching the template type swaps the suggestion list as well.
                                this.WhenAnyValue(v => v.ViewModel!.SelectedTemplateType)
