@@ -103,7 +103,8 @@ namespace Studio.Views.ProjectScreen.Tools
                                     ? ViewModel.UserScriptTemplateFromMaster
                                     : ViewModel.UserProjectTemplateFromMaster;
                             }
-                        });
+                        })
+                        .DisposeWith(d);
                     // An unchecked or indeterminate (null) checkbox falls back to the project
                     // template list.
                     this.WhenAnyValue(x => x.isScriptCheckBox.IsChecked)
@@ -146,7 +147,7 @@ namespace Studio.Views.ProjectScreen.Tools
                         .BindTo(this, v => v.fileTextBlockError.IsVisible)
                         .DisposeWith(d);
                     nonExisting
-                        .Select(paths => string.Format(Messages.UserTemplate_Error_FilesNotFound, string.Join(", ", paths)))
+                        .Select(paths => string.Format(Messages.UserTemplate_Error_FilesNotFound, string.Join(", ", paths ?? Enumerable.Empty<string>())))
                         .BindTo(this, v => v.fileTextBlockError.Text)
                         .DisposeWith(d);
                     nonExisting
