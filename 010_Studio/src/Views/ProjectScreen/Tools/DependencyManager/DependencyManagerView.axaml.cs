@@ -94,7 +94,8 @@ public partial class DependencyManagerView : ReactiveWindow<DependencyManagerVie
                     // Index 0 always exists here, because a null selection projects a one-item
                     // list holding an empty string rather than an empty list.
                     cmbVersionSelected.SelectedIndex = 0;
-                });
+                })
+                .DisposeWith(d);
         });
 
         // A tunnelling handler reaches the press before the button processes it, so the window
