@@ -11,6 +11,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using Avalonia;
 using Avalonia.ReactiveUI;
+using Avalonia.Utilities;
 using ReactiveUI;
 using Studio.ViewModels.ProjectScreen.Tools.DependencyManager;
 using MsBox.Avalonia.Enums;
@@ -274,7 +275,7 @@ public partial class NugetManagerView : ReactiveWindow<NugetManagerViewModel>
         var scrollBottom = offsetY + NugetList.Scroll.Viewport.Height;
 
         // Execute() is cold, so Subscribe() is required to actually run the command.
-        if (NugetList.Scroll.Extent.Height == scrollBottom)
+        if (MathUtilities.GreaterThanOrClose(scrollBottom, NugetList.Scroll.Extent.Height))
             ViewModel.NextPage.Execute().Subscribe();
     }
 
