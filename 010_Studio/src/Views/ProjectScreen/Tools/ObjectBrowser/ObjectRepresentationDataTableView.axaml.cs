@@ -52,6 +52,7 @@ namespace Studio.Views.ProjectScreen.Tools.ObjectBrowser
         private void UpdateDataGrid(DataTable Data)
         {
             var columns = Data.Columns;
+            this.DataGrid.Columns.Clear();
             for (var i = 0; i < columns.Count; i++)
             {
                 // Each column binds by position into the row's ItemArray, so index i must match
