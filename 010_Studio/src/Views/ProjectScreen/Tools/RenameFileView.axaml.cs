@@ -47,7 +47,7 @@ namespace Studio.Views.ProjectScreen.Tools
                     newScriptNameTextBox.SelectionStart = 0;
                     // For "report.txt" this selects 0..6, covering "report", so typing replaces
                     // the name and keeps the extension.
-                    newScriptNameTextBox.SelectionEnd = Path.GetFileNameWithoutExtension(name.AsSpan()).Length;
+                    newScriptNameTextBox.SelectionEnd = name.Length;
                     newScriptNameTextBox.Focus();
                 }
             });
