@@ -49,7 +49,8 @@ namespace Studio.Views.ProjectScreen.Tools
                             .GetObservable(KeyDownEvent, RoutingStrategies.Tunnel)
                             .Where(e => e.Source is Window && e.Key == Key.Escape)
                             .Select(_ => false))
-                    .Subscribe(dialogResult => this.GetWindow().Close(dialogResult));
+                    .Subscribe(dialogResult => this.GetWindow().Close(dialogResult))
+                    .DisposeWith(d);
                 // The warning shows only while Unique is false.
                 this.OneWayBind(ViewModel, vm => vm.Unique, v => v.notUnique_TextBlock.IsVisible, unique => !unique).DisposeWith(d);
             });
