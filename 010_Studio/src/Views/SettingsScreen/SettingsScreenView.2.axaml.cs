@@ -182,14 +182,11 @@ namespace Studio.Views.SettingsScreen
                         )
                     .DisposeWith(d);
 
-                this.OneWayBind(ViewModel, vm => vm.CommentsDisplayMode,
-                        v => v.CommentsHeightIntegerUpDown.IsEnabled,
-                        mode => mode == CommentsDisplayMode.Custom)
-                    .DisposeWith(d);
-                
-                this.OneWayBind(ViewModel, vm => vm.StringsDisplayMode,
-                        v => v.CommentsHeightIntegerUpDown.IsEnabled,
-                        mode => mode != StringsDisplayMode.UnfoldNewSections)
+                this.WhenAnyValue(v => v.ViewModel.CommentsDisplayMode,
+                        v => v.ViewModel.StringsDisplayMode,
+                        (commentsMode, stringsMode) => commentsMode == CommentsDisplayMode.Custom
+                                                       && stringsMode != StringsDisplayMode.UnfoldNewSections)
+                    .BindTo(this, v => v.CommentsHeightIntegerUpDown.IsEnabled)
                     .DisposeWith(d);
                 
                 // With UnfoldNewSections the comments display mode cannot be changed from this
