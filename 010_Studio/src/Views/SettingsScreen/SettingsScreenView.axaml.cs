@@ -4,6 +4,7 @@ using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.ReactiveUI;
 using Avalonia.Styling;
+using Avalonia.Threading;
 using ReactiveUI;
 using Splat;
 using EVVIVIO.Recorder.ReactiveUi.Controls;
@@ -59,8 +60,8 @@ namespace Studio.Views.SettingsScreen
                                 }
                                 catch (Exception e)
                                 {
-                                    this.FindControl<OverlayHolder>("holder").ShowToast(viewModel.Services.Translator.GetString("NotEvvivioStudioFileOrCorrupted") + "\n\n" +
-                                        e.Message, default, ToastCaptionType.FATAL, TopLevel.GetTopLevel(this));
+                                    Dispatcher.UIThread.Post(() => this.FindControl<OverlayHolder>("holder").ShowToast(viewModel.Services.Translator.GetString("NotEvvivioStudioFileOrCorrupted") + "\n\n" +
+                                        e.Message, default, ToastCaptionType.FATAL, TopLevel.GetTopLevel(this)));
 
                                     // On failure no project is published, and the current project
                                     // stays as it was.
