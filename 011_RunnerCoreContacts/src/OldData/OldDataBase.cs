@@ -13,12 +13,12 @@ namespace Runner.Core.Contacts.OldData
         public abstract void RestoreContact(IContact contactToRestore);
 
         /// <summary>
-        /// Returns true, meaning changed, whenever the old value is null or empty, even if the new
-        /// one is empty too. Otherwise it compares ordinally.
+        /// Returns true, meaning changed, when the values differ; null and empty count as the same
+        /// value. Otherwise it compares ordinally.
         /// </summary>
         protected static bool StringsAreNotEquals(string oldString, string newString)
         {
-            if (!string.IsNullOrEmpty(oldString) && oldString.Equals(newString))
+            if (string.Equals(oldString ?? string.Empty, newString ?? string.Empty))
             {
                 return false;
             }

@@ -67,7 +67,6 @@ namespace Runner.Core.Contacts.OldData
         {
             var contact = contactDataToCompare as LocalTaskContact;
             // Stops at the first difference, so the check order affects only cost, not the result.
-            // An empty snapshot value always counts as a change.
             if (StringsAreNotEquals(IconLetters, contact.DisplayStyle.IconLetters))
             {
                 return true;

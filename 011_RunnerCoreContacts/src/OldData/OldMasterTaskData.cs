@@ -69,7 +69,7 @@ namespace Runner.Core.Contacts.OldData
         public override bool CompareData(IContact contactDataToCompare)
         {
             var contact = contactDataToCompare as MasterTaskContact;
-            // Returns at the first difference. An empty snapshot value always counts as a change.
+            // Returns at the first difference.
             if (StringsAreNotEquals(IconLetters, contact.DisplayStyle.IconLetters))
             {
                 return true;

@@ -48,8 +48,7 @@ namespace Runner.Core.Contacts.OldData
             var contact = contactDataToCompare as MasterTaskImpactContact 
                 ?? throw new ArgumentOutOfRangeException("contactDataToCompare");
             
-            // Returns at the first difference. An empty snapshot value always counts as a change,
-            // including an empty Description.
+            // Returns at the first difference.
             if (StringsAreNotEquals(DisplayName, contact.DisplayStyle.DisplayName))
             {
                 return true;
