@@ -16,7 +16,7 @@ namespace Runner.Core.Contacts.Visual
         /// </summary>
         public static byte[] ResizeMessageImage(byte[] imageBytes)
         {
-            Image image = Image.Load(imageBytes);
+            using Image image = Image.Load(imageBytes);
 
             int imgTrueWidth = image.Width;
             int imgTrueHeight = image.Height;
