@@ -217,6 +217,8 @@ namespace VALVINOR.Core
             {
             }
 
+            lock (_loadLock)
+            {
             foreach (var activeType in activityTypes)
             {
                 try
@@ -238,6 +240,7 @@ namespace VALVINOR.Core
             }
             // sort the type collection
             Types = Types.OrderBy(x => x.Representation()).ToList();
+            }
             // обновляем UI дата_грида для активностей
             ChangeActivityList?.Invoke(null, EventArgs.Empty);
             Reloaded?.Invoke(null, EventArgs.Empty);
