@@ -38,6 +38,12 @@ namespace VALVINOR.Core
 
         private ObservableCollection<string> _valueErrors = new ObservableCollection<string>();
 
+        public ArgumentItem()
+        {
+            _nameErrors.CollectionChanged += NameErrors_CollectionChanged;
+            _valueErrors.CollectionChanged += ValueErrors_CollectionChanged;
+        }
+
         [DataMember]
         public string ArgumentName
         {
@@ -134,7 +140,11 @@ namespace VALVINOR.Core
             {
                 if (Equals(NameErrors, value))
                     return;
+                if (_nameErrors != null)
+                    _nameErrors.CollectionChanged -= NameErrors_CollectionChanged;
                 _nameErrors = value;
+                if (_nameErrors != null)
+                    _nameErrors.CollectionChanged += NameErrors_CollectionChanged;
                 RaisePropertyChanged(nameof(HaveNameErrors));
                 RaisePropertyChanged(nameof(NameErrorString));
                 RaisePropertyChanged(nameof(NameErrors));
@@ -152,7 +162,11 @@ namespace VALVINOR.Core
             {
                 if (Equals(ValueErrors, value))
                     return;
+                if (_valueErrors != null)
+                    _valueErrors.CollectionChanged -= ValueErrors_CollectionChanged;
                 _valueErrors = value;
+                if (_valueErrors != null)
+                    _valueErrors.CollectionChanged += ValueErrors_CollectionChanged;
                 RaisePropertyChanged(nameof(HaveValueErrors));
                 RaisePropertyChanged(nameof(ValueErrorString));
                 RaisePropertyChanged(nameof(ValueErrors));
@@ -202,7 +216,7 @@ namespace VALVINOR.Core
         }
 
         /// <summary>
-        /// Detaches the handlers added in OnDeserialized; removing a handler that was never added
+        /// Detaches the handlers from the current error lists; removing a handler that was never added
         /// does nothing.
         /// </summary>
         public void Dispose()
@@ -219,8 +233,8 @@ namespace VALVINOR.Core
         [OnDeserialized]
         private void OnDeserialized(StreamingContext context)
         {
-            NameErrors = new ObservableCollection<string>();
-            ValueErrors = new ObservableCollection<string>();
+            _nameErrors = new ObservableCollection<string>();
+            _valueErrors = new ObservableCollection<string>();
             NameErrors.CollectionChanged += NameErrors_CollectionChanged;
             ValueErrors.CollectionChanged += ValueErrors_CollectionChanged;
         }
