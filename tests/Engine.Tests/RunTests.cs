@@ -1,4 +1,5 @@
 using VALVINOR.BaseActivities;
+using VALVINOR.BaseActivities.Enums;
 using VALVINOR.Core.Base;
 using VALVINOR.Logic;
 using Xunit;
@@ -35,6 +36,13 @@ public class RunTests
 
         Assert.Equal("three", Run(Build(3))["r"]);
         Assert.Equal("other", Run(Build(7))["r"]);
+
+        // A Contains case met again in a loop matches only the text that holds its value, not the number after it.
+        var contains = Step<Case>(("Value", "=\"7\""), ("Operator", CaseOperator.Contains)).With(Step<Assign>(("Value", "=hits + 1"), ("To", "=hits")));
+        var byText = Step<Switch>(("Expression", "=i == 1 ? (object)\"a7\" : 7"));
+        byText.Insert(0, new VALVINOR.Logic.AbstractStep[] { contains });
+        var loop = Step<LoopFor>(("From", 1), ("To", 2), ("Index", "=i")).With(byText);
+        Assert.Equal(1, Run(Script(loop).Var("hits", 0))["hits"]);
     }
 
     [Fact]

@@ -55,6 +55,7 @@ namespace VALVINOR.Core.Base
         /// <param name="optionID">Параметры выполнения</param>
         public override void Execute(int? optionID)
         {
+            _isExecuted = false;
             switch (Operator)
             {
                 // Uses Value's own Equals, so the types must match: boxed int 5 against long 5 is
