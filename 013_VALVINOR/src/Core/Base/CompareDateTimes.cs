@@ -17,7 +17,7 @@ namespace VALVINOR.Core.Base
         [LocalizableScreenName(nameof(LocalizedStrings.Activities_CompareDateTimes_FirstDateTime_ScreenName)), LocalizableDescription(nameof(LocalizedStrings.Activities_CompareDateTimes_FirstDateTime_Description)), IsRequired, IsDateTimeChooser, Attributes.Options(0, 1)]
         public DateTime FirstDateTime { get; set; }
 
-        [LocalizableScreenName(nameof(LocalizedStrings.Activities_CompareDateTimes_FirstDateTime_ScreenName)), LocalizableDescription(nameof(LocalizedStrings.Activities_CompareDateTimes_FirstDateTime_Description)), IsRequired, IsDateTimeChooser, Attributes.Options(0, 1)]
+        [LocalizableScreenName(nameof(LocalizedStrings.Activities_CompareDateTimes_SecondDateTime_ScreenName)), LocalizableDescription(nameof(LocalizedStrings.Activities_CompareDateTimes_SecondDateTime_Description)), IsRequired, IsDateTimeChooser, Attributes.Options(0, 1)]
         public DateTime SecondDateTime { get; set; }
 
         [LocalizableScreenName(nameof(LocalizedStrings.Activities_CompareDateTimes_Unit_ScreenName)), LocalizableDescription(nameof(LocalizedStrings.Activities_CompareDateTimes_Unit_Description)), Attributes.Options(0, 1)]
