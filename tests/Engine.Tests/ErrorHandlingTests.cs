@@ -83,6 +83,10 @@ public class ErrorHandlingTests
 
         Assert.Empty(result.Errors);
         Assert.Equal("42", result["text"]);
+
+        // With a timeout the code runs on its own task, and its exception is still the step's error.
+        var failing = Run(Script(Step<ExecuteCSCode>(("CSCode", "throw new Exception(\"boom\");"), ("Timeout", 5))));
+        Assert.Equal("boom", Assert.Single(failing.Errors).Exception.Message);
     }
 
     [Fact]

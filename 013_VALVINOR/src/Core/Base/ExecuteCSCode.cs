@@ -65,6 +65,7 @@ namespace VALVINOR.Core.Base
                 // example, Timeout 5 waits 5000 ms.
                 if (Task.WhenAny(task, Task.Delay(timeout * 1000, CancellationToken)).Result.Id != task.Id)
                     throw new TimeoutException(LocalizedStrings.ExecuteCSCode_Operation_Timeout);
+                task.GetAwaiter().GetResult();
             }
             else
             {
