@@ -111,6 +111,7 @@ namespace VALVINOR.Core.Base
             _currentIndex = 0;
             // Iterator is cleared, so after the loop it no longer holds the last item.
             Iterator = null;
+            (_enumerator as System.IDisposable)?.Dispose();
             _enumerator = null;
         }
 
