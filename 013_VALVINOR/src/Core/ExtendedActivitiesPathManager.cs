@@ -57,8 +57,8 @@ namespace VALVINOR.Core
             {
                 if (!Path.IsPathRooted(file))
                     continue;
-                // Case-sensitive substring test anywhere in the path, not only the folder name.
-                if (!file.Contains(ExtendedPathActivities))
+                // Case-insensitive substring test anywhere in the path, not only the folder name.
+                if (file.IndexOf(ExtendedPathActivities, StringComparison.OrdinalIgnoreCase) < 0)
                     continue;
                 if (!file.EndsWith(ActivitiPathExtension, StringComparison.OrdinalIgnoreCase))
                     continue;
