@@ -45,12 +45,17 @@ namespace VALVINOR.Diagnostic
             {
                 throw new PlatformNotSupportedException();            
             }
-            // The temp folder is deleted only after SaveAsZip, and not at all if zipping throws.
-            saver.SaveAsZip();
-            
-            if(fileSystem.Directory.Exists(tempFilePath))
+            // The temp folder is deleted after SaveAsZip, whether or not zipping throws.
+            try
             {
-                fileSystem.Directory.Delete(tempFilePath, true);
+                saver.SaveAsZip();
+            }
+            finally
+            {
+                if(fileSystem.Directory.Exists(tempFilePath))
+                {
+                    fileSystem.Directory.Delete(tempFilePath, true);
+                }
             }
         }
     }
