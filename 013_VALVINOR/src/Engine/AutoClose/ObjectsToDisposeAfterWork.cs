@@ -51,6 +51,7 @@ namespace VALVINOR.Engine.AutoClose
         public void DisposeScriptsObjects()
         {
             DisposeElementsCollection(_objectsToReleasedWhenFinishScript);
+            _objectsToReleasedWhenFinishScript.Clear();
         }
 
         private void DisposeElementsCollection(IEnumerable<IDisposable> collection)
