@@ -25,9 +25,9 @@ namespace VALVINOR.Engine.Exceptions
         public XPathAttribute Attribute { get; }
 
         /// <summary>
-        /// Built on each read from the localized format and the attribute name.
+        /// Built on each read from the localized format and the attribute name, when the attribute is present.
         /// </summary>
-        public override string Message =>
+        public override string Message => Attribute == null ? base.Message :
             string.Format(LocalizedStrings.XPathAttributeCompilationExceptionMessage_Format, Attribute.Name);
     }
 }
