@@ -36,13 +36,15 @@ public class HttpClientTokenHandler : DelegatingHandler
 
         // The header object is rebuilt only when the token changes; requests with the same token
         // reuse one instance.
-        if (_cachedToken != token)
+        var header = _cachedAuthorizationHeader;
+        if (header == null || header.Parameter != token)
         {
+            header = new AuthenticationHeaderValue("Bearer", token);
             _cachedToken = token;
-            _cachedAuthorizationHeader = new AuthenticationHeaderValue("Bearer", _cachedToken);
+            _cachedAuthorizationHeader = header;
         }
 
-        request.Headers.Authorization = _cachedAuthorizationHeader;
+        request.Headers.Authorization = header;
 
         return await base.SendAsync(request, cancellationToken);
     }
