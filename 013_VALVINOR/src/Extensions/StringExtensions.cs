@@ -63,10 +63,10 @@ public static class StringExtensions
         char? replacementChar = null,
         bool whitespaceToo = false)
     {
-        // Both null and empty input return null, so an empty string never comes back.
+        // Null input returns null and empty input returns an empty string.
         if (IsNullOrEmpty(value))
         {
-            return null;
+            return value;
         }
 
         var invalidFileNameChars = Path.GetInvalidFileNameChars();
