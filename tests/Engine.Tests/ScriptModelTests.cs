@@ -98,6 +98,11 @@ public class ScriptModelTests
             new[] { StepManipulationType.Add, StepManipulationType.Add, StepManipulationType.Delete },
             events.Select(e => e.ManipulationType));
         Assert.Same(a, events[2].Steps.Single());
+
+        // A step inserted at the place it already holds stays there.
+        root.Insert(0, new AbstractStep[] { b });
+        root.Insert(1, new AbstractStep[] { c });
+        Assert.Equal(new AbstractStep[] { b, c }, root.Childs);
     }
 
     [Fact]

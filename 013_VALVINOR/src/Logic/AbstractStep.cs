@@ -657,8 +657,8 @@ namespace VALVINOR.Logic
             if (notifyScript &&
                 oldWidth != null &&
                 oldHeight != null &&
-                oldWidth != newWidth &&
-                oldHeight != newHeight)
+                (oldWidth != newWidth ||
+                oldHeight != newHeight))
             {
                 var eventArgs = new FlowchartStepSizeChangedEventArgs(
                     changedStep: this,
@@ -989,7 +989,7 @@ namespace VALVINOR.Logic
             foreach (var step in steps)
             {
                 // Шаг уже стоит не ниже позиции вставки: после его извлечения позиция сдвигается
-                if (Childs.Contains(step) && step.Index <= index)
+                if (Childs.Contains(step) && step.Index < index)
                 {
                     index--;
                 }
@@ -1590,7 +1590,6 @@ namespace VALVINOR.Logic
             _collectionEvents = new Dictionary<StepPropertyValue, INotifyCollectionChanged>();
 
             PropertyValues = new ObservableCollection<StepPropertyValue>(SerializingValues);
-            PropertyValues.CollectionChanged += OnPropertyValues_CollectionChanged;
             Childs.CollectionChanged += HandleChildCollectionChanged;
             IsExpanded = true;
 
@@ -1600,6 +1599,7 @@ namespace VALVINOR.Logic
             RebuildOptions();
             RebuildPropertyValues();
             ResetPropertyValueVisibility();
+            PropertyValues.CollectionChanged += OnPropertyValues_CollectionChanged;
             SubscribeToPropertyValues();
         }
 
