@@ -35,6 +35,12 @@ namespace VALVINOR.Logic
 
         private string rw = LocalizedStrings.CommentStep_Text_DefaultValue;
 
+        [OnDeserializing]
+        private void SetDefaultTextOnDeserializing(StreamingContext context)
+        {
+            rw = LocalizedStrings.CommentStep_Text_DefaultValue;
+        }
+
         private string _text
         {
             get { return rw; }
