@@ -45,7 +45,7 @@ public class UnZipFiles : FilesActivityBase
     {
         if (!File.Exists(ZipFilePath))
         {
-            File.Create(ZipFilePath).Close();
+            throw new FileNotFoundException(null, ZipFilePath);
         }
 
         if (!Directory.Exists(ExtractFolder))
