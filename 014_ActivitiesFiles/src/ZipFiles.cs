@@ -68,7 +68,7 @@ public class ZipFiles : FilesActivityBase
         
         if (SizeLimit > default(int))
         {
-            zip.MaxOutputSegmentSize = SizeLimit * MegabyteToByte;
+            zip.MaxOutputSegmentSize64 = (long)SizeLimit * MegabyteToByte;
         }
 
         foreach (var file in ListOfFooldersFiles)

@@ -220,6 +220,11 @@ public sealed class FilesTests : IDisposable
 
         Assert.Equal(new[] { "s.z01", "s.z02", "s.z03", "s.zip" }, Directory.GetFiles(P("split")).Select(Path.GetFileName).Order());
         Assert.Equal(data, File.ReadAllBytes(P("x/big.bin")));
+
+        // A limit of 2 GB or more leaves this file in one part.
+        ScriptRun.Run(Files(nameof(ZipFiles)).Set("ListOfFooldersFiles", new List<string> { P("big.bin") })
+            .Set("ZipFilePath", P("whole/w.zip")).Set("SizeLimit", 3000));
+        Assert.Equal(new[] { "w.zip" }, Directory.GetFiles(P("whole")).Select(Path.GetFileName));
     }
 
     [Fact]
