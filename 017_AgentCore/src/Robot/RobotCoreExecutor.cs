@@ -92,7 +92,15 @@ namespace Agent.Core.Robot
             var serv   = Locator.Current.GetService<ObsaNex.Nuget.ILocalDependencyService>();
             if (serv is not null)
             {
-                await serv.DownloadAndInitializationFromProjectAsync(fileName);
+                try
+                {
+                    await serv.DownloadAndInitializationFromProjectAsync(fileName);
+                }
+                catch
+                {
+                    _isBusy = false;
+                    throw;
+                }
             }
 
             var fileInfo = new FileInfo(fileName);
@@ -109,7 +117,15 @@ namespace Agent.Core.Robot
             // Empty or whitespace parameters leave every script parameter at its stored value.
             if (!string.IsNullOrWhiteSpace(parameters))
             {
-                FillScriptParams(script, parameters);
+                try
+                {
+                    FillScriptParams(script, parameters);
+                }
+                catch
+                {
+                    _isBusy = false;
+                    throw;
+                }
             }
 
             _exManager.Directory = fileInfo.DirectoryName;
@@ -139,6 +155,7 @@ namespace Agent.Core.Robot
             catch (Exception e)
             {
                 AgentLogger.Error($"Robot: exception on start {e}");
+                Unsubcribe();
                 throw;
             }
             finally
