@@ -98,7 +98,7 @@ namespace Agent.Core
                     ConnectionStatus = HubConnectionState.Disconnected;
                 }
 
-                throw ex;
+                throw;
             }
         }
 
@@ -158,10 +158,12 @@ namespace Agent.Core
         /// </summary>
         private async void Connection_OnStartRobotRequest(object sender, StartRobotEventArgs e)
         {
+            IRobot robot = null;
             try
             {
                 if (!TryMakeRobot())
                     return;
+                robot = _robot;
 
                 if (e.InputParams != null)
                 {
@@ -180,6 +182,7 @@ namespace Agent.Core
                         if (!rdpStatus.Started && _stopRobotOnRDPException)
                         {
                             await _robot.StopAsync(false);
+                            return;
                         }
                     }
                 }
@@ -222,9 +225,9 @@ namespace Agent.Core
                 {
                     // A non-empty PathScriptFile takes priority over FileBytes.
                     if (string.IsNullOrEmpty(e.PathScriptFile))
-                        await _robot.StartAsync(e.FileBytes, e.EntryPoint, e.Parameters, e.InputParams.IsDetailedLog).ConfigureAwait(false);
+                        await _robot.StartAsync(e.FileBytes, e.EntryPoint, e.Parameters, e.InputParams?.IsDetailedLog ?? false).ConfigureAwait(false);
                     else
-                        await _robot.StartAsync(e.PathScriptFile, e.EntryPoint, e.Parameters, e.InputParams.IsDetailedLog).ConfigureAwait(false);
+                        await _robot.StartAsync(e.PathScriptFile, e.EntryPoint, e.Parameters, e.InputParams?.IsDetailedLog ?? false).ConfigureAwait(false);
                 }
 
                 catch (Exception ex)
@@ -236,28 +239,27 @@ namespace Agent.Core
                 }
                 finally
                 {
-                    UnsubscribeFromRobot();
+                    UnsubscribeFromRobot(robot);
 
-                    if (_robot != null)
-                    {
-                        _robot.Dispose();
-                        _robot = null;
-                    }
+                    // Frees the slot only if it still holds this handler's robot; the outer
+                    // finally disposes it.
+                    Interlocked.CompareExchange(ref _robot, null, robot);
                 }
                 
             }
-            catch (NullReferenceException ex)
+            catch (Exception ex)
             {
-                // Only null-reference failures from the setup steps are reported here.
+                // Failures from the setup steps are reported here.
                 _connection.SendLog(DateTime.Now, NLog.LogLevel.Error.ToString(), ex.ToString());
                 AgentLogger.Error(ex);
                 _connection.SendOnRobotException();
             }
             finally
             {
-                // Atomically takes and disposes any robot left, so the slot is always empty when
-                // the handler returns.
-                Interlocked.Exchange(ref _robot, null)?.Dispose();
+                // Atomically frees the slot if it still holds this handler's robot, then disposes
+                // that robot, so a robot claimed by a later request is left alone.
+                Interlocked.CompareExchange(ref _robot, null, robot);
+                robot?.Dispose();
             }
         }
 
@@ -276,7 +278,7 @@ namespace Agent.Core
                     return false;
                 }
 
-                UnsubscribeFromRobot();
+                UnsubscribeFromRobot(_robot);
 
                 _robot = new RobotCoreExecutor();
 
@@ -394,16 +396,16 @@ namespace Agent.Core
             }
         }
 
-        private void UnsubscribeFromRobot()
+        private void UnsubscribeFromRobot(IRobot robot)
         {
-            if (_robot != null)
+            if (robot != null)
             {
-                _robot.OnFinish -= Robot_OnFinish;
-                _robot.OnConnectionLog -= Robot_OnConnectionLog;
-                _robot.OnStart -= Robot_OnStart;
-                _robot.OnStop -= Robot_OnStop;
-                _robot.OnRobotException -= Robot_OnRobotException;
-                _robot.OnLocalLog -= Robot_OnLocalLog;
+                robot.OnFinish -= Robot_OnFinish;
+                robot.OnConnectionLog -= Robot_OnConnectionLog;
+                robot.OnStart -= Robot_OnStart;
+                robot.OnStop -= Robot_OnStop;
+                robot.OnRobotException -= Robot_OnRobotException;
+                robot.OnLocalLog -= Robot_OnLocalLog;
             }
         }
 
