@@ -102,7 +102,7 @@ namespace ObsaNex.MasterConnection
             const string tokenKey = "machinekey";
 
             // The body is a single form pair, e.g. machinekey=abc123.
-            var content = $"{tokenKey}={MachineId}";
+            var content = $"{tokenKey}={Uri.EscapeDataString(MachineId)}";
 
             var accessTokenRequestPathUri = GetAccessTokenUri();
 
