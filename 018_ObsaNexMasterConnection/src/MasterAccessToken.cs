@@ -26,7 +26,7 @@ internal sealed class MasterAccessToken : MasterAccessTokenBase
     {
         const string tokenKey = "machinekey";
 
-        var content = $"{tokenKey}={_machineId}";
+        var content = $"{tokenKey}={Uri.EscapeDataString(_machineId)}";
 
         var accessTokenRequestPathUri = _apiRequestUri;
 
