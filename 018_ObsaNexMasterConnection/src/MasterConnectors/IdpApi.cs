@@ -18,11 +18,11 @@ namespace ObsaNex.MasterConnection.MasterConnectors
 
         public async Task<string?> RecognizeAsync(string templateName, IFormFile file, CancellationToken cancellationToken = default)
         {
-            System.Net.Http.MultipartFormDataContent formData = new System.Net.Http.MultipartFormDataContent();
+            using System.Net.Http.MultipartFormDataContent formData = new System.Net.Http.MultipartFormDataContent();
             System.Net.Http.StreamContent strContent = new System.Net.Http.StreamContent(file.OpenReadStream());
             formData.Add(strContent, "file", file.FileName);
 
-            var response = await _httpClient.PostAsync(String.Format(_recognizeByTemplate, Uri.EscapeDataString(templateName)), formData, cancellationToken);
+            using var response = await _httpClient.PostAsync(String.Format(_recognizeByTemplate, Uri.EscapeDataString(templateName)), formData, cancellationToken);
             string responseString = await response.Content.ReadAsStringAsync();
 
 
@@ -46,11 +46,11 @@ namespace ObsaNex.MasterConnection.MasterConnectors
         }
         public async Task<string?> FilesAsync(string processName, IFormFile file, CancellationToken cancellationToken = default)
         {
-            System.Net.Http.MultipartFormDataContent formData = new System.Net.Http.MultipartFormDataContent();
+            using System.Net.Http.MultipartFormDataContent formData = new System.Net.Http.MultipartFormDataContent();
             System.Net.Http.StreamContent strContent = new System.Net.Http.StreamContent(file.OpenReadStream());
             formData.Add(strContent, "file", file.FileName);
 
-            var response = await _httpClient.PostAsync(String.Format(_sendToIDPProccess, Uri.EscapeDataString(processName)), formData, cancellationToken);
+            using var response = await _httpClient.PostAsync(String.Format(_sendToIDPProccess, Uri.EscapeDataString(processName)), formData, cancellationToken);
             string responseString = await response.Content.ReadAsStringAsync();
 
 
