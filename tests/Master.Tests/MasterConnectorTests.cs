@@ -1,4 +1,5 @@
 using System.IdentityModel.Tokens.Jwt;
+using System.Net;
 using System.Text;
 using BR.Master.Queues;
 using Microsoft.AspNetCore.Http;
@@ -50,7 +51,7 @@ public class MasterConnectorTests
 
         var refused = await Assert.ThrowsAsync<ApiException>(connector.RequestTokenAsync);
         Assert.Equal(401, (int)refused.StatusCode);
-        await Assert.ThrowsAsync<ArgumentException>(connector.ConnectAsync);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await Assert.ThrowsAsync<HttpRequestException>(connector.ConnectAsync)).StatusCode);
         Assert.Null(connector.MasterVersion);
     }
 

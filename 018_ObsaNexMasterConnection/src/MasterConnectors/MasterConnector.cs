@@ -133,14 +133,15 @@ namespace ObsaNex.MasterConnection.MasterConnectors
                     _connectionCancellationToken = ConnectionCancellationTokenSource.Token;
                     await HubConnection.StartAsync(_connectionCancellationToken).ConfigureAwait(false);
                     var version = await GetMasterVersionAsync();
-                    MasterVersion = new Version(version);
+                    MasterVersion = string.IsNullOrEmpty(version) ? null : new Version(version);
                 }
                 catch (Exception)
                 {
+                    await HubConnection.DisposeAsync().ConfigureAwait(false);
                     HubConnection = GetHubConnection(false);
 
                     var strVersion = await GetMasterVersionAsync();
-                    MasterVersion = new Version(strVersion);
+                    MasterVersion = string.IsNullOrEmpty(strVersion) ? null : new Version(strVersion);
 
                     await HubConnection.StartAsync(_connectionCancellationToken).ConfigureAwait(false);
                 }
