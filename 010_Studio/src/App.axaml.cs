@@ -489,8 +489,8 @@ public class App : Application
     }
 
     /// <summary>
-    /// Yes, No and Cancel map to true, false and null. Any other button result throws, so these
-    /// confirmations must keep using YesNoCancel.
+    /// Yes, No and Cancel map to true, false and null. Any other result, such as closing the box,
+    /// maps to null as well.
     /// </summary>
     internal static bool? ToConfirmationResult(ButtonResult result)
     {
@@ -499,7 +499,7 @@ public class App : Application
             ButtonResult.Yes => true,
             ButtonResult.No => false,
             ButtonResult.Cancel => (bool?)null,
-            _ => throw new ArgumentOutOfRangeException(nameof(result))
+            _ => null
         };
     }
 
