@@ -44,8 +44,8 @@ public static class TypesManager
     public static TypeItem? FindType(Type type) => AvailableTypes.FirstOrDefault(item => item.Type == type);
 
     /// <summary>
-    /// Adds the type before the placeholder. The views call this from the task pool, while the
-    /// combo boxes show the list, so the change is made on the UI thread.
+    /// Adds the type before the placeholder. The combo boxes show the list, so the change is made
+    /// on the UI thread.
     /// </summary>
     public static TypeItem AddUserType(Type type)
     {

@@ -52,7 +52,7 @@ public partial class ScriptParameterTypeView : ReactiveUserControl<Parameter>
 						.Select(_ => viewModel)
 				)
 				.Switch()
-				.Delay(TimeSpan.FromMilliseconds(100), RxApp.TaskpoolScheduler)
+				.Delay(TimeSpan.FromMilliseconds(100), RxApp.MainThreadScheduler)
 				.Select(viewModel =>
 				{
 					// No created type means the browser closed without creating one; restoring the
