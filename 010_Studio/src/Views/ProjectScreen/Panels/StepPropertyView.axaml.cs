@@ -134,6 +134,10 @@ public partial class StepPropertyView : ReactiveUserControl<StepPropertyValue>
             // Also, we want to debounce while the user is scrolling the properties for editors initialization performance 
             
             var panel = this.FindAncestorOfType<StepPropertiesPanelView>();
+            if (panel is null)
+            {
+                return;
+            }
             
             // CombineLatest emits nothing until all four sources have produced a value. The
             // throttle then collapses a burst of changes into one editor.
