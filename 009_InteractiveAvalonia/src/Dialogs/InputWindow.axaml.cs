@@ -101,11 +101,12 @@ public partial class InputWindow : Window
             // Keeping the original caption makes each tick show, say, "Cancel (5)" instead of
             // stacking counts.
             var tmpText = CancelButton.Content;
-            CustomObservables.Countdown(timeout, timeLeft => $"{tmpText} ({timeLeft})", AvaloniaScheduler.Instance)
+            var countdown = CustomObservables.Countdown(timeout, timeLeft => $"{tmpText} ({timeLeft})", AvaloniaScheduler.Instance)
                 .Subscribe(text => { CancelButton.Content = text; }, () => {
                     // A countdown close never sets InputText.
                     Close();
                 });
+            this.Closed += (_, _) => countdown.Dispose();
         }
     }
 
