@@ -118,13 +118,15 @@ public partial class NugetManagerView : ReactiveWindow<NugetManagerViewModel>
                 .Subscribe(x =>
                 {
                     ChangeSelectView();
-                });
+                })
+                .DisposeWith(d);
 
             // Every vertical scroll change is checked for reaching the bottom, which is what loads
             // the next page of results.
             this.WhenAnyValue(x => x.NugetList.Scroll.Offset)
                 .WhereNotNull()
-                .Subscribe(offset => NugetListScrollChanged(offset.Y));
+                .Subscribe(offset => NugetListScrollChanged(offset.Y))
+                .DisposeWith(d);
 
             BindSelectedDependency(d);
         });
