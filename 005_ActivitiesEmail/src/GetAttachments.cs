@@ -136,6 +136,10 @@ namespace Activities.Email
                         total += read;
                     }
                     var fileName = RenameFileName(item.Name);
+                    if (string.IsNullOrEmpty(fileName))
+                    {
+                        fileName = Guid.NewGuid().ToString();
+                    }
                     var path = Path.Combine(Folder, fileName);
 
                     // Same collision rule as the MimeMessage branch: prefix a GUID rather than
