@@ -149,9 +149,9 @@ namespace Activities.Email
 
                     // Only null falls back to the Inbox. Any other value, including an empty
                     // string, is looked up by name.
-                    var folder = FolderName != null ? client.GetFolder(FolderName) : client.Inbox;
+                    var folder = FolderName != null ? client.GetFolder(FolderName, mergedToken) : client.Inbox;
                     // Read-write access is required because the Seen flag may be changed below.
-                    folder.Open(FolderAccess.ReadWrite);
+                    folder.Open(FolderAccess.ReadWrite, mergedToken);
                     var summaries = ReceiveMesssages(folder, mergedToken);
                     if (MarkAsRead)
                     {

@@ -110,13 +110,13 @@ namespace Activities.Email
                 {
                     var oauth2 = OAuth2ConnetionHelper.OAuth2ConnectionHelper.GetOAuth2(ClientID, TenantID, Email);
                     client.Connect(Server, Port, Ssl, token);
-                    client.Authenticate(oauth2);
+                    client.Authenticate(oauth2, token);
                 }
                 else
                 {
                     client.Connect(Server, Port, Ssl, token);
                     string password = String.IsNullOrEmpty(Password) ? SecureStringToString(SecurePassword) : Password;
-                    client.Authenticate(Email, password);
+                    client.Authenticate(Email, password, token);
                 }
                 var folderFrom = client.GetFolder(FromFolderName, token);
                 var folderTo = client.GetFolder(ToFolderName, token);
