@@ -71,7 +71,7 @@ internal static class Program
                 {
                     // Every name is parsed before any install starts, so one unknown name aborts
                     // the run with exit code 1 and nothing is installed. Case is ignored.
-                    requiredExtensions = options.AppRunMode.Select(extensionName => Enum.Parse(typeof(InstallableExtension.ExtensionTypes), extensionName, ignoreCase: true)).ToArray();
+                    requiredExtensions = options.Extensions.Select(extensionName => Enum.Parse(typeof(InstallableExtension.ExtensionTypes), extensionName, ignoreCase: true)).ToArray();
                 }
                 catch (Exception ex)
                 {

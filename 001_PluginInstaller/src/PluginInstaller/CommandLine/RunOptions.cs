@@ -13,5 +13,5 @@ public class RunOptions
     ///     The extension names (<see cref="InstallableExtension.ExtensionTypes"/>, any case).
     /// </summary>
     [Value(0, MetaName = "extensions", HelpText = "Names of the extensions to install.")]
-    public IEnumerable<string> AppRunMode { get; set; } = [];
+    public IEnumerable<string> Extensions { get; set; } = [];
 }
