@@ -110,8 +110,8 @@ internal class Accessible : AccessibilityBaseObject, IAccessible
 		static AccessibleProperties ReadProperties(ref Reader reader, List<string>? changedList = null)
 		{
 			var props = new AccessibleProperties();
-			var dict_entries8 = reader.ReadArrayStart(DBusType.Struct);
-			while(reader.HasNext(dict_entries8))
+			var arrayEnd = reader.ReadArrayStart(DBusType.Struct);
+			while(reader.HasNext(arrayEnd))
 			{
 				var key = reader.ReadString();
 				switch (key)
@@ -425,54 +425,54 @@ internal class Accessible : AccessibilityBaseObject, IAccessible
 		/// </summary>
 		internal static string[] ReadPropertyList(ref Reader reader)
 		{
-			List<string>? l = null;
-			var array52 = reader.ReadArrayStart(DBusType.String);
-			while(reader.HasNext(array52))
+			List<string>? invalidated = null;
+			var arrayEnd = reader.ReadArrayStart(DBusType.String);
+			while(reader.HasNext(arrayEnd))
 			{
 				// The list is created only once the array has at least one entry, so an empty
 				// array allocates nothing.
-				l ??= new List<string>();
+				invalidated ??= new List<string>();
 				var item = reader.ReadString();
 				switch (item)
 				{
 					case "Name":
 					{
-						l.Add("Name");
+						invalidated.Add("Name");
 						break;
 					}
 					case "Description":
 					{
-						l.Add("Description");
+						invalidated.Add("Description");
 						break;
 					}
 					case "Parent":
 					{
-						l.Add("Parent");
+						invalidated.Add("Parent");
 						break;
 					}
 					case "ChildCount":
 					{
-						l.Add("ChildCount");
+						invalidated.Add("ChildCount");
 						break;
 					}
 					case "Locale":
 					{
-						l.Add("Locale");
+						invalidated.Add("Locale");
 						break;
 					}
 					case "AccessibleId":
 					{
-						l.Add("AccessibleId");
+						invalidated.Add("AccessibleId");
 						break;
 					}
 					case "HelpText":
 					{
-						l.Add("HelpText");
+						invalidated.Add("HelpText");
 						break;
 					}
 				}
 			}
-			return l?.ToArray() ?? Array.Empty<string>();
+			return invalidated?.ToArray() ?? Array.Empty<string>();
 		}
 	}
 }

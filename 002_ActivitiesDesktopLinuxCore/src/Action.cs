@@ -82,8 +82,8 @@ namespace Activities.Desktop.Linux.Core
             var props = new ActionProperties();
 			// Dictionary entries are aligned like structs, which is why the array start is read
 			// with DBusType.Struct.
-			var arrayEnd1 = reader.ReadArrayStart(DBusType.Struct);
-			while(reader.HasNext(arrayEnd1))
+			var arrayEnd = reader.ReadArrayStart(DBusType.Struct);
+			while(reader.HasNext(arrayEnd))
 			{
 				var key = reader.ReadString();
 				switch(key)

@@ -92,8 +92,8 @@ namespace Activities.Desktop.Linux.Core
         private static ApplicationProperties ReadProperties (ref Reader reader, List<string>? changedList = null)
         {
             var props = new ApplicationProperties();
-			var arrayEnd0 = reader.ReadArrayStart(DBusType.Struct);
-			while(reader.HasNext(arrayEnd0))
+			var arrayEnd = reader.ReadArrayStart(DBusType.Struct);
+			while(reader.HasNext(arrayEnd))
 			{
 				var key = reader.ReadString();
 				switch(key)

@@ -187,25 +187,25 @@ public class LinuxVisualProvider : IVisualProviderXPath
         var app = GetAppByPath(appPath, connection);
         var (name, appRootPath) = await app.GetChildAtIndexAsync(0).ConfigureAwait(false);
         var appRoot = app.Service.CreateComponent(appRootPath);
-        var (extensionsNamess, extensionsPaths) = await appRoot.GetAccessibleAtPointAsync(atPoint.X, atPoint.Y, 0).ConfigureAwait(false);
+        var (elementBusName, elementPath) = await appRoot.GetAccessibleAtPointAsync(atPoint.X, atPoint.Y, 0).ConfigureAwait(false);
 
         // The null object path means no accessible element is at that point.
-        if (extensionsPaths == NullObjectPath)
+        if (elementPath == NullObjectPath)
             return null;
 
         // Some toolkits (GTK) give only the direct child at the point, others (Qt) the innermost
         // element. Asking again, level by level, until no child is there gives the innermost for both.
         while (true)
         {
-            var (childName, childPath) = await new AccessibilityBusConnection(connection, extensionsNamess).CreateComponent(extensionsPaths)
+            var (childName, childPath) = await new AccessibilityBusConnection(connection, elementBusName).CreateComponent(elementPath)
                 .GetAccessibleAtPointAsync(atPoint.X, atPoint.Y, 0).ConfigureAwait(false);
-            if (childPath == NullObjectPath || childPath == extensionsPaths)
+            if (childPath == NullObjectPath || childPath == elementPath)
                 break;
 
-            (extensionsNamess, extensionsPaths) = (childName, childPath);
+            (elementBusName, elementPath) = (childName, childPath);
         }
 
-        var linuxElement = new LinuxUIElement(extensionsNamess, extensionsPaths, connection);
+        var linuxElement = new LinuxUIElement(elementBusName, elementPath, connection);
         // Each step moves to the parent and stops early at the top. With the default of 0 the
         // element under the point is used.
         for (var i = 0; i < scrollNumber; i++)
@@ -325,8 +325,8 @@ public class LinuxVisualProvider : IVisualProviderXPath
 
     private static IAccessible GetAppByPath((string, ObjectPath) path, Connection connection)
     {
-        var registryAccessible = new AccessibilityBusConnection(connection, path.Item1);
-        return registryAccessible.CreateAccessible(path.Item2);
+        var appBusConnection = new AccessibilityBusConnection(connection, path.Item1);
+        return appBusConnection.CreateAccessible(path.Item2);
     }
 
     private static async Task<Connection> GetConnectionAsync()

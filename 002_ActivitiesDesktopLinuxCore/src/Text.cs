@@ -28,84 +28,84 @@ namespace Activities.Desktop.Linux.Core
         /// int32 offsets.
         /// </summary>
         public Task<(string @String, int StartOffset, int EndOffset)> GetStringAtOffsetAsync (int offset, uint granularity)
-                => Connection.CallMethodAsync<(string @String, int StartOffset, int EndOffset)> (CreateMessageA (offset, granularity), (m, s) => ReadMessage_sii (m, (Text) s), this);
+                => Connection.CallMethodAsync<(string @String, int StartOffset, int EndOffset)> (CreateGetStringAtOffsetMessage (offset, granularity), (m, s) => ReadMessage_sii (m, (Text) s), this);
 
         public Task<string> GetTextAsync (int startOffset, int endOffset)
-                => Connection.CallMethodAsync<string> (CreateMessageB (startOffset, endOffset), (m, s) => ReadMessage_s (m, (Text) s), this);
+                => Connection.CallMethodAsync<string> (CreateGetTextMessage (startOffset, endOffset), (m, s) => ReadMessage_s (m, (Text) s), this);
 
         public Task<bool> SetCaretOffsetAsync (int offset)
-                => Connection.CallMethodAsync<bool> (CreateMessageC (offset), (m, s) => ReadMessage_b (m, (Text) s), this);
+                => Connection.CallMethodAsync<bool> (CreateSetCaretOffsetMessage (offset), (m, s) => ReadMessage_b (m, (Text) s), this);
 
         public Task<(string @String, int StartOffset, int EndOffset)> GetTextBeforeOffsetAsync (int offset, uint type)
-                => Connection.CallMethodAsync<(string @String, int StartOffset, int EndOffset)> (CreateMessageD (offset, type), (m, s) => ReadMessage_sii (m, (Text) s), this);
+                => Connection.CallMethodAsync<(string @String, int StartOffset, int EndOffset)> (CreateGetTextBeforeOffsetMessage (offset, type), (m, s) => ReadMessage_sii (m, (Text) s), this);
 
         public Task<(string @String, int StartOffset, int EndOffset)> GetTextAtOffsetAsync (int offset, uint type)
-                => Connection.CallMethodAsync<(string @String, int StartOffset, int EndOffset)> (CreateMessageE (offset, type), (m, s) => ReadMessage_sii (m, (Text) s), this);
+                => Connection.CallMethodAsync<(string @String, int StartOffset, int EndOffset)> (CreateGetTextAtOffsetMessage (offset, type), (m, s) => ReadMessage_sii (m, (Text) s), this);
 
         public Task<(string @String, int StartOffset, int EndOffset)> GetTextAfterOffsetAsync (int offset, uint type)
-                => Connection.CallMethodAsync<(string @String, int StartOffset, int EndOffset)> (CreateMessageF (offset, type), (m, s) => ReadMessage_sii (m, (Text) s), this);
+                => Connection.CallMethodAsync<(string @String, int StartOffset, int EndOffset)> (CreateGetTextAfterOffsetMessage (offset, type), (m, s) => ReadMessage_sii (m, (Text) s), this);
 
         public Task<int> GetCharacterAtOffsetAsync (int offset)
-                => Connection.CallMethodAsync<int> (CreateMessageG (offset), (m, s) => ReadMessage_i (m, (Text) s), this);
+                => Connection.CallMethodAsync<int> (CreateGetCharacterAtOffsetMessage (offset), (m, s) => ReadMessage_i (m, (Text) s), this);
 
         public Task<string> GetAttributeValueAsync (int offset, string attributeName)
-                => Connection.CallMethodAsync<string> (CreateMessageH (offset, attributeName), (m, s) => ReadMessage_s (m, (Text) s), this);
+                => Connection.CallMethodAsync<string> (CreateGetAttributeValueMessage (offset, attributeName), (m, s) => ReadMessage_s (m, (Text) s), this);
 
         public Task<(Dictionary<string, string> Attributes, int StartOffset, int EndOffset)> GetAttributesAsync (int offset)
-                => Connection.CallMethodAsync<(Dictionary<string, string> Attributes, int StartOffset, int EndOffset)> (CreateMessageI (offset), (m, s) => ReadMessage_aessii (m, (Text) s), this);
+                => Connection.CallMethodAsync<(Dictionary<string, string> Attributes, int StartOffset, int EndOffset)> (CreateGetAttributesMessage (offset), (m, s) => ReadMessage_aessii (m, (Text) s), this);
 
         public Task<Dictionary<string, string>> GetDefaultAttributesAsync ()
-                => Connection.CallMethodAsync<Dictionary<string, string>> (CreateMessageJ (), (m, s) => ReadMessage_aess (m, (Text) s), this);
+                => Connection.CallMethodAsync<Dictionary<string, string>> (CreateGetDefaultAttributesMessage (), (m, s) => ReadMessage_aess (m, (Text) s), this);
 
         public Task<(int X, int Y, int Width, int Height)> GetCharacterExtentsAsync (int offset, uint coordType)
-                => Connection.CallMethodAsync<(int X, int Y, int Width, int Height)> (CreateMessageK (offset, coordType), (m, s) => ReadMessage_iiii (m, (Text) s), this);
+                => Connection.CallMethodAsync<(int X, int Y, int Width, int Height)> (CreateGetCharacterExtentsMessage (offset, coordType), (m, s) => ReadMessage_iiii (m, (Text) s), this);
 
         public Task<int> GetOffsetAtPointAsync (int x, int y, uint coordType)
-                => Connection.CallMethodAsync<int> (CreateMessageL (x, y, coordType), (m, s) => ReadMessage_i (m, (Text) s), this);
+                => Connection.CallMethodAsync<int> (CreateGetOffsetAtPointMessage (x, y, coordType), (m, s) => ReadMessage_i (m, (Text) s), this);
 
         public Task<int> GetNSelectionsAsync ()
-                => Connection.CallMethodAsync<int> (CreateMessageM (), (m, s) => ReadMessage_i (m, (Text) s), this);
+                => Connection.CallMethodAsync<int> (CreateGetNSelectionsMessage (), (m, s) => ReadMessage_i (m, (Text) s), this);
 
         public Task<(int StartOffset, int EndOffset)> GetSelectionAsync (int selectionNum)
-                => Connection.CallMethodAsync<(int StartOffset, int EndOffset)> (CreateMessageN (selectionNum), (m, s) => ReadMessage_ii (m, (Text) s), this);
+                => Connection.CallMethodAsync<(int StartOffset, int EndOffset)> (CreateGetSelectionMessage (selectionNum), (m, s) => ReadMessage_ii (m, (Text) s), this);
 
         public Task<bool> AddSelectionAsync (int startOffset, int endOffset)
-                => Connection.CallMethodAsync<bool> (CreateMessageO (startOffset, endOffset), (m, s) => ReadMessage_b (m, (Text) s), this);
+                => Connection.CallMethodAsync<bool> (CreateAddSelectionMessage (startOffset, endOffset), (m, s) => ReadMessage_b (m, (Text) s), this);
 
         public Task<bool> RemoveSelectionAsync (int selectionNum)
-                => Connection.CallMethodAsync<bool> (CreateMessageP (selectionNum), (m, s) => ReadMessage_b (m, (Text) s), this);
+                => Connection.CallMethodAsync<bool> (CreateRemoveSelectionMessage (selectionNum), (m, s) => ReadMessage_b (m, (Text) s), this);
 
         public Task<bool> SetSelectionAsync (int selectionNum, int startOffset, int endOffset)
-                => Connection.CallMethodAsync<bool> (CreateMessageQ (selectionNum, startOffset, endOffset), (m, s) => ReadMessage_b (m, (Text) s), this);
+                => Connection.CallMethodAsync<bool> (CreateSetSelectionMessage (selectionNum, startOffset, endOffset), (m, s) => ReadMessage_b (m, (Text) s), this);
 
         public Task<(int X, int Y, int Width, int Height)> GetRangeExtentsAsync (int startOffset, int endOffset, uint coordType)
-                => Connection.CallMethodAsync<(int X, int Y, int Width, int Height)> (CreateMessageR (startOffset, endOffset, coordType), (m, s) => ReadMessage_iiii (m, (Text) s), this);
+                => Connection.CallMethodAsync<(int X, int Y, int Width, int Height)> (CreateGetRangeExtentsMessage (startOffset, endOffset, coordType), (m, s) => ReadMessage_iiii (m, (Text) s), this);
 
         /// <summary>
         /// The reply is an array of structs. Each holds a start offset, an end offset, the text and
         /// a variant.
         /// </summary>
         public Task<(int StartOffset, int EndOffset, string Content, VariantValue VarType)[]> GetBoundedRangesAsync (int x, int y, int width, int height, uint coordType, uint xClipType, uint yClipType)
-                => Connection.CallMethodAsync<(int StartOffset, int EndOffset, string Content, VariantValue VarType)[]> (CreateMessageS (x, y, width, height, coordType, xClipType, yClipType), (m, s) => ReadMessage_ariisvz (m, (Text) s), this);
+                => Connection.CallMethodAsync<(int StartOffset, int EndOffset, string Content, VariantValue VarType)[]> (CreateGetBoundedRangesMessage (x, y, width, height, coordType, xClipType, yClipType), (m, s) => ReadMessage_ariisvz (m, (Text) s), this);
 
         public Task<(Dictionary<string, string> Attributes, int StartOffset, int EndOffset)> GetAttributeRunAsync (int offset, bool includeDefaults)
-                => Connection.CallMethodAsync<(Dictionary<string, string> Attributes, int StartOffset, int EndOffset)> (CreateMessageT (offset, includeDefaults), (m, s) => ReadMessage_aessii (m, (Text) s), this);
+                => Connection.CallMethodAsync<(Dictionary<string, string> Attributes, int StartOffset, int EndOffset)> (CreateGetAttributeRunMessage (offset, includeDefaults), (m, s) => ReadMessage_aessii (m, (Text) s), this);
 
         public Task<Dictionary<string, string>> GetDefaultAttributeSetAsync ()
-                => Connection.CallMethodAsync<Dictionary<string, string>> (CreateMessageU (), (m, s) => ReadMessage_aess (m, (Text) s), this);
+                => Connection.CallMethodAsync<Dictionary<string, string>> (CreateGetDefaultAttributeSetMessage (), (m, s) => ReadMessage_aess (m, (Text) s), this);
 
         public Task<bool> ScrollSubstringToAsync (int startOffset, int endOffset, uint type)
-                => Connection.CallMethodAsync<bool> (CreateMessageV (startOffset, endOffset, type), (m, s) => ReadMessage_b (m, (Text) s), this);
+                => Connection.CallMethodAsync<bool> (CreateScrollSubstringToMessage (startOffset, endOffset, type), (m, s) => ReadMessage_b (m, (Text) s), this);
 
         public Task<bool> ScrollSubstringToPointAsync (int startOffset, int endOffset, uint type, int x, int y)
-                => Connection.CallMethodAsync<bool> (CreateMessageW (startOffset, endOffset, type, x, y), (m, s) => ReadMessage_b (m, (Text) s), this);
+                => Connection.CallMethodAsync<bool> (CreateScrollSubstringToPointMessage (startOffset, endOffset, type, x, y), (m, s) => ReadMessage_b (m, (Text) s), this);
 
         /// <summary>
         /// Sets the property through the standard Properties interface rather than a Text method.
         /// The reply carries no value, so nothing is decoded.
         /// </summary>
         public Task SetCharacterCountAsync (int value)
-                => Connection.CallMethodAsync (CreateMessageX (value));
+                => Connection.CallMethodAsync (CreateSetCharacterCountMessage (value));
 
         /// <summary>
         /// Reads one property with Properties.Get. The reply is a variant wrapping an int32, which
@@ -172,7 +172,7 @@ namespace Activities.Desktop.Linux.Core
         /// below: "iu" is one int32 and then one uint32. If the two disagree, the body no longer
         /// matches its declared signature.
         /// </summary>
-        private MessageBuffer CreateMessageA (int Offset, uint Granularity)
+        private MessageBuffer CreateGetStringAtOffsetMessage (int Offset, uint Granularity)
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -186,7 +186,7 @@ namespace Activities.Desktop.Linux.Core
             return writer.CreateMessage ();
         }
 
-        private MessageBuffer CreateMessageB (int StartOffset, int EndOffset)
+        private MessageBuffer CreateGetTextMessage (int StartOffset, int EndOffset)
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -200,7 +200,7 @@ namespace Activities.Desktop.Linux.Core
             return writer.CreateMessage ();
         }
 
-        private MessageBuffer CreateMessageC (int Offset)
+        private MessageBuffer CreateSetCaretOffsetMessage (int Offset)
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -213,7 +213,7 @@ namespace Activities.Desktop.Linux.Core
             return writer.CreateMessage ();
         }
 
-        private MessageBuffer CreateMessageD (int Offset, uint Type)
+        private MessageBuffer CreateGetTextBeforeOffsetMessage (int Offset, uint Type)
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -227,7 +227,7 @@ namespace Activities.Desktop.Linux.Core
             return writer.CreateMessage ();
         }
 
-        private MessageBuffer CreateMessageE (int Offset, uint Type)
+        private MessageBuffer CreateGetTextAtOffsetMessage (int Offset, uint Type)
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -241,7 +241,7 @@ namespace Activities.Desktop.Linux.Core
             return writer.CreateMessage ();
         }
 
-        private MessageBuffer CreateMessageF (int Offset, uint Type)
+        private MessageBuffer CreateGetTextAfterOffsetMessage (int Offset, uint Type)
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -255,7 +255,7 @@ namespace Activities.Desktop.Linux.Core
             return writer.CreateMessage ();
         }
 
-        private MessageBuffer CreateMessageG (int Offset)
+        private MessageBuffer CreateGetCharacterAtOffsetMessage (int Offset)
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -268,7 +268,7 @@ namespace Activities.Desktop.Linux.Core
             return writer.CreateMessage ();
         }
 
-        private MessageBuffer CreateMessageH (int Offset, string AttributeName)
+        private MessageBuffer CreateGetAttributeValueMessage (int Offset, string AttributeName)
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -282,7 +282,7 @@ namespace Activities.Desktop.Linux.Core
             return writer.CreateMessage ();
         }
 
-        private MessageBuffer CreateMessageI (int Offset)
+        private MessageBuffer CreateGetAttributesMessage (int Offset)
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -298,7 +298,7 @@ namespace Activities.Desktop.Linux.Core
         /// <summary>
         /// There are no arguments, so the signature is null and the body is empty.
         /// </summary>
-        private MessageBuffer CreateMessageJ ()
+        private MessageBuffer CreateGetDefaultAttributesMessage ()
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -310,7 +310,7 @@ namespace Activities.Desktop.Linux.Core
             return writer.CreateMessage ();
         }
 
-        private MessageBuffer CreateMessageK (int Offset, uint CoordType)
+        private MessageBuffer CreateGetCharacterExtentsMessage (int Offset, uint CoordType)
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -324,7 +324,7 @@ namespace Activities.Desktop.Linux.Core
             return writer.CreateMessage ();
         }
 
-        private MessageBuffer CreateMessageL (int X, int Y, uint CoordType)
+        private MessageBuffer CreateGetOffsetAtPointMessage (int X, int Y, uint CoordType)
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -339,7 +339,7 @@ namespace Activities.Desktop.Linux.Core
             return writer.CreateMessage ();
         }
 
-        private MessageBuffer CreateMessageM ()
+        private MessageBuffer CreateGetNSelectionsMessage ()
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -351,7 +351,7 @@ namespace Activities.Desktop.Linux.Core
             return writer.CreateMessage ();
         }
 
-        private MessageBuffer CreateMessageN (int SelectionNum)
+        private MessageBuffer CreateGetSelectionMessage (int SelectionNum)
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -364,7 +364,7 @@ namespace Activities.Desktop.Linux.Core
             return writer.CreateMessage ();
         }
 
-        private MessageBuffer CreateMessageO (int StartOffset, int EndOffset)
+        private MessageBuffer CreateAddSelectionMessage (int StartOffset, int EndOffset)
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -378,7 +378,7 @@ namespace Activities.Desktop.Linux.Core
             return writer.CreateMessage ();
         }
 
-        private MessageBuffer CreateMessageP (int SelectionNum)
+        private MessageBuffer CreateRemoveSelectionMessage (int SelectionNum)
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -394,7 +394,7 @@ namespace Activities.Desktop.Linux.Core
         /// <summary>
         /// The selection index goes first, then the new start and end offsets, matching "iii".
         /// </summary>
-        private MessageBuffer CreateMessageQ (int SelectionNum, int StartOffset, int EndOffset)
+        private MessageBuffer CreateSetSelectionMessage (int SelectionNum, int StartOffset, int EndOffset)
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -409,7 +409,7 @@ namespace Activities.Desktop.Linux.Core
             return writer.CreateMessage ();
         }
 
-        private MessageBuffer CreateMessageR (int StartOffset, int EndOffset, uint CoordType)
+        private MessageBuffer CreateGetRangeExtentsMessage (int StartOffset, int EndOffset, uint CoordType)
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -428,7 +428,7 @@ namespace Activities.Desktop.Linux.Core
         /// Seven arguments in the order of "iiiiuuu": the rectangle as four int32 values, then the
         /// coordinate type and the two clip types as uint32.
         /// </summary>
-        private MessageBuffer CreateMessageS (int X, int Y, int Width, int Height, uint CoordType, uint XClipType, uint YClipType)
+        private MessageBuffer CreateGetBoundedRangesMessage (int X, int Y, int Width, int Height, uint CoordType, uint XClipType, uint YClipType)
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -450,7 +450,7 @@ namespace Activities.Desktop.Linux.Core
         /// <summary>
         /// The flag is sent as a D-Bus boolean, matching the "b" in the signature.
         /// </summary>
-        private MessageBuffer CreateMessageT (int Offset, bool IncludeDefaults)
+        private MessageBuffer CreateGetAttributeRunMessage (int Offset, bool IncludeDefaults)
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -464,7 +464,7 @@ namespace Activities.Desktop.Linux.Core
             return writer.CreateMessage ();
         }
 
-        private MessageBuffer CreateMessageU ()
+        private MessageBuffer CreateGetDefaultAttributeSetMessage ()
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -476,7 +476,7 @@ namespace Activities.Desktop.Linux.Core
             return writer.CreateMessage ();
         }
 
-        private MessageBuffer CreateMessageV (int StartOffset, int EndOffset, uint Type)
+        private MessageBuffer CreateScrollSubstringToMessage (int StartOffset, int EndOffset, uint Type)
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -491,7 +491,7 @@ namespace Activities.Desktop.Linux.Core
             return writer.CreateMessage ();
         }
 
-        private MessageBuffer CreateMessageW (int StartOffset, int EndOffset, uint Type, int X, int Y)
+        private MessageBuffer CreateScrollSubstringToPointMessage (int StartOffset, int EndOffset, uint Type, int X, int Y)
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader (
@@ -513,7 +513,7 @@ namespace Activities.Desktop.Linux.Core
         /// of its signature "i" followed by the int32. The header signature "ssv" must stay in step
         /// with these four writes.
         /// </summary>
-        private MessageBuffer CreateMessageX (int i)
+        private MessageBuffer CreateSetCharacterCountMessage (int value)
         {
             var writer = Connection.GetMessageWriter ();
             writer.WriteMethodCallHeader(
@@ -525,7 +525,7 @@ namespace Activities.Desktop.Linux.Core
             writer.WriteString (Interface);
             writer.WriteString ("CharacterCount");
             writer.WriteSignature ("i");
-            writer.WriteInt32 (i);
+            writer.WriteInt32 (value);
             return writer.CreateMessage ();
         }
 
