@@ -32,7 +32,7 @@ public static partial class XLib
     /// the width of C unsigned long, so in a 32-bit process the unchecked cast keeps only the low
     /// 32 bits, which are still all ones.
     /// </summary>
-    public static CULong AllPlanes { get; } = new CULong(unchecked((nuint)(ulong)0xFFFFFFFFFFFFFFFFL));
+    public static CULong AllPlanes { get; } = new CULong(unchecked((nuint)0xFFFFFFFFFFFFFFFFL));
 
     private const string LibX11 = "libX11.so.6";
 
