@@ -35,10 +35,9 @@ internal class Accessible : AccessibilityBaseObject, IAccessible
 		/// </summary>
 		public Task<(string,ObjectPath)> GetChildAtIndexAsync(Int32 index)
 		{
-			Int32 i0 = index;
 			// The reader lambda captures nothing and receives this object as its state argument
 			// instead.
-			return Connection.CallMethodAsync(CreateGetChildAtIndexMessage(i0), (Message m, object o) => AccessibilityBaseObject.ReadMessage_rsoz(m, (AccessibilityBaseObject)o), this);
+			return Connection.CallMethodAsync(CreateGetChildAtIndexMessage(index), (Message m, object o) => AccessibilityBaseObject.ReadMessage_rsoz(m, (AccessibilityBaseObject)o), this);
 		}
 		public Task<(string,ObjectPath)[]> GetChildrenAsync()
 			=> Connection.CallMethodAsync(CreateGetChildrenMessage(), (Message m, object o) => AccessibilityBaseObject.ReadMessage_arsoz(m, (AccessibilityBaseObject)o), this);
@@ -174,7 +173,7 @@ internal class Accessible : AccessibilityBaseObject, IAccessible
 			}
 			return props;
 		}
-		MessageBuffer CreateGetChildAtIndexMessage(Int32 i0)
+		MessageBuffer CreateGetChildAtIndexMessage(Int32 index)
 		{
 			var writer = Connection.GetMessageWriter();
 			// The signature "i" must match exactly the one Int32 written below.
@@ -184,7 +183,7 @@ internal class Accessible : AccessibilityBaseObject, IAccessible
 				@interface: Interface,
 				signature: "i",
 				member: "GetChildAtIndex");
-			writer.WriteInt32(i0);
+			writer.WriteInt32(index);
 			return writer.CreateMessage();
 		}
 		MessageBuffer CreateGetChildrenMessage()

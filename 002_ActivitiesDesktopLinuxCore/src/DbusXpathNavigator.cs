@@ -265,8 +265,7 @@ namespace Activities.Desktop.Linux.Core
                 return false;
             }
 
-            var previousElementAccessible = _currentElement.Service.CreateAccessible(previousSiblingPath.Item2);
-            _currentElement = previousElementAccessible;
+            _currentElement = _currentElement.Service.CreateAccessible(previousSiblingPath.Item2);
             _path = _path.Pop().Push((parent, currentElementIndex - 1));
             return true;
         }
@@ -288,8 +287,7 @@ namespace Activities.Desktop.Linux.Core
                 return false;
             }
 
-            var nextElementAccessible = _currentElement.Service.CreateAccessible(nextSiblingPath.Item2);
-            _currentElement = nextElementAccessible;
+            _currentElement = _currentElement.Service.CreateAccessible(nextSiblingPath.Item2);
             _path = _path.Pop().Push((parent, currentElementIndex + 1));
             return true;
         }

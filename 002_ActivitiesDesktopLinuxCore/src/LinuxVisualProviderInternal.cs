@@ -230,8 +230,7 @@ internal class Bus : BusObject
 
     public Task<string> GetAddressAsync()
     {
-        var message = CreateMessage();
-        return Connection.CallMethodAsync(message, (m, s) => ReadMessage_s(m, (BusObject)s), this);
+        return Connection.CallMethodAsync(CreateMessage(), (m, s) => ReadMessage_s(m, (BusObject)s), this);
 
         MessageBuffer CreateMessage()
         {

@@ -204,8 +204,7 @@ namespace Activities.Desktop.Linux.Core {
 			// Fields missing from the signal stay at their defaults. changedList is the only
 			// record of which ones were actually sent.
 			var value = ReadProperties(ref reader, changedList);
-			PropertyChanges<ValueProperties> _pc = new (value, changedList.ToArray(), ReadInvalidated(ref reader));
-			return _pc;
+			return new PropertyChanges<ValueProperties>(value, changedList.ToArray(), ReadInvalidated(ref reader));
 		}
 
 		/// <summary>
