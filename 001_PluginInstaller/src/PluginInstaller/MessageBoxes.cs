@@ -14,10 +14,9 @@ internal static class MessageBoxes
     /// </summary>
     internal static Task<ButtonResult> ShowPopupAsync(Window? owner, string message, string caption, ButtonEnum buttons, Icon icon = default)
     {
-        var messageBoxStandardWindow = MessageBoxManager
-            .GetMessageBoxStandard(caption, message, buttons, icon, owner != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen);
-
-        return messageBoxStandardWindow.ShowAsPopupAsync(owner);
+        return MessageBoxManager
+            .GetMessageBoxStandard(caption, message, buttons, icon, owner != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen)
+            .ShowAsPopupAsync(owner);
     }
 
     /// <summary>
@@ -25,10 +24,9 @@ internal static class MessageBoxes
     /// </summary>
     internal static Task<ButtonResult> ShowAsync(Window? owner, string message, string caption, ButtonEnum buttons, Icon icon = default)
     {
-        var messageBoxStandardWindow = MessageBoxManager
-            .GetMessageBoxStandard(caption, message, buttons, icon, owner != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen);
-
-        return messageBoxStandardWindow.ShowWindowDialogAsync(owner);
+        return MessageBoxManager
+            .GetMessageBoxStandard(caption, message, buttons, icon, owner != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen)
+            .ShowWindowDialogAsync(owner);
     }
 
     /// <summary>

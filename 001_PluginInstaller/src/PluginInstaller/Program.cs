@@ -91,9 +91,8 @@ internal static class Program
                 var sentenceBuilder = SentenceBuilder.Create();
 
                 // Each parse failure becomes one console line in the parser's standard wording.
-                IEnumerable<InvalidOperationException> exceptions = failures.Select(sentenceBuilder.FormatError)
+                errors = failures.Select(sentenceBuilder.FormatError)
                     .Select(messsage => new InvalidOperationException(messsage));
-                errors = exceptions;
             });
 
         if (errors != null)
