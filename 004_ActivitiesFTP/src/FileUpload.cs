@@ -35,8 +35,8 @@ namespace Activities.FTP
             // Here the helper builds the remote target. A RemotePath that is a folder gets the
             // local file name appended; otherwise it takes the local file's extension. The folder
             // test runs against the local file system.
-            string pathOnDesctop = FTPHelper.PrepearPathOnDesctop(RemotePath, FilePath);
-            FtpWebRequest request = FTPHelper.CreateRequest(Server, pathOnDesctop, Port);
+            string targetPath = FTPHelper.PrepearPathOnDesctop(RemotePath, FilePath);
+            FtpWebRequest request = FTPHelper.CreateRequest(Server, targetPath, Port);
             if (!AnonymousLogin)
                 request.Credentials = new NetworkCredential(Login, Password);
             if (Ssl)

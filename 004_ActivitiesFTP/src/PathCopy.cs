@@ -35,12 +35,12 @@ namespace Activities.FTP
         {
             // The target is built as in FileUpload. A FileDirectoryPathNew that is a folder gets
             // the source file name; otherwise it takes the source extension.
-            string pathOnDesctop = FTPHelper.PrepearPathOnDesctop(FileDirectoryPathNew, FileDirectoryPath);
+            string targetPath = FTPHelper.PrepearPathOnDesctop(FileDirectoryPathNew, FileDirectoryPath);
             // There are three requests because each FtpWebRequest is sent once: one reads the
             // source, one writes the target, and one checks whether the target exists.
             FtpWebRequest request = FTPHelper.CreateRequest(Server, FileDirectoryPath, Port);
-            FtpWebRequest requestNewFile = FTPHelper.CreateRequest(Server, pathOnDesctop, Port);
-            FtpWebRequest requestExistFile = FTPHelper.CreateRequest(Server, pathOnDesctop, Port);
+            FtpWebRequest requestNewFile = FTPHelper.CreateRequest(Server, targetPath, Port);
+            FtpWebRequest requestExistFile = FTPHelper.CreateRequest(Server, targetPath, Port);
 
             if (!AnonymousLogin)
             {
