@@ -142,7 +142,7 @@ namespace Activities.Email
             MessageSummaryItems messageSummaryItems = MessageSummaryItems.InternalDate | MessageSummaryItems.UniqueId;
             DateTimeOffset dateBefore = message.Date.AddHours(-1);
             DateTimeOffset dateAfter = message.Date.AddHours(1);
-            var uidsToDelete = folderFrom.Fetch(0, -1, messageSummaryItems, token)
+            var candidateUids = folderFrom.Fetch(0, -1, messageSummaryItems, token)
                 .Where(x => x.Date > dateBefore && x.Date < dateAfter)
                 .Select(x => x.UniqueId);
 
@@ -150,7 +150,7 @@ namespace Activities.Email
             string messageID = "<" + message.MessageId + ">";
             messageSummaryItems = MessageSummaryItems.Headers | MessageSummaryItems.UniqueId;
             var messageToMove = folderFrom
-                .Fetch(uidsToDelete.ToList(), messageSummaryItems, token)
+                .Fetch(candidateUids.ToList(), messageSummaryItems, token)
                 .FirstOrDefault(x => 
                     x.Headers[HeaderId.MessageId] == messageID
                 );
