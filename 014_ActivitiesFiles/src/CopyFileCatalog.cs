@@ -61,12 +61,12 @@ public class CopyFileCatalog : FilesActivityBase
             // Any other missing destination is taken as a file path. PathTo is cut down to its
             // parent folder and the file name is kept apart. For example, "C:\out\b.txt" becomes
             // PathTo "C:\out" and nameFileTo "b.txt".
-            var obj = Path.GetDirectoryName(this.PathTo);
+            var parentFolder = Path.GetDirectoryName(this.PathTo);
             nameFileTo = Path.GetFileName(this.PathTo);
-            this.PathTo = obj;
-            if (!Directory.Exists(obj))
+            this.PathTo = parentFolder;
+            if (!Directory.Exists(parentFolder))
             {
-                Directory.CreateDirectory(obj);
+                Directory.CreateDirectory(parentFolder);
             }
         }
 
@@ -157,15 +157,15 @@ public class CopyFileCatalog : FilesActivityBase
             {
                 if (!isFirst || !(Path.GetDirectoryName(ToDir) == FromDir.Trim()))
                 {
-                    var _withoutDirFinalPathTo = Path.Combine(ToDir, Path.GetFileName(directory));
-                    if (File.Exists(_withoutDirFinalPathTo) && WithDeleteTo)
+                    var targetSubfolder = Path.Combine(ToDir, Path.GetFileName(directory));
+                    if (File.Exists(targetSubfolder) && WithDeleteTo)
                     {
-                        Directory.Delete(_withoutDirFinalPathTo, WithDeleteTo);
-                        CopyDir(directory, _withoutDirFinalPathTo);
+                        Directory.Delete(targetSubfolder, WithDeleteTo);
+                        CopyDir(directory, targetSubfolder);
                     }
-                    else if (!File.Exists(_withoutDirFinalPathTo))
+                    else if (!File.Exists(targetSubfolder))
                     {
-                        CopyDir(directory, _withoutDirFinalPathTo);
+                        CopyDir(directory, targetSubfolder);
                     }
                 }
             }
