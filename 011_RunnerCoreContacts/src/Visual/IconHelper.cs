@@ -252,7 +252,7 @@ namespace Runner.Core.Contacts.Visual
                     fileName = "Verdana.ttf";
                     using var typeface = SKTypeface.FromFile(Path.Combine(directory, fileName))
                         ?? throw new FileNotFoundException(fileName);
-                    MutateFont(iconCharacters, image, typeface);
+                    DrawLetters(iconCharacters, image, typeface);
                 }
                 else
                 {
@@ -262,10 +262,10 @@ namespace Runner.Core.Contacts.Visual
                     // returned with its background only and no letters.
                     if (OperatingSystem.IsLinux())
                     {
-                        using var fontCl = collection.MatchFamily("Arimo");//Default Linux Font
-                        if (fontCl != null)
+                        using var typeface = collection.MatchFamily("Arimo");//Default Linux Font
+                        if (typeface != null)
                         {
-                            MutateFont(iconCharacters, image, fontCl);
+                            DrawLetters(iconCharacters, image, typeface);
                         }
                     }
                     else
@@ -274,7 +274,7 @@ namespace Runner.Core.Contacts.Visual
                         using var font = collection.MatchFamily("Verdana");
                         if (font != null)
                         {
-                            MutateFont(iconCharacters, image, font);
+                            DrawLetters(iconCharacters, image, font);
                         }
                     }
                     else
@@ -307,7 +307,7 @@ namespace Runner.Core.Contacts.Visual
         /// Centres the text using its measured bounds: the middle of the letters' box lands on the
         /// middle of the icon.
         /// </summary>
-        private static void MutateFont(string iconCharacters,
+        private static void DrawLetters(string iconCharacters,
             SKBitmap image,
             SKTypeface fontFamily)
         {
@@ -321,10 +321,10 @@ namespace Runner.Core.Contacts.Visual
             float offsetX = image.Width / 2f;
             float offsetY = image.Height / 2f;
 
-            var textSize = new SKRect();
-            font.MeasureText(iconCharacters, ref textSize);
-            float textX = offsetX - textSize.MidX;
-            float textY = offsetY - textSize.MidY;
+            var textBounds = new SKRect();
+            font.MeasureText(iconCharacters, ref textBounds);
+            float textX = offsetX - textBounds.MidX;
+            float textY = offsetY - textBounds.MidY;
 
             using var canvas = new SKCanvas(image);
             canvas.DrawText(iconCharacters, textX, textY, font);

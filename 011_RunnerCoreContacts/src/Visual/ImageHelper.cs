@@ -25,7 +25,7 @@ namespace Runner.Core.Contacts.Visual
                 return imageBytes;
             }
 
-            Size destRect = new Size();
+            Size destSize = new Size();
             float ratio = (float)imgTrueWidth / (float)imgTrueHeight;
 
             const float MaxAspectRatio = 778f / 311f; 
@@ -33,16 +33,16 @@ namespace Runner.Core.Contacts.Visual
             // ratio of 5 and becomes 778 by 155, while 1000 by 1000 becomes 311 by 311.
             if (ratio > MaxAspectRatio)
             {
-                destRect.Width = MaxWidthMessageImage;
-                destRect.Height = (int)(MaxWidthMessageImage / ratio);
+                destSize.Width = MaxWidthMessageImage;
+                destSize.Height = (int)(MaxWidthMessageImage / ratio);
             }
             else
             {
-                destRect.Height = MaxHeightMessageImage;
-                destRect.Width = (int)(MaxHeightMessageImage * ratio);
+                destSize.Height = MaxHeightMessageImage;
+                destSize.Width = (int)(MaxHeightMessageImage * ratio);
             }
 
-            image.Mutate((x) => x.Resize(destRect));
+            image.Mutate((x) => x.Resize(destSize));
 
             using (MemoryStream stream = new MemoryStream()) 
             {
