@@ -61,10 +61,10 @@ namespace ObsaNex.MasterConnection.Helpers
             {
                 while (!InvokeQueue.IsEmpty)
                 {
-                    if (!InvokeQueue.TryPeek(out var params1))
+                    if (!InvokeQueue.TryPeek(out var invokeParameters))
                         return false;
 
-                    await _connection.InvokeCoreAsync(params1.Name, params1.Parameters);
+                    await _connection.InvokeCoreAsync(invokeParameters.Name, invokeParameters.Parameters);
                     InvokeQueue.TryDequeue(out _);
                 }
 

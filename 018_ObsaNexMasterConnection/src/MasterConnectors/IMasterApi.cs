@@ -11,7 +11,7 @@ public interface IMasterApi
     /// Posts the login form; the answer is JSON with the JWT in <c>access_token</c>.
     /// </summary>
     [Post("/api/Token")]
-    Task<string> RequestTokenAsync([Body(BodySerializationMethod.UrlEncoded)] a<string, string> loginForm);
+    Task<string> RequestTokenAsync([Body(BodySerializationMethod.UrlEncoded)] LoginForm<string, string> loginForm);
 
     /// <summary>
     /// The server's version as text, e.g. 1.0.0.

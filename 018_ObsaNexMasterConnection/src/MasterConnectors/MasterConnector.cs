@@ -110,7 +110,7 @@ namespace ObsaNex.MasterConnection.MasterConnectors
 
         public async Task RequestTokenAsync()
         {
-            var formData = new a<string, string>(_login, _password);
+            var formData = new LoginForm<string, string>(_login, _password);
             var loginResult = JObject.Parse(await _tokenMasterApi.RequestTokenAsync(formData));
             JToken? accessTokenObj = loginResult["access_token"];
 

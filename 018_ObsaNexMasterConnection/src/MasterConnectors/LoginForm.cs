@@ -5,9 +5,9 @@ namespace ObsaNex.MasterConnection.MasterConnectors;
 /// <summary>
 /// The login form <see cref="MasterConnector"/> posts for a token, url-encoded as username=...&amp;password=....
 /// </summary>
-public sealed class a<TLogin, TPassword>
+public sealed class LoginForm<TLogin, TPassword>
 {
-    public a(TLogin login, TPassword password)
+    public LoginForm(TLogin login, TPassword password)
     {
         Login = login;
         Password = password;
