@@ -14,7 +14,7 @@ namespace Agent.Core
     /// </summary>
     public static class DataProvider
     {
-        private static readonly string AppDataStudioPath
+        private static readonly string AgentTempPath
             = Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                 "EVVIVIO", "EVVIVIO Agent", "tmp");
@@ -23,9 +23,9 @@ namespace Agent.Core
         {
             AgentLogger.Debug(Properties.Resources.DataProvider_StartPreparingData_Message);
 
-            if (!Directory.Exists(AppDataStudioPath))
+            if (!Directory.Exists(AgentTempPath))
             {
-                Directory.CreateDirectory(AppDataStudioPath);
+                Directory.CreateDirectory(AgentTempPath);
             }
 
             // Runs before every extraction, so files from earlier runs are removed; entries that
@@ -40,7 +40,7 @@ namespace Agent.Core
                 {
                     // Name is "TemporaryName" plus the first four characters of a new GUID, e.g.
                     // "TemporaryName3f2a".
-                    directory = Path.Combine(AppDataStudioPath, "TemporaryName" + Guid.NewGuid().ToString().Substring(0, 4));
+                    directory = Path.Combine(AgentTempPath, "TemporaryName" + Guid.NewGuid().ToString().Substring(0, 4));
                     archive.ExtractToDirectory(directory, false);
                 }
             }
@@ -52,8 +52,8 @@ namespace Agent.Core
                 // "TemporaryName3f2a.zip" and "TemporaryName3f2a".
                 do
                 {
-                    path = Path.Combine(AppDataStudioPath, "TemporaryName" + Guid.NewGuid().ToString().Substring(0, 4) + ".zip");
-                    directory = Path.Combine(AppDataStudioPath, Path.GetFileNameWithoutExtension(path));
+                    path = Path.Combine(AgentTempPath, "TemporaryName" + Guid.NewGuid().ToString().Substring(0, 4) + ".zip");
+                    directory = Path.Combine(AgentTempPath, Path.GetFileNameWithoutExtension(path));
                 }
                 while (File.Exists(path) || Directory.Exists(directory));
 
@@ -90,7 +90,7 @@ namespace Agent.Core
         /// </summary>
         private static void ClearDirectory()
         {
-            var dir = new DirectoryInfo(AppDataStudioPath);
+            var dir = new DirectoryInfo(AgentTempPath);
             foreach (var file in dir.GetFiles())
             {
                 try

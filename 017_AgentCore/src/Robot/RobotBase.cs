@@ -126,25 +126,25 @@ namespace Agent.Core.Robot
             {
                 // The expected layout is "<date> <time> <level> <message words>", split on single
                 // spaces.
-                var dt = data.Split(' ');
+                var tokens = data.Split(' ');
 
-                if (dt.ElementAt(0) == "------End_params")
+                if (tokens.ElementAt(0) == "------End_params")
                 {
                     // Rejoining with single spaces restores the JSON exactly, because consecutive
                     // spaces split into empty entries.
-                    RobotScriptParamsResultJson = string.Join(" ", dt.Skip(1));
+                    RobotScriptParamsResultJson = string.Join(" ", tokens.Skip(1));
                 }
                 else
                 {
                     // Lines that do not start with a date, such as stack traces, go to the local
                     // log as warnings.
-                    if (DateTime.TryParse(dt.ElementAt(0), out var _))
+                    if (DateTime.TryParse(tokens.ElementAt(0), out var _))
                     {
                         // A dated line with fewer than three tokens throws here and is reported by
                         // the catch as a parsing error.
-                        var dateTime = DateTime.Parse($"{dt.ElementAt(0)} {dt.ElementAt(1)}");
-                        var level    = dt.ElementAt(2);
-                        var mess     = string.Join(" ", dt.Skip(3));
+                        var dateTime = DateTime.Parse($"{tokens.ElementAt(0)} {tokens.ElementAt(1)}");
+                        var level    = tokens.ElementAt(2);
+                        var mess     = string.Join(" ", tokens.Skip(3));
 
                          var eventArgs = new LogRobotEventArgs(dateTime, level, mess);
                         OnConnectionLogEvent(eventArgs);
