@@ -84,7 +84,7 @@ namespace ObsaNex.MasterConnection
 
             // With the flag on, SignalR's built-in policy applies: retries after 0, 2, 10 and 30
             // seconds, then stops.
-            if (((EVVIVIO.FeatureFlags.IFeatureManager<CodeContractor.FeatureManagement.Features>)CodeContractor.FeatureManagement.RpaFeatureManager.Default).IsEnabled(CodeContractor.FeatureManagement.Features.AWS20287_0_WEBCLIENT_AUTO_RECONNECT_DEFAULT))
+            if (CodeContractor.FeatureManagement.RpaFeatureManager.Default.IsEnabled(CodeContractor.FeatureManagement.Features.AWS20287_0_WEBCLIENT_AUTO_RECONNECT_DEFAULT))
             {
                 builder = builder.WithAutomaticReconnect();
             }

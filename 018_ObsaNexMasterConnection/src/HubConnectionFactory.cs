@@ -78,7 +78,7 @@ namespace ObsaNex.MasterConnection
 
             // With the flag on, SignalR's built-in policy applies: retries after 0, 2, 10 and 30
             // seconds, then stops.
-            if (((EVVIVIO.FeatureFlags.IFeatureManager<CodeContractor.FeatureManagement.Features>)CodeContractor.FeatureManagement.RpaFeatureManager.Default).IsEnabled(CodeContractor.FeatureManagement.Features.AWS20287_0_WEBCLIENT_AUTO_RECONNECT_DEFAULT))
+            if (CodeContractor.FeatureManagement.RpaFeatureManager.Default.IsEnabled(CodeContractor.FeatureManagement.Features.AWS20287_0_WEBCLIENT_AUTO_RECONNECT_DEFAULT))
             {
                 builder = builder.WithAutomaticReconnect();
             }
@@ -104,9 +104,7 @@ namespace ObsaNex.MasterConnection
             // The body is a single form pair, e.g. machinekey=abc123.
             var content = $"{tokenKey}={Uri.EscapeDataString(MachineId)}";
 
-            var accessTokenRequestPathUri = GetAccessTokenUri();
-
-            return new HttpRequestMessage(HttpMethod.Post, accessTokenRequestPathUri)
+            return new HttpRequestMessage(HttpMethod.Post, GetAccessTokenUri())
             {
                 Content = new StringContent(content, Encoding.UTF8, "application/x-www-form-urlencoded")
             };

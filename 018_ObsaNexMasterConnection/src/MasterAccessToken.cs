@@ -28,9 +28,7 @@ internal sealed class MasterAccessToken : MasterAccessTokenBase
 
         var content = $"{tokenKey}={Uri.EscapeDataString(_machineId)}";
 
-        var accessTokenRequestPathUri = _apiRequestUri;
-
-        return new HttpRequestMessage(HttpMethod.Post, accessTokenRequestPathUri)
+        return new HttpRequestMessage(HttpMethod.Post, _apiRequestUri)
         {
             Content = new StringContent(content, Encoding.UTF8, "application/x-www-form-urlencoded")
         };
