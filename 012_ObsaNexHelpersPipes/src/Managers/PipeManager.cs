@@ -76,7 +76,7 @@ namespace ObsaNex.Helpers.Pipes.Managers
                 // The peer must mirror these names: our reading pipe is its writing server, and
                 // our writing pipe is its reading client.
                 ReadingStream = new NamedPipeClientStream(LocalComputer, ReadingPipeName, PipeDirection.In, PipeOptions.Asynchronous);
-                WritingStream = NativeNamedPipe.CreateNamedPipeServerStream(WritingPipeName, PipeDirection.InOut, -1, PipeOptions.Asynchronous);
+                WritingStream = NativeNamedPipe.CreateNamedPipeServerStream(WritingPipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeOptions.Asynchronous);
             }
             _logger = logger;
             _streamManager = streamManager;
@@ -338,7 +338,7 @@ namespace ObsaNex.Helpers.Pipes.Managers
                 try
                 {
                     ReadingStream = new NamedPipeClientStream(LocalComputer, ReadingPipeName, PipeDirection.In, PipeOptions.Asynchronous);
-                    WritingStream = NativeNamedPipe.CreateNamedPipeServerStream(WritingPipeName, PipeDirection.Out, -1, PipeOptions.Asynchronous);
+                    WritingStream = NativeNamedPipe.CreateNamedPipeServerStream(WritingPipeName, PipeDirection.Out, NamedPipeServerStream.MaxAllowedServerInstances, PipeOptions.Asynchronous);
 
                     // Outside echo-server mode this binds the streams, starts listening and, for
                     // First, starts pinging.
@@ -363,7 +363,7 @@ namespace ObsaNex.Helpers.Pipes.Managers
 
                 await Task.Delay(ReconnectPolicy.RetryEvery);
 
-                if (ReconnectPolicy.NumberOfTries != 0) i++;
+                if (ReconnectPolicy.NumberOfTries != PipeReconnectOptions.InfinityNumberOfTries) i++;
             }
         }
 
@@ -463,7 +463,7 @@ namespace ObsaNex.Helpers.Pipes.Managers
 
             while (_isEchoServerRunning)
             {
-                NamedPipeServerStream pipeServer = NativeNamedPipe.CreateNamedPipeServerStream(_echoServerPipeName, PipeDirection.InOut, -1, PipeOptions.Asynchronous);
+                NamedPipeServerStream pipeServer = NativeNamedPipe.CreateNamedPipeServerStream(_echoServerPipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeOptions.Asynchronous);
                 _logger?.LogInformation("Echo server started.");
                 await pipeServer.WaitForConnectionAsync(cancellationToken);
                 _logger?.LogInformation("Echo client connected.");

@@ -9,7 +9,7 @@ public sealed class PipeReconnectOptions
 	/// </summary>
 	public static PipeReconnectOptions WithoutReconnect { get; } = new(false, 0, TimeSpan.MaxValue);
 
-	public static PipeReconnectOptions EverySecondForever { get; } = new(true, 0, TimeSpan.FromSeconds(1));
+	public static PipeReconnectOptions EverySecondForever { get; } = new(true, InfinityNumberOfTries, TimeSpan.FromSeconds(1));
 
 	/// <summary>
 	/// A NumberOfTries of 0 means no limit, as EverySecondForever uses.

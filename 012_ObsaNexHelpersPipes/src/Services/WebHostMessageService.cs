@@ -1,6 +1,5 @@
 using CodeContractor.FeatureManagement;
 using CodeContractor.JsonServices;
-using EVVIVIO.FeatureFlags;
 using ObsaNex.Helpers.Pipes.Managers;
 using ObsaNex.Helpers.Pipes.Managers.Builders;
 using ObsaNex.Helpers.Pipes.Managers.Events;
@@ -71,7 +70,7 @@ public class WebHostMessageService : IWebHostMessageService
 
 	public async Task ConnectToWebHostAsync()
 	{
-		if (!((IFeatureManager<Features>)RpaFeatureManager.Default).IsEnabled(Features.WebHostConnection))
+		if (!RpaFeatureManager.Default.IsEnabled(Features.WebHostConnection))
 			return;
 
 		// Callers that arrive during a connect poll every 100 ms instead of starting a second
@@ -302,7 +301,7 @@ public class WebHostMessageService : IWebHostMessageService
 			   .WithNames(readPipeName, sendPipeName)
 			   .WithoutTimeout()
 			   .WithoutPings()
-			   .WithReconnection(TimeSpan.FromSeconds(1), 0)
+			   .WithReconnection(TimeSpan.FromSeconds(1), PipeReconnectOptions.InfinityNumberOfTries)
 			   .Build();
 	}
 
