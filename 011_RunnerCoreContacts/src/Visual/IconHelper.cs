@@ -113,9 +113,8 @@ namespace Runner.Core.Contacts.Visual
         public static string GetColor()
         {
             var random = new Random();
-            // The upper bound is exclusive, so indices run 0 to 17. This literal must match the
-            // length of BackgroundColors.
-            var randomColor = BackgroundColors[random.Next(0, 18)];
+            // The upper bound is exclusive, so indices run 0 to 17.
+            var randomColor = BackgroundColors[random.Next(0, BackgroundColors.Length)];
 
             // GenerateThumbnailIcon and EditIconSymbols read this string back with Color.Parse.
             return randomColor.ToString();
@@ -123,16 +122,12 @@ namespace Runner.Core.Contacts.Visual
 
         public static byte[] EditIconSymbols(DisplayStyle displayStyle, string newLetters)
         {
-            var iconBytes = DrawIcon(Color.Parse(displayStyle.IconBackground), newLetters);
-
-            return iconBytes;
+            return DrawIcon(Color.Parse(displayStyle.IconBackground), newLetters);
         }
 
         public static byte[] EditIconBackground(DisplayStyle displayStyle, Color newBackground)
         {
-            var iconBytes = DrawIcon(newBackground, displayStyle.IconLetters);
-
-            return iconBytes;
+            return DrawIcon(newBackground, displayStyle.IconLetters);
         }
 
         public static byte[] GenerateThumbnailIcon(DisplayStyle displayStyle)
@@ -165,8 +160,7 @@ namespace Runner.Core.Contacts.Visual
         {
             using var stream = new MemoryStream();
             image.SaveAsPng(stream);
-            var imgBytes = stream.ToArray();
-            return imgBytes;
+            return stream.ToArray();
         }
 
 

@@ -28,7 +28,7 @@ namespace Runner.Core.Contacts.Visual
             Size destSize = new Size();
             float ratio = (float)imgTrueWidth / (float)imgTrueHeight;
 
-            const float MaxAspectRatio = 778f / 311f; 
+            const float MaxAspectRatio = (float)MaxWidthMessageImage / MaxHeightMessageImage; 
             // An image wider than 778:311 is limited by width. For example, 1556 by 311 has a
             // ratio of 5 and becomes 778 by 155, while 1000 by 1000 becomes 311 by 311.
             if (ratio > MaxAspectRatio)
