@@ -146,8 +146,7 @@ namespace Agent.Core.Robot
                         var level    = tokens.ElementAt(2);
                         var mess     = string.Join(" ", tokens.Skip(3));
 
-                         var eventArgs = new LogRobotEventArgs(dateTime, level, mess);
-                        OnConnectionLogEvent(eventArgs);
+                        OnConnectionLogEvent(new LogRobotEventArgs(dateTime, level, mess));
                     }
                     else
                     {
@@ -157,10 +156,8 @@ namespace Agent.Core.Robot
             }
             catch (Exception e)
             {
-                var eventArgsError = new LogRobotEventArgs(DateTime.Now, "Error", string.Format(Resources.RobotBase_LogParsingError_Data, data));
-                OnLocalLogEvent(eventArgsError);
-                var eventArgsWarning = new LogRobotEventArgs(DateTime.Now, "Warning", string.Format(Resources.RobotBase_LogParsingError_Data, e));
-                OnLocalLogEvent(eventArgsWarning);
+                OnLocalLogEvent(new LogRobotEventArgs(DateTime.Now, "Error", string.Format(Resources.RobotBase_LogParsingError_Data, data)));
+                OnLocalLogEvent(new LogRobotEventArgs(DateTime.Now, "Warning", string.Format(Resources.RobotBase_LogParsingError_Data, e)));
             }
         }
 

@@ -82,10 +82,7 @@ namespace Agent.Core.Robot
 
             Exception exception;
 
-            var fileName = "";
             _isBusy = true;
-
-            fileName = pathScriptFile;
 
             // The dependency service is optional. When it is not registered, project dependencies
             // are not downloaded.
@@ -94,7 +91,7 @@ namespace Agent.Core.Robot
             {
                 try
                 {
-                    await serv.DownloadAndInitializationFromProjectAsync(fileName);
+                    await serv.DownloadAndInitializationFromProjectAsync(pathScriptFile);
                 }
                 catch
                 {
@@ -103,7 +100,7 @@ namespace Agent.Core.Robot
                 }
             }
 
-            var fileInfo = new FileInfo(fileName);
+            var fileInfo = new FileInfo(pathScriptFile);
             var script = new FileSaver(fileInfo.FullName).ReadScript(out exception);
 
             // A null script means the read failed. The busy flag is cleared before throwing so the
@@ -219,8 +216,7 @@ namespace Agent.Core.Robot
 
         private void ExManager_OnLog(object sender, LogEventInfo e)
         {
-            var eventArgs = new LogRobotEventArgs(e.TimeStamp, e.Level.Name, e.Message);
-            OnConnectionLogEvent(eventArgs);
+            OnConnectionLogEvent(new LogRobotEventArgs(e.TimeStamp, e.Level.Name, e.Message));
         }
 
         /// <summary>
