@@ -183,10 +183,9 @@ public partial class EditMasterTaskContactViewModel : ViewModelBase
         };
         openFileDialogFilter.Extensions.AddRange(PathBuilder.ImageExtensions);
         args.Filters.Add(openFileDialogFilter);
-        string result = await ShowFileDialog.Handle(args);
         // IconPath takes the result even when it is blank, which clears the image path. The
         // preview is reloaded only for a non-blank path.
-        IconPath = result;
+        IconPath = await ShowFileDialog.Handle(args);
         if (!string.IsNullOrWhiteSpace(IconPath))
         {
             TaskIcon = IconHelper.LoadIconFromFile(IconPath);

@@ -192,10 +192,9 @@ public sealed partial class EditMasterTaskImpactContactViewModel : ViewModelBase
 
         args.Filters.Add(filter);
 
-        var newIconPath = await ShowFileDialog.Handle(args);
         // An empty result still replaces the path, clearing the file choice. The preview is then
         // not reloaded here.
-        IconPath = newIconPath;
+        IconPath = await ShowFileDialog.Handle(args);
         if (!string.IsNullOrWhiteSpace(IconPath))
         {
             TaskIcon = IconHelper.LoadIconFromFile(IconPath);
