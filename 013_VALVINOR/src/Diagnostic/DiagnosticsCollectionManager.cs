@@ -11,9 +11,9 @@ namespace VALVINOR.Diagnostic
         {
             // Name is prefix_yyyyMMdd_HHmmss.zip in the user profile folder. Timestamps have
             // one-second resolution, so two calls in the same second give the same path.
-            var desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-            var suffixSaveFileName = $"{prefixSaveFileName}_{DateTime.Now:yyyyMMdd_HHmmss}.zip";
-            return Path.Combine(desktopPath, suffixSaveFileName);
+            var userProfilePath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            var saveFileName = $"{prefixSaveFileName}_{DateTime.Now:yyyyMMdd_HHmmss}.zip";
+            return Path.Combine(userProfilePath, saveFileName);
         }
 
         public static void CollectDiagnostics(string savePath)

@@ -15,8 +15,8 @@ namespace VALVINOR.Enums
         /// </summary>
         public static T GetAttribute<T>(Enum value) where T : Attribute
         {
-            var type = value.ToString();
-            var fi = value.GetType().GetField(type);
+            var name = value.ToString();
+            var fi = value.GetType().GetField(name);
             if (fi == null)
                 return default;
             

@@ -1251,14 +1251,14 @@ namespace VALVINOR.Logic
             get
             {
                 // This covers the whole subtree but not this step's own errors.
-                bool anyNestedChildHasBreakpoint = Childs.Any(x => x.HaveErrors);
+                bool anyNestedChildHasError = Childs.Any(x => x.HaveErrors);
 
-                if (!anyNestedChildHasBreakpoint)
+                if (!anyNestedChildHasError)
                 {
                     return Childs.Any(x => x.IsAnyNestedChildHasError);
                 }
 
-                return anyNestedChildHasBreakpoint;
+                return anyNestedChildHasError;
             }
         }
 

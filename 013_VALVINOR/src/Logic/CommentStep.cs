@@ -19,36 +19,36 @@ namespace VALVINOR.Logic
 
         public override bool IsExecutable => false;
 
-        private bool rv;
+        private bool _isCollapsed;
         [DataMember(IsRequired = false)]
         public bool IsCollapsed
         {
-            get { return rv; }
+            get { return _isCollapsed; }
             set
             {
-                if (rv == value)
+                if (_isCollapsed == value)
                     return;
-                rv = value;
+                _isCollapsed = value;
                 RaisePropertyChanged();
             }
         }
 
-        private string rw = LocalizedStrings.CommentStep_Text_DefaultValue;
+        private string _commentText = LocalizedStrings.CommentStep_Text_DefaultValue;
 
         [OnDeserializing]
         private void SetDefaultTextOnDeserializing(StreamingContext context)
         {
-            rw = LocalizedStrings.CommentStep_Text_DefaultValue;
+            _commentText = LocalizedStrings.CommentStep_Text_DefaultValue;
         }
 
         private string _text
         {
-            get { return rw; }
+            get { return _commentText; }
             set
             {
-                if (string.Equals(rw, value, StringComparison.Ordinal))
+                if (string.Equals(_commentText, value, StringComparison.Ordinal))
                     return;
-                rw = value;
+                _commentText = value;
                 RaisePropertyChanged(nameof(Text));
                 RaisePropertyChanged(nameof(_text));
             }

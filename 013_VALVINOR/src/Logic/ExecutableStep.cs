@@ -41,19 +41,19 @@ namespace VALVINOR.Logic
             }
         }
 
-        private Core.Activity rx;
+        private Core.Activity _activity;
         /// <summary>
         /// Almost every member below reads through Activity, so replacing it raises change
         /// notifications for all of them.
         /// </summary>
         protected internal Core.Activity Activity
         {
-            get { return rx; }
+            get { return _activity; }
             protected set
             {
-                if (Equals(rx, value))
+                if (Equals(_activity, value))
                     return;
-                rx = value;
+                _activity = value;
                 RaisePropertyChanged(nameof(_activityFullName));
                 RaisePropertyChanged(nameof(ActivityName));
                 RaisePropertyChanged(nameof(ActivityType));

@@ -14,7 +14,7 @@ namespace VALVINOR.Logic
     {
         public override IReadOnlyList<Core.Property> Properties => Array.Empty<Core.Property>();
 
-        private AbstractStep se;
+        private AbstractStep _parent;
         public override void SetSettingValue(string settingName, object value, bool globalEvent = true)
         {
             throw new NotSupportedException();
@@ -24,14 +24,14 @@ namespace VALVINOR.Logic
         {
             get
             {
-                return se;
+                return _parent;
             }
             // Raises a change only when the parent actually differs.
             protected set
             {
-                if (Equals(se, value))
+                if (Equals(_parent, value))
                     return;
-                se = value;
+                _parent = value;
                 RaisePropertyChanged();
             }
         }

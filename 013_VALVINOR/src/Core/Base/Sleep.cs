@@ -47,9 +47,9 @@ public class Sleep : Activity {
             : Count;
         // Example: option 1 with Count 2500 gives 2 whole parts and a 500 ms rest. A zero or
         // negative Count gives no parts and no positive rest, so there is no sleep at all.
-        var ms = Math.DivRem(milliseconds, _partDurationMs, out var rest);
+        var wholeParts = Math.DivRem(milliseconds, _partDurationMs, out var rest);
 
-        for (var i = 0; i < ms; i++)
+        for (var i = 0; i < wholeParts; i++)
         {
             // Sleeping in one-second parts lets a pause or cancel take effect within about a
             // second rather than at the end.
