@@ -40,7 +40,7 @@ public partial class InputWindow : Window
 
 
 
-        var okapp = Observable.Merge(
+        var accepted = Observable.Merge(
             InputField
                 .GetObservable(InputElement.KeyDownEvent)
                 .Where(e => e.Key == Key.Enter)
@@ -51,7 +51,7 @@ public partial class InputWindow : Window
             )
             .Select(_ => InputField.Text);
         // Escape is caught anywhere in the window, while Enter counts only inside InputField.
-        var notapp = Observable.Merge(
+        var cancelled = Observable.Merge(
             this
                 .GetObservable(InputElement.KeyDownEvent)
                 .Where(e => e.Key == Key.Escape)
@@ -64,7 +64,7 @@ public partial class InputWindow : Window
         // Take(1) lets only the first Enter, OK, Escape or Cancel count, and completion runs after
         // InputText is set.
         Observable
-            .Merge(okapp, notapp)
+            .Merge(accepted, cancelled)
             .Take(1)
             .Subscribe(text => { InputText = text; }, () => {
                 Close();
