@@ -211,8 +211,7 @@ namespace VALVINOR.Core
         /// </summary>
         public object Clone()
         {
-            var clone = MemberwiseClone();
-            return clone;
+            return MemberwiseClone();
         }
 
         /// <summary>

@@ -39,8 +39,7 @@ namespace VALVINOR.Core
                 // files directly inside it are taken, not subfolders.
                 foreach (var item in Directory.GetDirectories(t_path, ExtendedPathActivities, SearchOption.TopDirectoryOnly).Where(x => x.EndsWith(ExtendedPathActivities, StringComparison.OrdinalIgnoreCase)))
                 {
-                    var some = SelectExtendedActivitiesForPath(Directory.GetFiles(item));
-                    return some;
+                    return SelectExtendedActivitiesForPath(Directory.GetFiles(item));
                 }
 
                 t_path = Path.GetDirectoryName(t_path);

@@ -35,8 +35,7 @@ public static class Coder
 
     static Coder()
     {
-        var intN = new DataTable(); // Пришлось добавить, иначе появялется MissingMethodException: Method not found: 'System.Data.DataTableExtensions.AsEnumerable'.
-        _ = intN.AsEnumerable();
+        _ = new DataTable().AsEnumerable(); // Пришлось добавить, иначе появялется MissingMethodException: Method not found: 'System.Data.DataTableExtensions.AsEnumerable'.
         _roslynCompletion = new();
     }
 

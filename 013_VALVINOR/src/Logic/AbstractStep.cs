@@ -1382,8 +1382,7 @@ namespace VALVINOR.Logic
         /// <returns>Свойство со значением по умолчанию</returns>
         protected virtual StepPropertyValue BuildDefalultStepPropertyValue(Property property)
         {
-            StepPropertyValue stepPropertyValue = new StepPropertyValue(property);
-            return stepPropertyValue;
+            return new StepPropertyValue(property);
         }
 
         private void HandleChildCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
