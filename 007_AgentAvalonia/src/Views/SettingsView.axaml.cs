@@ -64,7 +64,7 @@ public class SettingsView : ReactiveWindow<SettingsViewModel>
 
 			// True only while disconnected. It feeds IsEnabled, so the URL and agent ID can be
 			// edited only then.
-			IObservable<bool> isSettingReadOnly = this.WhenAnyValue(v => v.ViewModel!.ConnectionStatus )
+			IObservable<bool> isSettingEditable = this.WhenAnyValue(v => v.ViewModel!.ConnectionStatus )
 				.Select(status => status == HubConnectionState.Disconnected);
 
 			this.Bind(ViewModel,
@@ -72,7 +72,7 @@ public class SettingsView : ReactiveWindow<SettingsViewModel>
 					v => v.ConnectionUrlTextBox!.Text)
 				.DisposeWith(d);
 
-			isSettingReadOnly.BindTo(this, v => v.ConnectionUrlTextBox!.IsEnabled)
+			isSettingEditable.BindTo(this, v => v.ConnectionUrlTextBox!.IsEnabled)
 				.DisposeWith(d); ;
 
 			// Enter moves focus to the connect button and marks the key as handled. It then runs
@@ -91,7 +91,7 @@ public class SettingsView : ReactiveWindow<SettingsViewModel>
 					v => v.AgentUidTextBox!.Text)
 				.DisposeWith(d);
 
-			isSettingReadOnly.BindTo(this, v => v.AgentUidTextBox!.IsEnabled)
+			isSettingEditable.BindTo(this, v => v.AgentUidTextBox!.IsEnabled)
 				.DisposeWith(d);
 
 			this.AgentUidTextBox!.Events()
