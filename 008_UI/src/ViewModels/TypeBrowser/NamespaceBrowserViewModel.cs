@@ -25,7 +25,7 @@ public partial class NamespaceBrowserViewModel : ReactiveObject
         // previous one. A null or blank query keeps every namespace.
         IObservable<Func<string, bool>> filter =
             this.WhenAnyValue(x => x.SearchQuery).Throttle(TimeSpan.FromMilliseconds(250), RxApp.TaskpoolScheduler)
-                .DistinctUntilChanged().Select(text => new Func<string, bool>((type) => string.IsNullOrWhiteSpace(text) || type.Contains(text, StringComparison.InvariantCultureIgnoreCase)));
+                .DistinctUntilChanged().Select(text => new Func<string, bool>((namespaceName) => string.IsNullOrWhiteSpace(text) || namespaceName.Contains(text, StringComparison.InvariantCultureIgnoreCase)));
         
         _namespaces
             .AsObservableChangeSet()
