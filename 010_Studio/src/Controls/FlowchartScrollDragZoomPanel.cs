@@ -637,9 +637,9 @@ public sealed class FlowchartScrollDragZoomPanel : ContentControl
         else
         {
             var marginHeight = newTranslateY + (_contentPresenter.Bounds.Height * _zoomLevel);
-            var marginLeftPosWithScrollOffset = _scrollViewer.Offset.Y + _scrollViewer.Viewport.Height;
+            var marginTopPosWithScrollOffset = _scrollViewer.Offset.Y + _scrollViewer.Viewport.Height;
             newHeight = Math.Max(marginHeight, _scrollViewer.Viewport.Height);
-            var marginTopWithoutVerticalMargin = Math.Max(marginLeftPosWithScrollOffset - newHeight, 0);
+            var marginTopWithoutVerticalMargin = Math.Max(marginTopPosWithScrollOffset - newHeight, 0);
             newTranslateY -= marginTopWithoutVerticalMargin;
             _contentTranslateTransform.Y = newTranslateY;
         }

@@ -94,9 +94,9 @@ sealed class SvgToVectorConverter : IValueConverter
         if (!string.IsNullOrEmpty(transform))
         {
             var parametersPartialString = transform.Substring(transform.IndexOf("(", StringComparison.Ordinal) + 1);
-            var isString = parametersPartialString.Contains(",");
-            string arrayString = isString ? parametersPartialString.Substring(0, parametersPartialString.IndexOf(")", StringComparison.Ordinal)) : parametersPartialString.Substring(0, parametersPartialString.IndexOf(")", StringComparison.Ordinal));
-            transformParameters = Array.ConvertAll(isString ? arrayString.Split(',') : arrayString.Split(' '), parameter => double.Parse(parameter, CultureInfo.InvariantCulture));
+            var isCommaSeparated = parametersPartialString.Contains(",");
+            string arrayString = isCommaSeparated ? parametersPartialString.Substring(0, parametersPartialString.IndexOf(")", StringComparison.Ordinal)) : parametersPartialString.Substring(0, parametersPartialString.IndexOf(")", StringComparison.Ordinal));
+            transformParameters = Array.ConvertAll(isCommaSeparated ? arrayString.Split(',') : arrayString.Split(' '), parameter => double.Parse(parameter, CultureInfo.InvariantCulture));
         }
 
         return transformParameters;
@@ -322,8 +322,8 @@ sealed class SvgToVectorConverter : IValueConverter
         {
             // For "url(#m1)", the id is the text after '#' up to the last ')', here "m1".
             var startIdIndex = mask.IndexOf('#') + 1;
-            var endIndex = mask.LastIndexOf(')') - startIdIndex;
-            var id = mask.Substring(startIdIndex, endIndex);
+            var idLength = mask.LastIndexOf(')') - startIdIndex;
+            var id = mask.Substring(startIdIndex, idLength);
 
             var maskGeometry = GetMaskGeometryById(id, rootElement);
             var shapeGeometry = shape.Data;
