@@ -498,7 +498,7 @@ public class App : Application
         {
             ButtonResult.Yes => true,
             ButtonResult.No => false,
-            ButtonResult.Cancel => (bool?)null,
+            ButtonResult.Cancel => null,
             _ => null
         };
     }

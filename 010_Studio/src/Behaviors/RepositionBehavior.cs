@@ -522,7 +522,7 @@ namespace Studio.Behaviors
         private static double CoerceXOffset(AvaloniaObject d, double value)
         {
             var behavior = (RepositionBehavior)d;
-            var x = (double)value;
+            var x = value;
             if (behavior._targetTransform.IsAnimating(TranslateTransform.XProperty))
                 return x;
             if (x < behavior.MinXOffset)
@@ -538,7 +538,7 @@ namespace Studio.Behaviors
         private static double CoerceYOffset(AvaloniaObject d, double value)
         {
             var behavior = (RepositionBehavior)d;
-            var y = (double)value;
+            var y = value;
             if (behavior._targetTransform.IsAnimating(TranslateTransform.YProperty))
                 return y;
             if (y < behavior.MinYOffset)

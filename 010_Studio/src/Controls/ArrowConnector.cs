@@ -104,7 +104,7 @@ namespace Studio.Controls
                 ViewModel.IsDragging = true;
             }
 
-            ((IInputElement)this).CapturePointer(e.Pointer);
+            this.CapturePointer(e.Pointer);
         }
 
         private void HandleMouseUp(object sender, PointerReleasedEventArgs e)
@@ -120,7 +120,7 @@ namespace Studio.Controls
                 ViewModel.IsDragging = false;
             }
 
-            ((IInputElement)this).ReleasePointerCapture(e.Pointer);
+            this.ReleasePointerCapture(e.Pointer);
         }
 
         private async void HandleMouseMove(object sender, PointerEventArgs e)

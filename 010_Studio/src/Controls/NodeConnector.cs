@@ -175,7 +175,7 @@ namespace Studio.Controls
                 && Vector2.Distance(new Vector2((float)Bounds.Width / 2, (float)Bounds.Height / 2),
                     new Vector2((float)pointerPoint.Position.X, (float)pointerPoint.Position.Y)) > MinDragDistanceForConnectionCreation)
             {
-                ((IInputElement)this).ReleasePointerCapture(e.Pointer);
+                this.ReleasePointerCapture(e.Pointer);
                 ViewModel?.BeginConnectionCreationCommand.Execute(Unit.Default);
             }
         }
@@ -193,7 +193,7 @@ namespace Studio.Controls
             ViewModel.IsMouseDown = true;
             IsMouseDown = true;
 
-            ((IInputElement)this).CapturePointer(e.Pointer);
+            this.CapturePointer(e.Pointer);
         }
 
         private void HandleMouseLeftButtonUp(object sender, PointerReleasedEventArgs e)
@@ -206,7 +206,7 @@ namespace Studio.Controls
             ViewModel.IsMouseDown = false;
             IsMouseDown = false;
 
-            ((IInputElement)this).ReleasePointerCapture(e.Pointer);
+            this.ReleasePointerCapture(e.Pointer);
         }
 
         /// <summary>
