@@ -213,12 +213,10 @@ namespace Agent.Avalonia
         [SupportedOSPlatform("windows")]
         private static IRdpClientFactory GetFreeRdpClientFactory()
         {
-            var waiter = new WtsSessionWaiter();
-
             return new ProcessFreeRdpClientFactory(
                 new AgentFreeRdpClientLocator(),
                 new AgentWFreeRdpLocator(),
-                waiter);
+                new WtsSessionWaiter());
         }
     }
 }
