@@ -52,8 +52,7 @@ public partial class TypeBrowserViewModel : ReactiveObject
 
                         if (seperateWords.Length == 1)
                         {
-                            string trimmedText = text.Trim();
-                            return ContainsSearchText(type, trimmedText);
+                            return ContainsSearchText(type, text.Trim());
                         }
 
                         return Array.TrueForAll(seperateWords, word => ContainsSearchText(type, word));
