@@ -363,7 +363,7 @@ public class App : Application
 
         DialogInteractions.ShowDialogInteraction.RegisterHandler(interaction =>
         {
-            var observableFromAsync= Observable.Start(() =>
+            return Observable.Start(() =>
             {
                 // The dialog is resolved by type from the locator. If that type is not a Window,
                 // or there is no main window, nothing is shown, but the output is still set so the
@@ -386,7 +386,6 @@ public class App : Application
             },
                 RxApp.MainThreadScheduler
             );
-            return observableFromAsync;
         });
 
         DialogInteractions.ShowActivationDialog.RegisterHandler(interaction =>

@@ -240,12 +240,9 @@ public abstract class Node<T> : FlowchartItem<T> where T : NodeViewModel
             return;
         }
 
-        bool isDragging = _repositionBehavior.IsDragging;
-        bool isResizing = IsResizing;
-
         // Offsets reach the view model only during a drag or resize, so values assigned from the
         // view model in UpdateBounds are not written back to it.
-        if (isDragging || isResizing)
+        if (_repositionBehavior.IsDragging || IsResizing)
         {
             ViewModel.SetPosition((float)_repositionBehavior.XOffset, (float)_repositionBehavior.YOffset);
         }

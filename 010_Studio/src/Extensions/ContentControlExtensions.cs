@@ -15,11 +15,9 @@ internal static class ContentControlExtensions
     /// </summary>
     public static IObservable<Unit> GetStepTitleFocusObservable(this ContentControl control)
     {
-        var keyboardObservable = control.GetWindow().GetObservable(global::Avalonia.Input.InputElement.KeyDownEvent, global::Avalonia.Interactivity.RoutingStrategies.Direct | global::Avalonia.Interactivity.RoutingStrategies.Bubble)
-                                 .Where(x => x.Key == Key.F2 && x.KeyModifiers == KeyModifiers.None)
-                                 .Do(e => e.Handled = true)
-                                 .Select(_ => Unit.Default);
-
-        return keyboardObservable;
+        return control.GetWindow().GetObservable(global::Avalonia.Input.InputElement.KeyDownEvent, global::Avalonia.Interactivity.RoutingStrategies.Direct | global::Avalonia.Interactivity.RoutingStrategies.Bubble)
+               .Where(x => x.Key == Key.F2 && x.KeyModifiers == KeyModifiers.None)
+               .Do(e => e.Handled = true)
+               .Select(_ => Unit.Default);
     }
 }

@@ -18,8 +18,7 @@ public sealed class Base64ToBitmapConverter : IValueConverter
         if (value is string str)
         {
             byte[] imageBytes = System.Convert.FromBase64String(str);
-            var image = new Bitmap(new MemoryStream(imageBytes));
-            return image;
+            return new Bitmap(new MemoryStream(imageBytes));
         }
 
         return AvaloniaProperty.UnsetValue;

@@ -22,11 +22,7 @@ public sealed class ByteToBitmapConverter : IValueConverter
         {
             // Under contention the factory may run more than once, but only one bitmap is stored
             // and returned.
-            return _cache.GetOrAdd(imageBytes, static bytes =>
-            {
-                var image = new Bitmap(new MemoryStream(bytes));
-                return image;
-            });
+            return _cache.GetOrAdd(imageBytes, static bytes => new Bitmap(new MemoryStream(bytes)));
         }
 
         return AvaloniaProperty.UnsetValue;

@@ -36,10 +36,9 @@ sealed class ObjectToRepresentationConverter : IValueConverter
 
         var valueType = value.GetType();
 
-        var objectType = typeof(object);
         // A type whose public ToString is still the one declared on Object would print only its
         // type name, so it gets the object placeholder instead.
-        if (Array.Exists(valueType.GetMethods(BindingFlags.Instance | BindingFlags.Public), method => method.Name == nameof(ToString) && method.DeclaringType == objectType))
+        if (Array.Exists(valueType.GetMethods(BindingFlags.Instance | BindingFlags.Public), method => method.Name == nameof(ToString) && method.DeclaringType == typeof(object)))
         {
             return _objectString;
         }

@@ -15,12 +15,9 @@ public sealed class SubstractValueConverter : IMultiValueConverter
     /// </summary>
     public object? Convert(IList<object?> values, Type targetType, object? parameter, CultureInfo culture)
     {
-        var firstValue = values[0];
-
-        if (firstValue is double doubleValue)
+        if (values[0] is double doubleValue)
         {
-            var secondValue = values[1];
-            if(secondValue is double secondDoubleValue)
+            if(values[1] is double secondDoubleValue)
             {
                 return doubleValue - secondDoubleValue;
             }

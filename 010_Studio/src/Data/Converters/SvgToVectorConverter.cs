@@ -235,8 +235,7 @@ sealed class SvgToVectorConverter : IValueConverter
 
         for (var i = 1; i < allPoints.Length; i++)
         {
-            var pos = allPoints[i][0] + " " + allPoints[i][1] + " ";
-            pathData += pos;
+            pathData += allPoints[i][0] + " " + allPoints[i][1] + " ";
         }
 
         if (isClosed)
@@ -305,9 +304,7 @@ sealed class SvgToVectorConverter : IValueConverter
         var width = GetAttributeValue<double>(rectangleElement, "width");
         var height = GetAttributeValue<double>(rectangleElement, "height");
 
-        var rect = new Rect(x, y, width, height);
-
-        shapeGeometry.Rect = rect;
+        shapeGeometry.Rect = new Rect(x, y, width, height);
         shape.Data = shapeGeometry;
 
         SetCommonProperties(ref shape, rectangleElement, rootElement);
@@ -328,9 +325,7 @@ sealed class SvgToVectorConverter : IValueConverter
             var maskGeometry = GetMaskGeometryById(id, rootElement);
             var shapeGeometry = shape.Data;
             // Intersecting keeps only the part of the shape that lies inside the mask geometry.
-            var combinedGeometry = new CombinedGeometry(GeometryCombineMode.Intersect, shapeGeometry, maskGeometry);
-
-            shape.Data = combinedGeometry;
+            shape.Data = new CombinedGeometry(GeometryCombineMode.Intersect, shapeGeometry, maskGeometry);
         }
 
         var strokeWidth = GetAttributeValue<string>(shapeElement, "stroke-width");
