@@ -68,7 +68,7 @@ public sealed class FlowchartScrollDragZoomPanel : ContentControl
     public static readonly StyledProperty<ScrollBarVisibility> HorizontalScrollBarVisibilityProperty = AvaloniaProperty.Register<FlowchartScrollDragZoomPanel, ScrollBarVisibility>(nameof(HorizontalScrollBarVisibility));
     public static readonly StyledProperty<ScrollBarVisibility> VerticalScrollBarVisibilityProperty = AvaloniaProperty.Register<FlowchartScrollDragZoomPanel, ScrollBarVisibility>(nameof(VerticalScrollBarVisibility));
     public static readonly StyledProperty<double> MinZoomLevelProperty = AvaloniaProperty.Register<FlowchartScrollDragZoomPanel, double>(nameof(MinZoomLevel), 0.2);
-    public static readonly StyledProperty<double> MaxZoomLevelProperty = AvaloniaProperty.Register<FlowchartScrollDragZoomPanel, double>(nameof(MaxZoomLevel), 2);
+    public static readonly StyledProperty<double> MaxZoomLevelProperty = AvaloniaProperty.Register<FlowchartScrollDragZoomPanel, double>(nameof(MaxZoomLevel), Flowchart.MaxScale);
     public static readonly StyledProperty<double> ZoomStepProperty = AvaloniaProperty.Register<FlowchartScrollDragZoomPanel, double>(nameof(ZoomStep), 0.1);
     public static readonly StyledProperty<MouseButton> DragButtonProperty = AvaloniaProperty.Register<FlowchartScrollDragZoomPanel, MouseButton>(nameof(DragButton), MouseButton.Middle);
     public static readonly StyledProperty<MouseButton> SecondaryDragButtonProperty = AvaloniaProperty.Register<FlowchartScrollDragZoomPanel, MouseButton>(nameof(SecondaryDragButton), MouseButton.XButton1);
