@@ -170,7 +170,7 @@ public class NugetManagerTests
         Assert.True(File.Exists(Path.Combine(packages, "Tiny.Text.1.0.0", "Tiny.Text.dll")));
         Assert.True(File.Exists(Path.Combine(packages, "Tiny.Core.1.0.0", "Tiny.Core.dll")));
         Assert.Equal("1.0.0", RobotizationProject.Load(project.FilePath).NugetPackages["Tiny.Text"]);
-        Assert.True(manager.NugetManagerModels.Single().IsHead);
+        Assert.True(manager.NugetManagerModels.Single().IsInstalled);
         // A script's code compiles against the package and runs.
         var code = "public class C { public override string ToString() => Tiny.Text.Greeter.Greet(\"world\"); }";
         Assert.Equal("hello world", new CSExpressionExecutor().EvaluateCode(code, "C").ToString());

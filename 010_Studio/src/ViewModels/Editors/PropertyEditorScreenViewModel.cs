@@ -18,7 +18,7 @@ namespace Studio.ViewModels.Editors;
 public class PropertyEditorScreenViewModel : ReactiveObject, IScreen
 {
     private PropertyEditorScreenViewModel(StepPropertyValue stepPropertyValue, AbstractStep? step,
-        ScriptDocumentViewModel? scriptDocument, Context? contextManager)
+        ScriptDocumentViewModel? scriptDocument, Context? scriptContext)
     {
         AcceptChangesCommand = ReactiveCommand.CreateFromObservable(() => Router.GetCurrentViewModel() switch
         {
@@ -32,10 +32,10 @@ public class PropertyEditorScreenViewModel : ReactiveObject, IScreen
             SwitchEditorMode = ReactiveCommand.CreateFromObservable(() => Router.GetCurrentViewModel() is XPathPropertyEditorViewModel xPathEditor
                 ? xPathEditor.ConfirmSwitchEditor.Handle(Unit.Default).Where(yes => yes)
                     .SelectMany(_ => Router.NavigateAndReset.Execute(
-                        new ExpressionPropertyEditorViewModel(this, stepPropertyValue, step, scriptDocument, contextManager)))
+                        new ExpressionPropertyEditorViewModel(this, stepPropertyValue, step, scriptDocument, scriptContext)))
                     .Select(_ => Unit.Default)
                 : Router.NavigateAndReset.Execute(
-                        new XPathPropertyEditorViewModel(this, stepPropertyValue, step, scriptDocument, contextManager))
+                        new XPathPropertyEditorViewModel(this, stepPropertyValue, step, scriptDocument, scriptContext))
                     .Select(_ => Unit.Default));
         }
     }
@@ -51,13 +51,13 @@ public class PropertyEditorScreenViewModel : ReactiveObject, IScreen
     /// expression, else the expression editor.
     /// </summary>
     public static PropertyEditorScreenViewModel CreateExpressionOrXPathEditor(StepPropertyValue stepPropertyValue,
-        AbstractStep? step, ScriptDocumentViewModel? scriptDocument, Context? contextManager)
+        AbstractStep? step, ScriptDocumentViewModel? scriptDocument, Context? scriptContext)
     {
-        var screen = new PropertyEditorScreenViewModel(stepPropertyValue, step, scriptDocument, contextManager);
+        var screen = new PropertyEditorScreenViewModel(stepPropertyValue, step, scriptDocument, scriptContext);
         IRoutableViewModel editor = screen.SwitchEditorMode is not null
                                     && stepPropertyValue.DataType is not (StepPropertyValueDataType.Expression or StepPropertyValueDataType.Variable)
-            ? new XPathPropertyEditorViewModel(screen, stepPropertyValue, step, scriptDocument, contextManager)
-            : new ExpressionPropertyEditorViewModel(screen, stepPropertyValue, step, scriptDocument, contextManager);
+            ? new XPathPropertyEditorViewModel(screen, stepPropertyValue, step, scriptDocument, scriptContext)
+            : new ExpressionPropertyEditorViewModel(screen, stepPropertyValue, step, scriptDocument, scriptContext);
         screen.Router.Navigate.Execute(editor).Subscribe();
         return screen;
     }

@@ -80,7 +80,7 @@ public class XPathPropertyEditorViewModel : ReactiveObject, IRoutableViewModel
             settings.SetScreenShotBase64(Convert.ToBase64String(stream.ToArray()));
         });
 
-        var oneNode = this.WhenAnyValue(vm => vm.SelectedNodes)
+        var selectedNodeCount = this.WhenAnyValue(vm => vm.SelectedNodes)
             .Select(nodes => nodes.WhenAnyValue(n => n.Count))
             .Switch();
 
@@ -98,22 +98,22 @@ public class XPathPropertyEditorViewModel : ReactiveObject, IRoutableViewModel
             }
 
             SelectedNodes.Clear();
-        }, oneNode.Select(count => count > 0));
-        MoveUp = ReactiveCommand.Create(() => Move(-1), oneNode.Select(count => count == 1));
-        MoveDown = ReactiveCommand.Create(() => Move(1), oneNode.Select(count => count == 1));
+        }, selectedNodeCount.Select(count => count > 0));
+        MoveUp = ReactiveCommand.Create(() => Move(-1), selectedNodeCount.Select(count => count == 1));
+        MoveDown = ReactiveCommand.Create(() => Move(1), selectedNodeCount.Select(count => count == 1));
         SwitchEnableXPathNote = ReactiveCommand.Create(() =>
         {
             foreach (var node in SelectedNodes)
             {
                 node.IsEnabled = !node.IsEnabled;
             }
-        }, oneNode.Select(count => count > 0));
+        }, selectedNodeCount.Select(count => count > 0));
         AddAttribute = ReactiveCommand.Create(
             () => SelectedNodes[0].Attributes.Add(new XPathAttribute("Name", string.Empty)),
-            oneNode.Select(count => count == 1));
+            selectedNodeCount.Select(count => count == 1));
         RemoveAttribute = ReactiveCommand.Create(
             () => { SelectedNodes[0].Attributes.Remove(SelectedAttribute!); },
-            oneNode.CombineLatest(this.WhenAnyValue(vm => vm.SelectedAttribute), (count, attribute) => count == 1 && attribute is not null));
+            selectedNodeCount.CombineLatest(this.WhenAnyValue(vm => vm.SelectedAttribute), (count, attribute) => count == 1 && attribute is not null));
 
         AcceptChangesCommand = ReactiveCommand.Create(() =>
         {

@@ -75,7 +75,7 @@ public class ScriptDocumentViewModel : ReactiveObject
     public ScriptWalker ScriptWalker { get; }
 
     /// <summary>The context of the project screen's run (its variables, for the editors' completion); none before a run.</summary>
-    public Context? ContextManager => ProjectScreen?.Run.ContextVariables.Context;
+    public Context? ScriptContext => ProjectScreen?.Run.ContextVariables.Context;
 
     public bool IsTrackingHoveredStep { get => _isTrackingHoveredStep; set => this.RaiseAndSetIfChanged(ref _isTrackingHoveredStep, value); }
 
@@ -234,24 +234,24 @@ public class ScriptDocumentViewModel : ReactiveObject
     /// Adds a step after the selected step, or into the selected step when it holds children, or at the end of the
     /// script; <see cref="StepAdded"/> tells the view, and the new step is selected.
     /// </summary>
-    public void AddStep(AbstractStep copy)
+    public void AddStep(AbstractStep step)
     {
         var target = SelectedStep;
         if (target is null || target.IsRoot)
         {
-            Script.RootStep.Add(copy);
+            Script.RootStep.Add(step);
         }
         else if (target.CanHasChilds && target.IsDisplayedAsTree)
         {
-            target.Add(copy);
+            target.Add(step);
         }
         else
         {
-            target.Parent.Insert(target.Parent.Childs.IndexOf(target) + 1, new[] { copy });
+            target.Parent.Insert(target.Parent.Childs.IndexOf(target) + 1, new[] { step });
         }
 
-        StepAdded?.Invoke(copy);
-        SelectedStep = copy;
+        StepAdded?.Invoke(step);
+        SelectedStep = step;
         IsChanged = true;
     }
 

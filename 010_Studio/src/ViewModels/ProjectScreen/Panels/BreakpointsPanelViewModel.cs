@@ -40,7 +40,7 @@ public class BreakpointsPanelViewModel : ReactiveObject
             SelectedBreakpoint!.Step.HaveBreakPoint = false;
             Update();
         }, hasSelection);
-        FocusOnStep = ReactiveCommand.Create(() => focusOnStep(SelectedBreakpoint!.ScriptDocument, SelectedBreakpoint.Step), hasSelection);
+        FocusOnStep = ReactiveCommand.Create(() => focusOnStep(SelectedBreakpoint!.Script, SelectedBreakpoint.Step), hasSelection);
         this.WhenAnyValue(x => x.DisplayType).Subscribe(_ => Update());
     }
 
@@ -85,13 +85,13 @@ public class BreakpointsPanelViewModel : ReactiveObject
 /// <summary>One row of the breakpoints panel: the script and its step.</summary>
 public class BreakpointViewModel
 {
-    public BreakpointViewModel(Script scriptDocument, AbstractStep step)
+    public BreakpointViewModel(Script script, AbstractStep step)
     {
-        ScriptDocument = scriptDocument;
+        Script = script;
         Step = step;
     }
 
-    public Script ScriptDocument { get; }
+    public Script Script { get; }
 
     public AbstractStep Step { get; }
 }

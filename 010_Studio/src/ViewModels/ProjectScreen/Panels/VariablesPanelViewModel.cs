@@ -18,7 +18,7 @@ public class VariablesPanelViewModel : ReactiveObject
     {
         RenameVariableCommand = ReactiveCommand.CreateFromObservable(() =>
         {
-            var name = SelectedArgument?.Name;
+            var name = SelectedVariable?.Name;
             if (name is null)
                 return Observable.Return(Unit.Default);
             var dialog = new RenameVariableViewModel(name, RenameVariableViewModel.CountReferences(script, name),
@@ -35,12 +35,12 @@ public class VariablesPanelViewModel : ReactiveObject
                 }
                 return Unit.Default;
             });
-        }, this.WhenAnyValue(vm => vm.SelectedArgument).Select(selected => selected is not null));
+        }, this.WhenAnyValue(vm => vm.SelectedVariable).Select(selected => selected is not null));
     }
 
     private ReadOnlyObservableCollection<ContextVariable> _variables = Context.Empty;
     private bool _isContextDisabled;
-    private ContextVariable? _selectedArgument;
+    private ContextVariable? _selectedVariable;
 
     public ReadOnlyObservableCollection<ContextVariable> Variables
     {
@@ -57,10 +57,10 @@ public class VariablesPanelViewModel : ReactiveObject
         set => this.RaiseAndSetIfChanged(ref _isContextDisabled, value);
     }
 
-    public ContextVariable? SelectedArgument
+    public ContextVariable? SelectedVariable
     {
-        get => _selectedArgument;
-        set => this.RaiseAndSetIfChanged(ref _selectedArgument, value);
+        get => _selectedVariable;
+        set => this.RaiseAndSetIfChanged(ref _selectedVariable, value);
     }
 
     public ReactiveCommand<Unit, Unit> RenameVariableCommand { get; }

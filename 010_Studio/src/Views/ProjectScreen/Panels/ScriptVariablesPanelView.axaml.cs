@@ -41,7 +41,7 @@ public partial class ScriptVariablesPanelView : ReactiveUserControl<VariablesPan
 
             this.Bind(
                 ViewModel,
-                vm => vm.SelectedArgument,
+                vm => vm.SelectedVariable,
                 v => v.variablesDataGrid.SelectedItem)
                 .DisposeWith(registerClosures);
 

@@ -360,7 +360,7 @@ internal static class StepPropertyViewExtensions
                 currentStep,
                 scriptDocument,
                 // Share context
-                scriptDocument?.ContextManager);
+                scriptDocument?.ScriptContext);
     
             popupWindow.Content = new PropertyEditorScreenView()
             {

@@ -12,13 +12,13 @@ using Studio.Project;
 
 namespace Studio.ViewModels.ProjectScreen.Tools.DependencyManager;
 
-/// <summary>A package of the list: a search result or a package of the project (<see cref="IsHead"/>).</summary>
+/// <summary>A package of the list: a search result or a package of the project (<see cref="IsInstalled"/>).</summary>
 public class NugetManagerModel
 {
-    public NugetManagerModel(IPackageSearchMetadata metadata, bool isHead)
+    public NugetManagerModel(IPackageSearchMetadata metadata, bool isInstalled)
     {
         Metadata = metadata;
-        IsHead = isHead;
+        IsInstalled = isInstalled;
     }
 
     public IPackageSearchMetadata Metadata { get; }
@@ -27,7 +27,7 @@ public class NugetManagerModel
     /// <summary>The icon's file, for a package of a local feed.</summary>
     public string? Icon => Metadata.IconUrl is { IsFile: true } url ? url.LocalPath : null;
     /// <summary>Installed in the project.</summary>
-    public bool IsHead { get; }
+    public bool IsInstalled { get; }
 }
 
 /// <summary>A node of the dependencies tree: a framework's group (<see cref="FrameworkName"/>, its packages as children) or a package.</summary>
