@@ -19,7 +19,7 @@ public partial class MasterConnectionWindow : ReactiveWindow<MasterConnectionHos
         {
             RoutedViewHost.Router = new();
             RoutedViewHost.Router.NavigateAndReset.Execute(new MasterConnectPanelViewModel(ViewModel!, Studio.MasterServer.UserConnection.Instance)).Select(_ => Unit.Default).Subscribe();
-            DisposableMixins.DisposeWith(Observable.FromEventPattern<SizeChangedEventArgs>(handler => SizeChanged += handler, handler => SizeChanged -= handler).Subscribe((vm) =>
+            DisposableMixins.DisposeWith(Observable.FromEventPattern<SizeChangedEventArgs>(handler => SizeChanged += handler, handler => SizeChanged -= handler).Subscribe(_ =>
             {
                 // Without an owner there is nothing to centre over, so the position is left
                 // unchanged.

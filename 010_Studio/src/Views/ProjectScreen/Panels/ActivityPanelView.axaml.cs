@@ -68,7 +68,7 @@ namespace Studio.Views.ProjectScreen.Panels
                             v.FindAncestorOfType<TreeViewItem>(false) is TreeViewItem { IsSelected: false } tvi)
                             this.ActivityTreeView.SelectedItem = tvi.DataContext;
                     })
-                    .Select(_ =>
+                    .Select(e =>
                     {
                         AbstractStep step =
                             StepFactory.Create((ActivityTreeView.SelectedItem as ActivityTreeItemViewModel)!.Activity);
@@ -80,7 +80,7 @@ namespace Studio.Views.ProjectScreen.Panels
                             null));
 
                         // Switch ignores a pending drag task once a newer press arrives.
-                        return DragDrop.DoDragDrop(_, data, DragDropEffects.Copy);
+                        return DragDrop.DoDragDrop(e, data, DragDropEffects.Copy);
                     })
                     .Switch()
                     .Subscribe()

@@ -70,13 +70,13 @@ namespace Studio.Views.ProjectScreen.Panels
         }
 
 
-        private void TryEnterValue(CodeEditor editor, ContextVariableViewModel parameter)
+        private void TryEnterValue(CodeEditor editor, ContextVariableViewModel variable)
         {
             try
             {
                 // The text is spliced unchanged into "name = text" and run against the view
                 // model's context and namespaces.
-                EnterValue(editor, parameter);    
+                EnterValue(editor, variable);    
             }
             catch (CompilationException ex)
             {
@@ -88,10 +88,10 @@ namespace Studio.Views.ProjectScreen.Panels
             }
         }
 
-        private void EnterValue(CodeEditor editor, ContextVariableViewModel parameter)
+        private void EnterValue(CodeEditor editor, ContextVariableViewModel variable)
         {
             Engine.Coder.ExecuteExpression(
-                $"{parameter.Name} = {editor.Text}", // We use variable name here instead of Context Property to achieve \
+                $"{variable.Name} = {editor.Text}", // We use variable name here instead of Context Property to achieve \
                                                     // Format like Context.foo = 23;
                 ViewModel.Namespaces,
                 ViewModel.Context,

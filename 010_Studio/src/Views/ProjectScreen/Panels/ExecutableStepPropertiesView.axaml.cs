@@ -321,7 +321,7 @@ public partial class ExecutableStepPropertiesView : ReactiveUserControl<Executab
             // Replay(1).RefCount shares one sorted pipeline between ItemsSource and panel
             // visibility, so both see the same collection and a late subscriber gets the latest
             // one.
-            var pointedStepPropertyValues = this
+            var outPropertyValues = this
                 .WhenAnyValue(
                     v => v.ViewModel.OutPropertyValues,
                     values => values.AsObservableChangeSet())
@@ -335,13 +335,13 @@ public partial class ExecutableStepPropertiesView : ReactiveUserControl<Executab
                 .Replay(1)
                 .RefCount();
 
-            pointedStepPropertyValues
+            outPropertyValues
                 .BindTo(
                     this,
                     v => v.OutProperties.ItemsSource)
                 .DisposeWith(d);
 
-            pointedStepPropertyValues
+            outPropertyValues
                 .Select(items => items.Count > 0)
                 .BindTo(
                     this,

@@ -56,7 +56,7 @@ public partial class ScriptParametersPanelView : ReactiveUserControl<ScriptParam
             this.BindCommand(
                     ViewModel,
                     vm => vm.CopyParametersCommand,
-                    v => v.сopyMenuItem)
+                    v => v.copyMenuItem)
                 .DisposeWith(d);
 
             this.BindCommand(

@@ -29,7 +29,7 @@ public partial class UserVariablesPanelView : ReactiveUserControl<UserVariablesP
                 .DisposeWith(d);                                                    
             
             this.WhenAnyValue(v => v.ViewModel.SelectedVariables)
-                .Subscribe(parameters => DataGridBehavior.SetSelectedItems(variablesDataGrid, parameters))
+                .Subscribe(variables => DataGridBehavior.SetSelectedItems(variablesDataGrid, variables))
                 .DisposeWith(d);
             
             this.BindCommand(ViewModel, vm => vm.AddVariableCommand, v => v.addVarriable)

@@ -34,7 +34,7 @@ public partial class XPathAttributeEditModeView : ReactiveUserControl<XPathAttri
             this.FindAncestorOfType<Avalonia.Controls.DataGridRow>()
                 .WhenAnyValue(row => row.IsPointerOver)
                 .CombineLatest(this.WhenAnyValue(v => v.ViewModel.IsCSharpExpression),
-                    (isSelected, isCode) => isSelected || isCode)
+                    (isPointerOver, isCode) => isPointerOver || isCode)
                 .BindTo(this, v => v.IsVisible)
                 .DisposeWith(d);
         });

@@ -24,15 +24,15 @@ public partial class XPathAttributeExpressionEditorView : ReactiveUserControl<XP
 
             // Runs on activation, once the view is in the visual tree; the `!` assumes an
             // XPathPropertyEditorView ancestor.
-            var xpathexpression = this.FindAncestorOfType<XPathPropertyEditorView>()!;
+            var xpathEditorView = this.FindAncestorOfType<XPathPropertyEditorView>()!;
 
-            xpathexpression.WhenAnyValue(v => v.ViewModel!.ScriptContext)
+            xpathEditorView.WhenAnyValue(v => v.ViewModel!.ScriptContext)
                 .BindTo(this, v => v.expressionEditor.ScriptContext)
                 .DisposeWith(d);
 
             // Picks this row's first error by reference; a null error list is skipped, leaving the
             // icon as it was.
-            var errorsSource = xpathexpression.WhenAnyValue(v => v.ViewModel!.ContextAnalyzeErrors)
+            var errorsSource = xpathEditorView.WhenAnyValue(v => v.ViewModel!.ContextAnalyzeErrors)
                 .WhereNotNull()
                 .Select(errors => errors.FirstOrDefault(error => error.Attribute == ViewModel));
 

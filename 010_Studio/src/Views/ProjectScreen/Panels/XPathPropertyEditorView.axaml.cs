@@ -193,7 +193,7 @@ public partial class XPathPropertyEditorView : ReactiveUserControl<XPathProperty
 
                 // Скрываем окно при нажатии на кнопку проверки элементов
                 this.WhenAnyObservable(v => v.ViewModel!.CheckElements.IsExecuting)
-                    .Do(SetBlurEffect)
+                    .Do(SetBusyOpacity)
                     .Branch(
                         isExecuting => isExecuting && ShouldHideWindow,
                         _ => GetXPathCheckProgressObservable(),
@@ -498,7 +498,7 @@ public partial class XPathPropertyEditorView : ReactiveUserControl<XPathProperty
     /// <summary>
     /// Half opacity marks the editor as busy while a check runs, and full opacity restores it.
     /// </summary>
-    private void SetBlurEffect(bool enable)
+    private void SetBusyOpacity(bool enable)
     {
         Opacity = enable ? 0.5 : 1.0;
     }

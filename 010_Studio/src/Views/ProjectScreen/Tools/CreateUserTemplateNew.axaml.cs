@@ -34,7 +34,7 @@ public partial class CreateUserTemplateNew : ReactiveWindow<CreateUserTemplateVi
     /// Light red fill for the version box while the view model reports the version as invalid; the
     /// border turns dark red alongside it.
     /// </summary>
-    private readonly Brush _brushToIncorrectUid = new SolidColorBrush(Color.FromRgb(255, 238, 238), 1);
+    private readonly Brush _incorrectVersionBrush = new SolidColorBrush(Color.FromRgb(255, 238, 238), 1);
 
     public CreateUserTemplateNew()
     {
@@ -95,7 +95,7 @@ public partial class CreateUserTemplateNew : ReactiveWindow<CreateUserTemplateVi
                                                   }
 
                                                   this.versionTextBox.BorderBrush = Brushes.DarkRed;
-                                                  this.versionTextBox.Background = _brushToIncorrectUid;
+                                                  this.versionTextBox.Background = _incorrectVersionBrush;
                                               })
                                    .DisposeWith(d);
 

@@ -49,7 +49,7 @@ namespace Studio.Views.ProjectScreen.Tools
         /// <summary>
         /// Pale background for an incorrect version. It is paired with a dark red border.
         /// </summary>
-        private readonly Brush _brushToIncorrectUid = new SolidColorBrush(Color.FromRgb(255, 238, 238), 1);
+        private readonly Brush _incorrectVersionBrush = new SolidColorBrush(Color.FromRgb(255, 238, 238), 1);
 
         public CreateUserTemplateView()
         {
@@ -157,15 +157,15 @@ namespace Studio.Views.ProjectScreen.Tools
 
                     // True when the script file itself appears among the other files. It is null
                     // while OtherFilePaths is null.
-                    var nonexistingScript = this.WhenAnyValue(v => v.ViewModel!.OtherFilePaths)
+                    var containsScript = this.WhenAnyValue(v => v.ViewModel!.OtherFilePaths)
                         .Select(paths => paths?.Any(path => path == ViewModel!.ScriptFilePath))
                         .Replay(1)
                         .RefCount();
-                    nonexistingScript
+                    containsScript
                         .Select(x => x is true)
                         .BindTo(this, v => v.addScriptTextBlockError.IsVisible)
                         .DisposeWith(d);
-                    nonexistingScript
+                    containsScript
                         .Select(x => x)
                         .BindTo(this, v => v.ViewModel!.IsAddScriptFile)
                         .DisposeWith(d);
@@ -188,7 +188,7 @@ namespace Studio.Views.ProjectScreen.Tools
                             else
                             {
                                 versionTextBox.BorderBrush = Brushes.DarkRed;
-                                versionTextBox.Background = _brushToIncorrectUid;
+                                versionTextBox.Background = _incorrectVersionBrush;
                             }
                         }).DisposeWith(d);
 

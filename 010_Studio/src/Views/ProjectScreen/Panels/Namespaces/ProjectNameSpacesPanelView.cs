@@ -47,12 +47,12 @@ public class ProjectNameSpacesPanelView : ReactiveUserControl<NamespacesPanelVie
                 .WithLatestFrom(this.WhenAnyValue(v => v.ViewModel.SelectedNameSpaces), ValueTuple.Create)
                 .Subscribe(tuple =>
                 {
-                    var (e, vm) = tuple;
-                    if (vm is null)
+                    var (e, collection) = tuple;
+                    if (collection is null)
                         return;
-                    vm.AddRange(e.AddedItems.Cast<string>());
+                    collection.AddRange(e.AddedItems.Cast<string>());
                     foreach (var item in e.RemovedItems.Cast<string>())
-                        vm.Remove(item);
+                        collection.Remove(item);
                 })
                 .DisposeWith(disposables);
             // The Delete key runs the same command as the context menu item, passing an empty

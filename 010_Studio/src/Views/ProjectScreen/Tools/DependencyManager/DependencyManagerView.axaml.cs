@@ -192,14 +192,14 @@ public partial class DependencyManagerView : ReactiveWindow<DependencyManagerVie
     {
         return Observable.StartAsync(async () =>
         {
-            var mess = await MessageBoxes.ShowPopupAsync(
+            var result = await MessageBoxes.ShowPopupAsync(
                 this.GetWindow(),
                 Localization.UIElements.DependencyManager_Dependency_AlreadyInstall_Message,
                 Localization.UIElements.DependencyManager_Dependency_AlreadyInstall_Title,
                 MsBox.Avalonia.Enums.ButtonEnum.YesNo,
                 MsBox.Avalonia.Enums.Icon.Warning);
                     
-            context.SetOutput(mess == MsBox.Avalonia.Enums.ButtonResult.Yes);
+            context.SetOutput(result == MsBox.Avalonia.Enums.ButtonResult.Yes);
             
         },RxApp.MainThreadScheduler);
     }

@@ -43,15 +43,15 @@ public partial class ObjectPropertyBrowserView : ReactiveUserControl<ObjectPrope
                     context =>
                         Observable.Start(() =>
                         {
-                            var param = context.Input;
+                            var property = context.Input;
                             var window = ObjectBrowserWindowCreator.Create
                             (
-                                new ObjectExplorerViewModel(param.Value),
+                                new ObjectExplorerViewModel(property.Value),
                                 this.GetWindow()
                             );
 
 
-                            window.Title = $"{param.Name} ({param.Type.Representation()})";
+                            window.Title = $"{property.Name} ({property.Type.Representation()})";
                             window.Show(this.GetWindow());
                             // Without an output the interaction counts as unhandled and the
                             // caller's Handle fails.

@@ -30,13 +30,13 @@ public partial class ObjectRepresentationEnumerableView : ReactiveUserControl<Ob
 
        this.WhenActivated(d =>
        {
-            var viewModels = this.WhenAnyValue(v => v.ViewModel!.ObjectToRepresent)
+            var items = this.WhenAnyValue(v => v.ViewModel!.ObjectToRepresent)
                                  .Cast<IEnumerable>()
                                  .Select(enumerable => enumerable.Cast<object>().Select(item => item ?? DBNull.Value).ToArray())
                                  .Replay(1)
                                  .RefCount();
-            viewModels.Select(array => string.Format(UIElements.ContextDetailWindow_CollectionCount_Format, array.Length)).BindTo(this, v => v.CountTextBlock.Text).DisposeWith(d);
-            viewModels.BindTo(this, v => v.ObjRepresentationDataGrid.ItemsSource).DisposeWith(d);
+            items.Select(array => string.Format(UIElements.ContextDetailWindow_CollectionCount_Format, array.Length)).BindTo(this, v => v.CountTextBlock.Text).DisposeWith(d);
+            items.BindTo(this, v => v.ObjRepresentationDataGrid.ItemsSource).DisposeWith(d);
        });
     }
     public void AuditButton_Click(object sender, RoutedEventArgs args)
@@ -51,8 +51,8 @@ public partial class ObjectRepresentationEnumerableView : ReactiveUserControl<Ob
     {
         if(sender is Button button)
         {
-            var dC = button.DataContext;
-            button.IsEnabled = dC is not null && dC is not DBNull;
+            var dataContext = button.DataContext;
+            button.IsEnabled = dataContext is not null && dataContext is not DBNull;
         }
     }
 }
