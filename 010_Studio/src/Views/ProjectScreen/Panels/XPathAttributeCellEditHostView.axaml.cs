@@ -8,9 +8,7 @@ using System.Reactive.Disposables;
 
 namespace Studio.Views.ProjectScreen.Panels;
 
-using StudioHost = ReactiveUserControl<XPathAttribute>;
-
-public class XPathAttributeCellEditHostView : StudioHost
+public class XPathAttributeCellEditHostView : ReactiveUserControl<XPathAttribute>
 {
     internal ViewModelViewHost viewHost;
 
