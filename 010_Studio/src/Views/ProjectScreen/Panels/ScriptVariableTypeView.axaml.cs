@@ -59,7 +59,7 @@ namespace Studio.Views.ProjectScreen.Panels
                 TypesComboBox.GetObservable(ComboBox.SelectionChangedEvent)
                     .Where(e => e.AddedItems.Count > 0 
                                 && e.RemovedItems.Count > 0
-                                && e.AddedItems[0] == (object)TypesManager.Placeholders.NewItem)
+                                && e.AddedItems[0] == TypesManager.Placeholders.NewItem)
                     .Do(e => lastSelectedItem = e.RemovedItems[0])
                     .Do(e => e.Handled = true)
                     .Select(_ => new TypeBrowserViewModel(UserVariablesPanelViewModel.AllTypes))
@@ -83,7 +83,7 @@ namespace Studio.Views.ProjectScreen.Panels
                             {
                                 item = TypesManager.AddUserType(viewModel.CreatedType);
                             }
-                            return (object?)item;
+                            return item;
                         }
                         return lastSelectedItem;
                     })

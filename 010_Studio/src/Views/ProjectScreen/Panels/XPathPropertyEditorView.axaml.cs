@@ -293,7 +293,7 @@ public partial class XPathPropertyEditorView : ReactiveUserControl<XPathProperty
                 // Exactly one of the two bindings is made per activation. With OperatorRecovery
                 // on, the grid follows the selected node's IsEnabled live. Otherwise IsEnabled is
                 // read only when the selection changes.
-                if (((IFeatureManager<Features>)RpaFeatureManager.Default).IsEnabled(Features.OperatorRecovery))
+                if (RpaFeatureManager.Default.IsEnabled(Features.OperatorRecovery))
                 {
                     BindAttributesDataGridWithSubscribeIsEnableParenNode(d);
                 }
