@@ -67,9 +67,8 @@ public partial class FileCreationHostWindow : ReactiveWindow<FileCreationHostVie
     private async Task HandleSelectDirectoryInteraction(IInteractionContext<Unit, string?> context)
     {
         var options = new FolderPickerOpenOptions { AllowMultiple = false };
-        var files = await StorageProvider.OpenFolderPickerAsync(options);
+        var folders = await StorageProvider.OpenFolderPickerAsync(options);
         // No selection, or a folder without a local path, yields null.
-        string? result = (files?.Count ?? 0) > 0 ? (files![0].TryGetLocalPath()) : (string?)null;
-        context.SetOutput(result);
+        context.SetOutput((folders?.Count ?? 0) > 0 ? folders![0].TryGetLocalPath() : null);
     }
 }

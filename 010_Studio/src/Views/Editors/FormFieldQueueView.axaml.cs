@@ -88,8 +88,7 @@ public partial class FormFieldQueueView
                     interaction => Observable.Start(
                         () =>
                         {
-                            var wnd = this.GetWindow();
-                            wnd.Close();
+                            this.GetWindow().Close();
 
                             interaction.SetOutput(Unit.Default);
                         },

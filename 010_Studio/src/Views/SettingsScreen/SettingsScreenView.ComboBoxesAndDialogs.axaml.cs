@@ -68,11 +68,7 @@ private async Task HandleSelectDirectoryInteraction(IInteractionContext<Unit, st
     var result = await this.GetWindow().StorageProvider.OpenFolderPickerAsync(options);
     // The picker allows one folder. A cancelled picker, an empty result, or a folder without a
     // local path all yield null.
-    string? handlePath = result?.Count > 0
-        ? result[0].TryGetLocalPath()
-        : null;
-        
-    context.SetOutput(handlePath);
+    context.SetOutput(result?.Count > 0 ? result[0].TryGetLocalPath() : null);
 }
     
     /// <summary>

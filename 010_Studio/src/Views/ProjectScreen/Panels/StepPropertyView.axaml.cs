@@ -52,7 +52,7 @@ public partial class StepPropertyView : ReactiveUserControl<StepPropertyValue>
         {
             // Picks the editor view by contract name. It is throttled off the UI thread, then
             // marshalled back because the result is set on a control.
-            var pair = this
+            this
                 .WhenAnyValue(
                     v => v.ViewModel,
                     v => v.ViewModel.Value,

@@ -189,8 +189,7 @@ internal static class StepPropertyViewExtensions
                         // A cancel, or an item with no local path, yields null output instead of a
                         // FileInfo.
                         var file = results?.FirstOrDefault()?.TryGetLocalPath();
-                        var resp = file == null ? null : new FileInfo(file);
-                        context.SetOutput(resp);
+                        context.SetOutput(file == null ? null : new FileInfo(file));
                     })
                     .SubscribeOn(RxApp.MainThreadScheduler);
             });
@@ -213,8 +212,7 @@ internal static class StepPropertyViewExtensions
                         var results = await view.GetWindow().StorageProvider.OpenFolderPickerAsync(dialogOptions);
                         // A cancel, or a folder with no local path, yields null output.
                         var directory = results?.FirstOrDefault()?.TryGetLocalPath();
-                        var resp = directory == null ? null : new DirectoryInfo(directory);
-                        context.SetOutput(resp);
+                        context.SetOutput(directory == null ? null : new DirectoryInfo(directory));
                     })
                     .SubscribeOn(RxApp.MainThreadScheduler);
             });

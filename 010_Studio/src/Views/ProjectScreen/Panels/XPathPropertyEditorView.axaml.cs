@@ -384,8 +384,6 @@ public partial class XPathPropertyEditorView : ReactiveUserControl<XPathProperty
     {
         return Observable.Start(() =>
         {
-            _ = context.Input.HighlightDurationMilliseconds;
-
             foreach (var element in context.Input.Elements)
             {
                 var rect = element is IDpiAwareVisualElementBounds dpiAware

@@ -79,7 +79,6 @@ public class ProjectNameSpacesPanelView : ReactiveUserControl<NamespacesPanelVie
 
     public async Task ShowNameSpaceBrowser(IInteractionContext<NamespaceBrowserViewModel, bool> interaction)
     {
-        var vm = new NamespaceBrowserViewModel(ViewModel.AllNamespaces);
         var window = new NameSpaceBrowserWindow { ViewModel = interaction.Input };
         var result = await window.ShowDialog<bool?>(VisualExtensions.GetWindow(this));
         // A dialog closed without a result gives null, which counts as false.
