@@ -30,10 +30,7 @@ public sealed class CommentNode : SingleNode
 
     private void HandleLoaded(object? sender, RoutedEventArgs e)
     {
-        // Re-attaches the handlers that a previous unload detached, without adding them twice.
-        Unloaded -= HandleUnloaded;
-        Unloaded += HandleUnloaded;
-
+        // Re-attaches the LostFocus handler that a previous unload detached, without adding it twice.
         if (_commentTextBox is not null)
         {
             _commentTextBox.LostFocus -= HandleCommentTextBoxLostFocus;
@@ -102,9 +99,7 @@ public sealed class CommentNode : SingleNode
 
     private void HandleUnloaded(object? sender, RoutedEventArgs e)
     {
-        // Detaches its own handler as well as the LostFocus handler added in FindTemplateParts.
-        Unloaded -= HandleUnloaded;
-
+        // Detaches the LostFocus handler added in FindTemplateParts; loading again re-attaches it.
         if (_commentTextBox is not null)
         {
             _commentTextBox.LostFocus -= HandleCommentTextBoxLostFocus;

@@ -135,19 +135,19 @@ public sealed class FlowchartStepRepresentation : TemplatedControl
 
         // Hover is watched on the parent panel rather than on this control, so the tooltip reacts
         // to the whole panel area. Nothing is attached unless the parent is a Panel.
-        DetachParentPanelHandlers();
-        if (Parent is Panel parentPanel)
-        {
-            _parentPanel = parentPanel;
-            parentPanel.PointerEntered += HandleParentPanelMouseEnter;
-            parentPanel.PointerExited += HandleParentPanelMouseLeave;
-        }
+        AttachParentPanelHandlers();
     }
 
     protected override void OnAttachedToLogicalTree(LogicalTreeAttachmentEventArgs e)
     {
         base.OnAttachedToLogicalTree(e);
-        if (_parentPanel is null && Parent is Panel parentPanel)
+        AttachParentPanelHandlers();
+    }
+
+    private void AttachParentPanelHandlers()
+    {
+        DetachParentPanelHandlers();
+        if (Parent is Panel parentPanel)
         {
             _parentPanel = parentPanel;
             parentPanel.PointerEntered += HandleParentPanelMouseEnter;

@@ -8,7 +8,6 @@ namespace VALVINOR.Extended;
 public class HttpClientTokenHandler : DelegatingHandler
 {
     private readonly Func<Task<string>> _accessTokenProvider;
-    private string? _cachedToken;
     private AuthenticationHeaderValue? _cachedAuthorizationHeader;
 
     /// <summary>
@@ -40,7 +39,6 @@ public class HttpClientTokenHandler : DelegatingHandler
         if (header == null || header.Parameter != token)
         {
             header = new AuthenticationHeaderValue("Bearer", token);
-            _cachedToken = token;
             _cachedAuthorizationHeader = header;
         }
 

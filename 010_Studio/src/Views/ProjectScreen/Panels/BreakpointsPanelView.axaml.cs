@@ -9,6 +9,7 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Studio.ViewModels.ProjectScreen.Panels.Enums;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 
 namespace Studio.Views.ProjectScreen.Panels
 {
@@ -38,26 +39,20 @@ namespace Studio.Views.ProjectScreen.Panels
                     scriptRadioButton.IsChecked = displayType == BreakpointDisplayType.Script;
                 }).DisposeWith(d);
 
-                EventHandler<RoutedEventArgs> onAllChecked = (s, e) =>
+                allRadioButton.GetObservable(ToggleButton.CheckedEvent).Subscribe(_ =>
                 {
                     ViewModel!.DisplayType = BreakpointDisplayType.All;
-                };
-                allRadioButton.Checked += onAllChecked;
-                Disposable.Create(() => allRadioButton.Checked -= onAllChecked).DisposeWith(d);
+                }).DisposeWith(d);
 
-                EventHandler<RoutedEventArgs> onProjectChecked = (s, e) =>
+                projectRadioButton.GetObservable(ToggleButton.CheckedEvent).Subscribe(_ =>
                 {
                     ViewModel!.DisplayType = BreakpointDisplayType.Project;
-                };
-                projectRadioButton.Checked += onProjectChecked;
-                Disposable.Create(() => projectRadioButton.Checked -= onProjectChecked).DisposeWith(d);
+                }).DisposeWith(d);
 
-                EventHandler<RoutedEventArgs> onScriptChecked = (s, e) =>
+                scriptRadioButton.GetObservable(ToggleButton.CheckedEvent).Subscribe(_ =>
                 {
                     ViewModel!.DisplayType = BreakpointDisplayType.Script;
-                };
-                scriptRadioButton.Checked += onScriptChecked;
-                Disposable.Create(() => scriptRadioButton.Checked -= onScriptChecked).DisposeWith(d);
+                }).DisposeWith(d);
 
                 // The context menu only shows Delete as its gesture, so this subscription is what
                 // makes the key work. Marking it handled stops the key press from going any
