@@ -1,8 +1,6 @@
 using System.Reflection;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
-using ObsaNex.Assemblies;
-using Splat;
 using VALVINOR.Core;
 using VALVINOR.Core.Base;
 using Xunit;
@@ -20,8 +18,9 @@ public class CatalogueTests
     {
         lock (s_lock)
         {
-            if (Locator.Current.GetService<IAssemblyLoadContextService>() is null)
-                Locator.CurrentMutable.RegisterConstant<IAssemblyLoadContextService>(new AssemblyLoadContextService());
+            // The loader is registered once, under RunHelpers' lock: a second registration could
+            // write the shared locator while another test's run reads it.
+            RunHelpers.EnsureCatalogue();
             ActivityManager.Reload(true);
         }
     }
