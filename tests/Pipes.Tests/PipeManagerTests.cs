@@ -72,6 +72,20 @@ public class PipeManagerTests
 	}
 
 	[Fact]
+	public async Task SendAndWaitAsync_EndsWhenItsTokenIsCancelled()
+	{
+		using var first = Create(PipeManagerMode.First);
+		using var second = Create(PipeManagerMode.Second);
+		await Task.WhenAll(first.ConnectAsync(), second.ConnectAsync()).WaitAsync(Wait);
+		// The peer no longer answers.
+		second.Handlers.Clear();
+
+		using var cancellation = new CancellationTokenSource(TimeSpan.FromMilliseconds(300));
+		await Assert.ThrowsAnyAsync<OperationCanceledException>(() => first.SendAndWaitAsync(new DataExecutedMessage { JsonData = "{}" }, cancellation.Token).WaitAsync(Wait));
+		Assert.Empty(first.ExecutingMessages);
+	}
+
+	[Fact]
 	public async Task PingsKeepTheLink_AndADroppedSideReconnects()
 	{
 		using var first = Create(PipeManagerMode.First, PipeReconnectOptions.EverySecondForever);

@@ -1,4 +1,7 @@
 using CodeContractor.FeatureManagement;
+using ObsaNex.Helpers.Pipes;
+using ObsaNex.Helpers.Pipes.Managers.Builders;
+using ObsaNex.Helpers.Pipes.Messages.DataContract;
 using ObsaNex.Helpers.Pipes.Services;
 using System.Diagnostics;
 using System.Text.Json.Nodes;
@@ -41,6 +44,15 @@ public class WebHostMessageServiceTests
 		Assert.NotEqual(oldId, service.GetInstanceId());
 		Assert.Equal(service.GetInstanceId(), json["instanceId"]!.GetValue<string>());
 		Assert.Equal(2, json["request"]!["n"]!.GetValue<int>());
+	}
+
+	[Fact]
+	public async Task TheEchoHandshake_EndsWithoutAnError()
+	{
+		using var host = StartWebHost();
+		var client = new PipeManagerBuilder(PipeManagerMode.First).WithEchoClient().Build();
+
+		await client.SendEchoMessageAsync(new HandshakeMessage { InstanceId = Guid.NewGuid().ToString("N") }, CancellationToken.None).WaitAsync(TimeSpan.FromSeconds(20));
 	}
 
 	/// <summary>

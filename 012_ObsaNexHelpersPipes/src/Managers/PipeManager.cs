@@ -202,6 +202,12 @@ namespace ObsaNex.Helpers.Pipes.Managers
                     await Task.Delay(PingRate);
                     continue;
                 }
+                catch (IOException ex)
+                {
+                    // A broken pipe ends the loop, so Disconnect below still runs.
+                    _logger?.LogError(ex, "Error while reading from stream");
+                    break;
+                }
 
 
             }
@@ -369,7 +375,7 @@ namespace ObsaNex.Helpers.Pipes.Managers
 
         /// <summary>
         /// The semaphore and _reconnecting let only one reconnect run at a time. Later Disconnected
-        /// raises wait, then skip. Pending connects are cancelled after 100 seconds.
+        /// raises wait for it. Pending connects are cancelled after 100 seconds.
         /// </summary>
         private async Task TryReconnectAsync()
         {
@@ -383,6 +389,9 @@ namespace ObsaNex.Helpers.Pipes.Managers
                         _reconnecting = true;
                         await ReconnectAsync(timeoutTokenSource.Token);
                     }
+                    // Also after every attempt failed, so a later Disconnect closes the pipes and
+                    // reconnects again.
+                    _reconnecting = false;
 
                 }
                 _reconnectSemaphore.Release();
@@ -445,7 +454,8 @@ namespace ObsaNex.Helpers.Pipes.Managers
             await ReadingStream.ConnectAsync(cancellationToken);
 
             await using StreamWriter writer = new(ReadingStream);
-            using StreamReader reader = new(ReadingStream);
+            // The reader is disposed first, so it leaves the pipe for the writer to flush and close.
+            using StreamReader reader = new(ReadingStream, leaveOpen: true);
 
             writer.AutoFlush = true;
             await writer.WriteAsync(message.InstanceId);
@@ -623,11 +633,16 @@ namespace ObsaNex.Helpers.Pipes.Managers
             ExecutedMessageMonitor messageMonitor = new(message.Id);
 
             ExecutingMessages.TryAdd(messageMonitor.Id, messageMonitor);
-            await WriteToPipeAsync(message);
+            try
+            {
+                await WriteToPipeAsync(message);
 
-            await messageMonitor.IsCompleted.Task;
-
-            ExecutingMessages.TryRemove(messageMonitor.Id, out _);
+                await messageMonitor.IsCompleted.Task.WaitAsync(cancellationToken);
+            }
+            finally
+            {
+                ExecutingMessages.TryRemove(messageMonitor.Id, out _);
+            }
             // Returns the peer's updated copy of the message, not the instance passed in.
             return (T)(object)messageMonitor.ReturnedMessage.UpdatedMessage;
         }

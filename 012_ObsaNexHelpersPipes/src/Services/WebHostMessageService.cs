@@ -161,19 +161,18 @@ public class WebHostMessageService : IWebHostMessageService
 		if (_pipeManager is null)
 			throw new InvalidOperationException("Pipe is not connected.");
 
+		// Waits in 50 ms steps while another send is in flight. The flag is tested and taken in
+		// one step, and a caller that gives up here leaves the other call's flag alone.
+		while (Interlocked.Exchange(ref _isBusy, true))
+		{
+			await Task.Delay(50, cancellationToken);
+
+			if (cancellationToken.IsCancellationRequested)
+				return "{}";
+		}
+
 		try
 		{
-			// Waits in 50 ms steps while another send is in flight.
-			while (_isBusy)
-			{
-				await Task.Delay(50, cancellationToken);
-
-				if (cancellationToken.IsCancellationRequested)
-					return "{}";
-			}
-
-			_isBusy = true;
-
 			ClearChannel();
 
 			await _pipeManager.SendAsync(new DataMessage(message));
@@ -195,15 +194,13 @@ public class WebHostMessageService : IWebHostMessageService
 		if (_pipeManager is null)
 			throw new InvalidOperationException("Pipe is not connected.");
 
+		// A call made while another is in flight returns an empty object at once rather than
+		// waiting, and leaves the other call's flag set.
+		if (Interlocked.Exchange(ref _isBusy, true))
+			return new("{}");
+
 		try
 		{
-			// A call made while another is in flight returns an empty object at once rather than
-			// waiting.
-			if (_isBusy)
-				return new("{}");
-
-			_isBusy = true;
-
 			var cts = new CancellationTokenSource();
 			try
 			{
