@@ -116,6 +116,20 @@ namespace Activities.FTP
         }
 
         /// <summary>
+        /// The same target for a path on the server: a name without an extension is looked up as a
+        /// folder on the server with folderRequest, not on the local disk.
+        /// </summary>
+        public static string PrepearPathOnServer(string pathOnServer, string pathFile, FtpWebRequest folderRequest)
+        {
+            if (!string.IsNullOrWhiteSpace(Path.GetFileNameWithoutExtension(pathOnServer)) && string.IsNullOrEmpty(Path.GetExtension(pathOnServer)))
+                return FolderExist(folderRequest)
+                    ? Path.Combine(pathOnServer, Path.GetFileName(pathFile))
+                    : Path.ChangeExtension(pathOnServer, Path.GetExtension(pathFile));
+
+            return PrepearPathOnDesctop(pathOnServer, pathFile);
+        }
+
+        /// <summary>
         /// Проверяет, существует ли файл в папке на FTP.
         /// </summary>
         /// <param name="request">Запрос FtpWebRequest.</param>

@@ -32,10 +32,14 @@ namespace Activities.FTP
                 throw new FileNotFoundException(FilePath);
 
             FileInfo fileInfo = new FileInfo(FilePath);
-            // Here the helper builds the remote target. A RemotePath that is a folder gets the
-            // local file name appended; otherwise it takes the local file's extension. The folder
-            // test runs against the local file system.
-            string targetPath = FTPHelper.PrepearPathOnDesctop(RemotePath, FilePath);
+            // Here the helper builds the remote target. A RemotePath that is a folder on the server
+            // gets the local file name appended; otherwise it takes the local file's extension.
+            FtpWebRequest folderRequest = FTPHelper.CreateRequest(Server, RemotePath, Port);
+            if (!AnonymousLogin)
+                folderRequest.Credentials = new NetworkCredential(Login, Password);
+            if (Ssl)
+                folderRequest.EnableSsl = true;
+            string targetPath = FTPHelper.PrepearPathOnServer(RemotePath, FilePath, folderRequest);
             FtpWebRequest request = FTPHelper.CreateRequest(Server, targetPath, Port);
             if (!AnonymousLogin)
                 request.Credentials = new NetworkCredential(Login, Password);

@@ -50,28 +50,30 @@ public class CopyFileCatalog : FilesActivityBase
             return;
 
         string? nameFileTo = null;
-        // A missing destination with no dot anywhere in the whole path is taken as a folder and
-        // created.
-        if (!Directory.Exists(this.PathTo) && !File.Exists(this.PathTo) && !this.PathTo.Contains("."))
+        // The destination is worked out in a local, so the PathTo setting stays as it is for the
+        // next run.
+        string pathTo = PathTo;
+        // A missing destination with no dot in its last name is taken as a folder and created.
+        if (!Directory.Exists(this.PathTo) && !File.Exists(this.PathTo) && !Path.GetFileName(this.PathTo).Contains("."))
         {
             Directory.CreateDirectory(this.PathTo);
         }
         else if (!Directory.Exists(this.PathTo) && !File.Exists(this.PathTo))
         {
-            // Any other missing destination is taken as a file path. PathTo is cut down to its
+            // Any other missing destination is taken as a file path. It is cut down to its
             // parent folder and the file name is kept apart. For example, "C:\out\b.txt" becomes
-            // PathTo "C:\out" and nameFileTo "b.txt".
+            // pathTo "C:\out" and nameFileTo "b.txt".
             var parentFolder = Path.GetDirectoryName(this.PathTo);
             nameFileTo = Path.GetFileName(this.PathTo);
-            this.PathTo = parentFolder;
+            pathTo = parentFolder;
             if (!Directory.Exists(parentFolder))
             {
                 Directory.CreateDirectory(parentFolder);
             }
         }
 
-        // PathTo now names an existing file or folder.
-        var attr = File.GetAttributes(PathTo);
+        // pathTo now names an existing file or folder.
+        var attr = File.GetAttributes(pathTo);
         // For a folder destination with no split-off file name, a source folder lands inside it
         // under its own name, and a source file is copied into it.
         if (attr.HasFlag(FileAttributes.Directory) && nameFileTo == null)
@@ -79,16 +81,18 @@ public class CopyFileCatalog : FilesActivityBase
             attr = File.GetAttributes(this.PathFrom);
             if (attr.HasFlag(FileAttributes.Directory))
             {
-                PathTo = Path.Combine(PathTo, Path.GetFileName(PathFrom));
+                pathTo = Path.Combine(pathTo, Path.GetFileName(PathFrom));
                 // isFirst lets CopyDir skip the subfolder pass when the target lies directly
                 // inside the source, so the copy is not walked into again.
-                CopyDir(PathFrom, PathTo, isFirst: true);
-                if (WithDeleteFrom)
+                CopyDir(PathFrom, pathTo, isFirst: true);
+                // The source folder goes only once no file is left in it, so a file kept
+                // because its target already exists is not lost with it.
+                if (WithDeleteFrom && !Directory.EnumerateFiles(PathFrom, "*", SearchOption.AllDirectories).Any())
                     Directory.Delete(PathFrom, WithDeleteFrom);
             }
             else
             {
-                CopyFile(PathFrom, PathTo);
+                CopyFile(PathFrom, pathTo);
             }
         }
         else
@@ -99,7 +103,7 @@ public class CopyFileCatalog : FilesActivityBase
             if (attr.HasFlag(FileAttributes.Directory))
                 throw new InvalidDataException();
 
-            CopyFile(PathFrom, PathTo, true, nameFileTo); // Указывается полный путь до файла + родитель папки назначения.
+            CopyFile(PathFrom, pathTo, true, nameFileTo); // Указывается полный путь до файла + родитель папки назначения.
         }
     }
 
@@ -119,7 +123,7 @@ public class CopyFileCatalog : FilesActivityBase
         }
 
         // WithDeleteTo overwrites an existing target. Without it, an existing target is left
-        // untouched and no copy is made.
+        // untouched and no copy is made, and the source is kept too.
         if (WithDeleteTo)
         {
             File.Copy(pathFrom, pathTo, WithDeleteTo);
@@ -128,8 +132,11 @@ public class CopyFileCatalog : FilesActivityBase
         {
             File.Copy(pathFrom, pathTo);
         }
+        else
+        {
+            return;
+        }
 
-        // Deleting the source does not depend on whether a copy was made above.
         if (WithDeleteFrom)
         {
             File.Delete(pathFrom);

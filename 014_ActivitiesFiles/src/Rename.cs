@@ -50,14 +50,15 @@ public class Rename : FilesActivityBase
                 // When NewExtension is false, the old extension is kept: "report.txt" with NewName
                 // "final" becomes "final.txt". When it is true, NewName must carry any extension
                 // itself.
+                string newName = NewName;
                 if (!NewExtension)
                 {
-                    // This writes back to the NewName property, not to a local copy.
-                    NewName += extension;
+                    // A local copy, so a second run does not add the extension again.
+                    newName += extension;
                 }
 
                 // File.Move without an overwrite flag throws if the target name already exists.
-                File.Move(PathToObject, Path.Combine(Path.GetDirectoryName(PathToObject), NewName));
+                File.Move(PathToObject, Path.Combine(Path.GetDirectoryName(PathToObject), newName));
                 return;
             }
             throw new ArgumentException(Properties.Resources.FilePathWasNull_Exception);

@@ -152,7 +152,8 @@ public sealed class FilesTests : IDisposable
         ScriptRun.Run(
             Files(nameof(CopyFileCatalog)).Set("PathFrom", P("src")).Set("PathTo", P("dest")),
             Files(nameof(CopyFileCatalog)).Set("PathFrom", P("tree")).Set("PathTo", P("dest")).Set("WithDeleteFrom", true),
-            Files(nameof(CopyFileCatalog)).Set("PathFrom", moved).Set("PathTo", P("dest/renamed.txt")).Set("WithDeleteFrom", true));
+            Files(nameof(CopyFileCatalog)).Set("PathFrom", moved).Set("PathTo", P("dest/renamed.txt")).Set("WithDeleteFrom", true),
+            Files(nameof(CopyFileCatalog)).Set("PathFrom", P("src")).Set("PathTo", P("v1.2/dest")));
 
         Assert.Equal("a", File.ReadAllText(P("dest/src/a.txt")));
         Assert.Equal("b", File.ReadAllText(P("dest/src/sub/b.txt")));
@@ -161,6 +162,7 @@ public sealed class FilesTests : IDisposable
         Assert.False(Directory.Exists(P("tree")));
         Assert.Equal("m", File.ReadAllText(P("dest/renamed.txt")));
         Assert.False(File.Exists(moved));
+        Assert.Equal("a", File.ReadAllText(P("v1.2/dest/src/a.txt")));
     }
 
     [Fact]
@@ -169,8 +171,16 @@ public sealed class FilesTests : IDisposable
         var from = Write("from.txt", "new");
         var to = Write("out/from.txt", "old");
 
-        ScriptRun.Run(Files(nameof(CopyFileCatalog)).Set("PathFrom", from).Set("PathTo", P("out")));
+        Write("tree/from.txt", "kept");
+        Write("out/tree/from.txt", "old");
+
+        // A move that finds its target taken keeps the source, a file as well as a folder.
+        ScriptRun.Run(
+            Files(nameof(CopyFileCatalog)).Set("PathFrom", from).Set("PathTo", P("out")).Set("WithDeleteFrom", true),
+            Files(nameof(CopyFileCatalog)).Set("PathFrom", P("tree")).Set("PathTo", P("out")).Set("WithDeleteFrom", true));
         Assert.Equal("old", File.ReadAllText(to));
+        Assert.True(File.Exists(from));
+        Assert.Equal("kept", File.ReadAllText(P("tree/from.txt")));
 
         ScriptRun.Run(Files(nameof(CopyFileCatalog)).Set("PathFrom", from).Set("PathTo", P("out")).Set("WithDeleteTo", true));
         Assert.Equal("new", File.ReadAllText(to));

@@ -45,9 +45,15 @@ public sealed class FtpTests : IDisposable
         var local = Path.Combine(_local, "up.txt");
         File.WriteAllText(local, "uploaded");
 
-        ScriptRun.Run(Ftp("FileUpload").Set("RemotePath", "/in/").Set("FilePath", local));
+        Directory.CreateDirectory(_ftp.Local("data"));
+
+        // "data" is a folder on the server only.
+        ScriptRun.Run(
+            Ftp("FileUpload").Set("RemotePath", "/in/").Set("FilePath", local),
+            Ftp("FileUpload").Set("RemotePath", "data").Set("FilePath", local));
 
         Assert.Equal("uploaded", File.ReadAllText(_ftp.Local("in/up.txt")));
+        Assert.Equal("uploaded", File.ReadAllText(_ftp.Local("data/up.txt")));
     }
 
     [Fact]
@@ -102,6 +108,7 @@ public sealed class FtpTests : IDisposable
 
         ScriptRun.Run(
             Ftp(nameof(PathCopy)).Set("FileDirectoryPath", "/a.txt").Set("FileDirectoryPathNew", "/copy.txt"),
+            Ftp(nameof(PathCopy)).Set("FileDirectoryPath", "/a.txt").Set("FileDirectoryPathNew", "/kept"),
             Ftp(nameof(PathCopy)).Set("FileDirectoryPath", "/a.txt").Set("FileDirectoryPathNew", "/kept/old.txt").Set("Overwrite", true),
             Ftp(nameof(PathCopy)).Set("FileDirectoryPath", "/b.txt").Set("FileDirectoryPathNew", "/b.txt"),
             Ftp(nameof(PathCopy)).Set("FileDirectoryPath", "/b.txt").Set("FileDirectoryPathNew", "/moved.txt").Set("DeleteOldFile", true),
@@ -109,6 +116,7 @@ public sealed class FtpTests : IDisposable
             Ftp(nameof(PathCopy)).Set("FileDirectoryPath", "/c.txt").Set("FileDirectoryPathNew", "/c.txt").Set("DeleteOldFile", true));
 
         Assert.Equal("first", File.ReadAllText(_ftp.Local("copy.txt")));
+        Assert.Equal("first", File.ReadAllText(_ftp.Local("kept/a.txt")));
         Assert.Equal("first", File.ReadAllText(_ftp.Local("kept/old.txt")));
         Assert.Equal("second", File.ReadAllText(_ftp.Local("moved.txt")));
         Assert.False(File.Exists(_ftp.Local("b.txt")));
