@@ -196,6 +196,45 @@ public class FlowchartEditTests
     }
 
     [AvaloniaFact]
+    public void Zooming_out_with_Ctrl_and_the_wheel_stops_at_the_least_zoom()
+    {
+        var (window, _, _) = Open();
+        var panel = window.GetVisualDescendants().OfType<FlowchartScrollDragZoomPanel>().Single();
+        var point = panel.TranslatePoint(new Point(100, 100), window)!.Value;
+
+        window.KeyPress(Key.LeftCtrl, RawInputModifiers.Control, PhysicalKey.ControlLeft, null);
+        for (var i = 0; i < 12; i++)
+            window.MouseWheel(point, new Avalonia.Vector(0, -1), RawInputModifiers.Control);
+        window.KeyRelease(Key.LeftCtrl, RawInputModifiers.None, PhysicalKey.ControlLeft, null);
+
+        Assert.Equal(panel.MinZoomLevel, panel.ZoomLevel);
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public void A_closed_flowchart_is_not_held_by_its_Ctrl_key_handlers()
+    {
+        var panel = ClosedPanel();
+        for (var i = 0; i < 5 && panel.IsAlive; i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+        }
+
+        Assert.False(panel.IsAlive);
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static WeakReference ClosedPanel()
+    {
+        var (window, _, _) = Open();
+        var panel = new WeakReference(window.GetVisualDescendants().OfType<FlowchartScrollDragZoomPanel>().Single());
+        window.Close();
+        return panel;
+    }
+
+    [AvaloniaFact]
     public void A_step_added_from_the_activity_panel_shows_on_the_flowchart()
     {
         var (window, document, flowchart) = Open();

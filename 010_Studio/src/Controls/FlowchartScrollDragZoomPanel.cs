@@ -1,4 +1,5 @@
 using System;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 
 using Avalonia;
@@ -60,6 +61,7 @@ public sealed class FlowchartScrollDragZoomPanel : ContentControl
 
     private Point _dragButtonDownPos;
     private bool _isZooming;
+    private IDisposable? _ctrlKeyHandlers;
     /// <summary>
     /// Starts at 1 and changes only through Zoom.
     /// </summary>
@@ -226,11 +228,25 @@ public sealed class FlowchartScrollDragZoomPanel : ContentControl
         }
 
         InitTransforms();
-        
+    }
+
+    /// <inheritdoc />
+    protected override void OnAttachedToVisualTree(VisualTreeAttachmentEventArgs e)
+    {
+        base.OnAttachedToVisualTree(e);
+
         // Class handlers on TopLevel that also receive handled events, so Ctrl is tracked even
-        // when a focused control consumes the key.
-        KeyDownEvent.AddClassHandler<TopLevel>(HandleKeyDown, RoutingStrategies.Direct | RoutingStrategies.Bubble, true);
-        KeyUpEvent.AddClassHandler<TopLevel>(HandleKeyUp, RoutingStrategies.Direct | RoutingStrategies.Bubble, true);
+        // when a focused control consumes the key. They hold this panel only while it is shown.
+        _ctrlKeyHandlers = new CompositeDisposable(
+            KeyDownEvent.AddClassHandler<TopLevel>(HandleKeyDown, RoutingStrategies.Direct | RoutingStrategies.Bubble, true),
+            KeyUpEvent.AddClassHandler<TopLevel>(HandleKeyUp, RoutingStrategies.Direct | RoutingStrategies.Bubble, true));
+    }
+
+    /// <inheritdoc />
+    protected override void OnDetachedFromVisualTree(VisualTreeAttachmentEventArgs e)
+    {
+        base.OnDetachedFromVisualTree(e);
+        _ctrlKeyHandlers?.Dispose();
     }
 
     private void InitTransforms()
@@ -548,13 +564,15 @@ public sealed class FlowchartScrollDragZoomPanel : ContentControl
         // Only the sign of the wheel delta matters, and each event moves by one ZoomStep. A step
         // is taken only while the level is below the maximum or above the minimum. With a zero
         // delta or at a limit the level stays the same and the shift is zero.
+        // The level is held to the limits, so a sum that rounds a hair short of a limit takes no
+        // further step past it.
         if ((_zoomLevel < MaxZoomLevel) && mouseWheelDelta > 0)
         {
-            _zoomLevel += ZoomStep;
+            _zoomLevel = Math.Min(_zoomLevel + ZoomStep, MaxZoomLevel);
         }
         else if ((MinZoomLevel < _zoomLevel) && mouseWheelDelta < 0)
         {
-            _zoomLevel -= ZoomStep;
+            _zoomLevel = Math.Max(_zoomLevel - ZoomStep, MinZoomLevel);
         }
 
         _contentScaleTransform.ScaleX = _zoomLevel;

@@ -595,8 +595,7 @@ namespace VALVINOR.Logic
         /// <param name="withEvent">Бросать ли глобальное событие</param>
         public void SetOption(int optionId, bool withEvent = true)
         {
-            // This needs an option to be selected already. If SelectedOptionId is null, the cast
-            // of oldOptionId below throws.
+            // With no option selected before, the event's old option is null.
             int? oldOptionId = SelectedOptionId;
             SelectedOptionId = optionId;
 
@@ -607,7 +606,7 @@ namespace VALVINOR.Logic
             ResetPropertyValueVisibility();
             var eventArgs = new OptionChangeEventArgs() {
                 Step = this,
-                OldOptionValue = (int)oldOptionId,
+                OldOptionValue = oldOptionId,
                 NewOptionValue = optionId,
                 IsGlobalEvent = withEvent
             };

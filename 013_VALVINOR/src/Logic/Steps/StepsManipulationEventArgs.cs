@@ -73,7 +73,7 @@ namespace VALVINOR.Logic.Steps
         /// </summary>
         public AbstractStep Step { get; internal set; }
 
-        public int OldOptionValue { get; internal set; }
+        public int? OldOptionValue { get; internal set; }
 
         public int NewOptionValue { get; internal set; }
     }
