@@ -117,14 +117,22 @@ namespace Activities.FTP
 
         /// <summary>
         /// The same target for a path on the server: a name without an extension is looked up as a
-        /// folder on the server with folderRequest, not on the local disk.
+        /// folder on the activity's server, not on the local disk.
         /// </summary>
-        public static string PrepearPathOnServer(string pathOnServer, string pathFile, FtpWebRequest folderRequest)
+        public static string PrepearPathOnServer(FTPBase activity, string pathOnServer, string pathFile)
         {
             if (!string.IsNullOrWhiteSpace(Path.GetFileNameWithoutExtension(pathOnServer)) && string.IsNullOrEmpty(Path.GetExtension(pathOnServer)))
+            {
+                FtpWebRequest folderRequest = CreateRequest(activity.Server, pathOnServer, activity.Port);
+                if (!activity.AnonymousLogin)
+                    folderRequest.Credentials = new NetworkCredential(activity.Login, activity.Password);
+                if (activity.Ssl)
+                    folderRequest.EnableSsl = true;
+
                 return FolderExist(folderRequest)
                     ? Path.Combine(pathOnServer, Path.GetFileName(pathFile))
                     : Path.ChangeExtension(pathOnServer, Path.GetExtension(pathFile));
+            }
 
             return PrepearPathOnDesctop(pathOnServer, pathFile);
         }

@@ -34,12 +34,7 @@ namespace Activities.FTP
             FileInfo fileInfo = new FileInfo(FilePath);
             // Here the helper builds the remote target. A RemotePath that is a folder on the server
             // gets the local file name appended; otherwise it takes the local file's extension.
-            FtpWebRequest folderRequest = FTPHelper.CreateRequest(Server, RemotePath, Port);
-            if (!AnonymousLogin)
-                folderRequest.Credentials = new NetworkCredential(Login, Password);
-            if (Ssl)
-                folderRequest.EnableSsl = true;
-            string targetPath = FTPHelper.PrepearPathOnServer(RemotePath, FilePath, folderRequest);
+            string targetPath = FTPHelper.PrepearPathOnServer(this, RemotePath, FilePath);
             FtpWebRequest request = FTPHelper.CreateRequest(Server, targetPath, Port);
             if (!AnonymousLogin)
                 request.Credentials = new NetworkCredential(Login, Password);

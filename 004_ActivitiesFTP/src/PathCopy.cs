@@ -35,12 +35,7 @@ namespace Activities.FTP
         {
             // The target is built as in FileUpload. A FileDirectoryPathNew that is a folder on the
             // server gets the source file name; otherwise it takes the source extension.
-            FtpWebRequest requestFolder = FTPHelper.CreateRequest(Server, FileDirectoryPathNew, Port);
-            if (!AnonymousLogin)
-                requestFolder.Credentials = new NetworkCredential(Login, Password);
-            if (Ssl)
-                requestFolder.EnableSsl = true;
-            string targetPath = FTPHelper.PrepearPathOnServer(FileDirectoryPathNew, FileDirectoryPath, requestFolder);
+            string targetPath = FTPHelper.PrepearPathOnServer(this, FileDirectoryPathNew, FileDirectoryPath);
             // There are three requests because each FtpWebRequest is sent once: one reads the
             // source, one writes the target, and one checks whether the target exists.
             FtpWebRequest request = FTPHelper.CreateRequest(Server, FileDirectoryPath, Port);
